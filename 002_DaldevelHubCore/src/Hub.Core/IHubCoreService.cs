@@ -1,0 +1,9 @@
+using IdentityModel.OidcClient.Browser;
+
+namespace Hub.Core
+{
+    public interface IHubCoreService
+    {
+        IBrowser GetBrowser();
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Timers;
+using Client.Controls;
+using Client.Enums;
+using Client.Helpers;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
+using Daldevel.RemoteDesktopManager.Kernel;
+using Gtk;
+
+namespace Client.Views.Embedded
+{
+    public class EmbeddedWebBrowserView : BaseEmbeddedView
+    {
+        private readonly System.Timers.Timer autoRefreshTimer;
+        private readonly System.Timers.Timer delayedRefreshTimer;
+
+        private readonly IWebConnection webConnection;
+        private readonly Client.Controls.WebView webView;
+
+        private bool alreadySubmitted;
+
+        private DateTime? submittedDate;
+        private string url;
+
+        public EmbeddedWebBrowserView(EmbeddedConnectionResult result) : base(result)
+        {
+            webConnection = Connection.AsWebConnection();
+
+            IntPtr ret = WebView.NewWebView();
+            webView = new Controls.WebView(ret, WebView.webview_get_view(ret));
+            webView.OnLoadChanged += LoadChangedHandler;
+            webView.AcceptCookies();
+
+            if (webConnection.AutomaticRefresh)
+            {
+                autoRefreshTimer = new System.Timers.Timer(webConnection.AutomaticRefreshTime * 60 * 1000);
+                autoRefreshTimer.Elapsed += AutoRefreshTimer_Tick;
+                autoRefreshTimer.Start();
+            }
+
+            if (webConnection.DelayedRefreshTime > 0)
+            {
+                delayedRefreshTimer = new System.Timers.Timer(webConnection.DelayedRefreshTime * 1000);
+                delayedRefreshTimer.Elapsed += DelayedRefreshTimer_Tick;
+                delayedRefreshTimer.Start();
+            }
+
+            Add(webView);
+        }
+
+        private bool IsNotSubmittedExpired =>
+            !submittedDate.HasValue || (DateTime.Now - submittedDate.Value).TotalSeconds < 60;
+
+        public override bool Connect()
+        {
+            webView.Open(url);
+            return true;
+        }
+
+        public override bool Setup(Connection connection, OpenConnectionMode mode)
+        {
+
+            url = webConnection.WebBrowserUrl;
+
+            if (webConnection != null
+                && !string.IsNullOrEmpty(webConnection.WebBrowserUserName)
+                && !string.IsNullOrEmpty(webConnection.WebBrowserPassword)
+                &&
+                webConnection.AuthenticationMode == WebBrowserAuthenticationMode.BasicAuthentication)
+            {
+                url = WebBrowserService.InsertBasicAuthentication(url, webConnection.WebBrowserUserName,
+                    webConnection.WebBrowserDomain, webConnection.WebBrowserPassword,
+                    webConnection.UrlEncodeBasicAuthentication);
+            }
+
+            return true;
+        }
+
+        private void AutoRefreshTimer_Tick(object sender, EventArgs args)
+        {
+            webView.ReloadPage(false);
+        }
+
+        private void DelayedRefreshTimer_Tick(object sender, EventArgs e)
+        {
+            delayedRefreshTimer.Stop();
+            webView.ReloadPage(false);
+        }
+
+        private bool LoadChangedHandler(Client.Controls.WebView.LoadChangedStruct evnt)
+        {
+            if (evnt.evntType == Controls.WebView.WebviewLoad.WEBVIEW_LOAD_FINISHED)
+            {
+                if (webConnection != null && webConnection.AutoFillLogin && IsNotSubmittedExpired)
+                {
+                    bool submitted;
+                    WebBrowserManager.FillAutoLogin(webView, webConnection,
+                        alreadySubmitted, out submitted);
+
+                    if (submitted)
+                    {
+                        alreadySubmitted = true;
+                        submittedDate = DateTime.Now;
+                    }
+                }
+                ResetAutoRefreshTimer();
+                return true;
+            }
+            return true;
+        }
+
+        private void ResetAutoRefreshTimer()
+        {
+            if (!webConnection.AutomaticRefresh)
+                return;
+
+            autoRefreshTimer.Stop();
+            autoRefreshTimer.Start();
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using Client;
+using Client.Interfaces;
+using Client.Views.Embedded;
+using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
+using Daldevel.RemoteDesktopManager.Managers;
+using System;
+using System.Reflection;
+
+namespace Daldevel.RemoteDesktopManager.Business.Connectors
+{
+    [Obfuscation]
+    [ConnectorForConnectionTypeDescriptor(typeof(VNCConnectionTypeDescriptor), true)]
+    public class EmbeddedVNCConnector : EmbeddedConnector
+    {
+        protected override IEmbeddedView CreateFrame(EmbeddedConnectionResult result)
+        {
+            try
+            {
+                return NewFrame(result);
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogSilentError(ex);
+                return null;
+            }
+        }
+
+        private static IEmbeddedView NewFrame(EmbeddedConnectionResult connectionResult)
+        {
+            var embeddedView = new EmbeddedVNCView(connectionResult);
+            return embeddedView;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Client.Interfaces
+{
+    public interface IOptionChangeAware
+    {
+        void OptionChanged(string optionName, object option);
+    }
+}

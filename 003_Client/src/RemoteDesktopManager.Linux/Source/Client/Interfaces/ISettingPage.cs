@@ -1,0 +1,7 @@
+namespace Client.Interfaces
+{
+    public interface ISettingPage
+    {
+        bool Save();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface ILocalLogService : IService
+    {
+        void InsertLog(LocalLogType logType, string logMessage);
+    }
+}

@@ -1,0 +1,12 @@
+using Daldevel.RemoteDesktopManager.Business;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IMigrationConnectionService : IService
+    {
+        MigrateConnectionAction[] Actions
+        {
+            get;
+        }
+    }
+}

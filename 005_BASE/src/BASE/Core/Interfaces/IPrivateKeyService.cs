@@ -1,0 +1,10 @@
+using Daldevel.RemoteDesktopManager.Business;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IPrivateKeyService : IService
+    {
+        void ApplyPrivateKey(Connection connection);
+        DataPrivateKey ResolvePrivateKey(Connection connection);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IProxyService : IService
+    {
+        void ApplyProxy(WebRequest request);
+    }
+}

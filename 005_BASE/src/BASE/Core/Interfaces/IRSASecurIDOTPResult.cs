@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IRSASecurIDOTPResult
+    {
+        bool Canceled { get; }
+        string OTP { get; }
+    }
+}

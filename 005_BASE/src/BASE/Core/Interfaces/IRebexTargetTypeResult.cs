@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IRebexTargetTypeResult
+    {
+        bool Canceled { get; }
+        BatchActionPuttyRebexConnectionType TargetType { get; }
+    }
+}

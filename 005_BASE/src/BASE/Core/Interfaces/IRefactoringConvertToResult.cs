@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IRefactoringConvertToResult
+    {
+        bool Canceled { get; set; }
+        string EntryName { get; set; }
+        bool KeepInTheSameGroup { get; set; }
+    }
+}

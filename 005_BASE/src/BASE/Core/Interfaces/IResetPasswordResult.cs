@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IResetPasswordResult {
+        bool Canceled { get; set; }
+        string Password { get; set; }
+    }
+}

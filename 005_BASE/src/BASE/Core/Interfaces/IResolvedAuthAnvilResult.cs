@@ -1,0 +1,13 @@
+using System.Security;
+
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IResolvedAuthAnvilResult
+    {
+        string Domain { get; }
+        string Password { get; }
+        bool Result { get; }
+        string UserName { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IRtfHelperService : IService
+    {
+        string ToText(string rtf);
+    }
+}

@@ -1,0 +1,14 @@
+using PasswordManagerAccess.StickyPassword;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IStickyPasswordService : IService
+    {
+        bool IsInitialized { get; }
+        Vault Vault { get; }
+
+        Account GetAccount(long id);
+        Account[] GetAccounts();
+        bool Initialize(string username, string password);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface ITeamPassService : IService
+    {
+        string[,] GetItem(string host, string apikey, string id);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface ITerminalTargetTypeResult
+    {
+        bool Canceled { get; }
+        BatchActionDaldevelTerminalConnectionType TargetType { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface ITrayiconService : IService
+    {
+        bool Visible { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Daldevel.RemoteDesktopManager.Business.Ssh
+{
+    public delegate void WriteLogHandler(string message);
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Forms
+{
+    public interface IFilter
+    {
+        string FilterText { get; }
+    }
+}

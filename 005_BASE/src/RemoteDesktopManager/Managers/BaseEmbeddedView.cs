@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public interface IBaseEmbeddedView
+    {
+        bool Connected { get; }
+        bool IsRDP { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business.DataSources
+{
+    public class MySQLHandbookSubDataSource : DatabaseHandbookSubDataSource
+    {
+        public MySQLHandbookSubDataSource()
+        {
+
+        }
+    }
+}
