@@ -1,6 +1,7 @@
 using Daldevel.Hub.Interoperability.Attributes;
 using Daldevel.Hub.Interoperability.Cryptography.Exceptions;
 using Daldevel.Hub.Interoperability.Entities.Entries.Property;
+using Daldevel.Hub.Interoperability.Entities.Document;
 using Daldevel.Hub.Interoperability.Entities.Instances;
 using Daldevel.Hub.Interoperability.Common;
 using Newtonsoft.Json;

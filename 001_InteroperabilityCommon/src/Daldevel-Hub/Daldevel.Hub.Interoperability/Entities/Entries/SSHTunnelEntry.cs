@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Daldevel.Hub.Interoperability.Attributes;
 using Daldevel.Hub.Interoperability.Common;
-using Daldevel.Hub.Interoperability.Entities.Credentials;
 using Daldevel.Hub.Interoperability.Entities.Entries.Property;
 using Daldevel.Hub.Interoperability.Entities.Instances;
 using Newtonsoft.Json;

@@ -1,7 +1,5 @@
 using Daldevel.Hub.Interoperability.Attributes;
 using Daldevel.Hub.Interoperability.Common;
-using Daldevel.Hub.Interoperability.Entities.Actions;
-using Daldevel.Hub.Interoperability.Entities.Data;
 using Daldevel.Hub.Interoperability.Entities.Instances;
 using System;
 using System.Linq;
