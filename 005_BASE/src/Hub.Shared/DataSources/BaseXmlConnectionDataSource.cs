@@ -182,13 +182,13 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         private static string Decrypt(string ciphertext, string key)
         {
-            var cipherdata = Utils.DecodeFromBase64(ciphertext);
+            var cipherdata = Cryptography.Utils.DecodeFromBase64(ciphertext);
             if (cipherdata == null)
                 return ciphertext;
 
             string value = null;
 
-            if (Utils.ValidateHeader(cipherdata, DataType.ProtectedString))
+            if (Cryptography.Utils.ValidateHeader(cipherdata, DataType.ProtectedString))
             {
                 value = Managed.DecryptWithPasswordAsUtf8String(ciphertext, key, 10000u);
             }

@@ -73,8 +73,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return false;
             }
 
-            byte[] X25519PrivateKeyBytes = Managed.DecryptAsymmetric(Utils.DecodeFromBase64Url(privateKeyBase64Url), privateKeyBytes);
-            byte[] DataKey = Managed.DecryptAsymmetric(Utils.DecodeFromBase64(user.DkPrivateKey), X25519PrivateKeyBytes);
+            byte[] X25519PrivateKeyBytes = Managed.DecryptAsymmetric(Cryptography.Utils.DecodeFromBase64Url(privateKeyBase64Url), privateKeyBytes);
+            byte[] DataKey = Managed.DecryptAsymmetric(Cryptography.Utils.DecodeFromBase64(user.DkPrivateKey), X25519PrivateKeyBytes);
             if (DataKey == null)
             {
                 UIManager.ShowMessage(MsgResources.UnknownError);
@@ -94,7 +94,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string DecryptDataAsUTF8String(Guid dataSourceId, string base64Data)
         {
-            return Utils.ByteArrayToUtf8String(DecryptData(dataSourceId, base64Data));
+            return Cryptography.Utils.ByteArrayToUtf8String(DecryptData(dataSourceId, base64Data));
         }
 
         public static void DeleteAllEntries(Guid dataSourceID)
@@ -394,7 +394,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static byte[] DecryptData(Guid dataSourceId, string base64Data)
         {
-            byte[] data = Utils.DecodeFromBase64(base64Data);
+            byte[] data = Cryptography.Utils.DecodeFromBase64(base64Data);
 
             return DecryptData(dataSourceId, data);
         }
@@ -422,7 +422,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static byte[] EncryptData(Guid dataSourceID, string jsonStringData)
         {
-            byte[] data = Utils.StringToUtf8ByteArray(jsonStringData);
+            byte[] data = Cryptography.Utils.StringToUtf8ByteArray(jsonStringData);
 
             return EncryptData(dataSourceID, data);
         }
@@ -436,12 +436,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static string EncryptDataAsBase64String(Guid dataSourceID, byte[] data)
         {
-            return Utils.EncodeToBase64String(EncryptData(dataSourceID, data));
+            return Cryptography.Utils.EncodeToBase64String(EncryptData(dataSourceID, data));
         }
 
         private static string EncryptJSONStringDataAsBase64String(Guid dataSourceID, string jsonStringData)
         {
-            return Utils.EncodeToBase64String(EncryptData(dataSourceID, jsonStringData));
+            return Cryptography.Utils.EncodeToBase64String(EncryptData(dataSourceID, jsonStringData));
         }
 
         private static HubPersonalClient GetClient(Guid dataSourceID)

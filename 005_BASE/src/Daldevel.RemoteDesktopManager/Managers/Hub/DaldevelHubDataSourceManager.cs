@@ -88,9 +88,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             byte[] companyKey;
             try
             {
-                var privateKeySlice2 = Utils.DecodeFromBase64Url(privateKeyBase64Url);
+                var privateKeySlice2 = Cryptography.Utils.DecodeFromBase64Url(privateKeyBase64Url);
                 var privateKeySlice = Managed.DecryptAsymmetric(privateKeySlice2, privateKeyBytes);
-                companyKey = Managed.DecryptAsymmetric(Utils.DecodeFromBase64(preLoginResponse.EncryptedHubKey), privateKeySlice);
+                companyKey = Managed.DecryptAsymmetric(Cryptography.Utils.DecodeFromBase64(preLoginResponse.EncryptedHubKey), privateKeySlice);
             }
             catch (Exception)
             {
@@ -551,7 +551,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 encryptedData = Managed.EncryptWithKey(data, dataKey);
             }
 
-            if (!Utils.ValidateHeaderFromBase64(attachmentItem.Password, DataType.Ciphertext))
+            if (!Cryptography.Utils.ValidateHeaderFromBase64(attachmentItem.Password, DataType.Ciphertext))
             {
                 var passwordKey = Managed.GenerateKey(32);
                 attachment.Metadata.PasswordKey = Convert.ToBase64String(passwordKey);
