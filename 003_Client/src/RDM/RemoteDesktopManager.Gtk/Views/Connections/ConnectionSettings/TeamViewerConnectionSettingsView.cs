@@ -9,7 +9,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Client.Views.Connections.ConnectionSettings
 {
-	[System.ComponentModel.EditorForTypeDescriptor(typeof(TeamViewerConnectionTypeDescriptor))]
+	[EditorForTypeDescriptor(typeof(TeamViewerConnectionTypeDescriptor))]
 	public class TeamViewerConnectionSettingsView : Notebook, ISettingPage
 	{
 

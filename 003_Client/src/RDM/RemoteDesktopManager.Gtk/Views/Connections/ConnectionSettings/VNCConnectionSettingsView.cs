@@ -11,7 +11,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Client.Views.Connections.ConnectionSettings
 {
-	[System.ComponentModel.EditorForTypeDescriptor(typeof(VNCConnectionTypeDescriptor))]
+	[EditorForTypeDescriptor(typeof(VNCConnectionTypeDescriptor))]
 	public partial class VNCConnectionSettingsView : Notebook, ISettingPage, IOptionChangeAware
 	{
 		#region Constants

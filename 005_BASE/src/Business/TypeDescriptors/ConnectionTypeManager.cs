@@ -1,0 +1,392 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Services;
+using Daldevel.Utils;
+using RemoteDesktopManager.AddOn;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    /// <summary>
+    /// The session type descriptors of the program (every <see cref="ConnectionTypeDescriptor"/> class of its
+    /// assembly) and the per-type reading and writing of an entry's host, credentials, private key and URL.
+    /// </summary>
+    public static class ConnectionTypeManager
+    {
+        private static readonly object SyncRoot = new object();
+        private static Dictionary<ConnectionTypeDescriptor, IConnectionConnectorDescriptor> connectors;
+        private static ConnectionTypeDescriptor[] descriptors;
+
+        public static ConnectionTypeDescriptor[] Descriptors
+        {
+            get
+            {
+                EnsureLoaded();
+                return descriptors.ToArray();
+            }
+        }
+
+        public static bool CanLogOff(Connection connection)
+        {
+            var descriptor = Find(connection);
+            return descriptor != null && descriptor.CanLogOff(connection);
+        }
+
+        public static ConnectionTypeDescriptor Find(Connection connection)
+        {
+            return connection == null ? null : Find(connection.ConnectionType, connection.ConnectionSubType);
+        }
+
+        public static ConnectionTypeDescriptor Find(ConnectionType connectionType, string connectionSubType)
+        {
+            EnsureLoaded();
+            return descriptors.FirstOrDefault(d => d.IsOfType(connectionType, connectionSubType))
+                ?? (string.IsNullOrEmpty(connectionSubType) ? null : descriptors.FirstOrDefault(d => d.IsOfType(connectionType, string.Empty)));
+        }
+
+        /// <summary>The connector descriptor of a session type, tied to the type's descriptor.</summary>
+        public static IConnectionConnectorDescriptor FindConnector(ConnectionType connectionType, string connectionSubType)
+        {
+            var descriptor = Find(connectionType, connectionSubType);
+            if (descriptor == null)
+            {
+                return null;
+            }
+
+            lock (SyncRoot)
+            {
+                if (!connectors.TryGetValue(descriptor, out var connector))
+                {
+                    connector = CreateConnectorDescriptor(descriptor);
+                    connectors.Add(descriptor, connector);
+                }
+
+                return connector;
+            }
+        }
+
+        public static DataConnectionString GetConnectionString(Connection connection, bool applyCredentials = true)
+        {
+            if (connection == null)
+            {
+                return null;
+            }
+
+            switch (connection.ConnectionType)
+            {
+                case ConnectionType.Credential:
+                    return CredentialTypeManager.GetConnectionString(connection);
+                case ConnectionType.Group:
+                    return GroupConnectionTypeManager.GetConnectionString(connection);
+                default:
+                    return Find(connection)?.GetConnectionString(connection);
+            }
+        }
+
+        public static int GetDefaultPort(Connection connection)
+        {
+            return Find(connection)?.GetDefaultPort(connection) ?? -1;
+        }
+
+        /// <summary>
+        /// The descriptor of any kind of entry: credential, data entry, folder, document, root or session.
+        /// </summary>
+        public static IConnectionTypeDescriptor GetDescriptor(Connection connection)
+        {
+            if (connection == null)
+            {
+                return null;
+            }
+
+            switch (connection.ConnectionType)
+            {
+                case ConnectionType.Credential:
+                    return CredentialTypeManager.Find(connection.Credentials.CredentialType, connection.Credentials.ConnectionSubType);
+                case ConnectionType.DataEntry:
+                    return DataEntryConnectionTypeManager.Find(connection.DataEntry.CommonConnectionType(), connection.DataEntry.CommonConnectionSubType());
+                case ConnectionType.Group:
+                    return GroupConnectionTypeManager.Find(connection.GroupDetails.GroupType, connection.ConnectionSubType);
+                case ConnectionType.Document:
+                    return ((IBaseConnectionTypeService<DocumentConnectionType, DocumentTypeDescriptor>)Kernel.DocumentTypeService)
+                        .Find(connection.Document.DocumentType, connection.Document.ConnectionSubType);
+                default:
+                    return Find(connection.ConnectionType, connection.ConnectionSubType);
+            }
+        }
+
+        public static string GetHost(Connection connection)
+        {
+            if (connection == null)
+            {
+                return null;
+            }
+
+            if (connection.ConnectionType == ConnectionType.Group)
+            {
+                return GroupConnectionTypeManager.GetHost(connection);
+            }
+
+            return Find(connection)?.GetHost(connection);
+        }
+
+        public static CredentialInfo GetHostCredentialInfo(Connection connection, bool resolving = true)
+        {
+            return new CredentialInfo
+            {
+                UserName = GetHostUserName(connection, resolving),
+                Domain = GetHostDomain(connection, resolving),
+                Password = GetHostPassword(connection, resolving)
+            };
+        }
+
+        public static string GetHostDomain(Connection connection, bool resolving = true)
+        {
+            if (connection == null)
+            {
+                return null;
+            }
+
+            switch (connection.ConnectionType)
+            {
+                case ConnectionType.Credential:
+                    return CredentialTypeManager.Find(connection)?.GetHostDomain(connection);
+                case ConnectionType.Group:
+                    return GroupConnectionTypeManager.GetHostDomain(connection);
+                default:
+                    return Find(connection)?.GetHostDomain(connection);
+            }
+        }
+
+        public static string GetHostPassword(Connection connection, bool resolving = true)
+        {
+            if (connection == null)
+            {
+                return null;
+            }
+
+            switch (connection.ConnectionType)
+            {
+                case ConnectionType.Credential:
+                    return CredentialTypeManager.Find(connection)?.GetHostPassword(connection, resolving);
+                case ConnectionType.Group:
+                    return GroupConnectionTypeManager.GetHostPassword(connection);
+                default:
+                    return Find(connection)?.GetHostPassword(connection, resolving);
+            }
+        }
+
+        public static string GetHostUserName(Connection connection, bool resolving = true)
+        {
+            if (connection == null)
+            {
+                return null;
+            }
+
+            switch (connection.ConnectionType)
+            {
+                case ConnectionType.Credential:
+                    return CredentialTypeManager.Find(connection)?.GetHostUserName(connection);
+                case ConnectionType.Group:
+                    return GroupConnectionTypeManager.GetHostUserName(connection);
+                default:
+                    return Find(connection)?.GetHostUserName(connection);
+            }
+        }
+
+        public static string GetHostWithPort(Connection connection)
+        {
+            if (connection == null)
+            {
+                return null;
+            }
+
+            if (connection.ConnectionType == ConnectionType.Group)
+            {
+                return GroupConnectionTypeManager.GetHostWithPort(connection);
+            }
+
+            return Find(connection)?.GetHostWithPort(connection);
+        }
+
+        public static DataPrivateKey GetPrivateKey(Connection connection, bool applyCredentials = true)
+        {
+            if (connection == null)
+            {
+                return null;
+            }
+
+            if (connection.ConnectionType == ConnectionType.Credential)
+            {
+                return CredentialTypeManager.GetPrivateKey(connection);
+            }
+
+            var descriptor = Find(connection);
+            if (descriptor == null || !descriptor.SupportPrivateKey)
+            {
+                return null;
+            }
+
+            if (applyCredentials)
+            {
+                descriptor.PreparePrivateKey(connection);
+            }
+
+            return descriptor.GetPrivateKey(connection);
+        }
+
+        public static string GetTypeID(ConnectionType connectionType, string connectionSubType)
+        {
+            var descriptor = Find(connectionType, connectionSubType);
+            if (descriptor != null)
+            {
+                return descriptor.TypeID;
+            }
+
+            return string.IsNullOrEmpty(connectionSubType) ? connectionType.ToString() : connectionType + connectionSubType;
+        }
+
+        public static string GetUrl(Connection connection)
+        {
+            return connection == null ? null : Find(connection)?.GetUrl(connection);
+        }
+
+        public static bool PrepareCustomOpen(Connection connection)
+        {
+            var descriptor = Find(connection);
+            return descriptor == null || descriptor.PrepareCustomOpen(connection);
+        }
+
+        public static void SetHost(Connection connection, string host)
+        {
+            if (connection == null)
+            {
+                return;
+            }
+
+            if (connection.ConnectionType == ConnectionType.Group)
+            {
+                GroupConnectionTypeManager.SetHost(connection, host);
+                return;
+            }
+
+            Find(connection)?.SetHost(connection, host);
+        }
+
+        public static bool SetHostPassword(Connection connection, string password)
+        {
+            if (connection == null)
+            {
+                return false;
+            }
+
+            switch (connection.ConnectionType)
+            {
+                case ConnectionType.Credential:
+                    return CredentialTypeManager.Find(connection)?.SetHostPassword(connection, password) ?? false;
+                case ConnectionType.Group:
+                    return GroupConnectionTypeManager.SetHostPassword(connection, password);
+                default:
+                    return Find(connection)?.SetHostPassword(connection, password) ?? false;
+            }
+        }
+
+        public static void SetHostUserName(Connection connection, string userName)
+        {
+            if (connection == null)
+            {
+                return;
+            }
+
+            switch (connection.ConnectionType)
+            {
+                case ConnectionType.Credential:
+                    CredentialTypeManager.Find(connection)?.SetHostUserName(connection, userName);
+                    break;
+                case ConnectionType.Group:
+                    GroupConnectionTypeManager.SetHostUserName(connection, userName);
+                    break;
+                default:
+                    Find(connection)?.SetHostUserName(connection, userName);
+                    break;
+            }
+        }
+
+        public static void SetPrivateKey(Connection connection, DataPrivateKey privateKey)
+        {
+            if (connection == null)
+            {
+                return;
+            }
+
+            if (connection.ConnectionType == ConnectionType.Credential)
+            {
+                CredentialTypeManager.SetPrivateKey(connection, privateKey);
+                return;
+            }
+
+            Find(connection)?.SetPrivateKey(connection, privateKey);
+        }
+
+        public static bool SupportFullScreen(ConnectionType connectionType, string connectionSubType)
+        {
+            return Find(connectionType, connectionSubType)?.SupportFullscreen ?? false;
+        }
+
+        public static ConnectionLogCloseMode SupportLogCloseEmbedded(ConnectionType connectionType, string connectionSubType)
+        {
+            return Find(connectionType, connectionSubType)?.SupportLogCloseEmbedded ?? ConnectionLogCloseMode.None;
+        }
+
+        public static ConnectionLogCloseMode SupportLogCloseExternal(ConnectionType connectionType, string connectionSubType)
+        {
+            return Find(connectionType, connectionSubType)?.SupportLogCloseExternal ?? ConnectionLogCloseMode.None;
+        }
+
+        public static bool SupportLogOff(ConnectionType connectionType, string connectionSubType)
+        {
+            return Find(connectionType, connectionSubType)?.SupportLogOff ?? false;
+        }
+
+        public static bool SupportSessionRecording(ConnectionType connectionType, string connectionSubType)
+        {
+            return Find(connectionType, connectionSubType)?.SupportSessionRecording ?? false;
+        }
+
+        /// <summary>
+        /// The connector descriptor of a session type: the class named like the type descriptor with
+        /// "ConnectionConnectorDescriptor" in place of "ConnectionTypeDescriptor", else the generic one.
+        /// </summary>
+        private static IConnectionConnectorDescriptor CreateConnectorDescriptor(ConnectionTypeDescriptor descriptor)
+        {
+            string name = descriptor.GetType().Name;
+            const string Suffix = "ConnectionTypeDescriptor";
+            string connectorName = (name.EndsWith(Suffix, StringComparison.Ordinal) ? name.Substring(0, name.Length - Suffix.Length) : name)
+                + "ConnectionConnectorDescriptor";
+
+            var type = TypeDescriptorRegistry.Types.FirstOrDefault(t => t.Name == connectorName && typeof(IConnectionConnectorDescriptor).IsAssignableFrom(t));
+            IConnectionConnectorDescriptor connector = type != null && type.GetConstructor(Type.EmptyTypes) != null
+                ? (IConnectionConnectorDescriptor)Activator.CreateInstance(type)
+                : new ConnectionConnectorDescriptor();
+            connector.Descriptor = descriptor;
+            return connector;
+        }
+
+        private static void EnsureLoaded()
+        {
+            if (descriptors != null)
+            {
+                return;
+            }
+
+            lock (SyncRoot)
+            {
+                if (descriptors == null)
+                {
+                    connectors = new Dictionary<ConnectionTypeDescriptor, IConnectionConnectorDescriptor>();
+                    descriptors = TypeDescriptorRegistry.CreateDescriptors<ConnectionTypeDescriptor>();
+                }
+            }
+        }
+    }
+}
