@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using Core.Graphics;
 using Daldevel.Drawing;
 using Daldevel.RemoteDesktopManager.Controls;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -137,6 +138,17 @@ namespace Daldevel.RemoteDesktopManager.Business
         public static ConnectionType ToConnectionType(object connectionTypeValue)
         {
             return connectionTypeValue is ConnectionType connectionType ? connectionType : default(ConnectionType);
+        }
+
+        /// <summary>Applies the sub-template with the given id (see <see cref="SubTemplateDescriptors"/>) to a new entry.</summary>
+        public void ApplySubTemplate(Connection connection, string subTemplateId)
+        {
+            if (connection == null || string.IsNullOrEmpty(subTemplateId))
+            {
+                return;
+            }
+
+            this.SubTemplateDescriptors.FirstOrDefault(t => string.Equals(t.SubTemplateId, subTemplateId, StringComparison.OrdinalIgnoreCase))?.Apply(connection);
         }
 
         public virtual bool CanLogOff(Connection connection)
@@ -377,7 +389,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return new OpenedConnection[0];
             }
 
-            var opened = Kernel.OpenedConnectionService?.OpenedConnections ?? new OpenedConnection[0];
+            var opened = Kernel.OpenedConnectionService.OpenedConnections ?? new OpenedConnection[0];
             var result = new List<OpenedConnection>();
             foreach (var openedConnection in opened)
             {

@@ -73,10 +73,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
+            if (IsCredential(connection))
+            {
+                return CredentialTypeManager.GetConnectionString(connection);
+            }
+
             switch (connection.ConnectionType)
             {
-                case ConnectionType.Credential:
-                    return CredentialTypeManager.GetConnectionString(connection);
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetConnectionString(connection);
                 default:
@@ -99,17 +102,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
+            if (IsCredential(connection))
+            {
+                return FindCredential(connection);
+            }
+
             switch (connection.ConnectionType)
             {
-                case ConnectionType.Credential:
-                    return CredentialTypeManager.Find(connection.Credentials.CredentialType, connection.Credentials.ConnectionSubType);
                 case ConnectionType.DataEntry:
                     return DataEntryConnectionTypeManager.Find(connection.DataEntry.CommonConnectionType(), connection.DataEntry.CommonConnectionSubType());
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.Find(connection.GroupDetails.GroupType, connection.ConnectionSubType);
                 case ConnectionType.Document:
-                    return ((IBaseConnectionTypeService<DocumentConnectionType, DocumentTypeDescriptor>)Kernel.DocumentTypeService)
-                        .Find(connection.Document.DocumentType, connection.Document.ConnectionSubType);
+                    return DocumentTypeManager.Find(connection.Document.DocumentType, connection.Document.ConnectionSubType);
                 default:
                     return Find(connection.ConnectionType, connection.ConnectionSubType);
             }
@@ -147,10 +152,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
+            if (IsCredential(connection))
+            {
+                return FindCredential(connection)?.GetHostDomain(connection);
+            }
+
             switch (connection.ConnectionType)
             {
-                case ConnectionType.Credential:
-                    return CredentialTypeManager.Find(connection)?.GetHostDomain(connection);
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostDomain(connection);
                 default:
@@ -165,10 +173,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
+            if (IsCredential(connection))
+            {
+                return FindCredential(connection)?.GetHostPassword(connection, resolving);
+            }
+
             switch (connection.ConnectionType)
             {
-                case ConnectionType.Credential:
-                    return CredentialTypeManager.Find(connection)?.GetHostPassword(connection, resolving);
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostPassword(connection);
                 default:
@@ -183,10 +194,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
+            if (IsCredential(connection))
+            {
+                return FindCredential(connection)?.GetHostUserName(connection);
+            }
+
             switch (connection.ConnectionType)
             {
-                case ConnectionType.Credential:
-                    return CredentialTypeManager.Find(connection)?.GetHostUserName(connection);
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostUserName(connection);
                 default:
@@ -216,25 +230,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
-            if (connection.ConnectionType == ConnectionType.Credential)
+            if (IsCredential(connection))
             {
                 return CredentialTypeManager.GetPrivateKey(connection);
             }
-
             var descriptor = Find(connection);
             if (descriptor == null || !descriptor.SupportPrivateKey)
             {
                 return null;
             }
-
             if (applyCredentials)
             {
                 descriptor.PreparePrivateKey(connection);
             }
-
             return descriptor.GetPrivateKey(connection);
         }
-
         public static string GetTypeID(ConnectionType connectionType, string connectionSubType)
         {
             var descriptor = Find(connectionType, connectionSubType);
@@ -242,48 +252,43 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 return descriptor.TypeID;
             }
-
             return string.IsNullOrEmpty(connectionSubType) ? connectionType.ToString() : connectionType + connectionSubType;
         }
-
         public static string GetUrl(Connection connection)
         {
             return connection == null ? null : Find(connection)?.GetUrl(connection);
         }
-
         public static bool PrepareCustomOpen(Connection connection)
         {
             var descriptor = Find(connection);
             return descriptor == null || descriptor.PrepareCustomOpen(connection);
         }
-
         public static void SetHost(Connection connection, string host)
         {
             if (connection == null)
             {
                 return;
             }
-
             if (connection.ConnectionType == ConnectionType.Group)
             {
                 GroupConnectionTypeManager.SetHost(connection, host);
                 return;
             }
-
             Find(connection)?.SetHost(connection, host);
         }
-
         public static bool SetHostPassword(Connection connection, string password)
         {
             if (connection == null)
             {
                 return false;
             }
+            if (IsCredential(connection))
+            {
+                return FindCredential(connection)?.SetHostPassword(connection, password) ?? false;
+            }
 
             switch (connection.ConnectionType)
             {
-                case ConnectionType.Credential:
-                    return CredentialTypeManager.Find(connection)?.SetHostPassword(connection, password) ?? false;
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.SetHostPassword(connection, password);
                 default:
@@ -298,11 +303,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
+            if (IsCredential(connection))
+            {
+                FindCredential(connection)?.SetHostUserName(connection, userName);
+                return;
+            }
+
             switch (connection.ConnectionType)
             {
-                case ConnectionType.Credential:
-                    CredentialTypeManager.Find(connection)?.SetHostUserName(connection, userName);
-                    break;
                 case ConnectionType.Group:
                     GroupConnectionTypeManager.SetHostUserName(connection, userName);
                     break;
@@ -319,7 +327,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            if (connection.ConnectionType == ConnectionType.Credential)
+            if (IsCredential(connection))
             {
                 CredentialTypeManager.SetPrivateKey(connection, privateKey);
                 return;
@@ -351,6 +359,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static bool SupportSessionRecording(ConnectionType connectionType, string connectionSubType)
         {
             return Find(connectionType, connectionSubType)?.SupportSessionRecording ?? false;
+        }
+
+        private static CredentialResolverConnectionTypeDescriptor FindCredential(Connection connection)
+        {
+            return connection.Credentials == null
+                ? null
+                : CredentialTypeManager.Find(connection.Credentials.CredentialType, connection.Credentials.ConnectionSubType);
+        }
+
+        private static bool IsCredential(Connection connection)
+        {
+            return connection.ConnectionType == ConnectionType.Credential || connection.ConnectionType == ConnectionType.CredentialResolver;
         }
 
         /// <summary>
