@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// Settings of a data source shared by all its users (kept in the data source itself): policies, password rules,
+    /// version rules, offline mode, session recording, licences and data-source-wide permissions.
+    /// </summary>
+    [Serializable]
+    public class DataSourceSettings
+    {
+        private TimeZoneInfo selectedTimeZone;
+
+        public bool AllowAccessAndroidRDM { get; set; } = true;
+        public bool AllowAccessIOSRDM { get; set; } = true;
+        public bool AllowAccessLinuxRDM { get; set; } = true;
+        public bool AllowAccessMacRDM { get; set; } = true;
+        public bool AllowAccessWindowsRDM { get; set; } = true;
+        public bool AllowAttachments { get; set; } = true;
+        public bool AllowClipboardPassword { get; set; } = true;
+        public bool AllowConnectionStates { get; set; }
+        public bool AllowCredentialRepositoryInPrivateVault { get; set; } = true;
+        public bool AllowDatasourceDomainVariable { get; set; } = true;
+        public bool AllowDatasourcePasswordVariable { get; set; } = true;
+        public bool AllowDatasourceUsernameVariable { get; set; } = true;
+        public bool AllowLocalPasswordTemplates { get; set; } = true;
+        public bool AllowLocalTemplates { get; set; } = true;
+        public bool AllowMacroScriptToolUsageFromPrivateVault { get; set; } = true;
+        public bool AllowOfflineMode { get; set; } = true;
+        public bool AllowRevealPassword { get; set; } = true;
+        public bool AllowSendKeyPassword { get; set; } = true;
+        public bool AllowSharedPasswordTemplates { get; set; } = true;
+        public bool AllowSharedTemplates { get; set; } = true;
+        public bool AllowShortcuts { get; set; } = true;
+        public bool AllowSubConnection { get; set; } = true;
+        public bool AllowVirtualGroups { get; set; }
+        public bool AutoLockOnGoOffline { get; set; }
+        public bool CheckMaximalVersion { get; set; }
+        public bool CheckMaximalVersionLinux { get; set; }
+        public bool CheckMaximalVersionMac { get; set; }
+        public bool CheckMinimalVersion { get; set; }
+        public bool CheckMinimalVersionLinux { get; set; }
+        public bool CheckMinimalVersionMac { get; set; }
+
+        /// <summary>The message shown when an entry's password is found unsafe.</summary>
+        public string ConnectionUnsafePassword { get; set; }
+
+        public DataSourceVariable[] DataSourceVariables { get; set; } = new DataSourceVariable[0];
+
+        /// <summary>The id of the database, set when it is created.</summary>
+        public string DBID { get; set; }
+
+        /// <summary>The id of the password template used by default.</summary>
+        public string DefaultPasswordTemplate { get; set; }
+
+        /// <summary>Tags offered for entries, separated by spaces.</summary>
+        public string DefaultTags { get; set; }
+
+        public bool DisableAutoUpdate { get; set; }
+        public bool DisableAutoUpdateLinux { get; set; }
+        public bool DisableAutoUpdateMac { get; set; }
+        public bool DisableDataSourcePassword { get; set; }
+        public bool DisableDragAndDrop { get; set; }
+        public bool DisableLocalFavorites { get; set; }
+        public bool DisableLocalPassword { get; set; }
+        public bool DisablePasswordVariable { get; set; }
+        public bool DisablePrivateVault { get; set; }
+        public bool DisableRdmAgentAndJump { get; set; }
+        public bool DisableSharedFavorites { get; set; }
+        public bool DisableStackTrace { get; set; }
+        public bool EnableConnectionAfterExpiration { get; set; }
+        public bool EnableSynchronizationByNonAdministrators { get; set; }
+
+        /// <summary>The type ids (see <c>IConnectionTypeDescriptor.TypeID</c>) hidden from users.</summary>
+        public string[] ExcludedTypes { get; set; } = new string[0];
+
+        public bool FlagAsClosedAutomatically { get; set; }
+        public int FlagAsClosedAutomaticallyDays { get; set; } = 7;
+        public bool ForceApplicationGoogleAuthentification { get; set; }
+        public bool ForceApplicationPasswordWindows { get; set; }
+        public bool ForceDataSourceTwoFactor { get; set; }
+        public bool ForceDefaultPasswordTemplate { get; set; }
+        public bool HideRegistration { get; set; }
+        public bool IncludePrivateVaultLogs { get; set; }
+        public DataSourceLicense[] Licenses { get; set; } = new DataSourceLicense[0];
+        public bool LoadCredentialsInSessions { get; set; }
+        public bool LoadSessionToolInSessions { get; set; }
+        public OfflineMode? OfflineMode { get; set; }
+
+        /// <summary>Days the offline copy stays usable.</summary>
+        public int OfflineModeExpiration { get; set; }
+
+        public PasswordComplexityUsage PasswordComplexityUsage { get; set; }
+        public List<PasswordConfiguration> PasswordConfigurationTemplates { get; set; } = new List<PasswordConfiguration>();
+        public PasswordPwnedUsage PasswordPwnedUsage { get; set; }
+        public PasswordStrengthMethod PasswordStrengthMethod { get; set; }
+        public DataSourcePermission[] Permissions { get; set; } = new DataSourcePermission[0];
+        public bool PromptForTwoFactorBeforeGoingOffline { get; set; }
+        public string RDMInstallerPath { get; set; }
+        public string RDMInstallerPathLinux { get; set; }
+        public string RDMInstallerPathMac { get; set; }
+        public string RDMMaximalVersion { get; set; }
+        public string RDMMaximalVersionLinux { get; set; }
+        public string RDMMaximalVersionMac { get; set; }
+        public string RDMMinimalVersion { get; set; }
+        public string RDMMinimalVersionLinux { get; set; }
+        public string RDMMinimalVersionMac { get; set; }
+        public RecordingStorageType RecordingStorageType { get; set; }
+        public bool ResolveCredentialsInOverview { get; set; }
+        public string SecurityProviderName { get; set; }
+        public string SecurityProviderSettings { get; set; }
+
+        /// <summary>The data source's time zone (for time-based access rules); local time when none is set.</summary>
+        [XmlIgnore]
+        public TimeZoneInfo SelectedTimeZone
+        {
+            get
+            {
+                if (this.selectedTimeZone == null && !string.IsNullOrEmpty(this.SelectedTimeZoneID))
+                {
+                    try
+                    {
+                        this.selectedTimeZone = TimeZoneInfo.FindSystemTimeZoneById(this.SelectedTimeZoneID);
+                    }
+                    catch (TimeZoneNotFoundException)
+                    {
+                    }
+                    catch (InvalidTimeZoneException)
+                    {
+                    }
+                }
+
+                return this.selectedTimeZone ?? TimeZoneInfo.Local;
+            }
+
+            set
+            {
+                this.selectedTimeZone = value;
+                this.SelectedTimeZoneID = value?.Id;
+            }
+        }
+
+        public string SelectedTimeZoneID { get; set; }
+
+        public string Serial { get; set; }
+        public SerializationMode SerializationMode { get; set; }
+        public SessionRecordingType SSHSessionRecordingType { get; set; }
+        public string SystemMessage { get; set; }
+
+        public int SelectedDayOfWeek { get; set; }
+        public TimeBasedConnectionUsageDays TimeBasedUsageDays { get; set; }
+        public string TimeBasedUsageEndTime { get; set; }
+        public TimeBasedConnectionUsageHours TimeBasedUsageHours { get; set; }
+        public string TimeBasedUsageStartTime { get; set; }
+
+        public bool UseLegacySecurity { get; set; }
+
+        /// <summary>Who may use a data-source-wide right: the permission set for it, else inherited.</summary>
+        public PermissionDataSourceSecurityRoleInfo GetPermissions(SecurityRoleDataSourceRight right)
+        {
+            var permission = (this.Permissions ?? new DataSourcePermission[0]).FirstOrDefault(p => p != null && p.Right == right);
+            return permission == null
+                ? new PermissionDataSourceSecurityRoleInfo { Override = SecurityRoleOverride.Inherit, Roles = new string[0] }
+                : new PermissionDataSourceSecurityRoleInfo { Override = permission.Override, Roles = permission.Roles ?? new string[0] };
+        }
+
+        public bool IsExludedType(string typeID)
+        {
+            return !string.IsNullOrEmpty(typeID)
+                && (this.ExcludedTypes ?? new string[0]).Any(t => string.Equals(t, typeID, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public TimeBasedUsageSettings ToTimeBasedUsageSettings()
+        {
+            return new TimeBasedUsageSettings
+            {
+                SelectedDayOfWeek = this.SelectedDayOfWeek,
+                TimeBasedUsageDays = this.TimeBasedUsageDays,
+                TimeBasedUsageHours = this.TimeBasedUsageHours,
+                TimeBasedUsageStartTime = this.TimeBasedUsageStartTime,
+                TimeBasedUsageEndTime = this.TimeBasedUsageEndTime
+            };
+        }
+    }
+}
