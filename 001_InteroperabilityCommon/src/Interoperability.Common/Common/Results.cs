@@ -44,6 +44,15 @@ namespace Daldevel.Hub.Interoperability.Common
 
     public class SaveInfoEntity : BaseResultEntity
     {
+        public SaveInfoEntity()
+        {
+        }
+
+        public SaveInfoEntity(SaveResult result)
+        {
+            this.Result = result;
+        }
+
         public Guid ID { get; set; }
     }
 

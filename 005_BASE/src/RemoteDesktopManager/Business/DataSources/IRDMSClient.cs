@@ -1,6 +1,7 @@
 using System;
 
 using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.Hub.Interoperability.Common;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Models.DPS;
 using Daldevel.RemoteDesktopManager.Business.Results;

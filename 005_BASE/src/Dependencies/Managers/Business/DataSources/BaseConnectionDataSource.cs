@@ -5,6 +5,7 @@ using System.Data;
 using System.Linq;
 using System.Xml.Serialization;
 using System.ComponentModel;
+using Daldevel.Hub.Interoperability.Common;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

@@ -10,6 +10,7 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using System.Threading;
 using Daldevel.RemoteDesktopManager.Business.Connections;
 using Daldevel.RemoteDesktopManager.Business.Credentials;
+using Daldevel.Hub.Interoperability.Common;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Entities.Import;
 using Daldevel.RemoteDesktopManager.Business.Models;
