@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 
-namespace Daldevel.RemoteDesktopManager.Business.Entities
+namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
     /// Settings of a data source shared by all its users (kept in the data source itself): policies, password rules,

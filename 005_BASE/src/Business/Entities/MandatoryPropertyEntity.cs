@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 
-namespace Daldevel.RemoteDesktopManager.Business.Entities
+namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>A property of new entries that the data source makes mandatory, with its length rules.</summary>
     [Serializable]
