@@ -16,7 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private TerminalConnection terminalSettings = new TerminalConnection();
 
-        private TerminalConnection terminalmacSettings = new TerminalConnection();
+        private TerminalConnection terminalMacSettings = new TerminalConnection();
 
         private PuttyConnection puttySettings = new PuttyConnection();
 
@@ -24,63 +24,63 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private ScpConnection scpSettings = new ScpConnection();
 
-        private WebDavConnection webdavSettings = new WebDavConnection();
+        private WebDavConnection webDavSettings = new WebDavConnection();
 
         private WebConnection webSettings = new WebConnection();
 
         private ILOConnection iloSettings = new ILOConnection();
 
-        private IDracConnection idracSettings = new IDracConnection();
+        private IDracConnection iDracSettings = new IDracConnection();
 
-        private LogMeInConnection logmeinSettings = new LogMeInConnection();
+        private LogMeInConnection logMeInSettings = new LogMeInConnection();
 
-        private BeyondTrustPasswordSafeConsoleConnection beyondtrustpasswordsafeconsoleSettings = new BeyondTrustPasswordSafeConsoleConnection();
+        private BeyondTrustPasswordSafeConsoleConnection beyondTrustPasswordSafeConsoleSettings = new BeyondTrustPasswordSafeConsoleConnection();
 
         private VPNConnection vpnSettings = new VPNConnection();
 
-        private ProxyTunnelConnection proxytunnelSettings = new ProxyTunnelConnection();
+        private ProxyTunnelConnection proxyTunnelSettings = new ProxyTunnelConnection();
 
         private DocumentConnection documentSettings = new DocumentConnection();
 
         private ToolConnection toolsSettings = new ToolConnection();
 
-        private RemoteCommandConnection remotecommandSettings = new RemoteCommandConnection();
+        private RemoteCommandConnection remoteCommandSettings = new RemoteCommandConnection();
 
         private SessionRecordingConnection recordingSettings = new SessionRecordingConnection();
 
         private WaykConnection waykSettings = new WaykConnection();
 
-        private TeamViewerConnection teamviewerSettings = new TeamViewerConnection();
+        private TeamViewerConnection teamViewerSettings = new TeamViewerConnection();
 
         private IntelAMTConnection intelSettings = new IntelAMTConnection();
 
-        private PowerShellConnection powershellSettings = new PowerShellConnection();
+        private PowerShellConnection powerShellSettings = new PowerShellConnection();
 
-        private HyperVConnection hypervSettings = new HyperVConnection();
+        private HyperVConnection hyperVSettings = new HyperVConnection();
 
-        private HostConnection hostdetailsSettings = new HostConnection();
+        private HostConnection hostDetailsSettings = new HostConnection();
 
-        private InventoryReportConnection inventoryreportSettings = new InventoryReportConnection();
+        private InventoryReportConnection inventoryReportSettings = new InventoryReportConnection();
 
-        private ActiveDirectoryConsoleConnection activedirectoryconsoleSettings = new ActiveDirectoryConsoleConnection();
+        private ActiveDirectoryConsoleConnection activeDirectoryConsoleSettings = new ActiveDirectoryConsoleConnection();
 
-        private PCAnywhereConnection pcanywhereSettings = new PCAnywhereConnection();
+        private PCAnywhereConnection pcAnywhereSettings = new PCAnywhereConnection();
 
-        private HpRGSConnection hprgsSettings = new HpRGSConnection();
+        private HpRGSConnection hpRGSSettings = new HpRGSConnection();
 
-        private ITermConnection itermSettings = new ITermConnection();
+        private ITermConnection iTermSettings = new ITermConnection();
 
-        private GoToAssistConnection gotoassistSettings = new GoToAssistConnection();
+        private GoToAssistConnection gotoAssistSettings = new GoToAssistConnection();
 
-        private BoxNetConnection boxnetSettings = new BoxNetConnection();
+        private BoxNetConnection boxNetSettings = new BoxNetConnection();
 
-        private GoogleCloudConnection googlecloudSettings = new GoogleCloudConnection();
+        private GoogleCloudConnection googleCloudSettings = new GoogleCloudConnection();
 
-        private GoogleDriveConnection googledriveSettings = new GoogleDriveConnection();
+        private GoogleDriveConnection googleDriveSettings = new GoogleDriveConnection();
 
-        private SkyDriveConnection skydriveSettings = new SkyDriveConnection();
+        private SkyDriveConnection skyDriveSettings = new SkyDriveConnection();
 
-        private AddOnConnection addonSettings = new AddOnConnection();
+        private AddOnConnection addOnSettings = new AddOnConnection();
 
         private SyncConnection syncSettings = new SyncConnection();
 
@@ -112,8 +112,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>Terminal settings of an SSH VPN when the VPN is not unified (see VPNConnection.UseUnifiedVPN).</summary>
         public TerminalConnection TerminalMac
         {
-            get => terminalmacSettings;
-            set => terminalmacSettings = value ?? new TerminalConnection();
+            get => terminalMacSettings;
+            set => terminalMacSettings = value ?? new TerminalConnection();
         }
 
         /// <summary>PuTTY settings.</summary>
@@ -140,8 +140,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>WebDAV settings.</summary>
         public WebDavConnection WebDav
         {
-            get => webdavSettings;
-            set => webdavSettings = value ?? new WebDavConnection();
+            get => webDavSettings;
+            set => webDavSettings = value ?? new WebDavConnection();
         }
 
         /// <summary>Web browser settings (the address is WebBrowserUrl).</summary>
@@ -161,22 +161,22 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>Dell iDRAC web console settings.</summary>
         public IDracConnection IDrac
         {
-            get => idracSettings;
-            set => idracSettings = value ?? new IDracConnection();
+            get => iDracSettings;
+            set => iDracSettings = value ?? new IDracConnection();
         }
 
         /// <summary>LogMeIn settings.</summary>
         public LogMeInConnection LogMeIn
         {
-            get => logmeinSettings;
-            set => logmeinSettings = value ?? new LogMeInConnection();
+            get => logMeInSettings;
+            set => logMeInSettings = value ?? new LogMeInConnection();
         }
 
         /// <summary>BeyondTrust Password Safe console settings.</summary>
         public BeyondTrustPasswordSafeConsoleConnection BeyondTrustPasswordSafeConsole
         {
-            get => beyondtrustpasswordsafeconsoleSettings;
-            set => beyondtrustpasswordsafeconsoleSettings = value ?? new BeyondTrustPasswordSafeConsoleConnection();
+            get => beyondTrustPasswordSafeConsoleSettings;
+            set => beyondTrustPasswordSafeConsoleSettings = value ?? new BeyondTrustPasswordSafeConsoleConnection();
         }
 
         /// <summary>VPN opened before the entry.</summary>
@@ -189,8 +189,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>Proxy tunnel settings.</summary>
         public ProxyTunnelConnection ProxyTunnel
         {
-            get => proxytunnelSettings;
-            set => proxytunnelSettings = value ?? new ProxyTunnelConnection();
+            get => proxyTunnelSettings;
+            set => proxyTunnelSettings = value ?? new ProxyTunnelConnection();
         }
 
         /// <summary>Document settings.</summary>
@@ -210,8 +210,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>Where remote commands (remote tools) run.</summary>
         public RemoteCommandConnection RemoteCommand
         {
-            get => remotecommandSettings;
-            set => remotecommandSettings = value ?? new RemoteCommandConnection();
+            get => remoteCommandSettings;
+            set => remoteCommandSettings = value ?? new RemoteCommandConnection();
         }
 
         /// <summary>Session recording settings.</summary>
@@ -231,8 +231,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>TeamViewer settings.</summary>
         public TeamViewerConnection TeamViewer
         {
-            get => teamviewerSettings;
-            set => teamviewerSettings = value ?? new TeamViewerConnection();
+            get => teamViewerSettings;
+            set => teamViewerSettings = value ?? new TeamViewerConnection();
         }
 
         /// <summary>Intel AMT settings.</summary>
@@ -245,99 +245,99 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>PowerShell remoting settings.</summary>
         public PowerShellConnection PowerShell
         {
-            get => powershellSettings;
-            set => powershellSettings = value ?? new PowerShellConnection();
+            get => powerShellSettings;
+            set => powerShellSettings = value ?? new PowerShellConnection();
         }
 
         /// <summary>Hyper-V console settings.</summary>
         public HyperVConnection HyperV
         {
-            get => hypervSettings;
-            set => hypervSettings = value ?? new HyperVConnection();
+            get => hyperVSettings;
+            set => hyperVSettings = value ?? new HyperVConnection();
         }
 
         /// <summary>Host entry settings.</summary>
         public HostConnection HostDetails
         {
-            get => hostdetailsSettings;
-            set => hostdetailsSettings = value ?? new HostConnection();
+            get => hostDetailsSettings;
+            set => hostDetailsSettings = value ?? new HostConnection();
         }
 
         /// <summary>Inventory report settings.</summary>
         public InventoryReportConnection InventoryReport
         {
-            get => inventoryreportSettings;
-            set => inventoryreportSettings = value ?? new InventoryReportConnection();
+            get => inventoryReportSettings;
+            set => inventoryReportSettings = value ?? new InventoryReportConnection();
         }
 
         /// <summary>Active Directory console settings.</summary>
         public ActiveDirectoryConsoleConnection ActiveDirectoryConsole
         {
-            get => activedirectoryconsoleSettings;
-            set => activedirectoryconsoleSettings = value ?? new ActiveDirectoryConsoleConnection();
+            get => activeDirectoryConsoleSettings;
+            set => activeDirectoryConsoleSettings = value ?? new ActiveDirectoryConsoleConnection();
         }
 
         /// <summary>pcAnywhere settings.</summary>
         public PCAnywhereConnection PCAnywhere
         {
-            get => pcanywhereSettings;
-            set => pcanywhereSettings = value ?? new PCAnywhereConnection();
+            get => pcAnywhereSettings;
+            set => pcAnywhereSettings = value ?? new PCAnywhereConnection();
         }
 
         /// <summary>HP Remote Graphics settings.</summary>
         public HpRGSConnection HpRGS
         {
-            get => hprgsSettings;
-            set => hprgsSettings = value ?? new HpRGSConnection();
+            get => hpRGSSettings;
+            set => hpRGSSettings = value ?? new HpRGSConnection();
         }
 
         /// <summary>iTerm settings.</summary>
         public ITermConnection ITerm
         {
-            get => itermSettings;
-            set => itermSettings = value ?? new ITermConnection();
+            get => iTermSettings;
+            set => iTermSettings = value ?? new ITermConnection();
         }
 
         /// <summary>GoToAssist settings.</summary>
         public GoToAssistConnection GotoAssist
         {
-            get => gotoassistSettings;
-            set => gotoassistSettings = value ?? new GoToAssistConnection();
+            get => gotoAssistSettings;
+            set => gotoAssistSettings = value ?? new GoToAssistConnection();
         }
 
         /// <summary>Box settings.</summary>
         public BoxNetConnection BoxNet
         {
-            get => boxnetSettings;
-            set => boxnetSettings = value ?? new BoxNetConnection();
+            get => boxNetSettings;
+            set => boxNetSettings = value ?? new BoxNetConnection();
         }
 
         /// <summary>Google Cloud settings.</summary>
         public GoogleCloudConnection GoogleCloud
         {
-            get => googlecloudSettings;
-            set => googlecloudSettings = value ?? new GoogleCloudConnection();
+            get => googleCloudSettings;
+            set => googleCloudSettings = value ?? new GoogleCloudConnection();
         }
 
         /// <summary>Google Drive settings.</summary>
         public GoogleDriveConnection GoogleDrive
         {
-            get => googledriveSettings;
-            set => googledriveSettings = value ?? new GoogleDriveConnection();
+            get => googleDriveSettings;
+            set => googleDriveSettings = value ?? new GoogleDriveConnection();
         }
 
         /// <summary>OneDrive (SkyDrive) settings.</summary>
         public SkyDriveConnection SkyDrive
         {
-            get => skydriveSettings;
-            set => skydriveSettings = value ?? new SkyDriveConnection();
+            get => skyDriveSettings;
+            set => skyDriveSettings = value ?? new SkyDriveConnection();
         }
 
         /// <summary>Settings kept by the add-on of an add-on entry.</summary>
         public AddOnConnection AddOn
         {
-            get => addonSettings;
-            set => addonSettings = value ?? new AddOnConnection();
+            get => addOnSettings;
+            set => addOnSettings = value ?? new AddOnConnection();
         }
 
         /// <summary>Synchronizer settings.</summary>
@@ -375,7 +375,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeTerminalMac()
         {
-            return !terminalmacSettings.IsDefault();
+            return !terminalMacSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -399,7 +399,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeWebDav()
         {
-            return !webdavSettings.IsDefault();
+            return !webDavSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -417,19 +417,19 @@ namespace Daldevel.RemoteDesktopManager.Business
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeIDrac()
         {
-            return !idracSettings.IsDefault();
+            return !iDracSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeLogMeIn()
         {
-            return !logmeinSettings.IsDefault();
+            return !logMeInSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeBeyondTrustPasswordSafeConsole()
         {
-            return !beyondtrustpasswordsafeconsoleSettings.IsDefault();
+            return !beyondTrustPasswordSafeConsoleSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -441,7 +441,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeProxyTunnel()
         {
-            return !proxytunnelSettings.IsDefault();
+            return !proxyTunnelSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -459,7 +459,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeRemoteCommand()
         {
-            return !remotecommandSettings.IsDefault();
+            return !remoteCommandSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -477,7 +477,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeTeamViewer()
         {
-            return !teamviewerSettings.IsDefault();
+            return !teamViewerSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -489,85 +489,85 @@ namespace Daldevel.RemoteDesktopManager.Business
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializePowerShell()
         {
-            return !powershellSettings.IsDefault();
+            return !powerShellSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeHyperV()
         {
-            return !hypervSettings.IsDefault();
+            return !hyperVSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeHostDetails()
         {
-            return !hostdetailsSettings.IsDefault();
+            return !hostDetailsSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeInventoryReport()
         {
-            return !inventoryreportSettings.IsDefault();
+            return !inventoryReportSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeActiveDirectoryConsole()
         {
-            return !activedirectoryconsoleSettings.IsDefault();
+            return !activeDirectoryConsoleSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializePCAnywhere()
         {
-            return !pcanywhereSettings.IsDefault();
+            return !pcAnywhereSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeHpRGS()
         {
-            return !hprgsSettings.IsDefault();
+            return !hpRGSSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeITerm()
         {
-            return !itermSettings.IsDefault();
+            return !iTermSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeGotoAssist()
         {
-            return !gotoassistSettings.IsDefault();
+            return !gotoAssistSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeBoxNet()
         {
-            return !boxnetSettings.IsDefault();
+            return !boxNetSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeGoogleCloud()
         {
-            return !googlecloudSettings.IsDefault();
+            return !googleCloudSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeGoogleDrive()
         {
-            return !googledriveSettings.IsDefault();
+            return !googleDriveSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeSkyDrive()
         {
-            return !skydriveSettings.IsDefault();
+            return !skyDriveSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         public bool ShouldSerializeAddOn()
         {
-            return !addonSettings.IsDefault();
+            return !addOnSettings.IsDefault();
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]

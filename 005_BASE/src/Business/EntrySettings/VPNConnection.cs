@@ -1,3 +1,7 @@
+using System.Linq;
+using System.Xml.Serialization;
+using Newtonsoft.Json;
+
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
@@ -125,6 +129,19 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             get => addOn;
             set => addOn = value ?? new AddOnConnection();
+        }
+
+        /// <summary>Name shown for this VPN (logs): the VPN name, else the profile or server it opens.</summary>
+        [XmlIgnore]
+        [JsonIgnore]
+        public string VPNName
+        {
+            get
+            {
+                return new[] { Name, AppleVPNName, SonicProfile, SonicServer, VPNGroupName }
+                           .FirstOrDefault(value => !string.IsNullOrEmpty(value))
+                       ?? string.Empty;
+            }
         }
 
         public VPNConnection Clone()
