@@ -1,4 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
+using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

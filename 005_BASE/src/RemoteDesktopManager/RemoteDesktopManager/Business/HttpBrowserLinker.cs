@@ -4,6 +4,7 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Plugins.Data;
 using Daldevel.RemoteDesktopManager.Services;
+using RemoteDesktopManager.AddOn;
 using Daldevel.Utils;
 using Newtonsoft.Json;
 using Nager.PublicSuffix;

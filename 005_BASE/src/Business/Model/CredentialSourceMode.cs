@@ -1,0 +1,48 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    // Where an entry takes its credentials from, as offered by the credential source combos of the entry, group
+    // and root settings (each page maps its modes to a credential connection ID of its own).
+    public enum CredentialSourceMode
+    {
+        Default = 0,
+        None = 1,
+        Empty = 2,
+        Inherited = 3,
+        Inherit = 4,
+        Embedded = 5,
+        EmbeddedCredentials = 6,
+        EmbeddedUserCredential = 7,
+        Manual = 8,
+        ConnectionRepository = 9,
+        CredentialRepository = 10,
+        ConnectionID = 11,
+        Specific = 12,
+        DataSourceCredentials = 13,
+        NoCredentialSource = 14,
+        MyPersonalCredentials = 15,
+        PersonalCredentialRepository = 16,
+        MyCurrentPersonalConnection = 17,
+        Personal = 18,
+        PersonalPrivateVault = 19,
+        OtherPrivateVault = 20,
+        MyLocalDevice = 21,
+        MyDeviceCredentials = 22,
+        UserSpecificSettings = 23,
+        UserCredentialPassword = 24,
+        SessionCredential = 25,
+        PasswordManagerAccount = 26,
+        DynamicCredential = 27,
+        DynamicCSharpExpression = 28,
+        DynamicPowershellExpression = 29,
+        ManagedAccount = 30,
+        Pam = 31,
+        Vault = 32,
+        CurrentVault = 33,
+        RDGateway = 34,
+        Azure = 35,
+        MeFromDataSource = 36,
+        Prompt = 37,
+        Interactif = 38,
+        SessionDialog = 39,
+    }
+}

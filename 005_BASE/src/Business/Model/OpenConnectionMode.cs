@@ -1,0 +1,50 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    // How an entry is opened (or which action a double click runs). Some files name the same mode differently;
+    // those names are aliases of one value.
+    public enum OpenConnectionMode
+    {
+        Default = 0,
+        Embedded = 1,
+        External = 2,
+        FullScreen = 3,
+        Undocked = 4,
+        New = 5,
+        Auto = 6,
+        Edit = 7,
+        Download = 8,
+        WebBrowser = 9,
+        DataEntry = 10,
+        ApplicationSendKey = 11,
+        OpenDocument = 12,
+        OpenViaJump = 13,
+        PrepareConnectionInfoOnly = 14,
+        NoPrompt = 15,
+        Prompt = 16,
+        AskPassword = 17,
+        AskCredentials = 18,
+        Private = 19,
+        CustomPrivate = 20,
+        CustomMasterPassword = 21,
+        Console = 22,
+        PublicMode = 23,
+        SeamlessClipboard = 24,
+        ConsoleClipboard = 25,
+        SharedFolder = 26,
+        DoubleClick = 27,
+
+        Normal = Default,
+        Connect = Default,
+        OpenNew = Default,
+        OpenEmbedded = Embedded,
+        AlwaysEmbedded = Embedded,
+        ForceEmbedded = Embedded,
+        OpenExternal = External,
+        AlwaysExternal = External,
+        ForceExternal = External,
+        Fullscreen = FullScreen,
+        FullScreenMode = FullScreen,
+        EditNew = Edit,
+        AdministrativeMode = Console,
+    }
+}
