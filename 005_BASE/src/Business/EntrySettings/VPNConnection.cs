@@ -65,7 +65,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool UseDynamicPort { get; set; }
 
-        public bool ForceLocalhostWithDynamicPort { get; set; }
+        public DefaultBoolean ForceLocalhostWithDynamicPort { get; set; }
 
         public bool UseOverSecureGateway { get; set; }
 

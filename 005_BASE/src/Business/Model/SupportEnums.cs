@@ -37,37 +37,6 @@ namespace Daldevel.RemoteDesktopManager
         Udp = 1,
     }
 
-    // When the VPN of an entry is opened before the session.
-    public enum VPNMode
-    {
-        None = 0,
-        Inherited = 1,
-        Disabled = 2,
-        NewSession = 3,
-        AskIfPingFail = 4,
-        AskCancelAlways = 5,
-        AskIfNetworkNotFound = 6,
-        AskAlwaysPingSuccess = 7,
-        LocalFile = 8,
-
-        Disable = Disabled,
-    }
-
-    // When an opened VPN is closed again.
-    public enum VPNCloseMode
-    {
-        Never = 0,
-        WithConnection = 1,
-        WithApplication = 2,
-    }
-
-    // How a macOS VPN service is driven.
-    public enum AppleVPNMethod
-    {
-        AppleScript = 0,
-        Terminal = 1,
-    }
-
     // Password generator modes. The views name some modes differently; those names are aliases, so that a
     // configuration saved by a view selects that view again.
     public enum PasswordGeneratorMode
