@@ -1,6 +1,6 @@
 using System;
 using System.Xml.Serialization;
-using Daldevel.Core.Graphics;
+using Core.Graphics;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
