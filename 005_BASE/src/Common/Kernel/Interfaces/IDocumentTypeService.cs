@@ -1,0 +1,14 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    using Daldevel.RemoteDesktopManager.Business;
+    using Daldevel.RemoteDesktopManager.DataStructures.Transmission.Download;
+    using Managers;
+
+    public interface IDocumentTypeService : IService
+    {
+        string ExportDocumentToString(Connection connection);
+        string[] GetFilter(DocumentConnectionType documentConnectionType, string connectionSubType);
+        string[] GetFilter(Connection connection);
+        string PrepareDocument(Connection connection);
+    }
+}
