@@ -1,5 +1,7 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
+using DataSourceService = Daldevel.RemoteDesktopManager.Kernel.DataSourceService;
+using PMProService = Daldevel.RemoteDesktopManager.Kernel.PMProService;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;

@@ -1,4 +1,6 @@
 using Daldevel.RemoteDesktopManager.Kernel;
+using DataSourceService = Daldevel.RemoteDesktopManager.Kernel.DataSourceService;
+using TeamPassService = Daldevel.RemoteDesktopManager.Kernel.TeamPassService;
 using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
+using DataSourceService = Daldevel.RemoteDesktopManager.Kernel.DataSourceService;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;

@@ -8,6 +8,8 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Kernel;
+using ConnectionService = Daldevel.RemoteDesktopManager.Kernel.ConnectionService;
+using PrivateConnectionService = Daldevel.RemoteDesktopManager.Kernel.PrivateConnectionService;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;

@@ -7,6 +7,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 	using System.Timers;
 	using Daldevel.RemoteDesktopManager.Business;
 	using Daldevel.RemoteDesktopManager.Kernel;
+using ActionService = Daldevel.RemoteDesktopManager.Kernel.ActionService;
 	using Daldevel.RemoteDesktopManager.Properties;
 	using Daldevel.RemoteDesktopManager.Services;
 	using Timer = System.Timers.Timer;

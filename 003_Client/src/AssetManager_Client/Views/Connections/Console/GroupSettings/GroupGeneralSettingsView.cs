@@ -9,6 +9,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Host.Kernel.Datatypes;
 using Daldevel.RemoteDesktopManager.Kernel;
+using FileService = Daldevel.RemoteDesktopManager.Kernel.FileService;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;

@@ -2,6 +2,7 @@ using Client.Helpers;
 using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Kernel;
+using TemplateService = Daldevel.RemoteDesktopManager.Kernel.TemplateService;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;

@@ -138,13 +138,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return CanExecuteResult.Granted;
             }
 
-            if (HasAccess(connection, SecurityRoleRight.RequiredToExecute) || (TemporaryAccessService.IsTemporaryAccessAllowed(connection) && TemporaryAccessService.CheckForAccessApproved(connection.ID, AccessRequestAction.Open)))
+            if (HasAccess(connection, SecurityRoleRight.RequiredToExecute) || (Kernel.TemporaryAccessService.IsTemporaryAccessAllowed(connection) && Kernel.TemporaryAccessService.CheckForAccessApproved(connection.ID, AccessRequestAction.Open)))
             {
                 return CanExecuteResult.Granted;
             }
             else if (askForTemporaryAccess)
             {
-                return TemporaryAccessService.ValidateTemporaryAccess(connection, AccessRequestAction.Open);
+                return Kernel.TemporaryAccessService.ValidateTemporaryAccess(connection, AccessRequestAction.Open);
             }
             else
             {
