@@ -9,9 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     using Daldevel.RemoteDesktopManager.Business.DataSources;
     using Daldevel.RemoteDesktopManager.Business.Security;
     using Daldevel.RemoteDesktopManager.Kernel;
-    using Daldevel.RemoteDesktopManager.Kernel.Business;
     using Daldevel.RemoteDesktopManager.Managers.Analytics;
-    using Daldevel.RemoteDesktopManager.Managers.Kernel;
     using Daldevel.RemoteDesktopManager.Properties;
     using Daldevel.Resources;
     using Daldevel.Utils;

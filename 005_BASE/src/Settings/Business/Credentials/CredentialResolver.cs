@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 using Daldevel.RemoteDesktopManager.Kernel;
 using DataSourceService = Daldevel.RemoteDesktopManager.Kernel.DataSourceService;
-using Daldevel.RemoteDesktopManager.Kernel.Identity;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;

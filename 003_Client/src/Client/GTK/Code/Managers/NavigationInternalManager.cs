@@ -4,7 +4,6 @@ using Daldevel.RemoteDesktopManager.DataSources;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Kernel.Data.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.Utils;
 
