@@ -17,7 +17,7 @@ using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
 using GLib;
 using Core.Graphics;
-using static Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Kernel;
 using Menu = Gtk.Menu;
 using Widget = Gtk.Widget;
 using Window = Gtk.Window;
