@@ -23,6 +23,12 @@ namespace Daldevel.Utils
             return list;
         }
 
+        // Removes every item that matches and tells how many were removed.
+        public static int Remove<T>(this List<T> items, Predicate<T> match)
+        {
+            return items.RemoveAll(match);
+        }
+
         public static bool IsEmpty<T>(this IEnumerable<T> items)
         {
             return items == null || !items.Any();
