@@ -410,6 +410,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         [XmlIgnore, JsonIgnore]
         public bool IsExpired => metaInformation?.Expiration != null && metaInformation.Expiration.Value <= DateTime.Now;
 
+        [XmlIgnore, JsonIgnore]
+        public bool IsExpiredWarranty => metaInformation?.Warranty != null && metaInformation.Warranty.Value <= DateTime.Now;
+
+        [XmlIgnore, JsonIgnore]
+        public bool IsExpiredSoftwareRenewal => dataEntry?.SoftwareExpiration != null && dataEntry.SoftwareExpiration.Value <= DateTime.Now;
+
         /// <summary>Days left before the entry expires (-1 without expiration date).</summary>
         public int GetExpirationDays()
         {

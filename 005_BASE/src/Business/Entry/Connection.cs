@@ -93,6 +93,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public DateTime? UpdateDateTime { get; set; }
 
+        /// <summary>The last modification time as shown to the user (local time).</summary>
+        [XmlIgnore, JsonIgnore]
+        public string UpdateDateTimeString => UpdateDateTime.HasValue ? UpdateDateTime.Value.ToLocalTime().ToString(System.Globalization.CultureInfo.CurrentCulture) : string.Empty;
+
         public string CreatedBy { get; set; } = string.Empty;
 
         public string UpdatedBy { get; set; } = string.Empty;
@@ -268,6 +272,10 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         public string TabTitle { get; set; } = string.Empty;
+
+        /// <summary>The name of the VPN this entry stands for (its VPN settings name, else its own name).</summary>
+        [XmlIgnore, JsonIgnore]
+        public string VPNName => string.IsNullOrEmpty(VPN?.Name) ? NameExpanded : VPN.Name;
 
         [XmlIgnore, JsonIgnore]
         public string ConnectionTypeName => string.IsNullOrEmpty(ConnectionSubType) ? ConnectionType.ToString() : ConnectionSubType;

@@ -108,6 +108,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public Connection ParentConnection { get; set; }
 
+        /// <summary>When the jump was started (UTC), sent along with the log messages of the jumped session.</summary>
+        public DateTime LocalDateTimeUtc { get; set; } = DateTime.UtcNow;
+
         public bool IsJump => ParentConnection != null;
     }
 
