@@ -354,23 +354,6 @@ namespace Daldevel.RemoteDesktopManager.Business
             return isRemoteApp && string.Equals(RDP.RemoteApplicationProgram, remoteAppName, StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>The web settings of the entry, whatever web kind it is.</summary>
-        public IWebConnection AsWebConnection()
-        {
-            switch (ConnectionType)
-            {
-                case ConnectionType.WebILO:
-                    return ILO;
-                case ConnectionType.WebDRAC:
-                    return IDrac;
-                case ConnectionType.DataEntry:
-                case ConnectionType.Credential:
-                    return DataEntry;
-                default:
-                    return Web;
-            }
-        }
-
         public IsOnlineParameter ToIsOnlineParameter()
         {
             return new IsOnlineParameter
@@ -486,10 +469,9 @@ namespace Daldevel.RemoteDesktopManager.Business
             CachedOverrideMode = null;
         }
 
+        /// <summary>Drops the references to runtime objects (images are shared with the image cache, so they are not disposed).</summary>
         public void Dispose()
         {
-            (LargeImage as IDisposable)?.Dispose();
-            (SmallImage as IDisposable)?.Dispose();
             LargeImage = null;
             SmallImage = null;
             Tag = null;

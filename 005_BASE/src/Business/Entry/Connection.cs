@@ -27,10 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         private ConnectionEvents events;
         private ConnectionSecurity security;
         private GroupConnection groupDetails;
-        private HostConnection hostDetails;
         private ConnectionStats stats;
-        private ConnectionJump jump;
-        private JumpCommand jumpCommand;
         private ConnectionTemplate template;
 
         public Connection()
@@ -275,7 +272,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         /// <summary>The name of the VPN this entry stands for (its VPN settings name, else its own name).</summary>
         [XmlIgnore, JsonIgnore]
-        public string VPNName => string.IsNullOrEmpty(VPN?.Name) ? NameExpanded : VPN.Name;
+        public string VPNName => string.IsNullOrEmpty(VPN?.VPNName) ? NameExpanded : VPN.VPNName;
 
         [XmlIgnore, JsonIgnore]
         public string ConnectionTypeName => string.IsNullOrEmpty(ConnectionSubType) ? ConnectionType.ToString() : ConnectionSubType;
@@ -309,7 +306,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         [XmlIgnore, JsonIgnore]
         public string GroupMain
         {
-            get => groupMain ?? SplitMultiGroups(group)[0];
+            get => groupMain ?? (group.IndexOf(';') < 0 ? group : SplitMultiGroups(group)[0]);
             set
             {
                 value = value ?? string.Empty;
@@ -485,8 +482,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string HostUrl { get; set; } = string.Empty;
 
-        public string TerminalMac { get; set; } = string.Empty;
-
         public string CustomDnsServer { get; set; } = string.Empty;
 
         public string CustomPort { get; set; } = string.Empty;
@@ -647,18 +642,6 @@ namespace Daldevel.RemoteDesktopManager.Business
             set => groupDetails = value;
         }
 
-        public HostConnection HostDetails
-        {
-            get => hostDetails ?? (hostDetails = new HostConnection());
-            set => hostDetails = value;
-        }
-
-        public ConnectionJump Jump
-        {
-            get => jump ?? (jump = new ConnectionJump());
-            set => jump = value;
-        }
-
         public ConnectionTemplate Template
         {
             get => template ?? (template = new ConnectionTemplate());
@@ -671,12 +654,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         [XmlIgnore, JsonIgnore]
         public ConnectionStats Stats => stats ?? (stats = new ConnectionStats());
 
-        [XmlIgnore, JsonIgnore]
-        public JumpCommand JumpCommand => jumpCommand ?? (jumpCommand = new JumpCommand());
-
         /// <summary>True when the session is opened through a jump host.</summary>
         [XmlIgnore, JsonIgnore]
-        public bool IsJump => jump != null && ((jump.JumpType == JumpType.Device && !string.IsNullOrEmpty(jump.ConnectionID)) || jump.JumpType == JumpType.Inheritance);
+        public bool IsJump => Jump != null && ((Jump.JumpType == JumpType.Device && !string.IsNullOrEmpty(Jump.ConnectionID)) || Jump.JumpType == JumpType.Inheritance);
 
         #endregion
 

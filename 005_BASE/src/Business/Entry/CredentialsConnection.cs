@@ -210,7 +210,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string MnemonicPassword { get; set; } = string.Empty;
 
-        public OTPCodeSize OTPCodeSize { get; set; }
+        public OTPCodeSize OTPCodeSize { get; set; } = (OTPCodeSize)6;
 
         public OTPHashAlgorithm OTPHashAlgorithm { get; set; }
 

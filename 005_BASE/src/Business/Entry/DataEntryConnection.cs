@@ -317,7 +317,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string WebFormIdHtmlElementName { get; set; } = string.Empty;
 
-        public OTPCodeSize WebOTPCodeSize { get; set; }
+        public OTPCodeSize WebOTPCodeSize { get; set; } = (OTPCodeSize)6;
 
         public OTPHashAlgorithm WebOTPHashAlgorithm { get; set; }
 
@@ -402,6 +402,18 @@ namespace Daldevel.RemoteDesktopManager.Business
         string IWebConnection.WebBrowserPassword => IsWebKind ? WebPassword : Password;
 
         string IWebConnection.WebBrowserDomain => IsWebKind ? WebDomain : Domain;
+
+        string IWebConnection.FormId => WebFormIdHtmlElementName;
+
+        string IWebConnection.UserNameControlId => IsWebKind ? WebUsernameHtmlElementName : UsernameHtmlElementName;
+
+        string IWebConnection.DomainControlId => IsWebKind ? WebDomainHtmlElementName : DomainHtmlElementName;
+
+        string IWebConnection.PasswordControlId => IsWebKind ? WebPasswordHtmlElementName : PasswordHtmlElementName;
+
+        string IWebConnection.OTPControlId => IsWebKind ? WebOTPHtmlElementName : string.Empty;
+
+        string IWebConnection.SubmitControlId => IsWebKind ? WebSubmitHtmlElementName : SubmitHtmlElementName;
 
         string IWebConnection.OTPKey => WebOTPKey;
 

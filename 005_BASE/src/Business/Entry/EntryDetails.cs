@@ -61,18 +61,6 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
     }
 
-    /// <summary>The settings of a host entry (a machine with its credentials, sessions are opened on it).</summary>
-    public class HostConnection
-    {
-        public string Host { get; set; } = string.Empty;
-
-        public string UserName { get; set; } = string.Empty;
-
-        public string Domain { get; set; } = string.Empty;
-
-        public string Password { get; set; } = string.Empty;
-    }
-
     /// <summary>Counts kept by a data source about an entry (not stored with it).</summary>
     public class ConnectionStats
     {
@@ -90,44 +78,10 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
     }
 
-    /// <summary>How a session reaches its host through a jump host.</summary>
-    public class ConnectionJump
-    {
-        public JumpType JumpType { get; set; }
-
-        /// <summary>ID of the jump host entry (with <see cref="JumpType.Device"/>).</summary>
-        public string ConnectionID { get; set; } = string.Empty;
-    }
-
-    /// <summary>The jump in progress for a session opened through a jump host (not stored).</summary>
-    public class JumpCommand
-    {
-        public string ID { get; set; } = Guid.NewGuid().ToString();
-
-        public string DataSourceID { get; set; } = string.Empty;
-
-        public Connection ParentConnection { get; set; }
-
-        /// <summary>When the jump was started (UTC), sent along with the log messages of the jumped session.</summary>
-        public DateTime LocalDateTimeUtc { get; set; } = DateTime.UtcNow;
-
-        public bool IsJump => ParentConnection != null;
-    }
-
     /// <summary>How an entry created from a template uses the template.</summary>
     public class ConnectionTemplate
     {
         public bool UseCredentialsFromTemplate { get; set; }
-    }
-
-    /// <summary>A database connection string with its data source and provider kinds.</summary>
-    public class DataConnectionString
-    {
-        public string ConnectionString { get; set; } = string.Empty;
-
-        public ConnectionStringDataProviderType DataProviderType { get; set; }
-
-        public ConnectionStringDataSourceType DataSourceType { get; set; }
     }
 
     /// <summary>Document content waiting to be stored as an attachment of the entry.</summary>

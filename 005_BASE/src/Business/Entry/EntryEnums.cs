@@ -12,6 +12,14 @@ namespace Daldevel.RemoteDesktopManager
         Lazy = 1,
     }
 
+    public enum WebBrowserApplication
+    {
+        Internet = 0,
+        Chrome = 1,
+        Firefox = 2,
+        Opera = 3,
+    }
+
     public enum DescriptionMode
     {
         Text = 0,
@@ -171,15 +179,6 @@ namespace Daldevel.RemoteDesktopManager
         Sandboxed = 3,
         DuplicateProcessTree = 4,
         RawRDPApplicationModeEx = 5,
-    }
-
-    public enum JumpType
-    {
-        Off = 0,
-        Disabled = Off,
-        Inheritance = 1,
-        Inherited = Inheritance,
-        Device = 2,
     }
 
     public enum GroupEntryAction
