@@ -21,6 +21,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         private string nameFormatted;
         private Connection[] children = new Connection[0];
 
+        [ThreadStatic]
+        private static HashSet<Connection> expanding;
+
         private CredentialsConnection credentials;
         private DataEntryConnection dataEntry;
         private ConnectionMetaInformation metaInformation;
@@ -226,6 +229,17 @@ namespace Daldevel.RemoteDesktopManager.Business
                     return Name;
                 }
 
+                if (expanding == null)
+                {
+                    expanding = new HashSet<Connection>();
+                }
+
+                if (!expanding.Add(this))
+                {
+                    // A variable of the name refers back to the name (e.g. a host made of $NAME$).
+                    return Name;
+                }
+
                 try
                 {
                     return Managers.VariableManager.ReplaceVariables(Name, this, 0, false) ?? Name;
@@ -233,6 +247,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                 catch (Exception)
                 {
                     return Name;
+                }
+                finally
+                {
+                    expanding.Remove(this);
                 }
             }
         }
