@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Kernel.Identity;
+using DataSourceService = Daldevel.RemoteDesktopManager.Kernel.DataSourceService;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
