@@ -17,8 +17,29 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// <summary>The answer to "who may use this data-source-wide right".</summary>
     public class PermissionDataSourceSecurityRoleInfo
     {
+        public PermissionDataSourceSecurityRoleInfo()
+        {
+        }
+
+        public PermissionDataSourceSecurityRoleInfo(SecurityRoleDataSourceRight right)
+        {
+            this.Right = right;
+        }
+
         public SecurityRoleOverride Override { get; set; }
 
+        public SecurityRoleDataSourceRight Right { get; set; }
+
         public string[] Roles { get; set; } = new string[0];
+    }
+
+    /// <summary>What holds data-source-wide permissions (the data source settings, the root entry).</summary>
+    public interface IPermissionsProvider
+    {
+        DataSourcePermission[] Permissions { get; }
+
+        PermissionDataSourceSecurityRoleInfo GetPermissions(SecurityRoleDataSourceRight right);
+
+        void SetPermissions(PermissionDataSourceSecurityRoleInfo info);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
+using Daldevel.RemoteDesktopManager.Business.Entities;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -10,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// version rules, offline mode, session recording, licences and data-source-wide permissions.
     /// </summary>
     [Serializable]
-    public class DataSourceSettings
+    public class DataSourceSettings : IPermissionsProvider
     {
         private TimeZoneInfo selectedTimeZone;
 
@@ -158,13 +159,42 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool UseLegacySecurity { get; set; }
 
+        /// <summary>A copy to edit: lists and arrays are copied, their items shared.</summary>
+        public DataSourceSettings Clone()
+        {
+            var clone = (DataSourceSettings)this.MemberwiseClone();
+            clone.DataSourceVariables = (DataSourceVariable[])this.DataSourceVariables?.Clone();
+            clone.ExcludedTypes = (string[])this.ExcludedTypes?.Clone();
+            clone.Licenses = (DataSourceLicense[])this.Licenses?.Clone();
+            clone.PasswordConfigurationTemplates = this.PasswordConfigurationTemplates == null ? null : new List<PasswordConfiguration>(this.PasswordConfigurationTemplates);
+            clone.Permissions = (DataSourcePermission[])this.Permissions?.Clone();
+            return clone;
+        }
+
         /// <summary>Who may use a data-source-wide right: the permission set for it, else inherited.</summary>
         public PermissionDataSourceSecurityRoleInfo GetPermissions(SecurityRoleDataSourceRight right)
         {
             var permission = (this.Permissions ?? new DataSourcePermission[0]).FirstOrDefault(p => p != null && p.Right == right);
             return permission == null
-                ? new PermissionDataSourceSecurityRoleInfo { Override = SecurityRoleOverride.Inherit, Roles = new string[0] }
-                : new PermissionDataSourceSecurityRoleInfo { Override = permission.Override, Roles = permission.Roles ?? new string[0] };
+                ? new PermissionDataSourceSecurityRoleInfo(right) { Override = SecurityRoleOverride.Inherit }
+                : new PermissionDataSourceSecurityRoleInfo(right) { Override = permission.Override, Roles = permission.Roles ?? new string[0] };
+        }
+
+        /// <summary>Sets who may use the right of <paramref name="info"/>, replacing the permission set before for it.</summary>
+        public void SetPermissions(PermissionDataSourceSecurityRoleInfo info)
+        {
+            if (info == null)
+            {
+                return;
+            }
+
+            var permissions = (this.Permissions ?? new DataSourcePermission[0]).Where(p => p != null && p.Right != info.Right).ToList();
+            if (info.Override != SecurityRoleOverride.Inherit || (info.Roles != null && info.Roles.Length > 0))
+            {
+                permissions.Add(new DataSourcePermission { Right = info.Right, Override = info.Override, Roles = info.Roles ?? new string[0] });
+            }
+
+            this.Permissions = permissions.ToArray();
         }
 
         public bool IsExludedType(string typeID)

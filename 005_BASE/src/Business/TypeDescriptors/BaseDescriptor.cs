@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         private Image defaultLargeImage;
         private Image defaultSmallImage;
 
-        public Image DefaultLargeImage
+        public virtual Image DefaultLargeImage
         {
             get
             {
@@ -25,7 +25,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
         }
 
-        public Image DefaultSmallImage
+        public virtual Image DefaultSmallImage
         {
             get
             {
