@@ -35,7 +35,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             bool embedded = this.SupportEmbedded && openConnectionMode != OpenConnectionMode.External
                 && (connection.OpenEmbedded || openConnectionMode == OpenConnectionMode.Embedded || !this.SupportExternal);
-            return Kernel.ConnectorFactory.ConnectorForConnectionTypeDescriptor(this, embedded);
+            return ServiceContainer.Resolve<Core.IConnectorFactory>()?.ConnectorForConnectionTypeDescriptor(this, embedded);
         }
 
         /// <summary>Whether the file name has one of the kind's extensions.</summary>
