@@ -120,6 +120,27 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
+        /// <summary>
+        /// The descriptors of the kind of entries <paramref name="connectionType"/> is (credentials, data entries,
+        /// folders, documents or sessions): those the type of such an entry may be changed to.
+        /// </summary>
+        public static IConnectionTypeDescriptor[] GetDescriptors(ConnectionType connectionType)
+        {
+            switch (connectionType)
+            {
+                case ConnectionType.Credential:
+                    return CredentialTypeManager.Descriptors;
+                case ConnectionType.DataEntry:
+                    return DataEntryConnectionTypeManager.Descriptors;
+                case ConnectionType.Group:
+                    return GroupConnectionTypeManager.Descriptors;
+                case ConnectionType.Document:
+                    return DocumentTypeManager.Descriptors;
+                default:
+                    return Descriptors;
+            }
+        }
+
         public static string GetHost(Connection connection)
         {
             if (connection == null)
@@ -143,6 +164,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Domain = GetHostDomain(connection, resolving),
                 Password = GetHostPassword(connection, resolving)
             };
+        }
+
+        /// <summary>Whether opening the entry asks the user for credentials (the entry's own setting, or its credential kind's).</summary>
+        public static bool GetHostHasPromptForCredentials(Connection connection)
+        {
+            if (connection == null)
+            {
+                return false;
+            }
+
+            if (IsCredential(connection))
+            {
+                var resolver = CredentialTypeManager.GetResolver(connection.Credentials);
+                return resolver != null && resolver.HasPromptForCredentials(connection);
+            }
+
+            return connection.PromptCredentials;
         }
 
         public static string GetHostDomain(Connection connection, bool resolving = true)
@@ -245,6 +283,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             return descriptor.GetPrivateKey(connection);
         }
+        /// <summary>The name of the entry's type, as lists and logs show it.</summary>
+        public static string GetTypeName(Connection connection)
+        {
+            if (connection == null)
+            {
+                return string.Empty;
+            }
+
+            return GetDescriptor(connection)?.TypeName(connection) ?? connection.ConnectionType.ToString();
+        }
+
         public static string GetTypeID(ConnectionType connectionType, string connectionSubType)
         {
             var descriptor = Find(connectionType, connectionSubType);
@@ -356,6 +405,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return Find(connectionType, connectionSubType)?.SupportLogOff ?? false;
         }
 
+        /// <summary>
+        /// Whether a session of the type can go through a secure gateway: the type must allow it and the final
+        /// connection must be one the gateway can carry (<paramref name="supportFinalConnectionOnSecureGateway"/>).
+        /// </summary>
+        public static bool SupportSecureGatewayUsage(ConnectionType connectionType, bool supportFinalConnectionOnSecureGateway)
+        {
+            var descriptor = Find(connectionType, string.Empty);
+            return descriptor != null && descriptor.SupportSecureGatewayUsage && supportFinalConnectionOnSecureGateway;
+        }
+
         public static bool SupportSessionRecording(ConnectionType connectionType, string connectionSubType)
         {
             return Find(connectionType, connectionSubType)?.SupportSessionRecording ?? false;
@@ -370,7 +429,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static bool IsCredential(Connection connection)
         {
-            return connection.ConnectionType == ConnectionType.Credential || connection.ConnectionType == ConnectionType.CredentialResolver;
+            // CredentialResolver is another name of Credential.
+            return connection.ConnectionType == ConnectionType.Credential;
         }
 
         /// <summary>
