@@ -42,4 +42,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         string Name { get; }
         string TypeID { get; }
     }
+
+    /// <summary>A kind of VPN (or tunnel) opened before a session.</summary>
+    public interface IVPNTypeDescriptor
+    {
+        VPNApplication Application { get; }
+
+        string ApplicationSubType { get; }
+    }
 }
