@@ -30,9 +30,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             this.SupportOpen = true;
             this.SupportCredentials = true;
             this.SupportCredentialRepository = true;
-            this.SupportConnectionOverrides = true;
-            this.SupportFullscreen = true;
-            this.SupportLogCloseEmbedded = ConnectionLogCloseMode.Supported;
+            this.SupportLogCloseEmbedded = ConnectionLogCloseMode.None;
             this.SupportLogCloseExternal = ConnectionLogCloseMode.None;
             this.SupportedApplications = new string[0];
         }
