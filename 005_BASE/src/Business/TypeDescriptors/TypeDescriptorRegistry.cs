@@ -44,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         /// <summary>
         /// An instance of every public concrete class deriving from <typeparamref name="T"/> that has a public
-        /// constructor without parameters, sorted by name.
+        /// constructor without parameters, sorted by name (a descriptor whose constructor fails is left out).
         /// </summary>
         public static T[] CreateDescriptors<T>() where T : class
         {
@@ -56,7 +56,15 @@ namespace Daldevel.RemoteDesktopManager.Business
                     continue;
                 }
 
-                result.Add((T)Activator.CreateInstance(type));
+                try
+                {
+                    result.Add((T)Activator.CreateInstance(type));
+                }
+                catch (TargetInvocationException e)
+                {
+                    // One broken descriptor must not hide all the others.
+                    System.Diagnostics.Trace.TraceError("Type descriptor {0} could not be created: {1}", type.FullName, e.InnerException);
+                }
             }
 
             return result.OrderBy(d => d.ToString(), StringComparer.CurrentCultureIgnoreCase).ToArray();
