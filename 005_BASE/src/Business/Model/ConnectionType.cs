@@ -133,5 +133,6 @@ namespace Daldevel.RemoteDesktopManager
         Tool = SessionTool,
         Intel = IntelAMT,
         Empty = None,
+        AddOn = 102,
     }
 }

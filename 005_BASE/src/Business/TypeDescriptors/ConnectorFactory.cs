@@ -12,6 +12,9 @@ namespace Core
         /// constant) when there is one; null when the program has no connector for it.
         /// </summary>
         BaseConnector ConnectorForConnectionTypeDescriptor(IConnectionTypeDescriptor descriptor, bool embedded = false, int? subMode = null);
+
+        /// <summary>A new connector for a session type of an add-on; null when nothing in the program opens it.</summary>
+        BaseConnector ConnectorForAddOnConnectionTypeDescriptor(AddOnConnectionTypeDescriptor descriptor, bool embedded, int? subMode);
     }
 
     /// <summary>
@@ -36,6 +39,16 @@ namespace Core
             }
 
             return (BaseConnector)Activator.CreateInstance(type);
+        }
+
+        public BaseConnector ConnectorForAddOnConnectionTypeDescriptor(AddOnConnectionTypeDescriptor descriptor, bool embedded, int? subMode)
+        {
+            if (descriptor == null || (embedded ? !descriptor.SupportEmbedded : !descriptor.SupportExternal))
+            {
+                return null;
+            }
+
+            return this.ConnectorForConnectionTypeDescriptor(descriptor, embedded, subMode);
         }
     }
 }

@@ -2,7 +2,7 @@ using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Managers.BusinessManager;
+using static Daldevel.RemoteDesktopManager.Managers.BusinessManager;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

@@ -2,7 +2,7 @@ using System;
 using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Managers.BusinessManager;
+using static Daldevel.RemoteDesktopManager.Managers.BusinessManager;
 using Daldevel.RemoteDesktopManager.Kernel;
 
 namespace Daldevel.RemoteDesktopManager.Business
