@@ -37,6 +37,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         #region Properties
 
+        /// <summary>Where the outside programs of the type are looked for (see <see cref="InstallationPathInfo"/>).</summary>
+        public List<InstallationPathInfo> InstallationPathInfoList { get; } = new List<InstallationPathInfo>();
+
         /// <summary>The application used to open the session, when the type runs an outside program.</summary>
         public string Application { get; protected set; }
 
@@ -370,19 +373,22 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// The sessions of this type that run outside the program: those opened entries whose program
         /// (<paramref name="processName"/>) is still running.
         /// </summary>
-        protected OpenedConnection[] GetOpenedConnectionsFromProcess(string processName)
+        protected OpenedConnection[] GetOpenedConnectionsFromProcess(params string[] processNames)
         {
-            Process[] processes;
-            try
+            var processes = new List<Process>();
+            foreach (string processName in processNames ?? new string[0])
             {
-                processes = Process.GetProcessesByName(processName);
-            }
-            catch (InvalidOperationException)
-            {
-                return new OpenedConnection[0];
+                try
+                {
+                    processes.AddRange(Process.GetProcessesByName(processName));
+                }
+                catch (InvalidOperationException)
+                {
+                    // The process list cannot be read: no session of this program is counted.
+                }
             }
 
-            if (processes.Length == 0)
+            if (processes.Count == 0)
             {
                 return new OpenedConnection[0];
             }
