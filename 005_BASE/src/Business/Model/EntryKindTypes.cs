@@ -41,6 +41,7 @@ namespace Daldevel.RemoteDesktopManager
         Membership = 16,
         SocialSecurityNumber = 17,
         ApplicationSendKey = 18,
+        CryptoColdStorage = 19,
 
         CredentialEntry = Credential,
         UsernamePassword = Credential,
@@ -86,6 +87,15 @@ namespace Daldevel.RemoteDesktopManager
         TrueKey = 24,
         ZohoVault = 25,
         OTP = 26,
+        WindowsVault = 27,
+        ApiKey = 28,
+        AppleKeychain = 29,
+        Firefox = 30,
+        GoogleChrome = 31,
+        PassPortal = 32,
+        PasswordSafe = 33,
+        PasswordVaultManager = 34,
+        Bitwarden = 35,
 
         Manual = Default,
         Static = Default,
@@ -113,6 +123,12 @@ namespace Daldevel.RemoteDesktopManager
         Embedded = 11,
         Phonebook = 12,
         Other = 13,
+        Video = 14,
+        Visio = 15,
+        OneNote = 16,
+        Email = 17,
+        Spreadsheet = 18,
+        RDD = 19,
     }
 
     public enum SessionToolConnectionType
@@ -125,6 +141,20 @@ namespace Daldevel.RemoteDesktopManager
         TraceRoute = 5,
         WakeOnLan = 6,
         PortScan = 7,
+        CommandLine = 8,
+        Template = 9,
+        PSExec = 10,
+        PowerShellLocal = 11,
+        VBScript = 12,
+        Macro = 13,
+        JitbitMacroRecorder = 14,
+        AutoIT = 15,
+        AutoHotKey = 16,
+        Wasp = 17,
+        WMI = 18,
+        DatabaseQuery = 19,
+        AppleScript = 20,
+        SSHCommandLine = 21,
     }
 
     public enum SyncConnectionType
