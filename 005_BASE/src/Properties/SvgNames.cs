@@ -2,7 +2,7 @@
 // ImageResources.GetSvgRaw and GetSvg*Image draw them; any other name is a custom icon.
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class SvgNames
+    public static partial class SvgNames
     {
         public const string Accept = "Accept";
         public const string Advanced = "Advanced";

@@ -95,6 +95,8 @@ namespace Daldevel.RemoteDesktopManager
         ActiveDirectory1 = ActiveDirectory,
         Dashlane = PasswordmanagerDashlaneVault,
         PMPro = PasswordManagerPro,
+        PassPortal = 27,
+        PasswordSafe = 28,
     }
 
     public enum DocumentConnectionType
