@@ -11,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// version rules, offline mode, session recording, licences and data-source-wide permissions.
     /// </summary>
     [Serializable]
-    public class DataSourceSettings : IPermissionsProvider
+    public partial class DataSourceSettings : IPermissionsProvider
     {
         private TimeZoneInfo selectedTimeZone;
 
