@@ -5,7 +5,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
     using System;
 
     // Static access to the registered IConnectionDefinitionService (see ServiceContainer).
-    public static class ConnectionDefinitionService
+    public static partial class ConnectionDefinitionService
     {
         public static IConnectionDefinitionService Instance => ServiceContainer.Resolve<IConnectionDefinitionService>();
 

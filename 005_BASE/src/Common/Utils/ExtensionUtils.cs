@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Daldevel.Utils
 {
-    public static class ExtensionUtils
+    public static partial class ExtensionUtils
     {
         // Runs the action on every item now and hands the items back.
         public static IEnumerable<T> ForEach<T>(this IEnumerable<T> items, Action<T> action)

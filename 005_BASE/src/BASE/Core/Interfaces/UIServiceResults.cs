@@ -35,6 +35,8 @@ namespace Daldevel.RemoteDesktopManager.Services
 
     public interface ITeamPassCredentialsResult
     {
+        string AccountID { get; }
+
         string AccountName { get; }
         bool Cancel { get; }
         string ID { get; }

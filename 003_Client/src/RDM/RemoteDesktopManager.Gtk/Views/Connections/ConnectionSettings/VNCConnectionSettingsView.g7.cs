@@ -1,4 +1,5 @@
 using Client.Helpers;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Gtk;
 

@@ -153,7 +153,7 @@ namespace Client.Views.Connections.CredentialSettings
                     return;
                 }
 
-                LogManager.LogDebug(exception, shouldPopMessage: true);
+                LogManager.LogDebug(exception, showPrompt: true);
                 UIService.ShowErrorMessage(MsgResources.UnableToConnectToDaldevelPasswordServer + "\r\n\r\n" + exception.Message);
             }
         }
@@ -201,7 +201,7 @@ namespace Client.Views.Connections.CredentialSettings
                     return;
                 }
 
-                LogManager.LogDebug(exception, shouldPopMessage: true);
+                LogManager.LogDebug(exception, showPrompt: true);
                 UIService.ShowErrorMessage(MsgResources.UnableToConnectToDaldevelPasswordServer + "\r\n\r\n" + exception.Message);
             }
         }
