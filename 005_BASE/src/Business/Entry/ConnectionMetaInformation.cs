@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>The "more information" of an entry: asset, contact, custom fields, expiration and password history.</summary>
-    public class ConnectionMetaInformation
+    public partial class ConnectionMetaInformation
     {
         public PasswordHistory[] PasswordHistory { get; set; } = new PasswordHistory[0];
 
