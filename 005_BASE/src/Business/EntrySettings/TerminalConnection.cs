@@ -3,7 +3,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// <summary>
     /// SSH / Telnet terminal settings of an entry: <see cref="Connection.Terminal"/> (also <see cref="Connection.TerminalMac"/>).
     /// </summary>
-    public class TerminalConnection : BasePrivateKeySettings
+    public partial class TerminalConnection : BasePrivateKeySettings
     {
         public const int DefaultSshPort = 22;
 

@@ -1,4 +1,4 @@
-namespace Daldevel.RemoteDesktopManager.Business
+namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>How an entry found by a private-vault search matches the searched text.</summary>
     public enum PrivateSearchStringResultType
