@@ -240,6 +240,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         [XmlAttribute]
         public bool AllowMultiInstance { get; set; }
 
+        /// <summary>The day the program first started for the user (the trial counts from it).</summary>
+        public DateTime? FirstStartDate { get; set; }
+
         /// <summary>Read from the file before start (see <see cref="OptionManager.IsDpiAwareEnabled"/>).</summary>
         public bool DisableHDPIAutoScaling { get; set; } = true;
 
