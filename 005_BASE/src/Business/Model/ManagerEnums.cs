@@ -38,4 +38,31 @@ namespace Daldevel.RemoteDesktopManager
         True,
         False
     }
+
+    /// <summary>
+    /// The verbosity of the debug log, from nothing to everything: the log records a message when the level set in the
+    /// options is at least the message's level (see <see cref="Business.Options.Option.IsDebugLevel"/>).
+    /// </summary>
+    public enum DebugLevel
+    {
+        None = 0,
+        Error = 1,
+        Warning = 2,
+        Default = 3,
+        APP = 4,
+        High = 5,
+        Notice = 6,
+        Info = 7,
+        Http = 8,
+        SQLException = 9,
+        PwnedPassword = 10,
+        AppCredentialPluginF9 = 11,
+        Arguments = 12,
+        Debug = 13,
+        Verbose = 14,
+        SQL = 15,
+        PROFILER = 16,
+        Triple = 17,
+        All = 18
+    }
 }
