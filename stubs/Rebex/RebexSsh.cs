@@ -279,7 +279,7 @@ namespace Rebex.Net
             {
                 if (!this.tunnels.TryGetValue(key, out tunnel))
                 {
-                    tunnel = new ForwardedPortLocal(IPAddress.Loopback.ToString(), FreeLoopbackPort(), host, (uint)port);
+                    tunnel = new ForwardedPortLocal(IPAddress.Loopback.ToString(), (uint)FreeLoopbackPort(), host, (uint)port);
                     this.client.AddForwardedPort(tunnel);
                     tunnel.Start();
                     this.tunnels.Add(key, tunnel);
@@ -305,7 +305,7 @@ namespace Rebex.Net
             var prompts = e.Prompts.ToList();
             var items = new SshAuthenticationRequestItemCollection(prompts.Select(p => new SshAuthenticationRequestItem(p.Request, !p.IsEchoed)));
             var handler = this.AuthenticationRequest;
-            handler?.Invoke(this, new SshAuthenticationRequestEventArgs(e.Name, e.Instruction, items));
+            handler?.Invoke(this, new SshAuthenticationRequestEventArgs(string.Empty, e.Instruction, items));
 
             for (var i = 0; i < prompts.Count; i++)
             {
