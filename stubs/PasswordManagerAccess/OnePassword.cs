@@ -32,34 +32,6 @@ namespace PasswordManagerAccess.OnePassword
         public string Username { get; }
     }
 
-    /// <summary>A vault of the signed-in 1Password account, before it is opened.</summary>
-    public class VaultInfo
-    {
-        public VaultInfo(string id, string name)
-        {
-            this.Id = id;
-            this.Name = name;
-        }
-
-        public string Id { get; }
-
-        public string Name { get; }
-    }
-
-    /// <summary>A signed-in 1Password session.</summary>
-    public class Session
-    {
-        public Session(string id, string domain)
-        {
-            this.Id = id;
-            this.Domain = domain;
-        }
-
-        public string Domain { get; }
-
-        public string Id { get; }
-    }
-
     public class Vault
     {
         public Vault(VaultInfo info, Account[] accounts)

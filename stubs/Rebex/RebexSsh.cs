@@ -3,7 +3,6 @@
 // shows the server's fingerprint) from authenticating; here Connect makes a key exchange to learn the host key, and
 // Authenticate opens the session for real, refusing a server whose host key is not the one seen at Connect.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -78,39 +77,6 @@ namespace Rebex.Net
         public string Sha256 { get; }
 
         public override string ToString() => "SHA256:" + this.Sha256;
-    }
-
-    public class SshAuthenticationRequestItem
-    {
-        internal SshAuthenticationRequestItem(string prompt, bool isSecret)
-        {
-            this.Prompt = prompt;
-            this.IsSecret = isSecret;
-        }
-
-        public bool IsSecret { get; }
-
-        public string Prompt { get; }
-
-        public string Response { get; set; }
-    }
-
-    public class SshAuthenticationRequestItemCollection : IEnumerable<SshAuthenticationRequestItem>
-    {
-        private readonly List<SshAuthenticationRequestItem> items;
-
-        internal SshAuthenticationRequestItemCollection(IEnumerable<SshAuthenticationRequestItem> items)
-        {
-            this.items = items.ToList();
-        }
-
-        public int Count => this.items.Count;
-
-        public SshAuthenticationRequestItem this[int index] => this.items[index];
-
-        public IEnumerator<SshAuthenticationRequestItem> GetEnumerator() => this.items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
     }
 
     /// <summary>A keyboard-interactive question from the server; the handler fills each item's Response.</summary>
@@ -303,7 +269,12 @@ namespace Rebex.Net
         private void AnswerPrompts(AuthenticationPromptEventArgs e, string password)
         {
             var prompts = e.Prompts.ToList();
-            var items = new SshAuthenticationRequestItemCollection(prompts.Select(p => new SshAuthenticationRequestItem(p.Request, !p.IsEchoed)));
+            var items = new SshAuthenticationRequestItemCollection();
+            foreach (var prompt in prompts)
+            {
+                items.Add(new SshAuthenticationRequestItem(prompt.Request, !prompt.IsEchoed));
+            }
+
             var handler = this.AuthenticationRequest;
             handler?.Invoke(this, new SshAuthenticationRequestEventArgs(string.Empty, e.Instruction, items));
 

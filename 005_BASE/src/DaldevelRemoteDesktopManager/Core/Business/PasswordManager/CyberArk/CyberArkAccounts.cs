@@ -1,24 +1,5 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
-    /// <summary>An account of a CyberArk safe as the PVWA REST API (v10 and later) gives it.</summary>
-    public class CyberArkAccountV10
-    {
-        public string Address { get; set; } = string.Empty;
-
-        /// <summary>The domain of the account, from its address or a custom property (see the entry's settings).</summary>
-        public string Domain { get; set; } = string.Empty;
-
-        public string ID { get; set; } = string.Empty;
-
-        public string Name { get; set; } = string.Empty;
-
-        public string PlatformID { get; set; } = string.Empty;
-
-        public string SafeName { get; set; } = string.Empty;
-
-        public string Username { get; set; } = string.Empty;
-    }
-
     /// <summary>An account found by the classic (v9) PIM web services.</summary>
     public class CyberArkAccountV9
     {

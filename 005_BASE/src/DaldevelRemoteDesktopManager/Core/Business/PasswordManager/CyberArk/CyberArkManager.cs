@@ -222,7 +222,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (json == null)
             {
-                return new CyberArkAccountV10();
+                return new CyberArkAccountV10 { Address = string.Empty, Domain = string.Empty, ID = string.Empty, Name = string.Empty, SafeName = string.Empty, Username = string.Empty };
             }
 
             return new CyberArkAccountV10
@@ -232,7 +232,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Address = (string)json["address"] ?? string.Empty,
                 Username = (string)json["userName"] ?? string.Empty,
                 SafeName = (string)json["safeName"] ?? string.Empty,
-                PlatformID = (string)json["platformId"] ?? string.Empty,
+                Domain = string.Empty,
             };
         }
     }
