@@ -1,6 +1,6 @@
 namespace Daldevel.RemoteDesktopManager
 {
-    /// <summary>Colour theme of the user interface (dashboards pick their icon colours from it).</summary>
+    /// <summary>Colour theme of the program's windows and of the HTML pages it shows.</summary>
     public enum Theme
     {
         Light = 0,
