@@ -1,0 +1,7 @@
+namespace Client.Helpers
+{
+    // Extension methods for tree views.
+    public static class TreeViewExtension
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Client.Helpers
+{
+    // Extension methods for widgets.
+    public static class WidgetExtension
+    {
+    }
+}
