@@ -3,6 +3,7 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using System;
+using Gtk;
 
 namespace Client.Windows.TwoFactorAuthentication
 {
