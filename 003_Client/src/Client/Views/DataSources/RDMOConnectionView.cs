@@ -204,7 +204,7 @@ namespace Client.Views.DataSources
             return true;
         }
 
-        [ConnectBefore]
+        [GLib.ConnectBefore]
         private void OnCreateFreeAccount(object sender, ActivateLinkArgs args)
         {
             if (SystemService.IsDevelopmentComputer && dataSource.Server != "https://cloud.vendor.example")
