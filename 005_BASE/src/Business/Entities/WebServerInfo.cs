@@ -27,8 +27,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public bool SupportsSearchHandbookPagesAPI { get; set; }
 
-        public string Version { get; set; } = string.Empty;
-
         public static WebServerInfo FromException(Exception exception)
         {
             return new WebServerInfo { Failed = true, Exception = exception };
