@@ -5,7 +5,7 @@ using Daldevel.Resources;
 
 namespace Daldevel.RemoteDesktopManager.Properties
 {
-    public static class MsgResources
+    public static partial class MsgResources
     {
         public static ResourceManager ResourceManager { get; } = new PropertyResourceManager(typeof(MsgResources));
 

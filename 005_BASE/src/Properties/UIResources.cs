@@ -5,7 +5,7 @@ using Daldevel.Resources;
 
 namespace Daldevel.RemoteDesktopManager.Properties
 {
-    public static class UIResources
+    public static partial class UIResources
     {
         public static ResourceManager ResourceManager { get; } = new PropertyResourceManager(typeof(UIResources));
 
