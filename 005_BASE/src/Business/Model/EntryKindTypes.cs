@@ -87,15 +87,6 @@ namespace Daldevel.RemoteDesktopManager
         TrueKey = 24,
         ZohoVault = 25,
         OTP = 26,
-        WindowsVault = 27,
-        ApiKey = 28,
-        AppleKeychain = 29,
-        Firefox = 30,
-        GoogleChrome = 31,
-        PassPortal = 32,
-        PasswordSafe = 33,
-        PasswordVaultManager = 34,
-        Bitwarden = 35,
 
         Manual = Default,
         Static = Default,
@@ -107,6 +98,13 @@ namespace Daldevel.RemoteDesktopManager
         PMPro = PasswordManagerPro,
         PassPortal = 27,
         PasswordSafe = 28,
+        WindowsVault = 29,
+        ApiKey = 30,
+        AppleKeychain = 31,
+        Firefox = 32,
+        GoogleChrome = 33,
+        PasswordVaultManager = 34,
+        Bitwarden = 35,
     }
 
     public enum DocumentConnectionType
@@ -125,12 +123,6 @@ namespace Daldevel.RemoteDesktopManager
         Embedded = 11,
         Phonebook = 12,
         Other = 13,
-        Video = 14,
-        Visio = 15,
-        OneNote = 16,
-        Email = 17,
-        Spreadsheet = 18,
-        RDD = 19,
     }
 
     public enum SessionToolConnectionType
