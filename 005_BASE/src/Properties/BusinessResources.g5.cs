@@ -32,5 +32,6 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string SessionToolType_VBScript => "VBScript";
         public static string SessionToolType_WMI => "WMI";
         public static string SessionToolType_Wasp => "WASP";
+        public static string ConnectionLogMessage_PasswordViewed => "Password viewed";
     }
 }

@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.Extensions.ExtensionMethods;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business
