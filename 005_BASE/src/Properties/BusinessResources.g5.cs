@@ -33,5 +33,8 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string SessionToolType_WMI => "WMI";
         public static string SessionToolType_Wasp => "WASP";
         public static string ConnectionLogMessage_PasswordViewed => "Password viewed";
+        public static string ReportType_Connection => "Entries";
+        public static string ReportType_CredentialEntryUsage => "Credential entry usage";
+        public static string ReportType_VPNEntryUsage => "VPN entry usage";
     }
 }
