@@ -5,7 +5,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
     using Daldevel.RemoteDesktopManager.Services;
 
     // Static access to the registered ITemplateService (see ServiceContainer).
-    public static class TemplateService
+    public static partial class TemplateService
     {
         public static ITemplateService Instance => ServiceContainer.Resolve<ITemplateService>();
 
