@@ -7,7 +7,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         protected override BaseConnector CreateConnector(Core.IConnectorFactory connectorFactory, Connection connection, OpenConnectionMode openConnectionMode)
         {
-            var documentDescriptor = ((IBaseConnectionTypeService<DocumentConnectionType, DocumentTypeDescriptor>)Kernel.DocumentTypeService)
+            var documentDescriptor = ((IBaseConnectionTypeService<DocumentConnectionType, DocumentTypeDescriptor>)Kernel.DocumentTypeService.Instance)
                 .Find(connection.Document.DocumentType, connection.Document.ConnectionSubType);
 
             return documentDescriptor?.CreateConnector(connection, openConnectionMode);
