@@ -65,4 +65,95 @@ namespace Daldevel.RemoteDesktopManager
         Triple = 17,
         All = 18
     }
+
+    /// <summary>What saving a row of a data source did.</summary>
+    public enum SaveDataRowResult
+    {
+        None,
+        Inserted,
+        Updated,
+        Fail,
+        DbLocked,
+        Error,
+        Failed = Fail
+    }
+
+    /// <summary>What a line of the connection log records (stored as its number).</summary>
+    public enum ConnectionLogMessage
+    {
+        None = 0,
+        New = 1,
+        Create = 2,
+        EditConnection = 3,
+        Delete = 4,
+        Copy = 5,
+        Export = 6,
+        CheckIn = 7,
+        CheckOut = 8,
+        CommentAdded = 9,
+        ConnectionPropertiesViewed = 10,
+        EntryAccessed = 11,
+        PasswordChanged = 12,
+        PasswordHistoryCleared = 13,
+        PermissionChanged = 14,
+        ShortcutAdded = 15,
+        ShortcutDeleted = 16,
+        AttachmentAdded = 17,
+        AttachmentDeleted = 18,
+        AttachmentDocumentUpdated = 19,
+        AttachmentEdited = 20,
+        DocumentUpdated = 21,
+        ExportedDocuments = 22,
+        CredentialsSentToPlugin = 23,
+        SessionRecordingInterrupted = 24,
+        ReportOpen = 25,
+        FixIt = 26,
+        AddGroup = 27,
+        EditGroup = 28,
+        DeleteGroup = 29,
+        AddLicense = 30,
+        EditLicense = 31,
+        DeleteLicense = 32,
+        AddRepository = 33,
+        EditRepository = 34,
+        DeleteRepository = 35,
+        AddRole = 36,
+        EditRole = 37,
+        DeleteRole = 38,
+        AddUser = 39,
+        EditUser = 40,
+        DeleteUser = 41,
+        ResetCustomUserPassword = 42,
+        DatabaseMasterPasswordChanged = 43,
+        TemporaryAccessRequestSent = 44,
+        TemporaryAccessRequestApproved = 45,
+        TemporaryAccessRequestDenied = 46,
+        TemporaryAccessRequestCancelled = 47
+    }
+
+    /// <summary>Which date of a connection log line a grid shows.</summary>
+    public enum ConnectionLogGridDateKind
+    {
+        None,
+        Local,
+        Utc,
+        Original,
+        Both
+    }
+
+    /// <summary>The format an entry was exported in (recorded in the connection log).</summary>
+    public enum LogConnectionExportedFormat
+    {
+        Rdm,
+        Xml,
+        Csv,
+        Html
+    }
+
+    /// <summary>What was run in a terminal (recorded in the log).</summary>
+    public enum TerminalScriptType
+    {
+        Script,
+        Macro
+    }
 }
