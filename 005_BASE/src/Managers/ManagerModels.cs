@@ -159,7 +159,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
         Bit512,
         Bit1024,
         Bit2048,
-        Bit4096,
         Bit8192,
         Bit16384
     }
