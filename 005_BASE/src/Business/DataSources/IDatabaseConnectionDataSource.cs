@@ -1,8 +1,12 @@
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
-    /// <summary>A data source kept in a database server, whose security part records failed saves.</summary>
+    /// <summary>A data source kept in a SQL database (SQLite, MySQL/MariaDB, SQL Server).</summary>
     public interface IDatabaseConnectionDataSource
     {
+        string Database { get; }
+
+        string ConnectionString { get; }
+
         SecuritySubDataSource Security { get; }
     }
 }
