@@ -13,7 +13,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public string DefaultExtension => ".rdm";
 
-        public string[] DefaultFilter => FilterConsts.RDM_FILTER;
+        public string[] DefaultFilter => new[] { "rdm" };
 
         public string ExecutableName => "RemoteDesktopManager.exe";
 
