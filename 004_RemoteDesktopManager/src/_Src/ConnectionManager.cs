@@ -1,14 +1,9 @@
 using Daldevel.IdentityModel;
-using Daldevel.RemoteDesktopManager.AddOns.KioskPolicy;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.Analytics;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Web;
 using Daldevel.RemoteDesktopManager.Data;
-using Daldevel.RemoteDesktopManager.Managers.Macro;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Utils;
 using Daldevel.Utils;
 using RemoteDesktopManager.AddOn;
 using System;

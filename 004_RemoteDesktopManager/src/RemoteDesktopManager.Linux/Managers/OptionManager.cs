@@ -9,12 +9,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Business.Options;
-using Daldevel.RemoteDesktopManager.Managers.Interfaces;
-using Daldevel.RemoteDesktopManager.Business.ApplicationTools;
-using Daldevel.RemoteDesktopManager.Business.Macros;
-using Daldevel.RemoteDesktopManager.Business.HostTools;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.CredentialStore;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.ExternalWebBrowser;
-using Daldevel.RemoteDesktopManager.Model.Server.Daldevel;
 using Daldevel.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -6,10 +6,8 @@ using System.Linq;
 using Daldevel.Drawing;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Macros;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.Utils;
-using Daldevel.RemoteDesktopManager.Localization;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.Utils;
 using Daldevel.RemoteDesktopManager.Kernel;
 using System.Web.Services.Protocols;
 

@@ -1,4 +1,3 @@
-using Core.Threading;
 
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;

@@ -2,25 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DaldevelOneDriveIntegration.Core;
-using Daldevel.Crypto;
-using Daldevel.Images;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
-using Daldevel.RemoteDesktopManager.Business.Controls.TabControls;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Settings;
 using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Security;
-using Daldevel.RemoteDesktopManager.Utils;
-using Daldevel.RemoteDesktopManager.Utils.Worker;
 using Daldevel.Resources;
 using Daldevel.Utils;
 using global::RemoteDesktopManager.AddOn;
 using Newtonsoft.Json;
-using Daldevel.RemoteDesktopManager.Utils.WindowsStore;
 using Task = System.Threading.Tasks.Task;
 
 namespace Daldevel.RemoteDesktopManager.Managers

@@ -5,10 +5,7 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Core;
 using Daldevel.RemoteDesktopManager.Business.Credentials;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Managers.Migrate;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Properties.Defaults;
-using Daldevel.RemoteDesktopManager.Security;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers

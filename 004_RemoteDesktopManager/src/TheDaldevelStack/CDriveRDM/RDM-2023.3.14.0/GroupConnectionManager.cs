@@ -3,7 +3,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Main;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using GLib;

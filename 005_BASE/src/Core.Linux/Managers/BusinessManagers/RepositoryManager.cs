@@ -14,7 +14,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Daldevel.RemoteDesktopManager.Business.Constants;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
