@@ -8,7 +8,7 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// <summary>
     /// Represents a option service.
     /// </summary>
-    public class OptionService : IOptionService
+    public partial class OptionService : IOptionService
     {
         /// <summary>
         /// Gets a value indicating whether check for update include beta.

@@ -24,6 +24,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         private string encryptedTwoFactorGoogleAuthenticator;
         private string encryptedTwoFactorYubiKey;
 
+        public bool AllowTabArrangement { get; set; } = true;
+
+        public bool AllowTabUndocking { get; set; } = true;
+
         public bool ApplicationPasswordEncrypt { get; set; }
         public bool AutoCloseTabOnDisconnect { get; set; }
         public bool AutoFocusDashboard { get; set; } = true;
@@ -173,6 +177,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public ApplicationIntegrationMode RDPApplicationIntegrationMode { get; set; }
         public int RDPCustomHeight { get; set; } = 768;
         public int RDPCustomWidth { get; set; } = 1024;
+        /// <summary>The RDP client program to use instead of the one found (empty: found).</summary>
+        public string RDPApplicationPathOverride { get; set; } = string.Empty;
+
         public bool RDPDisableExternalSessionPasswordAutoFill { get; set; }
         public ConnectionDisplayMode RDPDisplayMode { get; set; }
         public DisplayMonitor RDPDisplayMonitor { get; set; }
@@ -217,7 +224,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public bool SearchForSimilarCredentialsOnEmptyPrivateVaultSearchResult { get; set; }
         public ShortcutOverlayMode ShortcutOverlayMode { get; set; }
         public bool ShowDeprecatedDataSource { get; set; }
+        /// <summary>How long a search of services (external vaults, directories) may take, in milliseconds.</summary>
+        public int ServicesSearchTimeout { get; set; } = 5000;
+
         public bool ShowSessionSectionPane { get; set; } = true;
+
+        public bool ShowTabsOnUndockedWindows { get; set; } = true;
         public bool ShowTopSectionPane { get; set; } = true;
         public bool ShowTreeViewGroupLast { get; set; }
         public int StartupDelay { get; set; }
