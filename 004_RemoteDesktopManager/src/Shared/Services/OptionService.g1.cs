@@ -18,8 +18,6 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// <summary>The ribbon of the macOS window does not exist on Linux.</summary>
         public bool DisableRibbonMac => true;
 
-        public string HttpBrowserLinkerApplicationKey => OptionManager.OptionExtension.HttpBrowserLinkerApplicationKey;
-
         public string RDPApplicationPathOverride => OptionManager.Options.RDPApplicationPathOverride;
 
         public int ServicesSearchTimeout => OptionManager.Options.ServicesSearchTimeout;
