@@ -1,3 +1,4 @@
+using Core;
 using Daldevel.Core;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Managers;
