@@ -1,6 +1,7 @@
 using System.Security;
+using Daldevel.RemoteDesktopManager.Business;
 
-namespace Daldevel.RemoteDesktopManager.Business
+namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>What the quick connect window asks to open.</summary>
     public class QuickConnectParameter
