@@ -22,7 +22,6 @@ using PasswordManagerAccess.Duo;
 using PasswordManagerAccess.RoboForm;
 using PasswordManagerAccess.RoboForm.Model;
 using OnePasswordManagement;
-using OnePasswordManagement.Models;
 #if WINDOWS
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
