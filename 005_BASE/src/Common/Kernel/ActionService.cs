@@ -26,7 +26,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static void DiagnoseOfflineCache(BaseConnectionDataSource baseConnectionDataSource) => Instance.DiagnoseOfflineCache(baseConnectionDataSource);
 
-        public static DialogResult EditConnection(Connection connection, bool isNew = false, bool showSidebar = true, ConnectionEditMode connectionEditmode = ConnectionEditMode.Full) => Instance.EditConnection(connection, isNew, showSidebar, connectionEditmode);
+        public static DialogResult EditConnection(Connection connection, bool isNew = false, bool showSidebar = true, ConnectionEditMode editMode = ConnectionEditMode.Full) => Instance.EditConnection(connection, isNew, showSidebar, editMode);
 
         public static void EditMyPersonalPrivateKey() => Instance.EditMyPersonalPrivateKey();
 

@@ -134,6 +134,6 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static bool RemoveConnectionsInGroup(Connection connectionGroup, List<Connection> result, bool dispose = false) => Instance.RemoveConnectionsInGroup(connectionGroup, result, dispose);
 
-        public static void SaveConnection(BaseConnectionDataSource connectionDataSource, Connection connection, Connection original = null, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.None, bool refreshTreeWhenOffline = true) => Instance.SaveConnection(connectionDataSource, connection, original, destination, refreshTreeWhenOffline);
+        public static void SaveConnection(BaseConnectionDataSource connectionDataSource, Connection connection, Connection original = null, ConnectionDataSourceDestination connectionDataSourceDestination = ConnectionDataSourceDestination.None, bool refreshTreeWhenOffline = true) => Instance.SaveConnection(connectionDataSource, connection, original, connectionDataSourceDestination, refreshTreeWhenOffline);
     }
 }

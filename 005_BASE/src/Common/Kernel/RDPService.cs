@@ -1,6 +1,7 @@
 namespace Daldevel.RemoteDesktopManager.Kernel
 {
     using Core;
+    using System.Data;
     using Daldevel.RemoteDesktopManager.Services;
 
     // Static access to the registered IRDPService (see ServiceContainer).

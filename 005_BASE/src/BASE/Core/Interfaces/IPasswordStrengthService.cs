@@ -1,4 +1,5 @@
 using Daldevel.Drawing;
+using Daldevel.Hub.Interoperability.Common;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

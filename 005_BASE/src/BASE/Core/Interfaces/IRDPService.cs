@@ -1,4 +1,5 @@
 using Core;
+using System.Data;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

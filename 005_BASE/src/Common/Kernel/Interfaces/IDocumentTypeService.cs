@@ -4,7 +4,7 @@ namespace Daldevel.RemoteDesktopManager.Services
     using Daldevel.RemoteDesktopManager.DataStructures.Transmission.Download;
     using Managers;
 
-    public interface IDocumentTypeService : IService
+    public interface IDocumentTypeService : IBaseConnectionTypeService<DocumentConnectionType, DocumentTypeDescriptor>
     {
         string ExportDocumentToString(Connection connection);
         string[] GetFilter(DocumentConnectionType documentConnectionType, string connectionSubType);
