@@ -179,28 +179,3 @@ namespace Daldevel.RemoteDesktopManager.Business
         Custom = 4,
     }
 }
-
-namespace Daldevel.RemoteDesktopManager
-{
-    // Where the local log (errors, information) is written.
-    public enum LocalLogRecordType
-    {
-        File = 0,
-        Database = 1,
-        FileAndDatabase = 2,
-    }
-
-    // Where the opened/closed sessions log is kept besides the data source.
-    public enum LogConnectionType
-    {
-        None = 0,
-        File = 1,
-    }
-
-    // How the words of the navigation filter combine.
-    public enum NavigationFilterMode
-    {
-        And = 0,
-        Or = 1,
-    }
-}
