@@ -5,7 +5,7 @@ using Daldevel.RemoteDesktopManager.Business;
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>What describes Remote Desktop Manager for Linux: names, file kinds, web pages, licence product.</summary>
-    public class LinuxApplicationDescriptor : IApplicationDescriptor
+    public partial class LinuxApplicationDescriptor : IApplicationDescriptor
     {
         private static readonly ConnectionType[] unsupportedTypes = { };
 

@@ -32,6 +32,8 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static bool IsDebugLevel(DebugLevel level) => Instance.IsDebugLevel(level);
 
+        public static void LoadOptions() => Instance.LoadOptions();
+
         public static void SaveOptions(bool forceSave = false) => Instance.SaveOptions(forceSave);
     }
 }

@@ -1,7 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Kernel
 {
     using Core;
-    using System.Data;
     using Daldevel.RemoteDesktopManager.Services;
 
     // Static access to the registered IRDPService (see ServiceContainer).
@@ -12,5 +11,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         public static DataTable GetKeyboardLayoutDataTable() => Instance.GetKeyboardLayoutDataTable();
 
         public static string GetKeyboardLayoutName(string layoutID) => Instance.GetKeyboardLayoutName(layoutID);
+
+        public static int GetColorIntValue(ScreenColor color) => Instance.GetColorIntValue(color);
+
+        public static uint GetAuthentificationLevelIntValue(AuthentificationLevel authentificationLevel) => Instance.GetAuthentificationLevelIntValue(authentificationLevel);
     }
 }

@@ -1,5 +1,4 @@
 using Core;
-using System.Data;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

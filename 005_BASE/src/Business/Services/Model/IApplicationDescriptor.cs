@@ -1,4 +1,5 @@
 using Core.Graphics;
+using Daldevel.RemoteDesktopManager.Business.ProxyServer;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -9,30 +10,30 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         IImage ApplicationSmall { get; }
 
-        /// <summary>Application name the proxy and server clients send.</summary>
-        string ClientApplication { get; }
+        /// <summary>Which program the proxy and server clients say they are.</summary>
+        ApplicationSource ClientApplication { get; }
 
-        /// <summary>Platform name the proxy and server clients send.</summary>
-        string ClientPlatform { get; }
+        /// <summary>Platform the proxy and server clients say they run on.</summary>
+        ApplicationPlatform ClientPlatform { get; }
 
         /// <summary>Extension of exported entry files (".rdm").</summary>
         string DefaultExtension { get; }
 
         /// <summary>File dialog filter of exported entry files.</summary>
-        string DefaultFilter { get; }
+        string[] DefaultFilter { get; }
 
         string ExecutableName { get; }
 
         int HttpBrowserLinkerPort { get; }
 
         /// <summary>File dialog filter of the files entries can be imported from.</summary>
-        string ImportFilter { get; }
+        string[] ImportFilter { get; }
 
         bool JumpSupported { get; }
 
         string LicenseProductName { get; }
 
-        int LicenseProductVersion { get; }
+        string LicenseProductVersion { get; }
 
         /// <summary>Sub-folder of the user's local application data that holds the application's files.</summary>
         string LocalApplicationSubDirectory { get; }
