@@ -5,5 +5,6 @@ namespace Daldevel.RemoteDesktopManager.Properties
     {
         public static string lblYes => "Yes";
         public static string lblNo => "No";
+        public static string lblDownload => "Download";
     }
 }
