@@ -3,14 +3,14 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// <summary>A keyword (tag) of entries, with how many entries use it and whether the entry being edited has it.</summary>
     public class Keyword
     {
-        public Keyword(string name, int count, bool isSelected)
+        public Keyword(string value, int count, bool isSelected)
         {
-            this.Name = name;
+            this.Value = value;
             this.Count = count;
             this.IsSelected = isSelected;
         }
 
-        public string Name { get; }
+        public string Value { get; }
 
         public int Count { get; set; }
 
@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override string ToString()
         {
-            return this.Name;
+            return this.Value;
         }
     }
 }
