@@ -6,7 +6,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     // Two-factor authentication of a data source or user: which factor and its configuration.
     [Serializable]
-    public class TwoFactorInfo
+    public partial class TwoFactorInfo
     {
         [DefaultValue(TwoFactorAuthenticationType.None)]
         public TwoFactorAuthenticationType AuthenticationType { get; set; }
