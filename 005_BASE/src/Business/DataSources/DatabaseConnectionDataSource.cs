@@ -30,6 +30,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             CommandTimeout = 30;
             Timeout = 15;
             UserNameEditable = true;
+            Upgrader = new DatabaseUpdater(this);
         }
 
         [DefaultValue("")]
@@ -77,6 +78,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         /// <summary>Scripts in order: script i brings the database from version i to version i + 1.</summary>
         [XmlIgnore]
         protected abstract IList<string> UpgradeScripts { get; }
+
+        internal IList<string> Scripts => UpgradeScripts;
 
         /// <summary>Text of "now" for the engine's SQL (kept for scripts that need it).</summary>
         protected virtual string NowUtcSql => "CURRENT_TIMESTAMP";
@@ -226,7 +229,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         /// <summary>Brings the schema to the latest version, then logs in.</summary>
         public override bool Initialize()
         {
-            Upgrader = new DatabaseUpdater(this, UpgradeScripts);
             if (Upgrader.NeedUpgrade)
             {
                 Upgrader.Upgrade(true);

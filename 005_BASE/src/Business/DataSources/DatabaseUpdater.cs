@@ -12,13 +12,14 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     public class DatabaseUpdater
     {
         private readonly DatabaseConnectionDataSource dataSource;
-        private readonly IList<string> scripts;
 
-        public DatabaseUpdater(DatabaseConnectionDataSource dataSource, IList<string> scripts)
+        public DatabaseUpdater(DatabaseConnectionDataSource dataSource)
         {
             this.dataSource = dataSource;
-            this.scripts = scripts ?? new List<string>();
         }
+
+        /// <summary>The data source's scripts, read each time (they may name the database, which can change).</summary>
+        private IList<string> scripts => dataSource.Scripts ?? new List<string>();
 
         /// <summary>The version the database is at (0 when it has no schema yet).</summary>
         public int DatabaseVersion => dataSource.GetSchemaVersion();

@@ -1,5 +1,3 @@
-using Daldevel.RemoteDesktopManager.Business.DataObjects;
-using Daldevel.RemoteDesktopManager.Business.Logs;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
