@@ -97,7 +97,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public PasswordComplexityUsage PasswordComplexityUsage { get; set; }
         public List<PasswordConfiguration> PasswordConfigurationTemplates { get; set; } = new List<PasswordConfiguration>();
         public PasswordPwnedUsage PasswordPwnedUsage { get; set; }
-        public PasswordStrengthMethod PasswordStrengthMethod { get; set; }
+        public PasswordStrengthCalculator PasswordStrengthMethod { get; set; }
         public DataSourcePermission[] Permissions { get; set; } = new DataSourcePermission[0];
         public bool PromptForTwoFactorBeforeGoingOffline { get; set; }
         public string RDMInstallerPath { get; set; }
@@ -109,7 +109,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string RDMMinimalVersion { get; set; }
         public string RDMMinimalVersionLinux { get; set; }
         public string RDMMinimalVersionMac { get; set; }
-        public RecordingStorageType RecordingStorageType { get; set; }
+        public SessionRecordingStorageType RecordingStorageType { get; set; }
         public bool ResolveCredentialsInOverview { get; set; }
         public string SecurityProviderName { get; set; }
         public string SecurityProviderSettings { get; set; }
