@@ -7,15 +7,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
     using System.Xml.Linq;
     using Daldevel.RemoteDesktopManager.Business;
     using Daldevel.RemoteDesktopManager.Business.DataSources;
-    using Daldevel.RemoteDesktopManager.Business.Security;
     using Daldevel.RemoteDesktopManager.Kernel;
-    using Daldevel.RemoteDesktopManager.Managers.Analytics;
     using Daldevel.RemoteDesktopManager.Properties;
     using Daldevel.Resources;
     using Daldevel.Utils;
-    using global::RemoteDesktopManager.Plugins;
-	using Daldevel.RemoteDesktopManager.Managers.Desktop;
-    using RestSharp;
 
     /// <summary>
     /// Manage the selected datasource.
