@@ -10,7 +10,7 @@ namespace Daldevel.Hub.Clients
     /// Client of the Daldevel Hub REST API (version 2020 and later). The HttpClient it is given carries the
     /// authentication (see HubClientDelegate).
     /// </summary>
-    public class HubClient
+    public partial class HubClient
     {
         private readonly HttpClient httpClient;
 
@@ -87,7 +87,7 @@ namespace Daldevel.Hub.Clients
         public string Version { get; set; }
     }
 
-    public class AuthenticatedUser
+    public partial class AuthenticatedUser
     {
         public Guid Id { get; set; }
 
