@@ -1,7 +1,6 @@
 using Devolution.RemoteDesktopManager.Managers;
 using Daldevel.Hub.Interoperability.Entities;
 using Daldevel.Hub.Interoperability.Entities.Instances;
-using Daldevel.RemoteDesktopManager.Business.AddOnManager;
 using System;
 
 namespace Daldevel.RemoteDesktopManager.Services

@@ -2,10 +2,10 @@ using Devolution.RemoteDesktopManager.Managers;
 using Daldevel.Hub.Interoperability.Entities;
 using Daldevel.Hub.Interoperability.Entities.Entries;
 using Daldevel.Hub.Interoperability.Entities.Instances;
-using Daldevel.RemoteDesktopManager.Business.AddOnManager;
 using Daldevel.RemoteDesktopManager.RDMOProxy;
 using System;
 using Daldevel.RemoteDesktopManager.Managers;
+using DaldevelHubCredentialManager = Devolution.RemoteDesktopManager.Managers.DaldevelHubCredentialManager;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

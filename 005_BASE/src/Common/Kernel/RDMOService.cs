@@ -16,5 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         {
             get => Instance.WebProxy;
         }
+
+        public static IRDMOClient CreateCloudClient() => Instance.CreateCloudClient();
     }
 }

@@ -12,7 +12,7 @@ using System.Net.Http;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class DaldevelHubCredentialManager
+    public static partial class DaldevelHubCredentialManager
     {
         /// <summary>
         /// A list of tuples: (hub key, host, username, client)
