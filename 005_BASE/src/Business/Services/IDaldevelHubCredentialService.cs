@@ -1,4 +1,3 @@
-using Daldevel.Hub.Interoperability.Interop;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

@@ -3,8 +3,6 @@ using System.Net.NetworkInformation;
 using Daldevel.Hub.Interoperability.Entities;
 using Daldevel.Hub.Interoperability.Entities.Entries;
 using Daldevel.Hub.Interoperability.Entities.Instances;
-using Daldevel.Hub.Interoperability.Entities.Settings;
-using Daldevel.Hub.Interoperability.Interop;
 using Daldevel.RemoteDesktopManager.RDMOProxy;
 
 namespace Daldevel.RemoteDesktopManager.Services
