@@ -14,7 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// classes (data sources, settings kinds, ...) are written with their actual type: the serializer of a type knows
     /// every class derived from a class reachable through its public properties.
     /// </summary>
-    public static class SerializationManager
+    public static partial class SerializationManager
     {
         private static readonly Dictionary<Type, XmlSerializer> serializers = new Dictionary<Type, XmlSerializer>();
         private static readonly object sync = new object();

@@ -647,7 +647,7 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 					: Environment.NewLine + "Parameters (key=value):" + Environment.NewLine + parameters.Select(p=> new{ParameterName= p.ParameterName, 
 						Value = p.Value.ToString(), IsSecure = (p.ParameterName.ToLower().Contains("username")||p.ParameterName.ToLower().Contains("password")) && p.Value.ToString().ToLower() != "false" && p.Value.ToString().ToLower() != "true"}).Select(p=> new{ ParameterName=p.ParameterName,
 							Value=p.IsSecure ? "********" : p.Value
-					}).Select(p=> $"    {p.ParameterName}={p.Value}").Aggregate((p,n)=> p+Environment.NewLine + n, string.Empty);
+					}).Select(p=> $"    {p.ParameterName}={p.Value}").Aggregate(string.Empty, (p,n)=> p+Environment.NewLine + n);
 			} catch { }
 
 			LogManager.LogInfo(sql + paramsAsString);

@@ -108,6 +108,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public virtual bool DeleteGroupInfo(Guid groupInfoID) => false;
 
+        /// <summary>Takes a licence away from the users it was given to.</summary>
+        public virtual void DeleteLicenseFromUsers(DataSourceLicense license)
+        {
+        }
+
         public virtual bool DeleteRepository(Guid repositoryID, Guid? newRepositoryID) => false;
 
         public virtual bool DeleteRole(RoleEntity role) => false;
@@ -189,6 +194,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public virtual bool IsRepositoryEmpty(Guid repositoryID) => true;
 
         public virtual bool ResetPassword(UserEntity user, string newPassword) => false;
+
+        /// <summary>Forgets the users read from the data source, so that they are read again.</summary>
+        public virtual void ResetUserCache()
+        {
+        }
 
         public virtual SaveDataRowResult SaveGroupInfo(GroupInfoEntity groupInfo) => SaveDataRowResult.None;
 

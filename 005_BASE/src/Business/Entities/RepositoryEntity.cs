@@ -7,7 +7,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 {
     /// <summary>A vault (repository) of a data source.</summary>
     [Serializable]
-    public class RepositoryEntity : ICloneable
+    public partial class RepositoryEntity : ICloneable
     {
         public DateTime? CreationDate { get; set; }
 
