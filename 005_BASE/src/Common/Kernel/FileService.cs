@@ -7,7 +7,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
     using System.IO;
 
     // Static access to the registered IFileService (see ServiceContainer).
-    public static partial class FileService
+    public static class FileService
     {
         public static IFileService Instance => ServiceContainer.Resolve<IFileService>();
 

@@ -127,12 +127,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        /// <summary>The cache file: in the data source's folder, one per vault (or the meta file).</summary>
+        /// <summary>The cache file: in the offline folder, one folder per data source, one file per vault (or the meta file).</summary>
         public virtual string OfflineFileName
         {
             get
             {
-                string directory = Kernel.FileService.GetDataSourceDirectory(DataSource);
+                string directory = Path.Combine(Kernel.FileService.OfflineDataDirectory, DataSource.ID.ToString());
                 if (!Directory.Exists(directory))
                 {
                     Directory.CreateDirectory(directory);

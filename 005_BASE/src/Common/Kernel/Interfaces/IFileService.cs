@@ -5,7 +5,7 @@ namespace Daldevel.RemoteDesktopManager.Services
     using System.Collections.Generic;
     using System.IO;
 
-    public partial interface IFileService : IService
+    public interface IFileService : IService
     {
         string ApplicationDirectory { get; }
         string ConnectionLogFileName { get; }
