@@ -95,7 +95,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
             var server = credentialsConnection?.AuthAnvilPasswordServerWebUrl;
             LogManager.LogError("AuthAnvil Password Server service (" + server + ") not available: this build has no connection to it.");
-            Kernel.UIService.ShowErrorMessage("AuthAnvil Password Server service not available.", false);
+            Kernel.UIService.ShowErrorMessage(string.Format(Properties.MsgResources.UnableToRetrieveXCredentials, "AuthAnvil Password Server"), false);
             return new ResolvedAuthAnvilResult();
         }
 
