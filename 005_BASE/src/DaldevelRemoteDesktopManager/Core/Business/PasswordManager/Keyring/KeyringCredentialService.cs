@@ -11,7 +11,8 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// Credentials kept outside the data source. The system keyring is read through libsecret's command-line tool
     /// (secret-tool, Debian package libsecret-tools): the entry is the item whose "service" attribute is the entry
     /// name, its secret the password and its "username" (or "user", "account") attribute the user name.
-    /// AuthAnvil Password Server is an outside vault that this build cannot reach.
+    /// AuthAnvil Password Server is an outside vault that this build cannot reach. Start-up registers it for
+    /// ICredentialService.
     /// </summary>
     public class KeyringCredentialService : ICredentialService
     {
@@ -85,29 +86,18 @@ namespace Daldevel.RemoteDesktopManager.Services
             return true;
         }
 
-        public IResolvedAuthAnvilResult ResolveAuthAnvil(CredentialsConnection credentialsConnection)
+        public ResolvePasswordResult ResolveAuthAnvil(CredentialsConnection credentialsConnection)
         {
             var account = AuthAnvilPasswordServerResolver.GetCredential(credentialsConnection);
             if (account == null)
             {
-                return new ResolvedAuthAnvilResult();
+                return new ResolvePasswordResult { Result = false };
             }
 
             var server = credentialsConnection?.AuthAnvilPasswordServerWebUrl;
             LogManager.LogError("AuthAnvil Password Server service (" + server + ") not available: this build has no connection to it.");
             Kernel.UIService.ShowErrorMessage(string.Format(Properties.MsgResources.UnableToRetrieveXCredentials, "AuthAnvil Password Server"), false);
-            return new ResolvedAuthAnvilResult();
-        }
-
-        private sealed class ResolvedAuthAnvilResult : IResolvedAuthAnvilResult
-        {
-            public string Domain => string.Empty;
-
-            public string Password => string.Empty;
-
-            public bool Result => false;
-
-            public string UserName => string.Empty;
+            return new ResolvePasswordResult { Result = false };
         }
     }
 }
