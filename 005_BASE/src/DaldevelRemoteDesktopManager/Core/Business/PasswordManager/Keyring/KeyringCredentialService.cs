@@ -11,8 +11,8 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// Credentials kept outside the data source. The system keyring is read through libsecret's command-line tool
     /// (secret-tool, Debian package libsecret-tools): the entry is the item whose "service" attribute is the entry
     /// name, its secret the password and its "username" (or "user", "account") attribute the user name.
-    /// AuthAnvil Password Server is an outside vault that this build cannot reach. Start-up registers it for
-    /// ICredentialService.
+    /// AuthAnvil Password Server is an outside vault that this build cannot reach. This is the implementation of
+    /// ICredentialService to register at start-up.
     /// </summary>
     public class KeyringCredentialService : ICredentialService
     {
