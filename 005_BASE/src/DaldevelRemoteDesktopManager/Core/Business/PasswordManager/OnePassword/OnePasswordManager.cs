@@ -39,7 +39,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
-            return Client.OpenVault(info, Session).Accounts.FirstOrDefault(a => a.Id == accountID);
+            return PasswordManagerAccess.OnePassword.Client.OpenVault(info, Session).Accounts.FirstOrDefault(a => a.Id == accountID);
         }
 
         public static Session Initialize(string username, string password, string accountKey, string uuid, OnePasswordWebEndpoint webEndpoint)
@@ -60,8 +60,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             try
             {
-                var session = Client.LogIn(username, password, accountKey, string.IsNullOrEmpty(uuid) ? Client.GenerateRandomUuid() : uuid, domain);
-                Vaults = Client.ListAllVaults(session) ?? new VaultInfo[0];
+                var session = PasswordManagerAccess.OnePassword.Client.LogIn(username, password, accountKey, string.IsNullOrEmpty(uuid) ? PasswordManagerAccess.OnePassword.Client.GenerateRandomUuid() : uuid, domain);
+                Vaults = PasswordManagerAccess.OnePassword.Client.ListAllVaults(session) ?? new VaultInfo[0];
                 Session = session;
                 return session;
             }
