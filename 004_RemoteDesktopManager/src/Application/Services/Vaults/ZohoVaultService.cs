@@ -5,11 +5,11 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using PasswordManagerAccess.ZohoVault;
 
-namespace Daldevel.RemoteDesktopManager
+namespace Daldevel.RemoteDesktopManager.Services.Vaults
 {
-    // The IZohoVaultService that start-up registers (ServiceInitializer). It is in this namespace, not in
-    // Daldevel.RemoteDesktopManager.Services, because the windows that call Kernel.ZohoVaultService import both
-    // Kernel and Services.
+    // The IZohoVaultService that start-up registers (ServiceInitializer). The vault services are in their own
+    // namespace because the windows that call the Kernel forwarders of the same names import Kernel, Services and
+    // the root namespace together.
     public class ZohoVaultService : IZohoVaultService
     {
         private Vault vault;
