@@ -94,6 +94,7 @@ namespace WebSocketSharp
         private const byte OpContinuation = 0x0, OpText = 0x1, OpBinary = 0x2, OpClose = 0x8, OpPing = 0x9, OpPong = 0xA;
 
         private readonly string[] protocols;
+        private readonly ManualResetEvent closeReceived = new ManualResetEvent(false);
         private readonly object sendLock = new object();
         private readonly Uri uri;
         private int closeRaised;
@@ -136,6 +137,7 @@ namespace WebSocketSharp
                 try
                 {
                     this.SendFrame(OpClose, new byte[] { 0x03, 0xE8 });
+                    this.closeReceived.WaitOne(1000);
                 }
                 catch (Exception)
                 {
@@ -393,6 +395,7 @@ namespace WebSocketSharp
                                 }
                             }
 
+                            this.closeReceived.Set();
                             this.Shutdown(code, reason, true);
                             return;
                         default:
