@@ -1,0 +1,8 @@
+namespace Client
+{
+    // The tree control that shows a vault's folders and entries.
+    public interface ITreeList
+    {
+        void Refresh(bool keepSelection);
+    }
+}
