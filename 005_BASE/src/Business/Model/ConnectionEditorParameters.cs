@@ -1,7 +1,7 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
     // What the entry settings window opens with.
-    public class ConnectionEditorParameters
+    public class ConnectionEditorParameters : Services.IConnectionEditorParameters
     {
         public bool CanChangeType { get; set; }
 

@@ -1,6 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
-    // Which variables the variable picker lists.
+    /// <summary>Which kinds of variables the variable picker (Kernel.UIService.SelectVariable) offers.</summary>
     public class SelectVariableParameter
     {
         public SelectVariableParameter(bool includeEntryVariables)
@@ -8,10 +8,13 @@ namespace Daldevel.RemoteDesktopManager.Business
             this.IncludeEntryVariables = includeEntryVariables;
         }
 
-        public bool IncludeEntryVariables { get; }
+        /// <summary>Variables of the entry being edited ($HOST$, $USERNAME$, ...).</summary>
+        public bool IncludeEntryVariables { get; set; }
 
+        /// <summary>Environment variables of the machine (%NAME%).</summary>
         public bool IncludeEnvironment { get; set; }
 
+        /// <summary>Variables of the application and the data source ($DATASOURCE_NAME$, ...).</summary>
         public bool IncludeGlobal { get; set; }
     }
 }

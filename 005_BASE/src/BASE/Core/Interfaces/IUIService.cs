@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
-using Client;
+using Core;
 using Core.Graphics;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
@@ -13,8 +13,8 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
-    // What the core asks of the user interface: messages and questions, prompts and selection windows, the main
-    // form and its refreshes. The GTK client registers the implementation.
+    // What the core asks of the user interface (through Kernel.UIService): messages and questions, prompts and
+    // selection windows, the main form and its refreshes. The GTK client registers the implementation.
     public partial interface IUIService : IService
     {
         // State of the user interface.
@@ -22,7 +22,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         bool ControlPressed { get; }
 
-        ITreeList CurrentTreeView { get; }
+        Client.Views.Controls.ConnectionTreeView CurrentTreeView { get; }
 
         IMainForm FrmMain { get; }
 
@@ -53,15 +53,15 @@ namespace Daldevel.RemoteDesktopManager.Services
         void UpdateNavigationTabLocation();
 
         // Messages and questions.
-        void ShowAccessDenied(CanSaveResult canSaveResult);
+        void ShowAccessDenied(CanSaveResult canSave);
 
-        bool ShowConfirmationMessage(string message, bool defaultToYes = false, MessageBoxIcon icon = MessageBoxIcon.Question);
+        bool ShowConfirmationMessage(string message, bool defaultToNo, MessageBoxIcon icon);
 
         void ShowErrorDetailMessage(Exception exception);
 
-        void ShowErrorMessage(string message, bool logMessage = true);
+        void ShowErrorMessage(string message, bool writeToLog);
 
-        void ShowErrorMessage(string message, string details);
+        void ShowErrorMessage(string message, string caption);
 
         void ShowExpiredSubscriptionMessage();
 
@@ -69,13 +69,13 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         void ShowMessage(string message);
 
-        void ShowMessageWithAction(string title, string message, string actionLabel, EventHandler action);
+        void ShowMessageWithAction(string caption, string message, string actionText, EventHandler action);
 
         bool ShowOKCancelConfirmationMessage(string message);
 
         DialogResult ShowOKCancelWarningMessage(string message);
 
-        DialogResult ShowQuestionMessage(string message, string acceptLabel, string cancelLabel);
+        DialogResult ShowQuestionMessage(string message, string yesText, string noText);
 
         void ShowSilentErrorMessage(string message);
 
@@ -83,11 +83,11 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         void ShowValidationMessage(string message);
 
-        void ShowWarningMessage(string message, bool logMessage = true);
+        void ShowWarningMessage(string message, bool writeToLog);
 
         DialogResult ShowYesNoCancelErrorMessage(string message);
 
-        DialogResult ShowYesNoCancelMessage(IImage image, string message, string yesLabel, string noLabel, string cancelLabel = null);
+        DialogResult ShowYesNoCancelMessage(string caption, string message, string yesText, string noText, string cancelText);
 
         DialogResult ShowYesNoCancelWarningMessage(string message);
 
@@ -98,7 +98,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         // Progress.
         void HideWaitProgress();
 
-        void ShowWaitProgress(string message, int delay = 0);
+        void ShowWaitProgress(string message, int delay);
 
         void ShowWaitProgress(string message, Action action);
 
@@ -108,15 +108,10 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         void ShowWaitingForPortKnock();
 
-        // Files.
-        void ShowOpenPanel(string filter, bool allowMultipleSelection, Action<string[]> onSelected, bool checkFileExists = true, bool showHiddenFiles = false);
+        // Entries, data sources, files.
+        bool ConfigureGoogleAuthenticator(TwoFactorInfo info, bool isNew);
 
-        void ShowSavePanel(string filter, string fileName, bool showHiddenFiles, bool confirmOverwrite, Action<string> onSelected, bool selectFolder);
-
-        // Entries, sessions and data sources.
-        bool ConfigureGoogleAuthenticator(TwoFactorInfo twoFactorInfo, bool canConfigureLater);
-
-        int GeneratePort(int[] ports, int[] excludedPorts = null);
+        int GeneratePort(int[] excludedPorts, string host);
 
         bool PromptBeforeConnectionMessage(ConnectionEvents events);
 
@@ -128,37 +123,45 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         BaseConnectionDataSource SelectDataSource();
 
-        string SelectHost(string host = null);
+        string SelectHost(string host);
 
         string SelectVariable(SelectVariableParameter parameters);
 
-        bool ShowConnectionAlreadyOpenedConfirmation(Connection connection, string userName, string loggedUserName, string connectionUserName, string machineName, string date, string prompt, string client);
+        bool ShowConnectionAlreadyOpenedConfirmation(Connection connection, string userName, string loggedUser, string connectionUsername, string machineName, string date, string prompt, string client);
 
-        ConnectionEditorResult ShowConnectionEditor(ConnectionEditorParameters parameters);
+        object ShowConnectionEditor(IConnectionEditorParameters parameters);
 
         void ShowConnectionLogClosePrompt(ConnectionLogEntity connectionLog);
 
         void ShowConnectionLogEntryView(ConnectionLogEntity connectionLog);
 
-        Core.ILogOpenConnectionComment ShowConnectionLogOpenConnectionCommentView(string connectionName, bool commentIsRequired, bool ticketNumberIsRequired, bool isCredentialViewed = false);
+        ILogOpenConnectionComment ShowConnectionLogOpenConnectionCommentView(string name, bool commentRequired, bool ticketNumberRequired, bool isCredentialViewed);
 
         void ShowConnectionLogOpenPrompt(ConnectionLogEntity connectionLog);
 
-        Core.ILogOpenConnectionComment ShowConnectionStatusMessage(Connection connection, string message);
+        IConnectionLogResult ShowConnectionStatusMessage(Connection connection, string message);
 
         void ShowDiagnoseMCDFOfflineCache(BaseConnectionDataSource dataSource);
 
         void ShowDiagnoseSQLiteOfflineCache(BaseConnectionDataSource dataSource, bool cache);
 
-        Core.ILogOpenConnectionComment ShowEditConnectionLogCloseConnectionCommentView(ConnectionLogEntity connectionLog);
+        IConnectionLogResult ShowEditConnectionLogCloseConnectionCommentView(ConnectionLogEntity connectionLog);
 
-        Core.ILogOpenConnectionComment ShowEditConnectionLogNote(ConnectionLogEntity connectionLog);
+        IConnectionLogResult ShowEditConnectionLogNote(ConnectionLogEntity connectionLog);
 
-        Core.ILogOpenConnectionComment ShowEditConnectionLogOpenConnectionComment(ConnectionLogEntity connectionLog);
+        IConnectionLogResult ShowEditConnectionLogOpenConnectionComment(ConnectionLogEntity connectionLog);
 
-        IOfflinePasswordResult ShowOfflinePassword(string password, bool canClear);
+        IOfflinePasswordResult ShowOfflinePassword(string password, bool isNew);
+
+        void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed);
+
+        void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed, bool checkFileExists, bool showHiddenFiles);
 
         string ShowRecordingFileNamePrompt(string fileName);
+
+        void ShowSavePanel(string filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed);
+
+        void ShowSavePanel(string filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed, bool showHiddenFiles);
 
         Connection ShowSelectCredentialsFromList(Connection[] connections, string group, bool promptFromPrivateVault, bool isPrivateVaultSearch);
 
@@ -168,14 +171,9 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         ReportDescriptor ShowSelectReport();
 
-        ISelectTemplateResult ShowSelectTemplate(Connection[] templates, bool allowUseCredentialsFromTemplate, bool allowMultipleSelection, bool isOpenWithParameters = false);
+        ISelectTemplateResult ShowSelectTemplate(Connection[] templates, bool allowUseCredentials, bool allowMultiSelect, bool isOpenWithParameters);
 
         bool ShowSyncOfflineChanges(List<OfflineChange> changes, bool showGoOffline);
-
-        // Sign-ins.
-        string ShowLoginPassword(string title, IImage image = null);
-
-        ISshLoginResult ShowSshLogin(string userName);
 
         IUserLoginResult ShowUserLogin(string userName, string domain, string password);
 
@@ -186,7 +184,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         // Credential vaults.
         PasswordManagerAccess.Dashlane.Account SelectDashlaneEntry(PasswordManagerAccess.Dashlane.Vault vault);
 
-        IPasswordSafeEntryResult SelectPasswordSafeEntry(CredentialsConnection credentials);
+        ISelectPasswordSafeEntryResult SelectPasswordSafeEntry(CredentialsConnection credentials);
 
         AuthAnvilPasswordServerCredential ShowAuthAnvilPasswordServerMyAccountSettings(CredentialsConnection credentials);
 
@@ -196,55 +194,57 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         bool ShowCyberArkMyAccountSettings();
 
-        bool ShowDPSMyAccountSettings();
-
         bool ShowDashlaneMyAccountSettings();
 
         IDashlaneTwoFactorLoginResult ShowDashlaneTwoFactorLogin(DashlanePasscodeType passcodeType);
 
-        IGoogleDriveAuthenticationResult ShowGoogleDriveAuthentication();
+        bool ShowDPSMyAccountSettings();
+
+        IGoogleDriveLoginResult ShowGoogleDriveAuthentication();
 
         bool ShowKeeperMyAccountSettings();
 
         ILastPassLoginResult ShowLastPassLogin(string accountName);
 
-        bool ShowOnePasswordMyAccountSettings();
+        string ShowLoginPassword(string title, IImage image);
 
-        PMProToken ShowPMProAccountEditor(PMProToken[] tokens, PMProToken token, bool isNew, bool tokenOnly);
+        bool ShowOnePasswordMyAccountSettings();
 
         string ShowPassPortalOrganizationPassphrase();
 
-        ITwoFactorCodeResult ShowPasswordManagementTwoFactorLogin(PasswordManagerAccessTwoFactorMode mode, bool showRememberThisDevice);
+        IPasswordManagerAccessCodeResult ShowPasswordManagementTwoFactorLogin(PasswordManagerAccessTwoFactorMode mode, bool showRememberThisDevice);
 
-        IDuoFactorResult ShowPasswordManagerAccessDuo2FA(PasswordManagerAccess.LastPass.Ui.DuoDevice[] devices, bool showPasscode, bool showRememberThisDevice, bool showPush);
+        IPasswordManagerAccessDuoResult ShowPasswordManagerAccessDuo2FA(PasswordManagerAccess.Common.DuoDevice[] devices, bool showRememberThisDevice, bool rememberThisDevice, bool showPasscode);
 
-        ITwoFactorCodeResult ShowPasswordManagerAccessOOB2FA(string method);
+        IPasswordManagerAccessCodeResult ShowPasswordManagerAccessOOB2FA(string message);
+
+        PMProToken ShowPMProAccountEditor(PMProToken[] tokens, PMProToken token, bool isNew, bool isReadOnly);
 
         IAuthAnvilEntryResult ShowSelectAuthAnvilEntry(CredentialsConnection credentials);
 
         ISelectAzureKeyVaultResult ShowSelectAzureKeyVaultEntry(string url, string clientId, string clientSecret);
 
-        CyberArkAccountV10 ShowSelectCyberArkAccount(CyberArkSafe[] safes, string url, string virtualDirectory, string sessionToken);
+        ICyberArkAccountResult ShowSelectCyberArkAccount(CyberArkSafe[] safes, string url, string virtualDirectory, string sessionToken);
 
-        ISelectVaultEntryResult ShowSelectLastPassEntry(IEnumerable<PasswordManagerAccess.LastPass.Account> accounts, string accountName);
+        ISelectVaultEntryResult ShowSelectLastPassEntry(IEnumerable<PasswordManagerAccess.LastPass.Account> accounts, string email);
 
         ISelectVaultEntryResult ShowSelectLastPassEntry(CredentialsConnection credentials);
 
-        ISelectVaultEntryResult ShowSelectOnePasswordEntry(string database, OnePasswordManagement.Keychain keychain);
+        ISelectVaultEntryResult ShowSelectOnePasswordEntry(string database, Keychain keychain);
 
         ISelectOnePasswordWebEntryResult ShowSelectOnePasswordWebEntry(PasswordManagerAccess.OnePassword.VaultInfo[] vaults, PasswordManagerAccess.OnePassword.Session session);
 
-        PMProToken ShowSelectPMProAccount();
+        ISelectPassPortalEntryResult ShowSelectPassPortalEntry(string url, string email, string masterPassword, string organizationPassphrase, PassPortalRequestUserResult requestUserResult);
 
-        ISelectPMProEntry ShowSelectPMProEntry(CredentialsConnection credentials);
+        int ShowSelectPasswordstatePasswordEntry(CredentialsConnection credentials, bool isReadOnly);
 
-        ISelectPassPortalEntryResult ShowSelectPassPortalEntry(string url, string userName, string password, string organizationPassphrase, PassPortalRequestUserResult requestUserResult);
-
-        int ShowSelectPasswordstatePasswordEntry(CredentialsConnection credentials, bool throwOnError);
-
-        int ShowSelectPasswordstatePasswordListEntry(CredentialsConnection credentials, bool throwOnError);
+        int ShowSelectPasswordstatePasswordListEntry(CredentialsConnection credentials, bool isReadOnly);
 
         ISelectPleasantPasswordServerEntryResult ShowSelectPleasantPasswordServerEntry(CredentialsConnection credentials);
+
+        ISelectPMProAccountResult ShowSelectPMProAccount();
+
+        ISelectPMProEntry ShowSelectPMProEntry(CredentialsConnection credentials);
 
         SecretServerEntry ShowSelectSecretServerEntry(CredentialsConnection credentials, SecretServerReader reader);
 
@@ -252,14 +252,16 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         ISelectTrueKeyEntryResult ShowSelectTrueKeyEntry(CredentialsConnection credentials);
 
-        ISelectZohoVaultEntryResult ShowSelectZohoVaulEntry(string userName, string password, string passphrase);
+        ISelectZohoVaultEntryResult ShowSelectZohoVaulEntry(string email, string password, string passphrase);
+
+        IUserLoginResult ShowSshLogin(string userName);
 
         IStickyPasswordLoginResult ShowStickyPasswordLogin();
 
         ITeamPassCredentialsResult ShowTeamPassCredentialsSelection(string host, string apiKey, string userName, bool usePersonalCredentials);
 
-        void ShowTrueKeyUI(CredentialsConnection credentials, Action<ITrueKeyVaultResult> onLoaded);
+        void ShowTrueKeyUI(CredentialsConnection credentials, Action<ITrueKeyUIResult> onCompleted);
 
-        IZohoLoginResult ShowZohoLogin();
+        IPasswordLoginResult ShowZohoLogin();
     }
 }
