@@ -130,6 +130,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         public static void ShowWaitProgress(string message, Action action) => Instance.ShowWaitProgress(message, action);
 
         /// <summary>Runs <paramref name="action"/> with a progress window of <paramref name="maximum"/> steps.</summary>
+        /// <summary>Runs <paramref name="action"/> while a wait message shows; <paramref name="cancelAction"/>, when given, is what a Cancel button does.</summary>
+        public static void ShowWaitProgress(string message, Action action, Action cancelAction) => Instance.ShowWaitProgress(message, action, cancelAction);
+
         public static void ShowWaitProgress(string message, int maximum, Action<IProgressWindow> action) => Instance.ShowWaitProgress(message, maximum, action);
 
         public static void ShowWaitingForPortKnock() => Instance.ShowWaitingForPortKnock();
@@ -189,9 +192,13 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed) => Instance.ShowOpenPanel(filter, multiSelect, onClosed);
 
+        public static void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed, bool checkFileExists, bool showHiddenFiles) => Instance.ShowOpenPanel(filter, multiSelect, onClosed, checkFileExists, showHiddenFiles);
+
         public static string ShowRecordingFileNamePrompt(string fileName) => Instance.ShowRecordingFileNamePrompt(fileName);
 
         public static void ShowSavePanel(string filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed) => Instance.ShowSavePanel(filter, fileName, showOverwritePrompt, addExtension, onClosed);
+
+        public static void ShowSavePanel(string filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed, bool showHiddenFiles) => Instance.ShowSavePanel(filter, fileName, showOverwritePrompt, addExtension, onClosed, showHiddenFiles);
 
         public static Connection ShowSelectCredentialsFromList(Connection[] connections, string group, bool promptFromPrivateVault, bool isPrivateVaultSearch) => Instance.ShowSelectCredentialsFromList(connections, group, promptFromPrivateVault, isPrivateVaultSearch);
 
