@@ -25,13 +25,13 @@ namespace Client.Windows
         private int currentCategory;
         private readonly BaseConnectionDataSource[] dataSources;
 
-        [Builder.Object(Name = "butOk")]
+        [Builder.Object("butOk")]
         private readonly Button butOk;
 
-        [Builder.Object(Name = "tvSources")]
+        [Builder.Object("tvSources")]
         private readonly TreeView tvSources;
 
-        [Builder.Object(Name = "fbDataSources")]
+        [Builder.Object("fbDataSources")]
         private readonly FlowBox fbDataSources;
 
 

@@ -9,10 +9,10 @@ namespace Client.Windows
 {
     public class AddEntryAsChildWindow : BaseModalDialog
     {
-        [Builder.Object(Name = "imgConnectionImage")]
+        [Builder.Object("imgConnectionImage")]
         private readonly Image imgConnectionImage;
 
-        [Builder.Object(Name = "lblMessage")]
+        [Builder.Object("lblMessage")]
         private readonly Label lblMessage;
 
         public AddEntryAsChildWindow(Connection connection) : this(connection, BuilderHelper.CreateBuilder("Windows.AddEntryAsChildWindow"))

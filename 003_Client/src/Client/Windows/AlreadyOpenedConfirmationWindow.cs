@@ -16,31 +16,31 @@ namespace Client.Windows
 
         #region Widgets
 
-        [Builder.Object(Name = "imgConnection")]
+        [Builder.Object("imgConnection")]
         private readonly Image imgConnection;
         
-        [Builder.Object(Name = "tabControl")]
+        [Builder.Object("tabControl")]
         private readonly Notebook tabControl;
 
-        [Builder.Object(Name = "txtComment")]
+        [Builder.Object("txtComment")]
         private readonly TextView txtComment;
 
-        [Builder.Object(Name = "txtConnectionUser")]
+        [Builder.Object("txtConnectionUser")]
         private readonly Entry txtConnectionUser;
 
-        [Builder.Object(Name = "txtDatabaseUsername")]
+        [Builder.Object("txtDatabaseUsername")]
         private readonly Entry txtDatabaseUsername;
 
-        [Builder.Object(Name = "txtMachineName")]
+        [Builder.Object("txtMachineName")]
         private readonly Entry txtMachineName;
 
-        [Builder.Object(Name = "txtOpenedSince")]
+        [Builder.Object("txtOpenedSince")]
         private readonly Entry txtOpenedSince;
 
-        [Builder.Object(Name = "txtSessionName")]
+        [Builder.Object("txtSessionName")]
         private readonly Entry txtSessionName;
 
-        [Builder.Object(Name = "txtUsername")]
+        [Builder.Object("txtUsername")]
         private readonly Entry txtUsername;
 
         #endregion

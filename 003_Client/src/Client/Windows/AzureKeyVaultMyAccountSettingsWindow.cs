@@ -9,16 +9,16 @@ namespace Client.Windows
 {
     public class AzureKeyVaultMyAccountSettingsWindow : BaseModalDialog
     {
-        [Builder.Object(Name = "txtUrl")]
+        [Builder.Object("txtUrl")]
         private readonly Entry txtUrl;
 
-        [Builder.Object(Name = "txtClientId")]
+        [Builder.Object("txtClientId")]
         private readonly Entry txtClientId;
 
-        [Builder.Object(Name = "txtClientSecret")]
+        [Builder.Object("txtClientSecret")]
         private readonly Entry txtClientSecret;
 
-        [Builder.Object(Name = "butOk")]
+        [Builder.Object("butOk")]
         private readonly Button butOk;
         
         public AzureKeyVaultMyAccountSettingsWindow() : this(BuilderHelper.CreateBuilder("Windows.AzureKeyVaultMyAccountSettingsWindow"))

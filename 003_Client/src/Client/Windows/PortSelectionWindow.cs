@@ -1,5 +1,4 @@
 using Client.Helpers;
-using Daldevel.RemoteDesktopManager.Presenters;
 using Gtk;
 
 namespace Client.Windows

@@ -9,8 +9,6 @@ using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Kernel;
 using System.Net.NetworkInformation;
 using Daldevel.RemoteDesktopManager;
-using Daldevel.RemoteDesktopManager.Presenters;
-using Daldevel.RemoteDesktopManager.RdpNativeSessions;
 using System.Threading;
 
 namespace Client.Windows

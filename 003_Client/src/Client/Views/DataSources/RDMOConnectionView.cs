@@ -1,6 +1,5 @@
 using Client.Helpers;
 using Client.Windows;
-using Client.Windows.Email;
 using Client.Windows.Select;
 using Client.Windows.TwoFactorAuthentication;
 using Daldevel;

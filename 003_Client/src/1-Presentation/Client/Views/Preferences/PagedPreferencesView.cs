@@ -1,6 +1,5 @@
 using Client.Controls;
 using Client.Helpers;
-using Client.Loader;
 using Daldevel.RemoteDesktopManager;
 using Gtk;
 using System;

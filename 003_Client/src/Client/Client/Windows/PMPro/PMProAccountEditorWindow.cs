@@ -6,7 +6,7 @@ using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
-using Gtk.cpp;
+using Gtk;
 
 namespace Client.Windows.PMPro
 {

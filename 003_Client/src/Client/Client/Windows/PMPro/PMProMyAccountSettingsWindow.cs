@@ -9,7 +9,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Gdk;
 using Gtk;
-using Gtk.cpp;
+using Gtk;
 using Button = Gtk.Button;
 using Widget = Gtk.Widget;
 

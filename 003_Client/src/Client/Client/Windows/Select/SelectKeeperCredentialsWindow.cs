@@ -1,7 +1,7 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Gtk.cpp;
+using Gtk;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Gdk;
 using Gtk;
-using Gtk.cpp;
+using Gtk;
 
 namespace Client.Windows.Select
 {

@@ -19,7 +19,6 @@ using OptionManager = Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using TreeViewExtension = Client.Helpers.TreeViewExtension;
 using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using UserInterfaceManager = Client.Managers.UserInterfaceManager;
-using Window = Core.Window;
 
 namespace Client.Windows
 {

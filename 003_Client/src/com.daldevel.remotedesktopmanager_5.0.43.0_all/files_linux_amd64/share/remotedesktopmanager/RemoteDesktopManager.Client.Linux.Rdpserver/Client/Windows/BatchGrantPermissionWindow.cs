@@ -12,7 +12,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Models;
-using Client.Interface;
 using Core;
 
 namespace Client.Windows
