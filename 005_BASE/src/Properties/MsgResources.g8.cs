@@ -3,7 +3,9 @@ namespace Daldevel.RemoteDesktopManager.Properties
     // Messages of the client windows and managers (group g8).
     public static partial class MsgResources
     {
+        public static string AGroupWithThisNameAlreadyExists => "A security group with this name already exists.";
         public static string DoYouWantToClearTheOfflineCache => "Do you want to clear the offline cache?";
         public static string NoOfflineCacheFound => "No offline cache was found for this data source.";
+        public static string UnableToSaveUserX => "Unable to save the user {0}.";
     }
 }
