@@ -6,7 +6,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Gtk;
-using RemoteDesktopManager.Business;
 
 namespace Client.Windows
 {
