@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business.DataSources.Filters;
+using Daldevel.RemoteDesktopManager.Services;
 using Mono.Data.Sqlite;
 
 namespace Daldevel.RemoteDesktopManager.Managers
