@@ -5,7 +5,7 @@ using Daldevel.Resources;
 
 namespace Daldevel.RemoteDesktopManager.Properties
 {
-    public static class BusinessResources
+    public static partial class BusinessResources
     {
         public static ResourceManager ResourceManager { get; } = new PropertyResourceManager(typeof(BusinessResources));
 
