@@ -17,6 +17,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         GroupInfoEntity[] GetAllGroupInfos();
 
+        DataSourceLicense[] GetLicenses();
+
         RepositoryEntity[] GetAllRepositories();
 
         RoleEntity[] GetAllRoles(bool useCache = true);

@@ -4,7 +4,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 {
     /// <summary>A licence serial registered in a data source's settings, shared by its users.</summary>
     [Serializable]
-    public class DataSourceLicense
+    public partial class DataSourceLicense
     {
         public DataSourceLicense()
         {
