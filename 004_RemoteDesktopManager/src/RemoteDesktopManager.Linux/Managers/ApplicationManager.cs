@@ -1,53 +1,63 @@
 using System;
 using System.Diagnostics;
-using System.Reflection;
+using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    /// <summary>
-    /// The running program: which application it is (its descriptor: names, web pages, file filters, licence
-    /// product), its version, and the main-loop and restart operations.
-    /// </summary>
+    /// <summary>The running application: its name, version and descriptor; event pumping and restart.</summary>
     public static class ApplicationManager
     {
-        /// <summary>The descriptor of the running application; set by the start-up code before anything reads it.</summary>
-        public static IApplicationDescriptor Descriptor { get; set; }
+        private static readonly Lazy<LinuxApplicationDescriptor> descriptor = new Lazy<LinuxApplicationDescriptor>(() => new LinuxApplicationDescriptor());
 
-        public static string ApplicationName => Descriptor?.ApplicationName ?? "Remote Desktop Manager";
+        public static string ApplicationName => Descriptor.ApplicationName;
 
-        /// <summary>True for Remote Desktop Manager itself, not a companion tool sharing the code: this build makes only it.</summary>
+        public static IApplicationDescriptor Descriptor => descriptor.Value;
+
+        /// <summary>This program is Remote Desktop Manager itself (not a tool built on its core).</summary>
         public static bool IsRemoteDesktopManager => true;
 
-        public static string Version
-        {
-            get
-            {
-                Version version = (Assembly.GetEntryAssembly() ?? typeof(ApplicationManager).Assembly).GetName().Version;
-                return version.ToString();
-            }
-        }
+        /// <summary>The version of the program, as "major.minor.build.revision".</summary>
+        public static string Version => (typeof(ApplicationManager).Assembly.GetName().Version ?? new Version(1, 0, 0, 0)).ToString();
 
-        /// <summary>Lets GTK handle the events waiting in its queue, so the screen stays alive during a long operation.</summary>
+        /// <summary>Lets the user interface handle its pending events (on its thread, once it runs).</summary>
         public static void DoEvents()
         {
-            while (Gtk.Application.EventsPending())
+            if (!ThreadManager.IsMainThread || Gdk.Display.Default == null)
+            {
+                return;
+            }
+
+            int guard = 0;
+            while (Gtk.Application.EventsPending() && guard++ < 1000)
             {
                 Gtk.Application.RunIteration(false);
             }
         }
 
-        /// <summary>Starts a new instance of the program with the same arguments and quits this one.</summary>
+        /// <summary>Starts the program again with the same arguments, then ends this instance.</summary>
         public static void RestartApplication()
         {
             string[] args = Environment.GetCommandLineArgs();
-            string executable = Process.GetCurrentProcess().MainModule?.FileName ?? args[0];
-            string arguments = string.Join(" ", Array.ConvertAll(args, a => "\"" + a.Replace("\"", "\\\"") + "\""));
+            string program = FileManager.ExecutablePath;
+            string arguments = string.Join(" ", args.Skip(1).Select(Quote));
+            var start = Type.GetType("Mono.Runtime") != null
+                ? new ProcessStartInfo("mono", Quote(program) + (arguments.Length > 0 ? " " + arguments : string.Empty))
+                : new ProcessStartInfo(program, arguments);
+            start.UseShellExecute = false;
+            Process.Start(start);
 
-            // Under Mono the process is the runtime: hand it the program's arguments (the assembly first) again.
-            Process.Start(new ProcessStartInfo(executable, arguments) { UseShellExecute = false });
-            Gtk.Application.Quit();
+            if (Gdk.Display.Default != null)
+            {
+                Gtk.Application.Quit();
+            }
+
+            Environment.Exit(0);
+        }
+
+        private static string Quote(string value)
+        {
+            return "\"" + (value ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
         }
     }
 }
