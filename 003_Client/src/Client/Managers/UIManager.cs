@@ -32,6 +32,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static GtkWindow waitWindow;
         private static uint waitPulseSource;
 
+        static UIManager()
+        {
+            // RegistrationManager shows its windows through the client's registration dialogs.
+            if (ServiceContainer.TryResolve<IRegistrationDialogs>() == null)
+            {
+                ServiceContainer.Register(typeof(IRegistrationDialogs), new RegistrationDialogs());
+            }
+        }
+
         public static ILinuxMainForm FrmMain { get; set; }
 
         /// <summary>What the navigation pane shows; changing it makes the main form show that view.</summary>
