@@ -39,7 +39,10 @@ namespace Daldevel.RemoteDesktopManager.Business
         SystemHealthSessionUserName = 4,
         UserXEventsServer = 5,
     }
+}
 
+namespace Daldevel.RemoteDesktopManager.Business.DataSources
+{
     // How an online-drive data source signs in: the account password, or an application password of its own.
     public enum RDMOConnectionMode
     {

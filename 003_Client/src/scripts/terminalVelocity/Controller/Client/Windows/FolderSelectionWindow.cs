@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ApplicationManager = Daldevel.RemoteDesktopManager.Managers.ApplicationManager;
 using ImageResources = Daldevel.RemoteDesktopManager.Managers.ImageResources;
 using LocalizationManager = Daldevel.RemoteDesktopManager.Managers.LocalizationManager;
-using ToolManager = Daldevel.RemoteDesktopManager.Managers.ToolManager;
 using Client.Helpers;
 using Gdk;
 using Daldevel.RemoteDesktopManager.Managers;

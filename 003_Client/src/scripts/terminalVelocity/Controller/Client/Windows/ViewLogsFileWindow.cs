@@ -1,7 +1,6 @@
 using Client.Helpers;
 using Gtk;
 using ApplicationManager = Daldevel.RemoteDesktopManager.Managers.ApplicationManager;
-using EmailManager = Daldevel.RemoteDesktopManager.Managers.EmailManager;
 using LocalizationManager = Daldevel.RemoteDesktopManager.Managers.LocalizationManager;
 using LogManager = Daldevel.RemoteDesktopManager.Managers.LogManager;
 using OptionManager = Daldevel.RemoteDesktopManager.Managers.OptionManager;
