@@ -11,5 +11,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         public static DataTable GetKeyboardLayoutDataTable() => Instance.GetKeyboardLayoutDataTable();
 
         public static string GetKeyboardLayoutName(string layoutID) => Instance.GetKeyboardLayoutName(layoutID);
+
+        public static int GetColorIntValue(ScreenColor color) => Instance.GetColorIntValue(color);
+
+        public static uint GetAuthentificationLevelIntValue(AuthentificationLevel authentificationLevel) => Instance.GetAuthentificationLevelIntValue(authentificationLevel);
     }
 }
