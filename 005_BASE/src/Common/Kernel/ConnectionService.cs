@@ -10,7 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
     using global::RemoteDesktopManager.AddOn;
 
     // Static access to the registered IConnectionService (see ServiceContainer).
-    public static class ConnectionService
+    public static partial class ConnectionService
     {
         public static IConnectionService Instance => ServiceContainer.Resolve<IConnectionService>();
 

@@ -2,7 +2,6 @@ using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using static Daldevel.RemoteDesktopManager.Managers.BusinessManager;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

@@ -2,7 +2,6 @@ using System;
 using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Managers;
-using static Daldevel.RemoteDesktopManager.Managers.BusinessManager;
 using Daldevel.RemoteDesktopManager.Kernel;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class CredentialTypeManager
+    public static partial class CredentialTypeManager
     {
         private static readonly List<CredentialResolverConnectionTypeDescriptor> descriptors;
 

@@ -103,7 +103,7 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
                     proxyTunnel.ProxyTunnel.LocalPort = port;
                     proxyTunnel.ProxyTunnel.ProxyHost = existingConnection.Terminal.PortForwards[0].Source;
                     proxyTunnel.ProxyTunnel.ProxyPort = existingConnection.Terminal.PortForwards[0].SourcePort;
-                    proxyTunnel.Visibility = DefaultBoolean.False;
+                    proxyTunnel.Visibility = (ConnectionVisibility)DefaultBoolean.False;
 
                     ConnectionService.OpenConnection(proxyTunnel);
                     vpn.Host = "localhost";
