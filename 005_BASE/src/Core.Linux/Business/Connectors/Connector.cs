@@ -32,7 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 		public BaseConnector CreateConnector(Connection connection, OpenConnectionMode openConnectionMode)
 		{
-			return CreateConnector(Kernel.ConnectorFactory, connection, openConnectionMode);
+			return CreateConnector(Kernel.ConnectorFactory.Instance, connection, openConnectionMode);
 		}
 
 		public virtual string ExportToHtml(Connection connection, HtmlExportParameters parameters)
