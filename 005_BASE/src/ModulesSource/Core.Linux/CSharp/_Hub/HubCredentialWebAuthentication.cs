@@ -6,6 +6,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Newtonsoft.Json;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.Cryptography;
+using Devolution.RemoteDesktopManager.Managers;
 
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
