@@ -1,9 +1,18 @@
+using System.Globalization;
+
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>The account used to sign in to an AuthAnvil Password Server.</summary>
     public class AuthAnvilPasswordServerCredential
     {
+        /// <summary>From an entry's settings, where the organization id is a number.</summary>
         public AuthAnvilPasswordServerCredential(int organizationID, string userName, string password, AuthAnvilPasswordServerListMode listMode, string privateVaultKey)
+            : this(organizationID.ToString(CultureInfo.InvariantCulture), userName, password, listMode, privateVaultKey)
+        {
+        }
+
+        /// <summary>From the user's settings, where the organization id is kept as text.</summary>
+        public AuthAnvilPasswordServerCredential(string organizationID, string userName, string password, AuthAnvilPasswordServerListMode listMode, string privateVaultKey)
         {
             this.OrganizationID = organizationID;
             this.UserName = userName;
@@ -14,7 +23,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public AuthAnvilPasswordServerListMode ListMode { get; set; }
 
-        public int OrganizationID { get; set; }
+        public string OrganizationID { get; set; }
 
         public string Password { get; set; }
 

@@ -62,7 +62,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 					return false;
 				}
 
-				foreach (Credentials credentials in account.Credentials)
+				foreach (PasswordManagerAccess.StickyPassword.Credentials credentials in account.Credentials)
 				{
 					if (credentials.Username == accountUsername)
 					{
