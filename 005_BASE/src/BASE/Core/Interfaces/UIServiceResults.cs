@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Services
     {
         DialogResult Result { get; }
         string TemplateId { get; }
-        string[] TemplateIds { get; }
+        System.Guid[] TemplateIds { get; }
         bool UseCredentialsFromTemplate { get; }
     }
 
@@ -82,7 +82,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
     public interface ISelectStickyPasswordEntryResult
     {
-        string AccountId { get; }
+        long AccountId { get; }
         bool Canceled { get; }
         string CredentialUsername { get; }
     }
