@@ -16,7 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
     // Static access to the registered IUIService (see ServiceContainer): the program's messages, dialogs and main
     // form, shown by the user interface that registered itself at start-up.
-    public static class UIService
+    public static partial class UIService
     {
         public static IUIService Instance => ServiceContainer.Resolve<IUIService>();
 
