@@ -17,7 +17,7 @@ using Daldevel.RemoteDesktopManager.Services.Managers;
 
 namespace Client.Windows
 {
-    public class MainWindow : BaseWindow, ILinuxMainForm
+    public partial class MainWindow : BaseWindow, ILinuxMainForm
     {
         private readonly List<ActionButton> actionButtons = new List<ActionButton>();
         private readonly MainMenu mainMenu = new MainMenu();

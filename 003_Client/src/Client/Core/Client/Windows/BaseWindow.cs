@@ -5,9 +5,9 @@ using Gtk;
 
 namespace Client.Windows
 {
-    public class BaseWindow : Window
+    public class BaseWindow : Gtk.Window
     {
-        protected BaseWindow(WindowType type) : base(type)
+        protected BaseWindow(Gtk.WindowType type) : base(type)
         {
             Initialize();
         }
