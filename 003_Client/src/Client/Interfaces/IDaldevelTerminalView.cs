@@ -1,0 +1,10 @@
+using Daldevel.Protocols;
+
+namespace Client.Interfaces
+{
+    // An embedded view that shows a terminal session (terminal scripts type in it).
+    public interface IDaldevelTerminalView
+    {
+        SshTerminal Terminal { get; }
+    }
+}
