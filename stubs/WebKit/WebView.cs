@@ -6,15 +6,6 @@ using System.Runtime.InteropServices;
 
 namespace WebKit
 {
-    // WebKitLoadEvent
-    public enum LoadEvent
-    {
-        Started = 0,
-        Redirected = 1,
-        Committed = 2,
-        Finished = 3
-    }
-
     public class WebView : Gtk.Container
     {
         private const string Lib = "libwebkit2gtk-4.0.so.37";
@@ -44,7 +35,7 @@ namespace WebKit
 
         public string Uri => GLib.Marshaller.Utf8PtrToString(webkit_web_view_get_uri(this.Handle));
 
-        // A page starts, commits or finishes loading (the WebKitLoadEvent in Args[0]).
+        // A page starts, commits or finishes loading (the WebKitLoadEvent in Args[0], see LoadEvent).
         public event EventHandler LoadChanged
         {
             add => this.AddSignalHandler("load-changed", value, typeof(GLib.SignalArgs));

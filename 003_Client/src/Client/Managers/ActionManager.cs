@@ -224,6 +224,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             foreach (Connection connection in source?.CurrentConnectionsWithGroups ?? new Connection[0])
                 FavoriteManager.AddInRoot(connection);
 
+            FavoriteManager.SaveFavoriteFolders();
             RefreshConnections(false, false, true, false);
         }
 
@@ -232,6 +233,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             foreach (Connection connection in source?.CurrentConnectionsWithGroups ?? new Connection[0])
                 FavoriteManager.RemoveFromFavorite(connection);
 
+            FavoriteManager.SaveFavoriteFolders();
             RefreshConnections(false, false, true, false);
         }
 

@@ -77,7 +77,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         {
             var monitors = new List<Monitor>();
             var display = Display.Default;
-            var numberOfMonitors = display.NMonitors;
+            var numberOfMonitors = display.GetNMonitors();
 
             for (var i = 0; i < numberOfMonitors; i++)
             {
@@ -208,7 +208,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         {
             if (UIManager.FrmMain.GetMainWindow() == null || UIManager.FrmMain.GetMainWindow().Screen == null)
             {
-                return new ConvertedScreen(DisplayManager.Get().DefaultDisplay.PrimaryMonitor);
+                return new ConvertedScreen(DisplayManager.Get().DefaultDisplay.GetPrimaryMonitor());
             }
 
             return new

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Client.Controller;
 using Client.Interfaces;
 using Client.Menus;
-using Client.Properties;
 using Client.Views.Controls;
 using Client.Views.Controls.WaykNow;
 using Client.Views.Embedded;

@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Exceptions;
-using Daldevel.RemoteDesktopManager.DataProtocols;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Kernel;
 using ConnectionService = Daldevel.RemoteDesktopManager.Kernel.ConnectionService;
@@ -20,14 +19,13 @@ using Daldevel.Utils;
 using Gdk;
 using GLib;
 using Gtk;
-using TreeViewSl.UI.Utility;
 using DragContext = Gdk.DragContext;
 using Keym = Gdk.Key;
 using Widget = Gtk.Widget;
 
 namespace Client.Views.Controls
 {
-    public class ConnectionTreeView : TreeView, IConnectionSource, ITreeConnectionSource
+    public partial class ConnectionTreeView : TreeView, IConnectionSource, ITreeConnectionSource
     {
         private const int CONN_TREE_COLUMN_IMAGE = 0;
         private const int CONN_TREE_COLUMN_NAME = 1;

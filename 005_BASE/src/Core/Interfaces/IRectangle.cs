@@ -1,0 +1,22 @@
+namespace Core
+{
+    /// <summary>A rectangle of the screen, in pixels.</summary>
+    public interface IRectangle
+    {
+        double Bottom { get; }
+
+        double Height { get; }
+
+        double Left { get; }
+
+        double Right { get; }
+
+        double Top { get; }
+
+        double Width { get; }
+
+        double X { get; }
+
+        double Y { get; }
+    }
+}
