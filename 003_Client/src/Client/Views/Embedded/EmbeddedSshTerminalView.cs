@@ -1,6 +1,7 @@
 using System;
 using Client.Interfaces;
 using Daldevel.Protocols;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
