@@ -319,3 +319,18 @@ namespace Client.Menus
         public Action Refresh { get; set; }
     }
 }
+
+namespace Client.Menus
+{
+    // The menu of a Wayk Now tab: the stand-in view has no session, so only closing it.
+    public class WaykEmbeddedMenu : Gtk.Menu
+    {
+        public WaykEmbeddedMenu(Client.Views.Embedded.EmbeddedWaykView view)
+        {
+            var close = new Gtk.MenuItem("Close") { Name = "mnuClose" };
+            close.Activated += (sender, args) => Daldevel.RemoteDesktopManager.Managers.EmbeddedViewManager.Close(view);
+            this.Append(close);
+            this.ShowAll();
+        }
+    }
+}

@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
         {
             try
             {
-                var authType = result.Connection.Wayk.PreferredAuthType;
+                var authType = (NowAuthType)result.Connection.Wayk.PreferredAuthType;
 
                 switch (authType)
                 {
