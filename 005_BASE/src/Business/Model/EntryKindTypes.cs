@@ -41,6 +41,7 @@ namespace Daldevel.RemoteDesktopManager
         Membership = 16,
         SocialSecurityNumber = 17,
         ApplicationSendKey = 18,
+        CryptoColdStorage = 19,
 
         CredentialEntry = Credential,
         UsernamePassword = Credential,
@@ -97,6 +98,13 @@ namespace Daldevel.RemoteDesktopManager
         PMPro = PasswordManagerPro,
         PassPortal = 27,
         PasswordSafe = 28,
+        WindowsVault = 29,
+        ApiKey = 30,
+        AppleKeychain = 31,
+        Firefox = 32,
+        GoogleChrome = 33,
+        PasswordVaultManager = 34,
+        Bitwarden = 35,
     }
 
     public enum DocumentConnectionType
@@ -127,6 +135,20 @@ namespace Daldevel.RemoteDesktopManager
         TraceRoute = 5,
         WakeOnLan = 6,
         PortScan = 7,
+        CommandLine = 8,
+        Template = 9,
+        PSExec = 10,
+        PowerShellLocal = 11,
+        VBScript = 12,
+        Macro = 13,
+        JitbitMacroRecorder = 14,
+        AutoIT = 15,
+        AutoHotKey = 16,
+        Wasp = 17,
+        WMI = 18,
+        DatabaseQuery = 19,
+        AppleScript = 20,
+        SSHCommandLine = 21,
     }
 
     public enum SyncConnectionType
