@@ -1,5 +1,6 @@
 // Stands in for the Dropbox .NET SDK (Dropbox.Api, not served by NuGet for this build): the OAuth 2 authorize URL and
-// token fragment of the implicit flow, and the client's users/get_current_account call of the Dropbox HTTP API v2.
+// token fragment of the implicit flow, and the client's calls of the Dropbox HTTP API v2 that the program makes
+// (users/get_current_account, files/download, files/upload).
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -74,13 +75,32 @@ namespace Dropbox.Api
             this.http = new HttpClient { BaseAddress = new Uri("https://api.dropboxapi.com/2/") };
             this.http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken ?? string.Empty);
             this.Users = new Users.UsersUserRoutes(this);
+            this.Files = new Files.FilesUserRoutes(this);
         }
+
+        public Files.FilesUserRoutes Files { get; }
 
         public Users.UsersUserRoutes Users { get; }
 
         public void Dispose()
         {
             this.http.Dispose();
+        }
+
+        internal async Task<HttpResponseMessage> ContentAsync(string route, string argument, HttpContent body)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "https://content.dropboxapi.com/2/" + route) { Content = body ?? new ByteArrayContent(new byte[0]) };
+            request.Headers.Add("Dropbox-API-Arg", argument);
+            request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            HttpResponseMessage response = await this.http.SendAsync(request).ConfigureAwait(false);
+            if (!response.IsSuccessStatusCode)
+            {
+                string error = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                response.Dispose();
+                throw new HttpRequestException(string.Format("Dropbox {0}: {1} {2}", route, (int)response.StatusCode, error));
+            }
+
+            return response;
         }
 
         internal async Task<JObject> RpcAsync(string route)
@@ -123,6 +143,74 @@ namespace Dropbox.Api.Users
         {
             JObject account = await this.client.RpcAsync("users/get_current_account").ConfigureAwait(false);
             return new FullAccount { AccountId = (string)account["account_id"], Email = (string)account["email"] };
+        }
+    }
+}
+
+namespace Dropbox.Api.Files
+{
+    public sealed class WriteMode
+    {
+        private WriteMode(string tag)
+        {
+            this.Tag = tag;
+        }
+
+        internal string Tag { get; }
+
+        public static class Overwrite
+        {
+            public static readonly WriteMode Instance = new WriteMode("overwrite");
+        }
+
+        public static class Add
+        {
+            public static readonly WriteMode Instance = new WriteMode("add");
+        }
+    }
+
+    /// <summary>A downloaded file.</summary>
+    public sealed class DownloadResponse : IDisposable
+    {
+        private readonly HttpResponseMessage response;
+
+        internal DownloadResponse(HttpResponseMessage response)
+        {
+            this.response = response;
+        }
+
+        public void Dispose()
+        {
+            this.response.Dispose();
+        }
+
+        public Task<string> GetContentAsStringAsync()
+        {
+            return this.response.Content.ReadAsStringAsync();
+        }
+    }
+
+    public class FilesUserRoutes
+    {
+        private readonly DropboxClient client;
+
+        internal FilesUserRoutes(DropboxClient client)
+        {
+            this.client = client;
+        }
+
+        public async Task<DownloadResponse> DownloadAsync(string path)
+        {
+            string argument = new JObject { ["path"] = path }.ToString(Newtonsoft.Json.Formatting.None);
+            return new DownloadResponse(await this.client.ContentAsync("files/download", argument, null).ConfigureAwait(false));
+        }
+
+        public async Task UploadAsync(string path, WriteMode mode, System.IO.Stream body)
+        {
+            string argument = new JObject { ["path"] = path, ["mode"] = mode.Tag }.ToString(Newtonsoft.Json.Formatting.None);
+            using (HttpResponseMessage response = await this.client.ContentAsync("files/upload", argument, new StreamContent(body)).ConfigureAwait(false))
+            {
+            }
         }
     }
 }
