@@ -3,7 +3,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
-    public static class ServiceInitializer
+    public static partial class ServiceInitializer
     {
         public static void Initialize()
         {

@@ -5,7 +5,7 @@ namespace Daldevel.RemoteDesktopManager.Services
     using global::RemoteDesktopManager.AddOn;
 
     /// <summary>The service over the session type descriptors (see <see cref="ConnectionTypeManager"/>).</summary>
-    public class ConnectionTypeService : BaseConnectionTypeService<ConnectionType, ConnectionTypeDescriptor>
+    public partial class ConnectionTypeService : BaseConnectionTypeService<ConnectionType, ConnectionTypeDescriptor>
     {
         public override IConnectionTypeDescriptor[] Descriptors => ConnectionTypeManager.Descriptors;
 
