@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Daldevel.RemoteDesktopManager.Forms
 {
-    /// <summary>A window of the program (main window, undocked session window, tab page) as the core sees it.</summary>
+    // A form of the program: the main window, or a page that holds an opened session.
     public interface IForm
     {
         IForm ActiveMdiChild { get; }
