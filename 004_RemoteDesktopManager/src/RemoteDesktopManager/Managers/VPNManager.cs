@@ -73,8 +73,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            var folders = GroupConnectionTypeManager.GetInheritedGroups(connection, false) ?? new Connection[0];
-            foreach (var folder in folders.Reverse())
+            IEnumerable<Connection> folders = GroupConnectionTypeManager.GetInheritedGroups(connection, false) ?? Enumerable.Empty<Connection>();
+            foreach (var folder in Enumerable.Reverse(folders))
             {
                 if (folder == null || folder.ID == connection.ID)
                 {

@@ -1,4 +1,3 @@
-using Daldevel.Drawing;
 using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business
@@ -16,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             this.SupportEmbedded = sessionAddOn.SupportEmbedded;
             this.SupportExternal = sessionAddOn.SupportExternal;
             this.SupportConnectionOverrides = true;
-            this.SetImages(Image.FromIImage(sessionAddOn.SmallImage), Image.FromIImage(sessionAddOn.LargeImage));
+            this.SetImages(Daldevel.Drawing.Image.FromIImage(sessionAddOn.SmallImage), Daldevel.Drawing.Image.FromIImage(sessionAddOn.LargeImage));
         }
 
         public ISessionAddOn SessionAddOn { get; }
