@@ -20,6 +20,8 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static void CheckInAutomaticallyOnClose(Connection connection) => Instance.CheckInAutomaticallyOnClose(connection);
 
+        public static bool ChangeMasterKey() => Instance.ChangeMasterKey();
+
         public static void CheckOut(Connection connection) => Instance.CheckOut(connection);
 
         public static void CreateRDMOAccount() => Instance.CreateRDMOAccount();
