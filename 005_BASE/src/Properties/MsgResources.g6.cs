@@ -9,6 +9,11 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string DoYouReallyWantToDeleteTheXSelectedEntries => "Do you really want to delete the {0} selected entries?";
         public static string PasswordCopiedToClipboard => "Password copied to the clipboard.";
         public static string SomeSessionsAreStillOpenedDoYouWantToExit => "Some sessions are still opened. Do you want to exit?";
+        public static string YourSubscriptionHasExpired => "Your subscription has expired.";
+        public static string SynchronizeOfflineChanges => "Synchronize the offline changes";
+        public static string TheCertificateOfXIsNotTrustedDoYouWantToContinue => "The certificate of {0} is not trusted. Do you want to continue?";
+        public static string ThePasswordsDoNotMatch => "The passwords do not match.";
+        public static string XCanOnlyBeBrowsedWithAOnePasswordWebAccount => "The 1Password vault {0} cannot be browsed here; use a 1Password web account to pick an entry.";
         public static string ThereIsNoAccessRequest => "There is no access request.";
     }
 }

@@ -22,7 +22,7 @@ using Window = Gtk.Window;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class EmbeddedViewManager
+    public static partial class EmbeddedViewManager
     {
         private static readonly List<IEmbeddedView> children = new List<IEmbeddedView>();
         private static readonly List<Window> undockedWindows = new List<Window>();

@@ -190,15 +190,15 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static IOfflinePasswordResult ShowOfflinePassword(string password, bool isNew) => Instance.ShowOfflinePassword(password, isNew);
 
-        public static void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed) => Instance.ShowOpenPanel(filter, multiSelect, onClosed);
+        public static void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed) => Instance.ShowOpenPanel(filter, multiSelect, onClosed);
 
-        public static void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed, bool checkFileExists, bool showHiddenFiles) => Instance.ShowOpenPanel(filter, multiSelect, onClosed, checkFileExists, showHiddenFiles);
+        public static void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed, bool checkFileExists, bool showHiddenFiles) => Instance.ShowOpenPanel(filter, multiSelect, onClosed, checkFileExists, showHiddenFiles);
 
         public static string ShowRecordingFileNamePrompt(string fileName) => Instance.ShowRecordingFileNamePrompt(fileName);
 
-        public static void ShowSavePanel(string filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed) => Instance.ShowSavePanel(filter, fileName, showOverwritePrompt, addExtension, onClosed);
+        public static void ShowSavePanel(string[] filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed) => Instance.ShowSavePanel(filter, fileName, showOverwritePrompt, addExtension, onClosed);
 
-        public static void ShowSavePanel(string filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed, bool showHiddenFiles) => Instance.ShowSavePanel(filter, fileName, showOverwritePrompt, addExtension, onClosed, showHiddenFiles);
+        public static void ShowSavePanel(string[] filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed, bool showHiddenFiles) => Instance.ShowSavePanel(filter, fileName, showOverwritePrompt, addExtension, onClosed, showHiddenFiles);
 
         public static Connection ShowSelectCredentialsFromList(Connection[] connections, string group, bool promptFromPrivateVault, bool isPrivateVaultSearch) => Instance.ShowSelectCredentialsFromList(connections, group, promptFromPrivateVault, isPrivateVaultSearch);
 

@@ -7,7 +7,7 @@ using Daldevel.RemoteDesktopManager.Services;
 
 namespace Client.Views.Embedded
 {
-	public class EmbeddedDashboardView : Stack
+	public partial class EmbeddedDashboardView : Stack
 	{
 		#region Views
 

@@ -153,15 +153,15 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         IOfflinePasswordResult ShowOfflinePassword(string password, bool isNew);
 
-        void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed);
+        void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed);
 
-        void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed, bool checkFileExists, bool showHiddenFiles);
+        void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed, bool checkFileExists, bool showHiddenFiles);
 
         string ShowRecordingFileNamePrompt(string fileName);
 
-        void ShowSavePanel(string filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed);
+        void ShowSavePanel(string[] filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed);
 
-        void ShowSavePanel(string filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed, bool showHiddenFiles);
+        void ShowSavePanel(string[] filter, string fileName, bool showOverwritePrompt, bool addExtension, Action<string> onClosed, bool showHiddenFiles);
 
         Connection ShowSelectCredentialsFromList(Connection[] connections, string group, bool promptFromPrivateVault, bool isPrivateVaultSearch);
 
