@@ -14,6 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string TheCertificateOfXIsNotTrustedDoYouWantToContinue => "The certificate of {0} is not trusted. Do you want to continue?";
         public static string ThePasswordsDoNotMatch => "The passwords do not match.";
         public static string XCanOnlyBeBrowsedWithAOnePasswordWebAccount => "The 1Password vault {0} cannot be browsed here; use a 1Password web account to pick an entry.";
+        public static string TheUrlXIsInvalid => "The URL {0} is not valid.";
         public static string ThereIsNoAccessRequest => "There is no access request.";
     }
 }
