@@ -3,6 +3,7 @@ using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Kernel;
 using TemplateService = Daldevel.RemoteDesktopManager.Kernel.TemplateService;
+using ImageService = Daldevel.RemoteDesktopManager.Kernel.ImageService;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
