@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Client.Controller;
 using Client.Interfaces;
 using Client.Menus;
 using Client.Views.Controls;

@@ -1,4 +1,5 @@
 using System;
+using RDPIPCProxies.O365;
 using Client.Interfaces;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Daldevel.RemoteDesktopManager.Business;
 using Client.Views.Controls;
 using System.Threading.Tasks;
-using Client.Managers.Menu;
 using Client.Windows;
 using Client.Forms;
 using Daldevel.RemoteDesktopManager.Services;
