@@ -18,7 +18,9 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
+using Action = System.Action;
 using Application = Gtk.Application;
+using ProgressBar = Gtk.ProgressBar;
 using DialogResult = System.Windows.Forms.DialogResult;
 
 namespace Client

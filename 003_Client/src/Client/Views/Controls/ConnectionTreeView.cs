@@ -23,6 +23,7 @@ using Gtk;
 using TreeViewSl.UI.Utility;
 using DragContext = Gdk.DragContext;
 using Keym = Gdk.Key;
+using Managers = Daldevel.RemoteDesktopManager.Managers;
 using Widget = Gtk.Widget;
 
 namespace Client.Views.Controls

@@ -11,6 +11,7 @@ using Gtk;
 using Client.Helpers;
 using Daldevel.Utils;
 using Daldevel.RemoteDesktopManager.Kernel;
+using Action = System.Action;
 
 namespace Client.Views.Controls
 {

@@ -2,6 +2,7 @@ using System;
 using Gtk;
 using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Services;
+using Action = System.Action;
 
 namespace Client.Views.Controls
 {
