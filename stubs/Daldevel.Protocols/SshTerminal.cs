@@ -141,7 +141,7 @@ namespace Daldevel.Protocols
 
         private static string WritePrivateKey(string data)
         {
-            string fileName = Path.Combine(Path.GetTempPath(), "rdm-key-" + Guid.NewGuid().ToString("N"));
+            string fileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rdm-key-" + Guid.NewGuid().ToString("N"));
             File.WriteAllText(fileName, data.Replace("\r\n", "\n").TrimEnd('\n') + "\n");
             using (var chmod = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "600 \"" + fileName + "\"") { UseShellExecute = false }))
                 chmod?.WaitForExit(2000);
