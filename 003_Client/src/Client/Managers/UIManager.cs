@@ -25,12 +25,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// The client's window glue: the main form, the stack of modal windows (each dialog is made transient for the
     /// top one), message boxes, file panels and the small pick-something windows the views and core ask for.
     /// </summary>
-    public static class UIManager
+    public class UIManager
     {
         private static readonly Stack<GtkWindow> modalWindows = new Stack<GtkWindow>();
         private static ViewMode viewMode = ViewMode.Vault;
         private static GtkWindow waitWindow;
         private static uint waitPulseSource;
+
+        protected UIManager()
+        {
+        }
 
         static UIManager()
         {

@@ -43,6 +43,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    // What kind of SQL Server a SQL Server data source talks to.
+    public enum SqlServerDataSourceType
+    {
+        SqlServer = 0,
+        SqlAzure = 1,
+        SqlAzureManagedInstance = 2,
+    }
+
     // How an online-drive data source signs in: the account password, or an application password of its own.
     public enum RDMOConnectionMode
     {
