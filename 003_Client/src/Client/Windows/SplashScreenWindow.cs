@@ -10,7 +10,7 @@ namespace Client.Windows
     {
         private readonly Action workload;
 
-	    public SplashScreenWindow(Action workload) : base(WindowType.Toplevel)
+	    public SplashScreenWindow(Action workload) : base(Gtk.WindowType.Toplevel)
         {
             this.AppPaintable = true;
             this.Decorated = false;

@@ -388,7 +388,7 @@ namespace Client.Views.DataSources
             window.Destroy();
 
             if (!string.IsNullOrEmpty(databaseName) &&
-                databaseName.IndexOfAny(Path.GetInvalidFileNameChars()) != -1)
+                databaseName.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) != -1)
             {
                 var invalidFileNameCharacters = "<, >, :, \", /, \\, |, ?, *";
                 UIService.ShowValidationMessage(string.Format(MsgResources.DatabaseNameContainsInvalidCharactersX, invalidFileNameCharacters));

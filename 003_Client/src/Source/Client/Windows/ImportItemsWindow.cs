@@ -11,6 +11,7 @@ using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Utils;
 using Gtk;
 using Pango;
+using ImportExportService = Daldevel.RemoteDesktopManager.Kernel.ImportExportService;
 using RemoteDesktopManager.AddOn;
 
 namespace Client.Windows

@@ -8,6 +8,7 @@ using Daldevel.Hub.Interoperability.Entities.Instances;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
+using DaldevelHubCredentialManager = Devolution.RemoteDesktopManager.Managers.DaldevelHubCredentialManager;
 using Daldevel.Utils;
 using Gtk;
 using Application = Gtk.Application;

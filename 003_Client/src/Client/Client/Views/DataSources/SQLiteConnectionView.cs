@@ -159,7 +159,7 @@ namespace Client.Views.DataSources {
 				var isDir = (File.GetAttributes(fileToAffect) & FileAttributes.Directory) == FileAttributes.Directory;
 
 				if (isDir) {
-					fileToAffect = Path.Combine(fileToAffect, fileName);
+					fileToAffect = System.IO.Path.Combine(fileToAffect, fileName);
 				}
 
 				this.txtDatabase.Text = fileToAffect;

@@ -74,8 +74,8 @@ namespace Client.Windows.PMPro
 
             if (string.IsNullOrEmpty(PMProToken.UserName))
             {
-                PMProToken.UserName = Path.GetFileName(SecurityManager.CurrentWindowsUserName);
-                txtUsername.Text = Path.GetFileName(SecurityManager.CurrentWindowsUserName);
+                PMProToken.UserName = System.IO.Path.GetFileName(SecurityManager.CurrentWindowsUserName);
+                txtUsername.Text = System.IO.Path.GetFileName(SecurityManager.CurrentWindowsUserName);
             }
 
             if (string.IsNullOrEmpty(PMProToken.Workstation))

@@ -131,7 +131,7 @@ namespace Client.Views.DataSources
             {
                 string fullPath = dialog.Filename;
                 if ((File.GetAttributes(fullPath) & FileAttributes.Directory) == FileAttributes.Directory)
-                    fullPath = Path.Combine(fullPath, filename);
+                    fullPath = System.IO.Path.Combine(fullPath, filename);
                 txtFilename.Text = fullPath;
             }
             dialog.Destroy();

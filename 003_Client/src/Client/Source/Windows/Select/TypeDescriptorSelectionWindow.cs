@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Services;
 using Client.Helpers;
 using Gtk;
+using ConnectionTypeService = Daldevel.RemoteDesktopManager.Kernel.ConnectionTypeService;
 
 namespace Client.Windows.Select
 {

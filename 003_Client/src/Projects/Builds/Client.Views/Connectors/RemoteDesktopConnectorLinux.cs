@@ -12,6 +12,7 @@ using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 
 namespace Daldevel.RemoteDesktopManager.Business.Connectors
 {

@@ -73,7 +73,7 @@ namespace Client.Windows.Select
         private void RefreshTree()
         {
             this.storePasswordSafe.Clear();
-            TreeIter rootNode = this.storePasswordSafe.AppendValues(Path.GetFileNameWithoutExtension(this.database), ImageResources.GroupFolderSmall.ToPixbuf(), null);
+            TreeIter rootNode = this.storePasswordSafe.AppendValues(System.IO.Path.GetFileNameWithoutExtension(this.database), ImageResources.GroupFolderSmall.ToPixbuf(), null);
 
             if (this.itemKeyValuePairs == null || this.itemKeyValuePairs.Length == 0)
             {

@@ -58,7 +58,7 @@ namespace Client.Views.DataSourceSettings
 
             this.dataSource = dataSource;
 
-            DataSourceSettings vaultExtendedProperties = dataSource.GetDataSourceSettings();
+            var vaultExtendedProperties = dataSource.GetDataSourceSettings();
 
             chkDisableAutoUpdateLinux.Active = vaultExtendedProperties.DisableAutoUpdateLinux;
             chkCheckMinimalVersionLinux.Active = vaultExtendedProperties.CheckMinimalVersionLinux;
@@ -97,7 +97,7 @@ namespace Client.Views.DataSourceSettings
 
         public bool Save()
         {
-            DataSourceSettings newDataSourceSettings = dataSource.GetDataSourceSettings().Clone();
+            var newDataSourceSettings = dataSource.GetDataSourceSettings().Clone();
             
             newDataSourceSettings.DisableAutoUpdateLinux = chkDisableAutoUpdateLinux.Active;
             newDataSourceSettings.CheckMinimalVersionLinux = chkCheckMinimalVersionLinux.Active;
