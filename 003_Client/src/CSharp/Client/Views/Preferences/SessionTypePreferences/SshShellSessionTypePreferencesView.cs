@@ -124,7 +124,7 @@ namespace Client.Views.Preferences.SessionTypePreferences
                 {
                     height = height.Substring(0, 1);
                 }
-                butFont.Font = $"{OptionManager.Options.Terminal.Font} {height}";
+                butFont.FontName = $"{OptionManager.Options.Terminal.Font} {height}";
             }
         }
 
@@ -162,8 +162,8 @@ namespace Client.Views.Preferences.SessionTypePreferences
             OptionManager.Options.SSHTerminalColorBrightWhite = butWhiteBright.Rgba.ToHexColor();
 
             //Terminal Fonts
-            OptionManager.Options.Terminal.FontHeight = butFont.FontSize;
-            OptionManager.Options.Terminal.Font = butFont.FontFamily.Name;
+            OptionManager.Options.Terminal.FontHeight = Pango.FontDescription.FromString(butFont.FontName).Size;
+            OptionManager.Options.Terminal.Font = Pango.FontDescription.FromString(butFont.FontName).Family;
             return true;
 
         }
