@@ -4,7 +4,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     // One line of a password list credential entry.
     [Serializable]
-    public class PasswordListItem
+    public partial class PasswordListItem
     {
         public string Id { get; set; } = Guid.NewGuid().ToString();
 
