@@ -17,7 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// (former versions), ConnectionLog (activity and administration log), Attachment (files), Handbook (pages),
     /// UserSetting (roaming settings, connection overrides). Each engine gives its scripts and its ADO.NET connection.
     /// </summary>
-    public abstract class DatabaseConnectionDataSource : BaseConnectionDataSource, IDatabaseConnectionDataSource
+    public abstract partial class DatabaseConnectionDataSource : BaseConnectionDataSource, IDatabaseConnectionDataSource
     {
         private const string PasswordKey = "{DATABASE-PASSWORD-KEY}";
 
