@@ -8,7 +8,7 @@ namespace Client.Views.DataSources
     public partial class SQLServerConnectionView
     {
         private SQLServerConnectionView(BaseConnectionDataSource dataSource, bool isReadOnly, Builder builder)
-            : base(builder.GetObject("MainView").Handle)
+            : base(builder.GetObject("MainWidget").Handle)
         {
             builder.Autoconnect(this);
 
