@@ -72,7 +72,7 @@ namespace Client.Windows.Select
         private readonly T[] clientIgnoreList;
 
 
-        public SelectExternaleclientWindow(T client, Connection connection, IImage image = null, T[] clientIgnoreList = null) : this(client, connection, BuilderHelper.CreateBuilder("Windows.Select.SelectExternaleclientWindow"), image, clientIgnoreList) { }
+        public SelectExternaleclientWindow(T client, Connection connection, IImage image = null, params T[] clientIgnoreList) : this(client, connection, BuilderHelper.CreateBuilder("Windows.Select.SelectExternaleclientWindow"), image, clientIgnoreList) { }
         private SelectExternaleclientWindow(T client, Connection connection, Builder builder, IImage image = null, T[] clientIgnoreList = null) : base(builder.GetObject("MainWidget").Handle)
         {
             builder.Autoconnect(this);
