@@ -56,7 +56,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>The data source files of the drive; null when the account could not sign in.</summary>
-        public DriveDataSourceInfo[] GetDriveDataSources()
+        public RDMODriveDataSourceInfo[] GetDriveDataSources()
         {
             try
             {
@@ -64,7 +64,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 using (HttpResponseMessage response = http.GetAsync(DrivePath).GetAwaiter().GetResult())
                 {
                     EnsureSuccess(response);
-                    return JsonConvert.DeserializeObject<DriveDataSourceInfo[]>(response.Content.ReadAsStringAsync().GetAwaiter().GetResult()) ?? new DriveDataSourceInfo[0];
+                    return JsonConvert.DeserializeObject<RDMODriveDataSourceInfo[]>(response.Content.ReadAsStringAsync().GetAwaiter().GetResult()) ?? new RDMODriveDataSourceInfo[0];
                 }
             }
             catch (UnauthorizedAccessException ex)
@@ -125,12 +125,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", this.cloudClient.BearerToken);
             return http;
-        }
-
-        /// <summary>A data source file of the drive.</summary>
-        public class DriveDataSourceInfo
-        {
-            public string Name { get; set; }
         }
 
         private sealed class OnlineAccount : ICloudDataSource

@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
     /// <summary>
     /// HTTP calls to the online service's API (routes under api/), with the signed-in user's bearer token.
     /// </summary>
-    public class RDMOWebClient
+    public partial class RDMOWebClient
     {
         private readonly Func<string> bearerToken;
         private readonly HttpClient httpClient;
