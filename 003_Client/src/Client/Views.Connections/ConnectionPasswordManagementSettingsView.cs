@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Client.Helpers;
 using Client.Interfaces;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Gtk;

@@ -1,6 +1,7 @@
 using System.Linq;
 using Client.Helpers;
 using Client.Interfaces;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Gtk;
 
