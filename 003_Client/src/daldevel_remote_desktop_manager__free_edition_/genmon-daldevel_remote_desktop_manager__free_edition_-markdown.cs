@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Gtk;
+using Client.Windows.Smart;
 
 namespace Client.Windows
 {

@@ -14,7 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// online backups of data sources and their restore. The service itself is not part of this program.
     /// Licences are not obtained through it: ApplyUserLicense always answers that none applies.
     /// </summary>
-    public static class RDMOManager
+    public static partial class RDMOManager
     {
         private static IRDMOClient webProxy;
 

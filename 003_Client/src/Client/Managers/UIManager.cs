@@ -270,12 +270,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
             ShowMessageBox(MessageType.Info, null, message);
         }
 
-        /// <summary>Shows an open panel for files of the given extensions and hands the chosen paths to the callback (nothing when cancelled).</summary>
-        public static void ShowOpenPanel(string[] extensions, bool multiple, Action<string[]> callback)
+        /// <summary>Shows an open panel for files of the given extensions (in the folder given, if any) and hands the chosen paths to the callback (nothing when cancelled).</summary>
+        public static void ShowOpenPanel(string[] extensions, bool multiple, Action<string[]> callback, string initialDirectory = null)
         {
             using (var dialog = new FileChooserDialog(string.Empty, GetCurrentModalWindow(), FileChooserAction.Open, UIResources.lblCancel, ResponseType.Cancel, UIResources.lblOpen, ResponseType.Accept))
             {
                 dialog.SelectMultiple = multiple;
+                if (!string.IsNullOrEmpty(initialDirectory) && Directory.Exists(initialDirectory))
+                {
+                    dialog.SetCurrentFolder(initialDirectory);
+                }
+
                 AddFilter(dialog, extensions);
                 string[] files = dialog.Run() == (int)ResponseType.Accept ? dialog.Filenames : null;
                 dialog.Destroy();

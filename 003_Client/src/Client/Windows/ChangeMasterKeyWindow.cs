@@ -7,6 +7,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Gdk;
 using Gtk;
+using Client.Windows.Smart;
 
 namespace Client.Windows
 {

@@ -13,6 +13,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Utils = Daldevel.Utils;
+using ImportExportService = Daldevel.RemoteDesktopManager.Kernel.ImportExportService;
 
 namespace Client.Windows
 {

@@ -18,7 +18,6 @@ using ClipboardManager = Core.ClipboardManager;
 using OptionManager = Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using TreeViewExtension = Client.Helpers.TreeViewExtension;
 using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
-using UserInterfaceManager = Client.Managers.UserInterfaceManager;
 
 namespace Client.Windows
 {
