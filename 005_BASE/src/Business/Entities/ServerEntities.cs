@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
     /// <summary>The data source settings as a server stores them (serialized).</summary>
     [Serializable]
-    public class DataSourceSettingsEntity
+    public partial class DataSourceSettingsEntity
     {
         public string Data { get; set; }
         public Guid ID { get; set; }
