@@ -42,6 +42,7 @@ namespace Daldevel.Server.ApiWrapper
         {
             NullValueHandling = NullValueHandling.Ignore,
             MissingMemberHandling = MissingMemberHandling.Ignore,
+            ContractResolver = new WritablePropertiesResolver(),
         };
 
         private X509Certificate2[] automaticCertificates;
@@ -674,5 +675,20 @@ namespace Daldevel.Server.ApiWrapper
         }
 
         #endregion
+
+        /// <summary>Sends only the properties that can be set back (values computed by the objects stay out of the requests).</summary>
+        private sealed class WritablePropertiesResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+        {
+            protected override Newtonsoft.Json.Serialization.JsonProperty CreateProperty(System.Reflection.MemberInfo member, MemberSerialization memberSerialization)
+            {
+                Newtonsoft.Json.Serialization.JsonProperty property = base.CreateProperty(member, memberSerialization);
+                if (!property.Writable && member is System.Reflection.PropertyInfo)
+                {
+                    property.ShouldSerialize = _ => false;
+                }
+
+                return property;
+            }
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// <summary>
     /// Represents a RDMS service.
     /// </summary>
-    public class RDMSService : IRDMSService
+    public partial class RDMSService : IRDMSService
     {
         #region Properties
         /// <summary>

@@ -20,7 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     }
 
     /// <summary>Error log of the business classes.</summary>
-    public interface IBusinessLogService
+    public partial interface IBusinessLogService
     {
         void LogError(Exception exception);
 

@@ -91,3 +91,35 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public string UserLicenseType { get; set; }
     }
 }
+
+namespace Daldevel.RemoteDesktopManager.Business.DataSources
+{
+    public static class RDMSLogExtensions
+    {
+        /// <summary>The end of a session as the server's log line receives it (the line is the one ResultID names).</summary>
+        public static ConnectionLogEntity ToEntity(this LogConnectionClosedInfo info)
+        {
+            if (info == null)
+            {
+                return null;
+            }
+
+            Guid.TryParse(info.ResultID, out Guid id);
+            Guid.TryParse(info.RepositoryID, out Guid repositoryID);
+            return new ConnectionLogEntity
+            {
+                ID = id,
+                ConnectionID = info.Connection?.ID,
+                ConnectionName = info.ConnectionName,
+                RepositoryID = repositoryID == Guid.Empty ? (Guid?)null : repositoryID,
+                EndDateTime = info.EndDateTime,
+                EndDateTimeUTC = info.EndDateTimeUtc,
+                ClosePrompt = info.ClosePrompt,
+                IsEmbedded = info.IsEmbedded,
+                ActiveTime = info.ActiveTime.HasValue ? TimeSpan.FromSeconds(info.ActiveTime.Value) : (TimeSpan?)null,
+                Comment = info.Comment,
+                TicketNumber = info.TicketNumber,
+            };
+        }
+    }
+}

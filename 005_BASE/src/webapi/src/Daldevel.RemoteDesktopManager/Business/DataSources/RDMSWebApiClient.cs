@@ -26,6 +26,7 @@ using Daldevel.Server.EntryNextAction;
 using Daldevel.Server.Models;
 using Daldevel.Server.Pam.Dto;
 using Daldevel.Utils;
+using SecurityManager = Daldevel.RemoteDesktopManager.Managers.SecurityManager;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
