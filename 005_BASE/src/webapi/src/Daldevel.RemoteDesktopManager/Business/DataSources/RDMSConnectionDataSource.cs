@@ -417,6 +417,25 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return WebApiClient.GetCredentialEntryDetails(connectionId);
         }
 
+        /// <summary>
+        /// Signs in and lets the user choose one of the server's vaults (the only one, when there is one); null when
+        /// the server has none or the user cancels.
+        /// </summary>
+        public RepositoryEntity SelectRepository()
+        {
+            Login(true);
+
+            RepositoryEntity[] repositories = WebApiClient.GetRepositories() ?? new RepositoryEntity[0];
+            if (repositories.Length <= 1)
+            {
+                return repositories.FirstOrDefault();
+            }
+
+            RepositoryEntity current = repositories.FirstOrDefault(r => string.Equals(r.IDString, RepositoryID, StringComparison.OrdinalIgnoreCase));
+            ISelectRepositoryResult answer = UIService.Instance.ShowSelectRepository(repositories, current);
+            return answer == null || answer.Canceled ? null : answer.Repository;
+        }
+
         public PamCheckout[] GetActivePendingPamCheckouts()
         {
             return WebApiClient.GetActivePendingPamCheckouts();
