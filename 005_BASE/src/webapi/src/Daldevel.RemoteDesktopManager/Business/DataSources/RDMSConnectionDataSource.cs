@@ -214,6 +214,12 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             }
 
             RDMSWebApiClient webApiClient = WebApiClient;
+            if (webApiClient.UserCanceled)
+            {
+                // The user cancelled a sign-in of this session: nothing is asked again until signed out.
+                throw new UserCancelConnectionException();
+            }
+
             webApiClient.PrepareLogin();
 
             string userName = UserName;
