@@ -9,5 +9,11 @@ namespace Daldevel.Utils
         {
             return Guid.TryParse((value ?? string.Empty).Trim(), out Guid guid) ? guid : Guid.Empty;
         }
+
+        /// <summary>The id itself (for ids already held as Guid where others are held as text).</summary>
+        public static Guid ToGuid(this Guid value)
+        {
+            return value;
+        }
     }
 }
