@@ -34,6 +34,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         [NonSerialized]
         private WebServerInfo serverInfo;
 
+        private ClientCertificateAuthentication clientCertificateAuthentication;
+        private string clientCertificateThumbprint;
+        private string server;
+
         public RDMSConnectionDataSource()
         {
             Server = string.Empty;
@@ -57,8 +61,23 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         #region Settings (saved with the data source)
 
+        /// <summary>The server's address (http:// or https://); another address means another server to ask.</summary>
         [DefaultValue("")]
-        public string Server { get; set; }
+        public string Server
+        {
+            get => server;
+            set
+            {
+                if (server == value)
+                {
+                    return;
+                }
+
+                server = value;
+                serverInfo = null;
+                client?.ResetWebClient();
+            }
+        }
 
         [DefaultValue("")]
         public string UserName { get; set; }
@@ -86,10 +105,32 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public bool UseWindowsAuthentication { get; set; }
 
         [DefaultValue(ClientCertificateAuthentication.None)]
-        public ClientCertificateAuthentication ClientCertificateAuthentication { get; set; }
+        public ClientCertificateAuthentication ClientCertificateAuthentication
+        {
+            get => clientCertificateAuthentication;
+            set
+            {
+                clientCertificateAuthentication = value;
+                if (client != null)
+                {
+                    client.ClientCertificateAuthentication = value;
+                }
+            }
+        }
 
         [DefaultValue("")]
-        public string ClientCertificateThumbprint { get; set; }
+        public string ClientCertificateThumbprint
+        {
+            get => clientCertificateThumbprint;
+            set
+            {
+                clientCertificateThumbprint = value;
+                if (client != null)
+                {
+                    client.ClientCertificateThumbprint = value;
+                }
+            }
+        }
 
         #endregion
 
