@@ -4,7 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Windows.Forms;
+using DialogResult = System.Windows.Forms.DialogResult;
+using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 using Client.Views.Login;
 using Client.Windows;
 using Client.Windows.PasswordGenerator;
@@ -25,12 +26,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// The client's window glue: the main form, the stack of modal windows (each dialog is made transient for the
     /// top one), message boxes, file panels and the small pick-something windows the views and core ask for.
     /// </summary>
-    public static class UIManager
+    public class UIManager
     {
         private static readonly Stack<GtkWindow> modalWindows = new Stack<GtkWindow>();
         private static ViewMode viewMode = ViewMode.Vault;
         private static GtkWindow waitWindow;
         private static uint waitPulseSource;
+
+        protected UIManager()
+        {
+        }
 
         static UIManager()
         {
@@ -265,12 +270,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
             ShowMessageBox(MessageType.Info, null, message);
         }
 
-        /// <summary>Shows an open panel for files of the given extensions and hands the chosen paths to the callback (nothing when cancelled).</summary>
-        public static void ShowOpenPanel(string[] extensions, bool multiple, Action<string[]> callback)
+        /// <summary>Shows an open panel for files of the given extensions (in the folder given, if any) and hands the chosen paths to the callback (nothing when cancelled).</summary>
+        public static void ShowOpenPanel(string[] extensions, bool multiple, Action<string[]> callback, string initialDirectory = null)
         {
             using (var dialog = new FileChooserDialog(string.Empty, GetCurrentModalWindow(), FileChooserAction.Open, UIResources.lblCancel, ResponseType.Cancel, UIResources.lblOpen, ResponseType.Accept))
             {
                 dialog.SelectMultiple = multiple;
+                if (!string.IsNullOrEmpty(initialDirectory) && Directory.Exists(initialDirectory))
+                {
+                    dialog.SetCurrentFolder(initialDirectory);
+                }
+
                 AddFilter(dialog, extensions);
                 string[] files = dialog.Run() == (int)ResponseType.Accept ? dialog.Filenames : null;
                 dialog.Destroy();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Client.Controller;
 using Client.Interfaces;
 using Client.Menus;
 using Client.Views.Controls;
@@ -22,7 +23,7 @@ using Window = Gtk.Window;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class EmbeddedViewManager
+    public static partial class EmbeddedViewManager
     {
         private static readonly List<IEmbeddedView> children = new List<IEmbeddedView>();
         private static readonly List<Window> undockedWindows = new List<Window>();

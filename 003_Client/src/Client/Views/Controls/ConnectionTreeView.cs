@@ -7,6 +7,7 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Exceptions;
+using Daldevel.RemoteDesktopManager.DataProtocols;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Kernel;
 using ConnectionService = Daldevel.RemoteDesktopManager.Kernel.ConnectionService;
@@ -19,8 +20,10 @@ using Daldevel.Utils;
 using Gdk;
 using GLib;
 using Gtk;
+using TreeViewSl.UI.Utility;
 using DragContext = Gdk.DragContext;
 using Keym = Gdk.Key;
+using Managers = Daldevel.RemoteDesktopManager.Managers;
 using Widget = Gtk.Widget;
 
 namespace Client.Views.Controls
