@@ -9,6 +9,10 @@ namespace Client.Controller
 {
 }
 
+namespace Client.Extensions
+{
+}
+
 namespace Client.Forms
 {
 }
@@ -34,6 +38,10 @@ namespace Daldevel.RemoteDesktopManager.AddOns
 }
 
 namespace Daldevel.RemoteDesktopManager.DataProtocols
+{
+}
+
+namespace Daldevel.RemoteDesktopManager.UI
 {
 }
 

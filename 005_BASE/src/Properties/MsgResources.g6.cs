@@ -3,6 +3,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
 {
     public static partial class MsgResources
     {
+        public static string TheProtectedSettingsWereEncryptedAgain => "The settings protected by the application password were encrypted again.";
         public static string AreYouSureYouWantToExit => "Are you sure you want to exit?";
         public static string DoYouReallyWantToClearTheOfflineCache => "Do you really want to clear the offline cache?";
         public static string DoYouWantToSaveTheChangesToX => "Do you want to save the changes to {0}?";

@@ -16,6 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string lblFileName => "File name";
         public static string lblLogin => "Log in";
         public static string lblOrganizationID => "Organization ID";
+        public static string lblReason => "Reason";
         public static string lblPrivateVaultKey => "Private vault key";
         public static string butNo => "No";
         public static string butYes => "Yes";

@@ -453,7 +453,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (connections == null || connections.Length == 0)
                 return;
 
-            string filter = xml ? FilterConsts.XML_FILTER : ApplicationManager.Descriptor.DefaultFilter;
+            string[] filter = xml ? FilterConsts.XML_FILTER : ApplicationManager.Descriptor.DefaultFilter;
             UIService.ShowSavePanel(filter, ConnectionManager.DataSource?.Name ?? "Export", true, true, fileName =>
             {
                 if (!string.IsNullOrEmpty(fileName))

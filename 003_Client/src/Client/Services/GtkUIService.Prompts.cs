@@ -235,6 +235,11 @@ namespace Client
             });
         }
 
+        public void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed)
+        {
+            this.ShowOpenPanel(string.IsNullOrEmpty(filter) ? null : new[] { filter.TrimStart('*', '.') }, multiSelect, onClosed, true, false);
+        }
+
         public void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed)
         {
             this.ShowOpenPanel(filter, multiSelect, onClosed, true, false);
@@ -400,6 +405,19 @@ namespace Client
         {
             var window = new AskMasterKeyWindow();
             return RunWindow(window, () => new MasterKeyResult { MasterKey = window.MasterKey }, new MasterKeyResult { Canceled = true });
+        }
+
+        // The reason given to CyberArk AIM for reading a password.
+        public IPromptCyberArkAIMResult ShowPromptCyberArkAIM()
+        {
+            string[] values = Prompt("CyberArk AIM", new[] { UIResources.lblReason }, new[] { string.Empty }, new[] { false });
+            return new PromptCyberArkAIMResult { Canceled = values == null, Result = values?[0] };
+        }
+
+        private class PromptCyberArkAIMResult : IPromptCyberArkAIMResult
+        {
+            public bool Canceled { get; set; }
+            public string Result { get; set; }
         }
 
         public string ShowRecordingFileNamePrompt(string fileName)

@@ -2,6 +2,7 @@ using Client.Windows;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Kernel;
+using DocumentTypeService = Daldevel.RemoteDesktopManager.Kernel.DocumentTypeService;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

@@ -20,6 +20,7 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Menu = Gtk.Menu;
 using Widget = Gtk.Widget;
 using Window = Gtk.Window;
+using ConnectionTypeService = Daldevel.RemoteDesktopManager.Kernel.ConnectionTypeService;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

@@ -2,7 +2,7 @@ using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
-    public class SecurityProviderService : ISecurityProviderService
+    public partial class SecurityProviderService : ISecurityProviderService
     {
         #region ISecurityProviderService Members
 

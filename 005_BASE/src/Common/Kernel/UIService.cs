@@ -192,6 +192,8 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed) => Instance.ShowOpenPanel(filter, multiSelect, onClosed);
 
+        public static void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed) => Instance.ShowOpenPanel(filter, multiSelect, onClosed);
+
         public static void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed, bool checkFileExists, bool showHiddenFiles) => Instance.ShowOpenPanel(filter, multiSelect, onClosed, checkFileExists, showHiddenFiles);
 
         public static string ShowRecordingFileNamePrompt(string fileName) => Instance.ShowRecordingFileNamePrompt(fileName);

@@ -14,7 +14,7 @@ namespace Client.Views.Controls
     {
         private const int TagColumn = ConnectionTreeView.CONN_TREE_COLUMN_TAG;
         private static readonly Dictionary<string, TreeState> states = new Dictionary<string, TreeState>();
-        private static readonly TargetEntry[] dragTargets = { new TargetEntry("application/x-rdm-entries", TargetFlags.SameWidget, 0) };
+        private static readonly TargetEntry[] dragTargets = { new TargetEntry("application/x-rdm-entries", TargetFlags.Widget, 0) };
 
         private readonly ConnectionTreeView tree;
 

@@ -12,6 +12,8 @@ using Client.Helpers;
 using Daldevel.Utils;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Action = System.Action;
+using HtmlExportService = Daldevel.RemoteDesktopManager.Kernel.HtmlExportService;
+using ImportExportService = Daldevel.RemoteDesktopManager.Kernel.ImportExportService;
 
 namespace Client.Views.Controls
 {

@@ -13,7 +13,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Gdk;
 using Gtk;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Services.Managers;
+using Drag = Gtk.Drag;
 
 namespace Client.Windows
 {

@@ -2,7 +2,7 @@ using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
-    public interface ISecurityProviderService : IService
+    public partial interface ISecurityProviderService : IService
     {
         ISecurityProvider Provider { get; }
         ISecurityProvider[] Providers { get; }

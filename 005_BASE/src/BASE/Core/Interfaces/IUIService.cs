@@ -155,6 +155,9 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed);
 
+        /// <summary>Open panel with one extension (empty: any file).</summary>
+        void ShowOpenPanel(string filter, bool multiSelect, Action<string[]> onClosed);
+
         void ShowOpenPanel(string[] filter, bool multiSelect, Action<string[]> onClosed, bool checkFileExists, bool showHiddenFiles);
 
         string ShowRecordingFileNamePrompt(string fileName);

@@ -26,6 +26,7 @@ using System.Linq;
 using Client.Common;
 using Daldevel.RemoteDesktopManager.AddOns;
 using Gtk;
+using LockService = Daldevel.RemoteDesktopManager.Kernel.LockService;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

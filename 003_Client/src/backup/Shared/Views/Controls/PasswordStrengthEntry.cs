@@ -2,9 +2,11 @@ using System;
 
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Managers;
 
 using Gtk;
+using Client.Windows.Smart;
 
 namespace Client.Views.Controls
 {

@@ -7,13 +7,13 @@ using ImageService = Daldevel.RemoteDesktopManager.Kernel.ImageService;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Services.Managers;
 using Daldevel.Utils;
 using Gdk;
 using Gtk;
 using System;
 using System.Linq;
 using IImage = Daldevel.Drawing.Image;
+using ConnectionDefinitionService = Daldevel.RemoteDesktopManager.Kernel.ConnectionDefinitionService;
 
 namespace Client.Windows
 {
