@@ -621,7 +621,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Kernel.UpdateService.CheckForUpdateAsync(silent, false);
         }
 
-        public static void RegisterVersion()
+        // The registration window; true when the product is registered once it closes.
+        public static bool RegisterVersion()
         {
             Gtk.Dialog window = RegistrationManager.IsFreeEdition ? (Gtk.Dialog)new RegistrationFreeOptionWindow() : new RegistrationOptionWindow();
             try
@@ -632,6 +633,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 window.Destroy();
             }
+
+            return RegistrationManager.IsFreeEdition ? RegistrationManager.IsRegisteredFree : RegistrationManager.IsRegisteredEnterprise;
         }
 
         public static void ManageLicenses(bool licensesOnly = false, string licenseID = null)

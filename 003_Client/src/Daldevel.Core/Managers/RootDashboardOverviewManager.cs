@@ -2,6 +2,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Licenses;
+using Daldevel.Licensing;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Server.Managers.Pam.Enums;
 using Daldevel.Server.Pam.Dto;

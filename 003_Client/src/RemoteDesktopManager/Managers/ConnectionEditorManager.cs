@@ -29,7 +29,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 case ConnectionType.Group:
                     return new ConnectionGroupSettingsWindow(connection, GroupConnectionTypeManager.Find(connection.GroupDetails.GroupType, connection.ConnectionSubType), isNew, showGeneralTab, canChangeType);
                 case ConnectionType.Document:
-                    return new ConnectionDocumentSettingsWindow(connection, ((IBaseConnectionTypeService<DocumentConnectionType, DocumentTypeDescriptor>)DocumentTypeService).Find(connection.Document.DocumentType, connection.Document.ConnectionSubType), isNew, showGeneralTab, canChangeType);
+                    return new ConnectionDocumentSettingsWindow(connection, ((IBaseConnectionTypeService<DocumentConnectionType, DocumentTypeDescriptor>)DocumentTypeService.Instance).Find(connection.Document.DocumentType, connection.Document.ConnectionSubType), isNew, showGeneralTab, canChangeType);
                 case ConnectionType.Root:
                     return new ConnectionRootSettingsWindow(connection, ConnectionTypeManager.GetDescriptor(connection), isNew, showGeneralTab, canChangeType);
                 default:

@@ -73,7 +73,7 @@ namespace Client.Views.Dashboard
 
         private bool WebViewOnOnDecidePolicyHandler(IntPtr view, IntPtr decision, WebView.WebKitPolicyDecisionType type)
         {
-            if (type != WebView.WebKitPolicyDecisionType.WebkitPolicyDecisionTypeNavigationAction)
+            if (type != WebView.WebKitPolicyDecisionType.WEBKIT_POLICY_DECISION_TYPE_NAVIGATION_ACTION)
             {
                 return false;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Daldevel.Licensing;
+using Daldevel.RemoteDesktopManager.Business.Licenses;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 

@@ -4,7 +4,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 {
     /// <summary>A request for temporary access to an entry, and its answer.</summary>
     [Serializable]
-    public class AccessRequestEntity
+    public partial class AccessRequestEntity
     {
         public DateTime? AuthorizationExpirationDate { get; set; }
 

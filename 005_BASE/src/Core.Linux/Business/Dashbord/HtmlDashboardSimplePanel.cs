@@ -3,7 +3,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
-	public class HtmlDashboardSimplePanel : HtmlDashboardPanel
+	public partial class HtmlDashboardSimplePanel : HtmlDashboardPanel
 	{
 		public HtmlDashboardSimplePanel(string title, string svgIconName, object value, Color color = null, string url = null)
 			: base(title, true, url)

@@ -12,7 +12,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class VariableManager
+    public static partial class VariableManager
     {
         public const string GlobalGroupName = "Global";
 

@@ -29,7 +29,7 @@ namespace Client.Views.Embedded
             webConnection = Connection.AsWebConnection();
 
             IntPtr ret = WebView.NewWebView();
-            webView = new Controls.WebView(ret, WebView.webview_get_view(ret));
+            webView = new Client.Controls.WebView(ret, WebView.webview_get_view(ret));
             webView.OnLoadChanged += LoadChangedHandler;
             webView.AcceptCookies();
 
@@ -91,7 +91,7 @@ namespace Client.Views.Embedded
 
         private bool LoadChangedHandler(Client.Controls.WebView.LoadChangedStruct evnt)
         {
-            if (evnt.evntType == Controls.WebView.WebviewLoad.WEBVIEW_LOAD_FINISHED)
+            if (evnt.evntType == (int)Client.Controls.WebView.WebKitLoadEvent.WEBKIT_LOAD_FINISHED)
             {
                 if (webConnection != null && webConnection.AutoFillLogin && IsNotSubmittedExpired)
                 {
