@@ -453,7 +453,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (connections == null || connections.Length == 0)
                 return;
 
-            string filter = xml ? FilterConsts.XML_FILTER : ApplicationManager.Descriptor.DefaultFilter;
+            string[] filter = xml ? FilterConsts.XML_FILTER : ApplicationManager.Descriptor.DefaultFilter;
             UIService.ShowSavePanel(filter, ConnectionManager.DataSource?.Name ?? "Export", true, true, fileName =>
             {
                 if (!string.IsNullOrEmpty(fileName))
@@ -621,7 +621,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Kernel.UpdateService.CheckForUpdateAsync(silent, false);
         }
 
-        public static void RegisterVersion()
+        // The registration window; true when the product is registered once it closes.
+        public static bool RegisterVersion()
         {
             Gtk.Dialog window = RegistrationManager.IsFreeEdition ? (Gtk.Dialog)new RegistrationFreeOptionWindow() : new RegistrationOptionWindow();
             try
@@ -632,6 +633,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 window.Destroy();
             }
+
+            return RegistrationManager.IsFreeEdition ? RegistrationManager.IsRegisteredFree : RegistrationManager.IsRegisteredEnterprise;
         }
 
         public static void ManageLicenses(bool licensesOnly = false, string licenseID = null)
