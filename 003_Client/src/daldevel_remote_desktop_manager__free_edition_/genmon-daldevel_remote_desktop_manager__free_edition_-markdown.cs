@@ -3,6 +3,7 @@ using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
@@ -332,7 +333,7 @@ namespace Client.Windows
 
         private void OnOpen(object sender, EventArgs e)
         {
-            Process cmd_is_available = new Process();
+            System.Diagnostics.Process cmd_is_available = new System.Diagnostics.Process();
             cmd_is_available.StartInfo.UseShellExecute = false;
             cmd_is_available.StartInfo.RedirectStandardOutput = true;
             cmd_is_available.StartInfo.FileName = "xdg-open";

@@ -1,7 +1,7 @@
 using System;
 using Gtk;
 
-namespace Core
+namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>
     /// The desktop clipboard (GTK's CLIPBOARD selection). A secure copy is taken back off the clipboard after a while

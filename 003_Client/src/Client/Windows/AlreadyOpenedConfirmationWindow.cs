@@ -1,6 +1,7 @@
 using System;
 using Client.Helpers;
 using Client.Views;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

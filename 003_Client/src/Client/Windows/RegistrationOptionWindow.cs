@@ -14,6 +14,7 @@ using Gdk;
 using Gtk;
 using Client.Helpers;
 using Action = System.Action;
+using Daldevel.Licensing;
 using ImportExportService = Daldevel.RemoteDesktopManager.Kernel.ImportExportService;
 
 namespace Client.Windows

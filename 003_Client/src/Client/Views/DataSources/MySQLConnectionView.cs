@@ -9,6 +9,7 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using System;
 using System.Data;
+using Properties = Daldevel.RemoteDesktopManager.Properties;
 
 namespace Client.Views.DataSources
 {

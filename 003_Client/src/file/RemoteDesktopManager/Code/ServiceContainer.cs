@@ -6,6 +6,7 @@ namespace Daldevel.RemoteDesktopManager
     using Managers;
     using Client;
     using Daldevel.RemoteDesktopManager.Business;
+    using UIService = Client.GtkUIService;
 
     public static class ServiceInitializer
     {

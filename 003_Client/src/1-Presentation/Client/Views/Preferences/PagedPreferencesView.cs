@@ -13,7 +13,7 @@ namespace Client.Views.Preferences
         [Builder.Object] private readonly Stack stkSettings;
 #pragma warning restore CS0649
 
-        public PagedPreferencesView(string title, BasePreferencesView[] pages) : this(title, pages, BuilderHelper.CreateBuilder("Views.Preferences.PagedPreferencesView"))
+        public PagedPreferencesView(string title, params BasePreferencesView[] pages) : this(title, pages, BuilderHelper.CreateBuilder("Views.Preferences.PagedPreferencesView"))
         {
         }
 

@@ -10,6 +10,7 @@ using Daldevel.Utils;
 using Gdk;
 using Gtk;
 using System;
+using System.Linq;
 
 namespace Client.Views.Management
 {

@@ -12,6 +12,7 @@ using Gdk;
 using Gtk;
 using Image = Gtk.Image;
 using Widget = Gtk.Widget;
+using WebBrowserService = Daldevel.RemoteDesktopManager.Kernel.WebBrowserService;
 using Client.Windows.Select;
 using Client.Views.Controls;
 using Client.Helpers;

@@ -12,6 +12,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
 using GLib;
 using Pango;
+using BaseConnectionTypeDescriptor = Daldevel.RemoteDesktopManager.Business.BaseDescriptor;
 
 namespace Client.Windows.Select
 {

@@ -14,6 +14,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Utils = Daldevel.Utils;
 using ImportExportService = Daldevel.RemoteDesktopManager.Kernel.ImportExportService;
+using TwoFactorService = Daldevel.RemoteDesktopManager.Kernel.TwoFactorService;
 
 namespace Client.Windows
 {

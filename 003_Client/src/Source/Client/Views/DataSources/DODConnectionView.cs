@@ -2,6 +2,7 @@
 
 using System;
 using System.Linq;
+using System.Web;
 using Client.Helpers;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Web;
 using Client.Helpers;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager;

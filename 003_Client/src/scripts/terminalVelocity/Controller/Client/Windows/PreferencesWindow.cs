@@ -14,7 +14,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Resources;
 using Gtk;
 using ActionManager = Daldevel.RemoteDesktopManager.Managers.ActionManager;
-using ClipboardManager = Core.ClipboardManager;
+using ClipboardManager = Daldevel.RemoteDesktopManager.Managers.ClipboardManager;
 using OptionManager = Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using TreeViewExtension = Client.Helpers.TreeViewExtension;
 using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;

@@ -12,6 +12,8 @@ using OptionManager = Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using RDMOManager = Daldevel.RemoteDesktopManager.Managers.RDMOManager;
 using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using ImageResources = Daldevel.RemoteDesktopManager.Managers.ImageResources;
+using License = Daldevel.RemoteDesktopManager.Managers.License;
+using SerialFormatter = Daldevel.Licensing.SerialFormatter;
 using Gdk;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Properties;
