@@ -4,6 +4,7 @@ using Daldevel.RemoteDesktopManager.Services;
 using Gdk;
 using Client.Helpers;
 using Kernel = Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Services.ActionsMessage;
 using System.Drawing;
 using Daldevel.Drawing;
 

@@ -1,5 +1,7 @@
 using Client.Helpers;
+using Daldevel.RemoteDesktopManager.Business.RDMConfigurationService;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Presenters;
 using Daldevel.Utils;
 using Gdk;
 using Gtk;

@@ -1,4 +1,5 @@
 using Client.Helpers;
+using Daldevel.RemoteDesktopManager.Presenters;
 using Gtk;
 
 namespace Client.Windows

@@ -9,6 +9,8 @@ using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Kernel;
 using System.Net.NetworkInformation;
 using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Presenters;
+using Daldevel.RemoteDesktopManager.RdpNativeSessions;
 using System.Threading;
 
 namespace Client.Windows

@@ -6,6 +6,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Dropbox.Api;
+using Dropbox.Api.Files;
 using Gtk;
 using Newtonsoft.Json.Linq;
 using System;

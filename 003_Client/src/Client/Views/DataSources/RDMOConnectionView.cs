@@ -1,5 +1,6 @@
 using Client.Helpers;
 using Client.Windows;
+using Client.Windows.Email;
 using Client.Windows.Select;
 using Client.Windows.TwoFactorAuthentication;
 using Daldevel;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Core.Windows;
 using Daldevel.RemoteDesktopManager.Properties;
 using Client.Helpers;
 using Daldevel.Utils;

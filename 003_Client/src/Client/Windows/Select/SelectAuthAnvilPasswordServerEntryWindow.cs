@@ -1,5 +1,6 @@
 using System;
 using Core.Graphics;
+using Core.Windows;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.CredentialResolverTypeDescriptors.Resolvers;
 using Daldevel.RemoteDesktopManager.Managers;

@@ -1,5 +1,6 @@
 using Client.Controls;
 using Client.Helpers;
+using Client.Loader;
 using Daldevel.RemoteDesktopManager;
 using Gtk;
 using System;

@@ -2,6 +2,7 @@ using Client.Controls;
 using Client.Helpers;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.UI;
 using Dropbox.Api;
 using Gtk;
 
