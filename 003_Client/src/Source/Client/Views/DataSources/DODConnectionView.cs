@@ -106,7 +106,7 @@ namespace Client.Views.DataSources
             lblServer.Visible = SystemService.IsDevelopmentComputer;
             txtServer.Visible = SystemService.IsDevelopmentComputer;
 
-            EnumHelper.PopulateLocalized(cbConnectionMode, mode => mode == this.dataSource.ConnectionMode);
+            EnumHelper.PopulateLocalized<RDMOConnectionMode>(cbConnectionMode, mode => mode == this.dataSource.ConnectionMode);
 
             if (string.IsNullOrEmpty(dataSource.Name))
                 dataSource.Name = dataSource.ID.ToString();

@@ -44,7 +44,7 @@ namespace Client.Views.DataSources
 			this.txtMasterKey.Text = this.dataSource.PrivateVaultMasterKeyPassword;
 			this.ckbAlwaysAskMasterKey.Active = this.dataSource.PrivateVaultPromptForMasterKeyPassword;
 
-			EnumHelper.PopulateLocalized(this.cbConnectionType,
+			EnumHelper.PopulateLocalized<PrivateVaultConnectionType>(this.cbConnectionType,
 				value => value == this.dataSource.PrivateVaultConnectionType);
 		}
 

@@ -84,13 +84,13 @@ namespace Client.Views.Preferences.SessionTypePreferences
             Title = BusinessResources.ConnectionType_SSHShell;
             butFont.Title = UIResources.lblTerminalFont;
 
-            EnumHelper.PopulateLocalized(cbResetScrollOnDisplay, value => value == OptionManager.Options.Terminal.ResetScrollOnDisplay);
-            EnumHelper.PopulateLocalized(cbInteractiveAuthentication, value => value == OptionManager.Options.Terminal.InteractiveAuthOnTerminal);
-            EnumHelper.PopulateLocalized(cbCopyMode, value => value == OptionManager.Options.TerminalCopyMode);
-            EnumHelper.PopulateLocalized(cbLogOverwriteMode, value => value == OptionManager.Options.Terminal.LogOverwriteMode);
-            EnumHelper.PopulateLocalized(cbDisableKeypadMode, value => value == OptionManager.Options.Terminal.DisableKeypadMode);
-            EnumHelper.PopulateLocalized(cbInitialKeypadMode, value => value == OptionManager.Options.Terminal.KeypadMode);
-            EnumHelper.PopulateLocalized(cbBackspaceKeyMode, value => value == OptionManager.Options.Terminal.BackspaceKeyMode);
+            EnumHelper.PopulateLocalized<DefaultBoolean>(cbResetScrollOnDisplay, value => value == OptionManager.Options.Terminal.ResetScrollOnDisplay);
+            EnumHelper.PopulateLocalized<DefaultBoolean>(cbInteractiveAuthentication, value => value == OptionManager.Options.Terminal.InteractiveAuthOnTerminal);
+            EnumHelper.PopulateLocalized<TerminalCopyMode>(cbCopyMode, value => value == OptionManager.Options.TerminalCopyMode);
+            EnumHelper.PopulateLocalized<TerminalLogOverwriteMode>(cbLogOverwriteMode, value => value == OptionManager.Options.Terminal.LogOverwriteMode);
+            EnumHelper.PopulateLocalized<DefaultBoolean>(cbDisableKeypadMode, value => value == OptionManager.Options.Terminal.DisableKeypadMode);
+            EnumHelper.PopulateLocalized<TerminalKeypadMode>(cbInitialKeypadMode, value => value == OptionManager.Options.Terminal.KeypadMode);
+            EnumHelper.PopulateLocalized<TerminalBackspaceKeyMode>(cbBackspaceKeyMode, value => value == OptionManager.Options.Terminal.BackspaceKeyMode);
 
             butForeground.Rgba = GetColorFromString(OptionManager.Options.SSHTerminalColorDefaultForeground);
             butBackground.Rgba = GetColorFromString(OptionManager.Options.SSHTerminalColorDefaultBackground);
