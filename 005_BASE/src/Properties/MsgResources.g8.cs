@@ -7,5 +7,6 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string DoYouWantToClearTheOfflineCache => "Do you want to clear the offline cache?";
         public static string NoOfflineCacheFound => "No offline cache was found for this data source.";
         public static string UnableToSaveUserX => "Unable to save the user {0}.";
+        public static string UnableToCreateTheEntryNoDataSourceIsOpen => "Unable to create the entry: no data source is open.";
     }
 }
