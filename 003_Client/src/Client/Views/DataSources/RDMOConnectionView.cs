@@ -1,11 +1,13 @@
 using Client.Helpers;
 using Client.Windows;
+using Client.Windows.Email;
 using Client.Windows.Select;
 using Client.Windows.TwoFactorAuthentication;
 using Daldevel;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
