@@ -29,7 +29,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         }
 
         /// <summary>A computer the program is developed on: one where the environment variable RDM_DEVELOPMENT is set.</summary>
-        public bool IsDevelopmentComputer => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RDM_DEVELOPMENT"));
+        public bool IsDevelopmentComputer => Managers.SystemManager.IsDevelopmentComputer;
 
         /// <summary>This edition runs on Linux (and other Unix systems with GTK 3).</summary>
         public bool IsSupportedOS => Environment.OSVersion.Platform == PlatformID.Unix;
@@ -43,9 +43,9 @@ namespace Daldevel.RemoteDesktopManager.Services
             }
         }
 
-        public Process Process => Process.GetCurrentProcess();
+        public Process Process => Managers.SystemManager.Process;
 
-        public string RunningArchitectureBit => Environment.Is64BitProcess ? "64-bit" : "32-bit";
+        public string RunningArchitectureBit => Managers.SystemManager.RunningArchitectureBit;
 
         private static string ReadOsRelease(string key)
         {

@@ -1,3 +1,4 @@
+using Daldevel.Hub.Interoperability.Common;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Services
