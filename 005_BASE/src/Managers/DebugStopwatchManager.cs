@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// Times a block of work for the profiler (see IProfileService): created in a using statement, it writes the time
     /// taken when disposed, or adds it to the stopwatch of an enclosing loop.
     /// </summary>
-    public class DebugStopwatch : IDisposable
+    public partial class DebugStopwatch : IDisposable
     {
         private readonly Stopwatch stopwatch = new Stopwatch();
         private readonly bool logEnd;

@@ -42,7 +42,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             try
             {
-                SortableBindingList<AttachmentItem> attachmentsFromConnection = DaldevelHubDataSourceManager.GetAttachments(dataSourceID, hubDataSourceRepoID ,connection.ID);
+                SortableBindingList<AttachmentItem> attachmentsFromConnection = DaldevelHubDataSourceManager.GetAttachments(dataSourceID, hubDataSourceRepoID ,connection.ID).ToSortableBindingList();
 
                 attachmentsFromConnection.ForEach(attachmentToDelete =>
                 {

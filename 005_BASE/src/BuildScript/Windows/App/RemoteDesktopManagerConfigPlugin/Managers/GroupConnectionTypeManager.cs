@@ -8,7 +8,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class GroupConnectionTypeManager
+    public static partial class GroupConnectionTypeManager
     {
         private static readonly List<GroupConnectionTypeDescriptor> descriptors = new List<GroupConnectionTypeDescriptor>();
 
