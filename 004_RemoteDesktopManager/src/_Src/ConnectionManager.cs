@@ -251,7 +251,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // external?
             try
             {
-                if (connectionResult.Process != null && !connectionResult.Process.HasExited() && connectionResult.Process.Id != SystemManager.Process.Id)
+                if (connectionResult.Process != null && !connectionResult.Process.HasExited && connectionResult.Process.Id != SystemManager.Process.Id)
                     return ConnectionTypeManager.SupportLogCloseExternal(connection.ConnectionType, connection.ConnectionSubType);
             }
             catch (Exception ex)

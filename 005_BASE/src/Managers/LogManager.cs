@@ -14,7 +14,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class LogManager
+    public static partial class LogManager
     {
         public delegate void LogSilentEventHandler(Exception ex);
 

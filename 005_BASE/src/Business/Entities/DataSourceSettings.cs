@@ -38,7 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool AllowShortcuts { get; set; } = true;
         public bool AllowSubConnection { get; set; } = true;
         public bool AllowVirtualGroups { get; set; }
-        public bool AutoLockOnGoOffline { get; set; }
+        public DefaultBoolean AutoLockOnGoOffline { get; set; }
         public bool CheckMaximalVersion { get; set; }
         public bool CheckMaximalVersionLinux { get; set; }
         public bool CheckMaximalVersionMac { get; set; }

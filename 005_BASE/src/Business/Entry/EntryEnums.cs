@@ -41,6 +41,7 @@ namespace Daldevel.RemoteDesktopManager
         Disabled = 4,
         Session = 5,
         Available = 6,
+        Edit = Update,
     }
 
     public enum IntelligentCacheAction

@@ -6,6 +6,15 @@ namespace Daldevel.RemoteDesktopManager
     {
         Default,
         Enhanced,
-        Password
+        Password,
+
+        // No encryption key: the offline cache is not protected.
+        None,
+
+        // One key for the caches of all data sources (the program's default one).
+        AllDataSources = Default,
+
+        // A key per data source, made with the user's offline password.
+        SpecificDataSources = Password,
     }
 }

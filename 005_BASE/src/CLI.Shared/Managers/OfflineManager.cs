@@ -15,7 +15,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-  public static class OfflineManager
+  public static partial class OfflineManager
   {
     public delegate void OfflineSaveEventHandler(BaseConnectionDataSource dataSource);
 

@@ -66,7 +66,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             get => Instance.IsReadyOrOffline;
         }
 
-        public static void AddConnection(BaseConnectionDataSource connectionDataSource, Connection connection, bool isSharedTemplate) => Instance.AddConnection(connectionDataSource, connection, isSharedTemplate);
+        public static void AddConnection(BaseConnectionDataSource connectionDataSource, Connection connection, bool isSharedTemplate = false) => Instance.AddConnection(connectionDataSource, connection, isSharedTemplate);
 
         public static Connection CloneConnection(Connection connection, bool cloneSubConnections) => Instance.CloneConnection(connection, cloneSubConnections);
 

@@ -23,7 +23,7 @@ namespace Daldevel.RemoteDesktopManager
 
         bool IsGroupSelected { get; }
 
-        void RefreshView(bool checkOnline);
+        void RefreshView(bool force);
 
         void SelectConnection(Connection connection);
 

@@ -12,16 +12,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         InvalidCredentials = 4,
     }
 
-    /// <summary>Subscription level of the online account as the program shows it.</summary>
-    public enum RDMOSubscriptionType
-    {
-        Unknown = 0,
-        None = 1,
-        Basic = 2,
-        Pro = 3,
-        Enterprise = 4,
-    }
-
     /// <summary>Product of the online account's subscription, as the service sends it.</summary>
     public enum SubscriptionProductType
     {
