@@ -1,5 +1,6 @@
 using Daldevel.RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services.Vaults;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

@@ -275,7 +275,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static ISelectVaultEntryResult ShowSelectLastPassEntry(CredentialsConnection credentials) => Instance.ShowSelectLastPassEntry(credentials);
 
-        public static ISelectVaultEntryResult ShowSelectOnePasswordEntry(string database, Keychain keychain) => Instance.ShowSelectOnePasswordEntry(database, keychain);
+        public static ISelectVaultEntryResult ShowSelectOnePasswordEntry(string database, OnePasswordManagement.Keychain keychain) => Instance.ShowSelectOnePasswordEntry(database, keychain);
 
         public static ISelectOnePasswordWebEntryResult ShowSelectOnePasswordWebEntry(PasswordManagerAccess.OnePassword.VaultInfo[] vaults, PasswordManagerAccess.OnePassword.Session session) => Instance.ShowSelectOnePasswordWebEntry(vaults, session);
 

@@ -233,7 +233,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         ISelectVaultEntryResult ShowSelectLastPassEntry(CredentialsConnection credentials);
 
-        ISelectVaultEntryResult ShowSelectOnePasswordEntry(string database, Keychain keychain);
+        ISelectVaultEntryResult ShowSelectOnePasswordEntry(string database, OnePasswordManagement.Keychain keychain);
 
         ISelectOnePasswordWebEntryResult ShowSelectOnePasswordWebEntry(PasswordManagerAccess.OnePassword.VaultInfo[] vaults, PasswordManagerAccess.OnePassword.Session session);
 
