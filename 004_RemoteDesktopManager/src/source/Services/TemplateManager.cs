@@ -15,7 +15,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public static class TemplateManager
+    public static partial class TemplateManager
     {
         #region Constants & Fields
 

@@ -6,7 +6,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// Which part of a data source the user loads: some departments (top folders) and/or entries matching filters.
     /// </summary>
     [Serializable]
-    public class DataSourceFilters
+    public partial class DataSourceFilters
     {
         public string[] Departments { get; set; } = new string[0];
 

@@ -11,6 +11,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsMyDefaultCredentialsMode { get; set; }
 
+        // Editing the user's default private key (the personal private key template).
+        public bool IsMyDefaultPrivateKeyMode { get; set; }
+
         public bool IsNew { get; set; }
 
         public bool ShowGeneralTab { get; set; } = true;

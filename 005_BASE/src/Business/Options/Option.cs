@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     [XmlRoot("Option")]
     public class Option : IOption
     {
-        private List<BaseConnectionDataSource> dataSourceList = new List<BaseConnectionDataSource>();
+        private SortableBindingList<BaseConnectionDataSource> dataSourceList = new SortableBindingList<BaseConnectionDataSource>();
         private string[] encryptedDataSources;
         private string encryptedTwoFactorDuo;
         private string encryptedTwoFactorGoogleAuthenticator;
@@ -237,7 +237,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public int SynchronizerAutomaticRefreshTimer { get; set; } = 60;
         public bool SynchronizerEnableExecution { get; set; } = true;
         public bool SynchronizerForceAutomaticRefresh { get; set; }
-        public List<Connection> Templates { get; set; } = new List<Connection>();
+        public SortableBindingList<Connection> Templates { get; set; } = new SortableBindingList<Connection>();
         public TerminalConnection Terminal { get; set; } = new TerminalConnection();
         public TerminalCopyMode TerminalCopyMode { get; set; }
         public bool TreeViewHideExpiredEntries { get; set; }
@@ -264,10 +264,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         /// <summary>The configured data sources.</summary>
         [XmlIgnore]
-        public List<BaseConnectionDataSource> DataSourceList
+        public SortableBindingList<BaseConnectionDataSource> DataSourceList
         {
             get => dataSourceList;
-            set => dataSourceList = value ?? new List<BaseConnectionDataSource>();
+            set => dataSourceList = value ?? new SortableBindingList<BaseConnectionDataSource>();
         }
 
         [XmlIgnore]
@@ -278,7 +278,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public BaseConnectionDataSource[] SerializedDataSources
         {
             get => DataSourceList.ToArray();
-            set => DataSourceList = value?.ToList();
+            set => DataSourceList = value?.ToSortableBindingList();
         }
 
         /// <summary>The data sources encrypted with the master key. Setting it decrypts them when the key is known.</summary>
@@ -291,7 +291,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
                 string plain = DecryptFirst(value);
                 if (plain != null)
                 {
-                    DataSourceList = ((BaseConnectionDataSource[])SerializationManager.LoadObjectFromString(plain, typeof(BaseConnectionDataSource[])))?.ToList();
+                    DataSourceList = ((BaseConnectionDataSource[])SerializationManager.LoadObjectFromString(plain, typeof(BaseConnectionDataSource[])))?.ToSortableBindingList();
                 }
             }
         }

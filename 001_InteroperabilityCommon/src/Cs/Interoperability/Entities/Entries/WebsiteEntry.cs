@@ -10,7 +10,7 @@ using Daldevel.Hub.Interoperability.Entities.Instances;
 namespace Daldevel.Hub.Interoperability.Entities.Entries
 {
     [EntryDefinitionKey(EntryDefinitionKey = "!WebLogin")]
-    public class WebsiteEntry : HubEntry
+    public partial class WebsiteEntry : HubEntry
     {
         [PropertyDefinitionKey(PropertyDefinitionKey = "!MatchDtcType")]
         public MatchDetectionType[] MatchDetectionTypes { get; set; } = new MatchDetectionType[]{};
