@@ -410,7 +410,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (connection == null || string.IsNullOrEmpty(value))
                 return value;
 
-            return VariableManager.ExpandVariables(value, connection);
+            return VariableManager.ReplaceVariables(value, connection);
         }
 
         public static Connection BrowseCredentials(Connection[] connections = null)
@@ -697,7 +697,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     connection.Credentials.ConnectionSubType = descriptor.SubType;
                     break;
                 case ConnectionType.DataEntry:
-                    connection.DataEntry.DataEntryConnectionType = (DataEntryConnectionType)descriptor.TypeValue;
+                    connection.DataEntry.ConnectionTypeInfos = new[] { new DataEntryConnectionTypeInfo((DataEntryConnectionType)descriptor.TypeValue, descriptor.SubType) };
                     break;
                 case ConnectionType.Document:
                     connection.Document.DocumentType = (DocumentConnectionType)descriptor.TypeValue;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Client.Windows;
 using Client.Windows.Select;
+using Client.Windows.TwoFactorAuthentication;
 using Core;
 using Core.Graphics;
 using Daldevel.RemoteDesktopManager;
@@ -15,6 +16,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using DialogResult = System.Windows.Forms.DialogResult;
 using ConnectionService = Daldevel.RemoteDesktopManager.Kernel.ConnectionService;
 using PortService = Daldevel.RemoteDesktopManager.Kernel.PortService;
@@ -405,6 +407,20 @@ namespace Client
         {
             var window = new AskMasterKeyWindow();
             return RunWindow(window, () => new MasterKeyResult { MasterKey = window.MasterKey }, new MasterKeyResult { Canceled = true });
+        }
+
+        // One of a server data source's vaults.
+        public ISelectRepositoryResult ShowSelectRepository(RepositoryEntity[] repositories, RepositoryEntity initialSelection)
+        {
+            RepositoryEntity current = initialSelection == null ? null : repositories?.FirstOrDefault(r => r != null && r.ID == initialSelection.ID) ?? initialSelection;
+            RepositoryEntity chosen = Choose(UIResources.lblVaults, (repositories ?? new RepositoryEntity[0]).Where(r => r != null), r => r.Name ?? r.ToString(), current);
+            return new SelectRepositoryResult { Canceled = chosen == null, Repository = chosen };
+        }
+
+        private class SelectRepositoryResult : ISelectRepositoryResult
+        {
+            public bool Canceled { get; set; }
+            public RepositoryEntity Repository { get; set; }
         }
 
         // The reason given to CyberArk AIM for reading a password.

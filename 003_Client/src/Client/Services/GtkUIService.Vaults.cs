@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Client.Windows;
 using Client.Windows.Select;
+using Client.Windows.PMPro;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.CredentialResolverTypeDescriptors.Resolvers;
@@ -12,6 +13,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
 using DataSourceService = Daldevel.RemoteDesktopManager.Kernel.DataSourceService;
+using OnePasswordManagement;
 
 namespace Client
 {

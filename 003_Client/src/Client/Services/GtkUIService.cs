@@ -18,10 +18,15 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
+using static Gdk.KeymapExtensions;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using Action = System.Action;
 using Application = Gtk.Application;
 using ProgressBar = Gtk.ProgressBar;
 using DialogResult = System.Windows.Forms.DialogResult;
+using Button = Gtk.Button;
+using Label = Gtk.Label;
+using Orientation = Gtk.Orientation;
 
 namespace Client
 {
@@ -37,7 +42,7 @@ namespace Client
 
         public bool AllPhasesInitialized => this.MainFormReady;
 
-        public bool ControlPressed => (Keymap.Default.ModifierState & (uint)Gdk.ModifierType.ControlMask) != 0;
+        public bool ControlPressed => (Gdk.Keymap.Default.ModifierState & (uint)Gdk.ModifierType.ControlMask) != 0;
 
         public ConnectionTreeView CurrentTreeView => UIManager.FrmMain?.TreeSource as ConnectionTreeView;
 
@@ -57,8 +62,8 @@ namespace Client
                 return OnGtkThread(() =>
                 {
                     Settings settings = Settings.Default;
-                    bool preferDark = settings?.GetProperty("gtk-application-prefer-dark-theme").Val is bool dark && dark;
-                    string themeName = settings?.GetProperty("gtk-theme-name").Val as string ?? string.Empty;
+                    bool preferDark = settings?.ApplicationPreferDarkTheme ?? false;
+                    string themeName = settings?.ThemeName ?? string.Empty;
                     return preferDark || themeName.IndexOf("dark", StringComparison.OrdinalIgnoreCase) >= 0 ? Theme.Dark : Theme.Light;
                 });
             }

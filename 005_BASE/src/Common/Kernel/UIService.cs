@@ -13,6 +13,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
     using Daldevel.RemoteDesktopManager.Forms;
     using Daldevel.RemoteDesktopManager.Managers;
     using Daldevel.RemoteDesktopManager.Services;
+    using OnePasswordManagement;
 
     // Static access to the registered IUIService (see ServiceContainer): the program's messages, dialogs and main
     // form, shown by the user interface that registered itself at start-up.

@@ -5,7 +5,7 @@ using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Forms
 {
-	public interface IMainForm : IForm, IConnectionSource, IFilter
+	public partial interface IMainForm : IForm, IConnectionSource, IFilter
 	{
 		ITreeConnectionSource CurrentAllConnectionTree { get; }
 		bool ExecutingFirstLoad { get; set; }

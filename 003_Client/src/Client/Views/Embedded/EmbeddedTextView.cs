@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -62,10 +63,10 @@ namespace Client.Views.Embedded
         // Writes the text to a file named as the document and updates the entry's document from it.
         private void Save()
         {
-            string fileName = Path.GetFileName(this.Connection.Document.Filename);
-            string folder = Path.Combine(Path.GetTempPath(), "rdm-" + Guid.NewGuid().ToString("N"));
+            string fileName = System.IO.Path.GetFileName(this.Connection.Document.Filename);
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rdm-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, string.IsNullOrEmpty(fileName) ? this.Connection.Name + ".txt" : fileName);
+            string path = System.IO.Path.Combine(folder, string.IsNullOrEmpty(fileName) ? this.Connection.Name + ".txt" : fileName);
             try
             {
                 File.WriteAllText(path, this.textView.Buffer.Text);

@@ -10,6 +10,7 @@ using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.SecretServer;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
+using OnePasswordManagement;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
