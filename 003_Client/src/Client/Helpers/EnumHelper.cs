@@ -34,12 +34,12 @@ namespace Client.Helpers
                 action(value, GetText(value));
         }
 
-        public static void PopulateLocalized<T>(ComboBox comboBox, Func<T, bool> isSelected, params T[] excluded)
+        public static void PopulateLocalized<T>(this ComboBox comboBox, Func<T, bool> isSelected, params T[] excluded)
         {
             Populate(comboBox, Values(excluded), isSelected);
         }
 
-        public static void PopulateLocalizedFromList<T>(ComboBox comboBox, IEnumerable<T> values, Func<T, bool> isSelected)
+        public static void PopulateLocalizedFromList<T>(this ComboBox comboBox, IEnumerable<T> values, Func<T, bool> isSelected)
         {
             Populate(comboBox, values ?? Enumerable.Empty<T>(), isSelected);
         }
