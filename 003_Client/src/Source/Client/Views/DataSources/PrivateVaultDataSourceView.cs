@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Web;
 using Client.Helpers;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager;
@@ -43,7 +44,7 @@ namespace Client.Views.DataSources
 			this.txtMasterKey.Text = this.dataSource.PrivateVaultMasterKeyPassword;
 			this.ckbAlwaysAskMasterKey.Active = this.dataSource.PrivateVaultPromptForMasterKeyPassword;
 
-			EnumHelper.PopulateLocalized(this.cbConnectionType,
+			EnumHelper.PopulateLocalized<PrivateVaultConnectionType>(this.cbConnectionType,
 				value => value == this.dataSource.PrivateVaultConnectionType);
 		}
 
