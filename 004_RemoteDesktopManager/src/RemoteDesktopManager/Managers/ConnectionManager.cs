@@ -215,7 +215,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     logInfo.OpenConnectionMode = parameter.Mode;
 
-                    logInfo.SupportClose = SupportLogClose(connection, result) != DefaultBoolean.Inherited;
+                    logInfo.SupportClose = SupportLogClose(connection, result) != ConnectionLogCloseMode.None;
 
                     if ((connection.OpenEmbedded && parameter.Mode != OpenConnectionMode.AlwaysExternal) || parameter.Mode == OpenConnectionMode.AlwaysEmbedded)
                     {

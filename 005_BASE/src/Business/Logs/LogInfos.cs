@@ -191,7 +191,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
     }
 
-    public class LogConnectionCheckedOutInfo : LogConnectionInfo
+    public partial class LogConnectionCheckedOutInfo : LogConnectionInfo
     {
         public LogConnectionCheckedOutInfo(Connection connection, string dataSourceID, string repositoryID) : base(connection, dataSourceID, repositoryID, string.Empty)
         {
@@ -259,7 +259,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
     }
 
-    public class LogConnectionExportedInfo : LogConnectionInfo
+    public partial class LogConnectionExportedInfo : LogConnectionInfo
     {
         public LogConnectionExportedInfo(Connection connection, string dataSourceID, string repositoryID, string format) : base(connection, dataSourceID, repositoryID, format)
         {

@@ -30,10 +30,11 @@ namespace Daldevel.RemoteDesktopManager
     public enum JumpMessageType
     {
         JumpChatControl = 0,
+        LogInfo = 1,
     }
 
     /// <summary>A message sent to the RDM agent of a remote session.</summary>
-    public class JumpMessage
+    public partial class JumpMessage
     {
         public JumpMessageType Type { get; set; }
 
