@@ -163,7 +163,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>The end date of a serial as the licence server tells it; unknown (null) when it does not confirm it.</summary>
-        public static DateTime? GetExpirationDateFromSerial(string serial, bool isSubscription)
+        public static DateTime? GetExpirationDateFromSerial(string serial, bool isSubscription = true)
         {
             return null;
         }

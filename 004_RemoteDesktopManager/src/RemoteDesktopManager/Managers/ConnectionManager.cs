@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Daldevel.Analytics;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
@@ -215,7 +216,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     logInfo.OpenConnectionMode = parameter.Mode;
 
-                    logInfo.SupportClose = SupportLogClose(connection, result) != ConnectionLogCloseMode.None;
+                    logInfo.SupportClose = SupportLogClose(connection, result) != global::RemoteDesktopManager.AddOn.ConnectionLogCloseMode.None;
 
                     if ((connection.OpenEmbedded && parameter.Mode != OpenConnectionMode.AlwaysExternal) || parameter.Mode == OpenConnectionMode.AlwaysEmbedded)
                     {

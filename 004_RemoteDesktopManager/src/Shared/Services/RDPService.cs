@@ -1,5 +1,5 @@
 using Core;
-using Daldevel.Core;
+// using Daldevel.Core; -- no such namespace in this edition (declaring one would hide the Core namespace from Daldevel.* code)
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Managers;
 

@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// Creates and upgrades the schema of a database data source: script i brings the database from version i to
     /// i + 1; DatabaseInfo.DatabaseVersion holds the version reached.
     /// </summary>
-    public class DatabaseUpdater
+    public partial class DatabaseUpdater
     {
         private readonly DatabaseConnectionDataSource dataSource;
 

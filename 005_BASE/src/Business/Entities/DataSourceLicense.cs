@@ -1,6 +1,6 @@
 using System;
 
-namespace Daldevel.RemoteDesktopManager.Business.Entities
+namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>A licence serial registered in a data source's settings, shared by its users.</summary>
     [Serializable]

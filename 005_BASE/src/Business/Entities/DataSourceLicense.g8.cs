@@ -1,7 +1,7 @@
 using System;
 using Daldevel.RemoteDesktopManager.Managers;
 
-namespace Daldevel.RemoteDesktopManager.Business.Entities
+namespace Daldevel.RemoteDesktopManager.Business
 {
     public partial class DataSourceLicense
     {

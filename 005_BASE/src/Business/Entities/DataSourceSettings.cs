@@ -36,7 +36,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool AllowSharedPasswordTemplates { get; set; } = true;
         public bool AllowSharedTemplates { get; set; } = true;
         public bool AllowShortcuts { get; set; } = true;
-        public bool AllowSubConnection { get; set; } = true;
+        public DefaultBoolean AllowSubConnection { get; set; }
         public bool AllowVirtualGroups { get; set; }
         public DefaultBoolean AutoLockOnGoOffline { get; set; }
         public bool CheckMaximalVersion { get; set; }

@@ -161,5 +161,6 @@ namespace Daldevel.RemoteDesktopManager
         VMware = 5,
         Spiceworks = 6,
         AddOn = 7,
+        AmazonEC2 = 8,
     }
 }

@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 
-namespace Daldevel.RemoteDesktopManager.Managers
+namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
-    /// A step of the data migration (see <see cref="MigrationConnectionManager"/>): the data version of a data source is
+    /// A step of the data migration (see <see cref="Managers.MigrationConnectionManager"/>): the data version of a data source is
     /// the index of the last step applied. The first step (this class itself) is version 0 and changes nothing.
     /// </summary>
     public class MigrateConnectionAction

@@ -12,6 +12,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using IntTag = Client.IntTag;
+using StringTag = Client.StringTag;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

@@ -215,7 +215,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             DataSourceSettings dataSourceSettings = GetDataSourceSettings();
             dataSourceSettings.AllowLocalTemplates = settings.AllowLocalTemplates;
             dataSourceSettings.AllowLocalPasswordTemplates = settings.AllowLocalPasswordTemplates;
-            dataSourceSettings.AllowSubConnection = settings.AllowSubConnection;
+            dataSourceSettings.AllowSubConnection = settings.AllowSubConnection ? DefaultBoolean.True : DefaultBoolean.False;
             dataSourceSettings.AllowVirtualGroups = settings.AllowVirtualGroups;
             dataSourceSettings.UseLegacySecurity = settings.UseLegacySecurity;
             SaveDataSourceSettings(dataSourceSettings);
