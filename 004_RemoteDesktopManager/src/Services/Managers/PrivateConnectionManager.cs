@@ -198,7 +198,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				if (repositoryImage == null)
 				{
-					repositoryImage = BusinessManager.ImageService.GetRepositoryPrivateVaultImage(16);
+					repositoryImage = (Image)BusinessManager.ImageService.GetRepositoryPrivateVaultImage(16);
 				}
 
 				return repositoryImage;

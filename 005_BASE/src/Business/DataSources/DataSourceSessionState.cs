@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -19,7 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Domain { get; set; }
 
-        public string Password { get; set; }
+        public SecureString Password { get; set; }
     }
 
     /// <summary>Credentials given for a data source on a PowerShell command line, kept for the run.</summary>

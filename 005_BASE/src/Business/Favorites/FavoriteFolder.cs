@@ -59,7 +59,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>The folder path ("A\B" for a sub folder).</summary>
         public string Name { get; set; } = string.Empty;
 
-        public List<FavoritePayload> Payloads { get; set; } = new List<FavoritePayload>();
+        public FavoritePayload[] Payloads { get; set; } = new FavoritePayload[0];
 
         public void Add(Connection connection)
         {
@@ -88,7 +88,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             return new Connection
             {
-                ID = payload.ID,
+                ID = Guid.TryParse(payload.ID, out Guid guid) ? guid : Guid.Empty,
                 Name = payload.Name,
                 ConnectionType = payload.ConnectionType,
                 ConnectionSubType = payload.ConnectionSubType ?? string.Empty,
@@ -107,7 +107,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             string id = connection.ID.ToString().ToLowerInvariant();
             IDList = string.Join(";", IDs.Where(i => i != id));
-            Payloads.RemoveAll(p => p.ID == connection.ID);
+            Payloads = (Payloads ?? new FavoritePayload[0]).Where(p => !p.IsFor(id)).ToArray();
         }
 
         public override string ToString()
@@ -126,7 +126,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             FavoritePayload current = FindPayload(connection.ID.ToString());
             var updated = new FavoritePayload
             {
-                ID = connection.ID,
+                ID = connection.ID.ToString(),
                 Name = connection.Name,
                 ConnectionType = connection.ConnectionType,
                 ConnectionSubType = connection.ConnectionSubType,
@@ -140,14 +140,13 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
             }
 
-            Payloads.RemoveAll(p => p.ID == connection.ID);
-            Payloads.Add(updated);
+            Payloads = (Payloads ?? new FavoritePayload[0]).Where(p => !p.IsFor(updated.ID)).Concat(new[] { updated }).ToArray();
             return true;
         }
 
         private FavoritePayload FindPayload(string id)
         {
-            return Guid.TryParse(id, out Guid guid) ? Payloads.FirstOrDefault(p => p.ID == guid) : null;
+            return string.IsNullOrEmpty(id) ? null : (Payloads ?? new FavoritePayload[0]).FirstOrDefault(p => p.IsFor(id));
         }
     }
 
@@ -162,11 +161,18 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Host { get; set; } = string.Empty;
 
-        public Guid ID { get; set; }
+        /// <summary>The entry's id, as <see cref="Guid.ToString()"/> writes it.</summary>
+        public string ID { get; set; } = string.Empty;
 
         public string Name { get; set; } = string.Empty;
 
         public string RepositoryID { get; set; } = string.Empty;
+
+        /// <summary>Whether the copy is the one of the entry of this id (case ignored).</summary>
+        public bool IsFor(string id)
+        {
+            return string.Equals(ID, id, StringComparison.OrdinalIgnoreCase);
+        }
 
         public bool SameAs(FavoritePayload other)
         {

@@ -90,7 +90,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public void Remove(Guid id)
         {
-            MRUConnections.RemoveAll(m => m.ID == id);
+            MRUConnections.RemoveAll(m => string.Equals(m.ID, id.ToString(), StringComparison.OrdinalIgnoreCase));
         }
     }
 

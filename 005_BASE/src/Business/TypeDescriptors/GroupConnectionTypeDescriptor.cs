@@ -3,7 +3,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>A kind of folder (folder, server, site, customer, ...).</summary>
-    public abstract class GroupConnectionTypeDescriptor : EntryTypeDescriptor<GroupConnectionType>
+    public abstract partial class GroupConnectionTypeDescriptor : EntryTypeDescriptor<GroupConnectionType>
     {
         protected GroupConnectionTypeDescriptor(string name, GroupConnectionType connectionType, string svgName)
             : base(name, connectionType, svgName)

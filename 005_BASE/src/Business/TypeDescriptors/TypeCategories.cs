@@ -43,7 +43,10 @@ namespace Daldevel.RemoteDesktopManager
     public enum CredentialCategory
     {
         IntegratedLogin,
-        Indirect
+        Indirect,
+
+        // The credentials are kept in the entry itself (user name and password, private key, OTP...).
+        Direct,
     }
 
     // The categories under which VPN types are listed.

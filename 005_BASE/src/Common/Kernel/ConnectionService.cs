@@ -122,6 +122,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel
 
         public static Connection[] Prepare(Connection[] connectionList, bool applyCredentials, bool applyAlternate, bool applyVPN, bool applyOverrideCredentials) => Instance.Prepare(connectionList, applyCredentials, applyAlternate, applyVPN, applyOverrideCredentials);
 
+        /// <summary>A copy of the entry with its credentials resolved (no alternate host, no VPN).</summary>
+        public static Connection Prepare(Connection connection) => Instance.Prepare(connection, true, false, false, true, true, false, CredentialResolveMode.Always);
+
         public static Connection Prepare(Connection connection, bool applyCredentials, bool applyAlternate, bool applyVPN, bool copy = true, bool applyOverrideCredentials = true, bool isOverrideCredentials = false, CredentialResolveMode credentialResolveMode = CredentialResolveMode.Never) => Instance.Prepare(connection, applyCredentials, applyAlternate, applyVPN, copy, applyOverrideCredentials, isOverrideCredentials, credentialResolveMode);
 
         public static bool RefreshConnections() => Instance.RefreshConnections();
