@@ -28,7 +28,7 @@ namespace Daldevel.HubPersonal.Clients
     }
 
     /// <summary>An entry of the personal vault: its data is the entry encrypted with the user's data key (base 64).</summary>
-    public class Entry
+    public partial class Entry
     {
         public Guid Id { get; set; }
 

@@ -37,6 +37,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             GoOfflineException goOffline = Find<GoOfflineException>(exception).FirstOrDefault();
+            if ((goOffline != null || IsException<TryGoOfflineException>(exception)) && GoOfflineDisabler.IsActive)
+            {
+                // Going offline is disabled here: the error is only reported.
+                return false;
+            }
+
             if (goOffline != null)
             {
                 if (OfflineManager.IsOffline)

@@ -9,7 +9,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         Valid,
         AskOverride,
-        ForceOverride
+        ForceOverride,
+
+        // The rule is inherited: the password is checked when the entry is opened.
+        CheckOnConnection,
     }
 
     /// <summary>The kind of page a new handbook starts with.</summary>
@@ -96,7 +99,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     }
 
     /// <summary>Where a permission comes from when an entry inherits it: who has it and which folder sets it.</summary>
-    public class InheritedRoleInfo
+    public partial class InheritedRoleInfo
     {
         public static readonly InheritedRoleInfo Empty = new InheritedRoleInfo(string.Empty, string.Empty);
 

@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// Users, roles, vaults and permissions of a data source. The base is a data source without security
     /// (a single local user): nothing is supported and the queries answer empty.
     /// </summary>
-    public class SecuritySubDataSource : SubDataSource
+    public partial class SecuritySubDataSource : SubDataSource
     {
         public virtual string ConnectionProtocol => string.Empty;
 

@@ -5,17 +5,6 @@ using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
-    /// <summary>Which favorites a view shows.</summary>
-    public enum FavoriteView
-    {
-        All,
-        AllViewTypeSorted,
-        Current,
-        Shared,
-        LocalLegacy,
-        UIViewMenu
-    }
-
     /// <summary>The user's favorite folders of a data source (saved per data source, also as roaming settings).</summary>
     public class FavoriteFolderContainer
     {

@@ -11,6 +11,18 @@ namespace Daldevel.Utils
             dictionary[key] = value;
         }
 
+        /// <summary>Whether the array holds the value (compared with its Equals); false for no array.</summary>
+        public static bool Exists<T>(this T[] array, T value)
+        {
+            return array != null && Array.IndexOf(array, value) >= 0;
+        }
+
+        /// <summary>The texts joined with the separator between them (empty for none).</summary>
+        public static string Concat(this IEnumerable<string> items, string separator)
+        {
+            return items == null ? string.Empty : string.Join(separator ?? string.Empty, items);
+        }
+
         /// <summary>The local time of a UTC time (a time of unspecified kind is taken as UTC); null stays null.</summary>
         public static DateTime? ConvertUtcToLocalTime(this DateTime? utcDateTime)
         {

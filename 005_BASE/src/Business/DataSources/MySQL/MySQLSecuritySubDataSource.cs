@@ -6,7 +6,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// Security of a MySQL/MariaDB data source: the database account is the user; users and roles of the
     /// program are not kept in the schema.
     /// </summary>
-    public class MySQLSecuritySubDataSource : SecuritySubDataSource
+    public partial class MySQLSecuritySubDataSource : SecuritySubDataSource
     {
         public override string ConnectionProtocol => IsConnectionSecured ? "TLS" : "TCP";
 

@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// (local override, kept in the user's configuration folder): the credential link of the entry and its credentials.
     /// </summary>
     [Serializable]
-    public class BaseConnectionOverride
+    public partial class BaseConnectionOverride
     {
         /// <summary>The entry whose settings are overridden.</summary>
         public Guid ConnectionID { get; set; }

@@ -86,7 +86,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         bool IncludeKeywordInFilter { get; }
 
-        bool IncludeOnlyFavoriteOnlyInFilter { get; }
+        bool IncludeOnlyFavoriteOnlyInFilter { get; set; }
 
         bool IncludePhoneInFilter { get; }
 

@@ -1,3 +1,5 @@
+using Daldevel.IdentityModel;
+
 namespace Daldevel.Cloud.ApiWrapper
 {
     /// <summary>A signed-in Daldevel account: the tokens given by the account server and who the user is.</summary>

@@ -201,7 +201,7 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
 
             var discoveryTask = Task.Run(() =>
             {
-                discovery = discoveryClient.GetDiscoveryDocumentAsync(new()
+                discovery = discoveryClient.GetDiscoveryDocumentAsync(new DiscoveryDocumentRequest()
                 {
                     Address = AuthenticationContext.Authority,
                     Policy = new DiscoveryPolicy()

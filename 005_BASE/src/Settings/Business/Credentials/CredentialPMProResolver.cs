@@ -41,7 +41,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 						return false;
 					}
 
-					token = resp.Token;
+					token = resp.Token?.Token;
 				}
 				else
 				{

@@ -1351,7 +1351,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             }
 
             // Start of generic
-            var service = Kernel.ConnectionService;
+            var service = Kernel.ConnectionService.Instance;
 
             builder.AppendLine("Offline:                     " + offline);
             builder.AppendLine("Allow connection states:     " + ConnectionManager.DataSourceSettings.AllowConnectionStates);
