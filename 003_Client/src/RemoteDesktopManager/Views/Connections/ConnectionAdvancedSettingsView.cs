@@ -58,8 +58,8 @@ namespace Client.Views.Connections
                 }
             }
 
-            EnumHelper.PopulateLocalized(cbAllowMultipleConnection, value => value == connection.MetaInformation.AllowMultipleConnections);
-            EnumHelper.PopulateLocalized(cbUsernameFormat, value => value == connection.UserNameFormat);
+            EnumHelper.PopulateLocalized<DefaultBoolean>(cbAllowMultipleConnection, value => value == connection.MetaInformation.AllowMultipleConnections);
+            EnumHelper.PopulateLocalized<ConnectionUserNameFormat>(cbUsernameFormat, value => value == connection.UserNameFormat);
         }
 
         public bool Save()

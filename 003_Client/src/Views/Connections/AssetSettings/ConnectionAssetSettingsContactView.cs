@@ -71,7 +71,7 @@ namespace Client.Views.Connections.AssetSettings
 
         private void FillContactMode()
         {
-            EnumHelper.PopulateLocalized(cbContactMode, value => value == connection.MetaInformation.ContactMode);
+            EnumHelper.PopulateLocalized<ContactMode>(cbContactMode, value => value == connection.MetaInformation.ContactMode);
         }
 
         private void FillContactList() 

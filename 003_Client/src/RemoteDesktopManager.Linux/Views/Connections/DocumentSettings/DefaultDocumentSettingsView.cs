@@ -11,6 +11,7 @@ namespace Client.Views.Connections.DocumentSettings
     using Daldevel.Resources;
     using Gdk;
     using Gtk;
+    using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 
     [EditorForTypeDescriptor(typeof(CertificateDocumentTypeDescriptor))]
     [EditorForTypeDescriptor(typeof(DefaultDocumentTypeDescriptor))]

@@ -13,6 +13,7 @@ namespace Client.Views.Connections.GroupSettings
     using Gdk;
     using Gtk;
     using Daldevel.RemoteDesktopManager.Managers;
+    using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 
     [EditorForTypeDescriptor(typeof(GroupPrinterConnectionTypeDescriptor))]
     [EditorForTypeDescriptor(typeof(GroupDeviceConnectionTypeDescriptor))]

@@ -113,7 +113,7 @@ namespace Client.Views.Connections
 
         private void LoadSettings()
         {
-            EnumHelper.PopulateLocalized(this.cbAccessMode, value => value == this.connection.RemoteCommand.Mode);
+            EnumHelper.PopulateLocalized<RemoteCommandMode>(this.cbAccessMode, value => value == this.connection.RemoteCommand.Mode);
 
             this.AvailableProxyConnections.ForEach(conn => this.storeProxy.AppendValues(conn.ToString(), conn));
         }

@@ -17,6 +17,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Gtk;
+using DaldevelHubCredentialManager = Devolution.RemoteDesktopManager.Managers.DaldevelHubCredentialManager;
 
 namespace Client.Views.Connections.CredentialSettings
 {

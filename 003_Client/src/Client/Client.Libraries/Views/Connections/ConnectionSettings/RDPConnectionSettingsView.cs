@@ -452,7 +452,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
         private void LoadSettings(Connection connection)
         {
-            EnumHelper.PopulateLocalized(cbRDPType, (value) => (value == connection.RDP.RDPType));
+            EnumHelper.PopulateLocalized<RDPType>(cbRDPType, (value) => (value == connection.RDP.RDPType));
 
             txtHost.Text = connection.Host;
             port = connection.HostPort;
@@ -473,8 +473,8 @@ namespace Client.Views.Connections.ConnectionSettings
             chkEnhancedSession.Active = connection.RDP.UseEnhancedSessionMode;
 
             EnumHelper.PopulateLocalized(cbScreenSizingMode, (value) => (value == connection.RDP.ScreenSizingMode), new[] {RDPScreenSizingMode.SmartSizing, RDPScreenSizingMode.AutoFit});
-            EnumHelper.PopulateLocalized(cbRemoteDesktopSize, (value) => (value == connection.ScreenSize));
-            EnumHelper.PopulateLocalized(cbColor, (value) => (value == connection.ScreenColor));
+            EnumHelper.PopulateLocalized<ScreenSize>(cbRemoteDesktopSize, (value) => (value == connection.ScreenSize));
+            EnumHelper.PopulateLocalized<ScreenColor>(cbColor, (value) => (value == connection.ScreenColor));
             chkCenterOnScreen.Active = connection.RDP.Centered;
             chkSpanMultipleDisplays.Active = connection.Span;
             chkUseAllMonitors.Active = connection.RDP.MultiMonitors;
@@ -483,9 +483,9 @@ namespace Client.Views.Connections.ConnectionSettings
             chkDisplayConnectionBar.Active = connection.DisplayConnectionBar;
             chkConnectionBarPinned.Active = connection.RDP.BarPinned;
 
-            EnumHelper.PopulateLocalized(cbRemoteAudio, (value) => (value == connection.SoundHook));
-            EnumHelper.PopulateLocalized(cbRemoteAudioRecording, (value) => ((int)value == (connection.RDP.AudioCaptureRedirectionMode ? 1 : 0)));
-            EnumHelper.PopulateLocalized(cbSendInputAsUnicode, (value) => (value == connection.RDP.SendInputAsUnicode));
+            EnumHelper.PopulateLocalized<SoundHook>(cbRemoteAudio, (value) => (value == connection.SoundHook));
+            EnumHelper.PopulateLocalized<RDPAudioCaptureRedirectionMode>(cbRemoteAudioRecording, (value) => ((int)value == (connection.RDP.AudioCaptureRedirectionMode ? 1 : 0)));
+            EnumHelper.PopulateLocalized<DefaultBoolean>(cbSendInputAsUnicode, (value) => (value == connection.RDP.SendInputAsUnicode));
 
             keyboardLayoutName = connection.RDP.KeyboardLayoutText;
             keyboardLayoutID = connection.RDP.KeyboardLayoutStr;
@@ -510,10 +510,10 @@ namespace Client.Views.Connections.ConnectionSettings
             txtExecuteAfterLogin.Text = connection.RDP.AfterLoginProgram;
             chkExecuteAfterLogin.Active = (!string.IsNullOrEmpty(txtExecuteAfterLogin.Text) && !string.IsNullOrWhiteSpace(txtExecuteAfterLogin.Text));
             chkDataCompression.Active = connection.RDP.Compression;
-            EnumHelper.PopulateLocalized(cbDataCompression, (value) => (value == connection.RDP.CompressionLevel));
+            EnumHelper.PopulateLocalized<CompressionLevel>(cbDataCompression, (value) => (value == connection.RDP.CompressionLevel));
             chkReconnect.Active = connection.AutoReconnection;
             sbReconnectAttempts.Value = connection.RDP.AutoReconnectionAttempts;
-            EnumHelper.PopulateLocalized(cbConnectionSpeed, (value) => (value == connection.RDP.ConnectionType));
+            EnumHelper.PopulateLocalized<RDPNetworkConnectionType>(cbConnectionSpeed, (value) => (value == connection.RDP.ConnectionType));
             chkDesktopBackground.Active = !connection.DisableWallpaper;
             chkFontSmoothing.Active = connection.FontSmoothing;
             chkDesktopComposition.Active = connection.DesktopComposition;
@@ -521,7 +521,7 @@ namespace Client.Views.Connections.ConnectionSettings
             chkMenuAndWindowAnimation.Active = !connection.DisableMenuAnims;
             chkBitmapCaching.Active = !connection.DisableBitmapCache;
             chkThemes.Active = !connection.DisableThemes;
-            EnumHelper.PopulateLocalized(cbAuthentificationLevels, (value) => (value == connection.AuthentificationLevel));
+            EnumHelper.PopulateLocalized<AuthentificationLevel>(cbAuthentificationLevels, (value) => (value == connection.AuthentificationLevel));
             chkNetworkLevelAuthentication.Active = connection.RDP.NetworkLevelAuthentication;
             chkEnableTransportLayerSecurity.Active = connection.RDP.TlsSecurity;
 
@@ -534,8 +534,8 @@ namespace Client.Views.Connections.ConnectionSettings
                                                  !(connection.RDP.GatewayUsageMethod == RDPGatewayUsageMethod.DoNotUseAnRDPGateway));
             txtServerName.Text = connection.RDP.GatewayHostname;
             
-            EnumHelper.PopulateLocalized(cbLogonMethod, (value) => (value == connection.RDP.GatewayCredentialsSource));
-            EnumHelper.PopulateLocalized(cbTransport, (value) => (value == connection.RDP.FreeRDPGatewayTransport));
+            EnumHelper.PopulateLocalized<RDPGatewayCredentialsSource>(cbLogonMethod, (value) => (value == connection.RDP.GatewayCredentialsSource));
+            EnumHelper.PopulateLocalized<FreeRDPGatewayTransport>(cbTransport, (value) => (value == connection.RDP.FreeRDPGatewayTransport));
             
             if(connection.RDP.GatewayProfileUsageMethod == RDPGatewayProfileUsageMethod.UseExplicitSettings)
             {
@@ -549,9 +549,9 @@ namespace Client.Views.Connections.ConnectionSettings
             chkPingForGateway.Active = connection.RDP.PingForGateway;
             chkGatewayUseCredentialsForRemote.Active = connection.RDP.PromptCredentialOnce;
             txtGatewayAccessToken.Text = connection.RDP.GatewayAccessToken;
-            EnumHelper.PopulateLocalized(cbLogoffMode, (value) => (value == connection.RDP.RDPLogOffMethod));
-            EnumHelper.PopulateLocalized(cbAutoLogoff, (value) => (value == connection.RDP.RDPLogOffWhenDisconnecting));
-            EnumHelper.PopulateLocalized(cbReconnectMode, (value) => (value == connection.ReconnectMode));
+            EnumHelper.PopulateLocalized<RDPLogOffMethod>(cbLogoffMode, (value) => (value == connection.RDP.RDPLogOffMethod));
+            EnumHelper.PopulateLocalized<DefaultBoolean>(cbAutoLogoff, (value) => (value == connection.RDP.RDPLogOffWhenDisconnecting));
+            EnumHelper.PopulateLocalized<ReconnectMode>(cbReconnectMode, (value) => (value == connection.ReconnectMode));
             sbMinInputSendInterval.Value = connection.RDP.MinInputSendInterval;
             chkRestrictAdminMode.Active = connection.RDP.RestrictedAdminMode;
             chkPromptCredsOnClient.Active = connection.RDP.PromptForCredsOnClient;
@@ -572,7 +572,7 @@ namespace Client.Views.Connections.ConnectionSettings
                 }
             });
             
-            EnumHelper.PopulateLocalized(cbCodecLevel, (value) => (value == connection.RDP.FreeRDPCodecLevel));
+            EnumHelper.PopulateLocalized<FreeRDPCodecLevel>(cbCodecLevel, (value) => (value == connection.RDP.FreeRDPCodecLevel));
         }
 
         private void LogonMethodChanged(object sender, EventArgs args)

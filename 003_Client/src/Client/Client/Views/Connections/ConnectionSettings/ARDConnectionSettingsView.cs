@@ -181,7 +181,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
         private void LoadSettings(Connection connection)
         {
-            EnumHelper.PopulateLocalized(cbScreen, value => value == connection.VNC.SelectDisplayMode, null);
+            EnumHelper.PopulateLocalized<VNCSelectDisplayMode>(cbScreen, value => value == connection.VNC.SelectDisplayMode, null);
             if (cbScreen.GetActiveIter(out TreeIter iter))
             {
                 var showLabel = (VNCSelectDisplayMode)cbScreen.Model.GetValue(iter, 1) == VNCSelectDisplayMode.Display; //Specific display
@@ -190,8 +190,8 @@ namespace Client.Views.Connections.ConnectionSettings
             }
             sbDisplayNo.Value = connection.VNC.SelectDisplayIndex;
 
-            EnumHelper.PopulateLocalized(cbMouseCursor, value => value == connection.VNC.MouseCursorMode, null);
-            EnumHelper.PopulateLocalized(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding, null);
+            EnumHelper.PopulateLocalized<VNCCursorMode>(cbMouseCursor, value => value == connection.VNC.MouseCursorMode, null);
+            EnumHelper.PopulateLocalized<VNCEncoding>(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding, null);
             EnumHelper.PopulateLocalized(cbAuthenticationType, value => value == connection.VNC.AuthentificationType, rejectListAuthTypes);
             EnumHelper.PopulateLocalizedFromList(cbAlt, availableVNCKeys, value => value == connection.VNC.AltKeySymbol);
             EnumHelper.PopulateLocalizedFromList(cbControl, availableVNCKeys, value => value == connection.VNC.CtrlKeySymbol);

@@ -11,6 +11,7 @@ using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using Daldevel.Utils;
 
 using Resx = Daldevel.RemoteDesktopManager.Properties.MsgResources;

@@ -11,6 +11,7 @@ using Client.Views.Controls;
 
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 
 using Image = Gtk.Image;
 using Widget = Gtk.Widget;

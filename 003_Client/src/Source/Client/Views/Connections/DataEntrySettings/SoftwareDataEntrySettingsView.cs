@@ -92,7 +92,7 @@ namespace Client.Views.Connections.DataEntrySettings
             chkRenewalDate.Active = connection.DataEntry.SoftwareExpiration != null;
             calendarRenewalDate.Date = connection.DataEntry.SoftwareExpiration ?? DateTime.Today;
 
-            EnumHelper.PopulateLocalized(cbHidden, value => value == connection.DataEntry.SoftwareHidden);
+            EnumHelper.PopulateLocalized<DefaultBoolean>(cbHidden, value => value == connection.DataEntry.SoftwareHidden);
         }
 
         private void OnCopy(object sender, EventArgs args)

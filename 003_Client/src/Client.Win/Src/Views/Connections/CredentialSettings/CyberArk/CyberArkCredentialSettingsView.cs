@@ -112,10 +112,10 @@ namespace Client.Views.Connections.CredentialSettings
 
         private void LoadSettings()
         {
-            this.cbDomainSearchMethod.PopulateLocalized(value => value == credentialsConnection.Credentials.CyberArkDomainSearchMethod);
-            this.cbDomainField.PopulateLocalized(value => value == credentialsConnection.Credentials.CyberArkDomainField);
-            this.cbVersion.PopulateLocalized(value => value == credentialsConnection.Credentials.CyberArkApiVersion);
-            this.cbAuthenticationMode.PopulateLocalized(value => value == credentialsConnection.Credentials.CyberArkAuthenticationMode);
+            this.cbDomainSearchMethod.PopulateLocalized<CyberArkDomainSearchMethod>(value => value == credentialsConnection.Credentials.CyberArkDomainSearchMethod);
+            this.cbDomainField.PopulateLocalized<CyberArkDomainField>(value => value == credentialsConnection.Credentials.CyberArkDomainField);
+            this.cbVersion.PopulateLocalized<CyberArkApiVersion>(value => value == credentialsConnection.Credentials.CyberArkApiVersion);
+            this.cbAuthenticationMode.PopulateLocalized<CyberArkAuthenticationMode>(value => value == credentialsConnection.Credentials.CyberArkAuthenticationMode);
 
             this.txtWebServiceURL.Text = credentialsConnection.Credentials.CyberArkUrl;
             this.txtVirtualDirectory.Text = credentialsConnection.Credentials.CyberArkVirtualDirectoryName;

@@ -131,7 +131,7 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
         private void LoadSettings(Connection connection)
         {
             //proxy mode
-            cbProxyMode.PopulateLocalized((value) => value == connection.Terminal.ProxyMode, null);
+            cbProxyMode.PopulateLocalized<ProxyMode>((value) => value == connection.Terminal.ProxyMode, null);
             //proxy
             List<Connection> proxies = new List<Connection>();
 
@@ -165,7 +165,7 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
             txtPassword.Text = connection.Terminal.ProxyPassword;
             ckbAlwaysAskPassword.Active = connection.Terminal.ProxyPromptForPassword;
             //dns name
-            cbDNSName.PopulateLocalized(value => value == connection.Terminal.ProxyDnsLookupType, null);
+            cbDNSName.PopulateLocalized<TelnetTerminalDnsLookupType>(value => value == connection.Terminal.ProxyDnsLookupType, null);
         }
 
         private void OnProxyBrowse(object sender, EventArgs args)
