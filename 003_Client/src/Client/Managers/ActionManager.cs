@@ -13,6 +13,7 @@ using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
+using RemoteDesktopManager.AddOn;
 using Clipboard = Gtk.Clipboard;
 using ConnectionService = Daldevel.RemoteDesktopManager.Kernel.ConnectionService;
 using UIService = Daldevel.RemoteDesktopManager.Kernel.UIService;
