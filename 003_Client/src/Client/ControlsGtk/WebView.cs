@@ -6,7 +6,7 @@ namespace Client.Controls
     using System;
     using System.Runtime.InteropServices;
 
-    public class WebView : Gtk.Widget, IWebView
+    public partial class WebView : Gtk.Widget, IWebView
     {
         private const string lib = "lib/libWebView.so";
         public enum WebKitLoadEvent
@@ -96,31 +96,24 @@ namespace Client.Controls
             }
         }
 
-        [DllImport(lib, EntryPoint = "webview_new", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IntPtr NewWebView();
+        public static partial IntPtr NewWebView();
 
         public void CloseWebView()
         {
             close();
         }
 
-        [DllImport(lib)]
-        private static extern void load_html(IntPtr obj, string html);
+        private static partial void load_html(IntPtr obj, string html);
 
-        [DllImport(lib)]
-        private static extern void load_uri(IntPtr obj, string uri);
+        private static partial void load_uri(IntPtr obj, string uri);
 
-        [DllImport(lib)]
-        private static extern void close();
+        private static partial void close();
 
-        [DllImport(lib)]
-        private static extern bool set_callback_decide_policy(IntPtr webview, DecidePolicyHandler fn);
+        private static partial bool set_callback_decide_policy(IntPtr webview, DecidePolicyHandler fn);
 
-        [DllImport(lib)]
-        private static extern bool set_callback_load_changed(IntPtr webview, LoadChangedHandler fn);
+        private static partial bool set_callback_load_changed(IntPtr webview, LoadChangedHandler fn);
 
-        [DllImport(lib)]
-        private static extern bool set_callback_load_failed(IntPtr webview, LoadFailedHandler fn);
+        private static partial bool set_callback_load_failed(IntPtr webview, LoadFailedHandler fn);
 
         public void EvaluateJavaScript(string script)
         {
@@ -134,17 +127,13 @@ namespace Client.Controls
 
         private readonly IntPtr handle;
 
-        [DllImport(lib)]
-        private static extern void evaluate_javascript(IntPtr webview, string script);
+        private static partial void evaluate_javascript(IntPtr webview, string script);
 
-        [DllImport(lib)]
-        private static extern bool set_cookies_save_path(IntPtr webview, string path);
+        private static partial bool set_cookies_save_path(IntPtr webview, string path);
 
-        [DllImport(lib)]
-        private static extern IntPtr webview_get_decision_uri(IntPtr decision);
+        private static partial IntPtr webview_get_decision_uri(IntPtr decision);
 
-        [DllImport(lib)]
-        private static extern IntPtr webview_get_uri(IntPtr webview);
+        private static partial IntPtr webview_get_uri(IntPtr webview);
 
         public WebView(IntPtr handle, IntPtr raw) : base(raw)
         {
@@ -152,17 +141,13 @@ namespace Client.Controls
             Drag.DestUnset(this);
         }
 
-        [DllImport(lib)]
-        public static extern IntPtr webview_get_view(IntPtr webview);
+        public static partial IntPtr webview_get_view(IntPtr webview);
 
-        [DllImport(lib)]
-        private static extern string get_evaluate_javascript_string(IntPtr obj);
+        private static partial string get_evaluate_javascript_string(IntPtr obj);
 
-        [DllImport(lib)]
-        private static extern bool set_callback_js_ready(IntPtr webview, JsReadyHandler fn);
+        private static partial bool set_callback_js_ready(IntPtr webview, JsReadyHandler fn);
 
-        [DllImport(lib)]
-        private static extern void webview_reload_page(IntPtr webview, bool bypassCache);
+        private static partial void webview_reload_page(IntPtr webview, bool bypassCache);
 
         public string GetDecisionUri(IntPtr decision)
         {
