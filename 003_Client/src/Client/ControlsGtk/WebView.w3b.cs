@@ -25,8 +25,12 @@ namespace Client.Controls
 
         private static IntPtr lastCreatedView;
 
+        // The thread that made the views (GTK's); WebKit is called on it only.
+        private static int gtkThreadId;
+
         public static partial IntPtr NewWebView()
         {
+            gtkThreadId = Environment.CurrentManagedThreadId;
             IntPtr view = NativeWebView.Create();
             nativeStates[view] = new NativeState();
             lastCreatedView = view;
@@ -42,12 +46,12 @@ namespace Client.Controls
 
         private static partial void load_html(IntPtr obj, string html)
         {
-            NativeWebView.LoadHtml(obj, html, null);
+            OnGtkThread(() => NativeWebView.LoadHtml(obj, html, null));
         }
 
         private static partial void load_uri(IntPtr obj, string uri)
         {
-            NativeWebView.LoadUri(obj, uri);
+            OnGtkThread(() => NativeWebView.LoadUri(obj, uri));
         }
 
         // Closes the view last opened (a sign-in window's, once it has what it waited for): it stops loading and
@@ -85,7 +89,7 @@ namespace Client.Controls
         // callback is called.
         private static partial void evaluate_javascript(IntPtr webview, string script)
         {
-            NativeWebView.EvaluateJavaScript(webview, script, result =>
+            OnGtkThread(() => NativeWebView.EvaluateJavaScript(webview, script, result =>
             {
                 if (!nativeStates.TryGetValue(webview, out NativeState state))
                     return;
@@ -93,7 +97,7 @@ namespace Client.Controls
                 state.JavaScriptResult = result ?? string.Empty;
                 if (!state.Closed)
                     state.JsReady?.Invoke();
-            });
+            }));
         }
 
         private static partial string get_evaluate_javascript_string(IntPtr obj)
@@ -126,7 +130,16 @@ namespace Client.Controls
 
         private static partial void webview_reload_page(IntPtr webview, bool bypassCache)
         {
-            NativeWebView.Reload(webview, bypassCache);
+            // Also called by the entry's refresh timers, from a pool thread.
+            OnGtkThread(() => NativeWebView.Reload(webview, bypassCache));
+        }
+
+        private static void OnGtkThread(System.Action action)
+        {
+            if (gtkThreadId == 0 || Environment.CurrentManagedThreadId == gtkThreadId)
+                action();
+            else
+                Gtk.Application.Invoke((sender, args) => action());
         }
 
         private static bool Update(IntPtr webview, Action<NativeState> update)
