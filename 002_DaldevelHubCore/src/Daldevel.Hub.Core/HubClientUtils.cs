@@ -11,6 +11,7 @@ using Daldevel.Hub.Clients;
 using Daldevel.Hub.Core.Authentication;
 using Daldevel.Hub.Core.Entities;
 using Newtonsoft.Json;
+using Daldevel.Hub.Interoperability.Common;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using JsonManager = Daldevel.RemoteDesktopManager.Managers.JsonManager;
 using Connection = Daldevel.RemoteDesktopManager.Business.Connection;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Models;
 

@@ -1,5 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Services.Managers;
+using Daldevel.RemoteDesktopManager.Managers; // the managers of this edition are in Daldevel.RemoteDesktopManager.Managers
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

@@ -1,4 +1,4 @@
-using Daldevel.RemoteDesktopManager.Services.Managers;
+using Daldevel.RemoteDesktopManager.Managers; // the managers of this edition are in Daldevel.RemoteDesktopManager.Managers
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
