@@ -70,7 +70,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PleasantPasswordServerWebUrl { get; set; }
 
-        public PMProToken[] PMProTokenArray { get; set; }
+        public PMProToken[] PMProTokenArray { get; set; } = new PMProToken[0];
 
         public string SecretServerUsername { get; set; }
 

@@ -58,7 +58,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string DefaultPasswordTemplate { get; set; }
 
         /// <summary>Tags offered for entries, separated by spaces.</summary>
-        public string DefaultTags { get; set; }
+        public string DefaultTags { get; set; } = string.Empty;
 
         public bool DisableAutoUpdate { get; set; }
         public bool DisableAutoUpdateLinux { get; set; }
@@ -89,7 +89,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DataSourceLicense[] Licenses { get; set; } = new DataSourceLicense[0];
         public bool LoadCredentialsInSessions { get; set; }
         public bool LoadSessionToolInSessions { get; set; }
-        public OfflineMode? OfflineMode { get; set; }
+        public OfflineMode? OfflineMode { get; set; } = Daldevel.RemoteDesktopManager.OfflineMode.Edit;
 
         /// <summary>Days the offline copy stays usable.</summary>
         public int OfflineModeExpiration { get; set; }
