@@ -101,6 +101,19 @@ namespace RemoteDesktopManager.Tests.Client
                     CheckObject(problems, builders, names, field.DeclaringType, id, field.FieldType, "field");
                 }
 
+                // A store that the class fills must be shown by some widget of the layout (or handed to one in code).
+                HashSet<IntPtr> shown = ShownModels(builders.Values);
+                foreach (FieldInfo field in bound.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+                {
+                    var attribute = field.GetCustomAttributes(typeof(Gtk.Builder.ObjectAttribute), false).Cast<Gtk.Builder.ObjectAttribute>().FirstOrDefault();
+                    if (attribute == null || !FilledStores.Contains(field) || StoresGivenInCode.Contains(field))
+                        continue;
+                    string id = attribute.Specified ? attribute.Name : field.Name;
+                    GLib.Object store = builders.Values.Select(b => b.GetObject(id)).FirstOrDefault(o => o != null);
+                    if (store != null && !shown.Contains(store.Handle))
+                        problems.Add($"{names} ({field.DeclaringType.FullName}): store '{id}' is filled by the class but no widget of the layout shows it");
+                }
+
                 foreach (Lookup lookup in loader.Lookups)
                 {
                     CheckObject(problems, builders, names, type, lookup.Id, lookup.Cast, lookup.TakesHandle ? "root" : "lookup");
@@ -248,6 +261,8 @@ namespace RemoteDesktopManager.Tests.Client
                         continue;
                     }
 
+                    NoteStoreUses(method, il);
+
                     for (int i = 0; i + 1 < il.Count; i++)
                     {
                         if (il[i].op != OpCodes.Ldstr)
@@ -298,6 +313,91 @@ namespace RemoteDesktopManager.Tests.Client
                 if (loaders.TryGetValue(pair.Key, out Loader loader))
                     loader.Lookups.AddRange(pair.Value);
             return loaders;
+        }
+
+        // Stores (ListStore/TreeStore fields) that a class fills (AppendValues, InsertWithValues, SetValue) and those
+        // it hands to a view in code (Model = store, new TreeModelFilter(store)...).
+        private static readonly HashSet<FieldInfo> FilledStores = new HashSet<FieldInfo>();
+        private static readonly HashSet<FieldInfo> StoresGivenInCode = new HashSet<FieldInfo>();
+
+        private static void NoteStoreUses(MethodBase method, List<(OpCode op, int token)> il)
+        {
+            for (int i = 0; i < il.Count; i++)
+            {
+                if (il[i].op != OpCodes.Ldfld && il[i].op != OpCodes.Ldsfld)
+                    continue;
+                FieldInfo field;
+                try { field = method.Module.ResolveField(il[i].token, GenericArgs(method.DeclaringType), GenericArgs(method)); }
+                catch (Exception) { continue; }
+                if (!typeof(Gtk.ListStore).IsAssignableFrom(field.FieldType) && !typeof(Gtk.TreeStore).IsAssignableFrom(field.FieldType))
+                    continue;
+                for (int j = i + 1; j < il.Count && j < i + 40; j++)
+                {
+                    if (il[j].op == OpCodes.Ldfld || il[j].op == OpCodes.Ldsfld)
+                    {
+                        FieldInfo other = null;
+                        try { other = method.Module.ResolveField(il[j].token, GenericArgs(method.DeclaringType), GenericArgs(method)); }
+                        catch (Exception) { }
+                        if (other != null && (typeof(Gtk.ListStore).IsAssignableFrom(other.FieldType) || typeof(Gtk.TreeStore).IsAssignableFrom(other.FieldType)))
+                            break;
+                    }
+                    if (il[j].op.OperandType != OperandType.InlineMethod || !(Resolve(method, il[j].token) is MethodBase callee))
+                        continue;
+                    if (callee.Name == "set_Model" || (callee.IsConstructor && typeof(Gtk.ITreeModel).IsAssignableFrom(callee.DeclaringType)))
+                    {
+                        StoresGivenInCode.Add(field);
+                        break;
+                    }
+                    if ((callee.Name == "AppendValues" || callee.Name == "InsertWithValues" || callee.Name == "SetValue" || callee.Name == "SetValues")
+                        && (callee.DeclaringType == typeof(Gtk.ListStore) || callee.DeclaringType == typeof(Gtk.TreeStore)))
+                    {
+                        FilledStores.Add(field);
+                        break;
+                    }
+                }
+            }
+        }
+
+        [System.Runtime.InteropServices.DllImport("libgtk-3.so.0")]
+        private static extern IntPtr gtk_builder_get_objects(IntPtr builder);
+
+        [System.Runtime.InteropServices.DllImport("libglib-2.0.so.0")]
+        private static extern void g_slist_free(IntPtr list);
+
+        // Every object of a builder (GTK#'s Builder.Objects cannot marshal the list).
+        private static List<GLib.Object> BuilderObjects(Gtk.Builder builder)
+        {
+            var objects = new List<GLib.Object>();
+            IntPtr list = gtk_builder_get_objects(builder.Handle);
+            for (IntPtr node = list; node != IntPtr.Zero; node = System.Runtime.InteropServices.Marshal.ReadIntPtr(node, IntPtr.Size))
+                objects.Add(GLib.Object.GetObject(System.Runtime.InteropServices.Marshal.ReadIntPtr(node)));
+            g_slist_free(list);
+            return objects;
+        }
+
+        // The stores that widgets or model wrappers of the layouts show.
+        private static HashSet<IntPtr> ShownModels(IEnumerable<Gtk.Builder> builders)
+        {
+            var shown = new HashSet<IntPtr>();
+            foreach (Gtk.Builder builder in builders)
+            {
+                foreach (GLib.Object o in BuilderObjects(builder))
+                {
+                    Gtk.ITreeModel model = null;
+                    switch (o)
+                    {
+                        case Gtk.TreeView v: model = v.Model; break;
+                        case Gtk.ComboBox c: model = c.Model; break;
+                        case Gtk.IconView v: model = v.Model; break;
+                        case Gtk.EntryCompletion c: model = c.Model; break;
+                        case Gtk.TreeModelFilter f: model = f.Model; break;
+                        case Gtk.TreeModelSort t: model = t.Model; break;
+                    }
+                    if (model is GLib.Object m)
+                        shown.Add(m.Handle);
+                }
+            }
+            return shown;
         }
 
         private static Type[] GenericArgs(Type type) => type != null && type.IsGenericType ? type.GetGenericArguments() : null;
