@@ -89,7 +89,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DataSourceLicense[] Licenses { get; set; } = new DataSourceLicense[0];
         public bool LoadCredentialsInSessions { get; set; }
         public bool LoadSessionToolInSessions { get; set; }
-        public OfflineMode? OfflineMode { get; set; }
+        /// <summary>The offline use the data source allows (every use unless limited).</summary>
+        public OfflineMode? OfflineMode { get; set; } = Daldevel.RemoteDesktopManager.OfflineMode.Edit;
 
         /// <summary>Days the offline copy stays usable.</summary>
         public int OfflineModeExpiration { get; set; }

@@ -427,20 +427,20 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string HostUserName
         {
-            get => ConnectionType == ConnectionType.Group ? GroupDetails.UserName : ConnectionType == ConnectionType.Host ? HostDetails.UserName : hostUserName;
-            set => SetHostValue(ref hostUserName, value, (g, v) => g.UserName = v, (h, v) => h.UserName = v);
+            get => ConnectionType == ConnectionType.Group ? GroupDetails.UserName : ConnectionType == ConnectionType.Host ? HostDetails.UserName : ConnectionType == ConnectionType.RDPConfigured ? RDP.UserName ?? string.Empty : hostUserName;
+            set => SetHostValue(ref hostUserName, value, (g, v) => g.UserName = v, (h, v) => h.UserName = v, (r, v) => r.UserName = v);
         }
 
         public string HostPassword
         {
-            get => ConnectionType == ConnectionType.Group ? GroupDetails.Password : ConnectionType == ConnectionType.Host ? HostDetails.Password : hostPassword;
-            set => SetHostValue(ref hostPassword, value, (g, v) => g.Password = v, (h, v) => h.Password = v);
+            get => ConnectionType == ConnectionType.Group ? GroupDetails.Password : ConnectionType == ConnectionType.Host ? HostDetails.Password : ConnectionType == ConnectionType.RDPConfigured ? RDP.Password ?? string.Empty : hostPassword;
+            set => SetHostValue(ref hostPassword, value, (g, v) => g.Password = v, (h, v) => h.Password = v, (r, v) => r.Password = v);
         }
 
         public string HostDomain
         {
-            get => ConnectionType == ConnectionType.Group ? GroupDetails.Domain : ConnectionType == ConnectionType.Host ? HostDetails.Domain : hostDomain;
-            set => SetHostValue(ref hostDomain, value, (g, v) => g.Domain = v, (h, v) => h.Domain = v);
+            get => ConnectionType == ConnectionType.Group ? GroupDetails.Domain : ConnectionType == ConnectionType.Host ? HostDetails.Domain : ConnectionType == ConnectionType.RDPConfigured ? RDP.Domain ?? string.Empty : hostDomain;
+            set => SetHostValue(ref hostDomain, value, (g, v) => g.Domain = v, (h, v) => h.Domain = v, (r, v) => r.Domain = v);
         }
 
         /// <summary>The port of the host; 0 or less means the default port of the entry type.</summary>
@@ -477,7 +477,8 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
         }
 
-        private void SetHostValue(ref string field, string value, Action<GroupConnection, string> setGroup, Action<HostConnection, string> setHost)
+        // Folders, hosts and RDP entries keep their host values in their settings object (RDP: the credentials).
+        private void SetHostValue(ref string field, string value, Action<GroupConnection, string> setGroup, Action<HostConnection, string> setHost, Action<RDPConnection, string> setRdp = null)
         {
             field = value ?? string.Empty;
             if (ConnectionType == ConnectionType.Group)
@@ -487,6 +488,10 @@ namespace Daldevel.RemoteDesktopManager.Business
             else if (ConnectionType == ConnectionType.Host)
             {
                 setHost(HostDetails, field);
+            }
+            else if (ConnectionType == ConnectionType.RDPConfigured)
+            {
+                setRdp?.Invoke(RDP, field);
             }
         }
 

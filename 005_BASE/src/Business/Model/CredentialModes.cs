@@ -30,8 +30,9 @@ namespace Daldevel.RemoteDesktopManager
         ConnectionPolicies = 8,
         Document = 9,
         FileTransfer = 10,
-        Auto = 11,
 
+        // The entry's own credentials (resolvers that prepare a folder or parent entry to read its values).
+        Auto = Connection,
         Default = Connection,
         Host = Connection,
         Vpn = VPN,

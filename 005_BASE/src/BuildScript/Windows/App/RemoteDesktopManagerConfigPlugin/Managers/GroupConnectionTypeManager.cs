@@ -317,6 +317,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     connectionGroup = parent.GroupMain;
                 }
             }
+            else
+            {
+                connectionGroup = connection.GroupMain;
+            }
 
             var connections = SplitInGroupConnections(connectionGroup, false, connection.IsPrivate);
             match.AddRange(connections);
