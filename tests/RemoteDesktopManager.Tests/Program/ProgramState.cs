@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Forms;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services;
+using Xunit;
+
+namespace RemoteDesktopManager.Tests.Program
+{
+    /// <summary>
+    /// The program as Main starts it (services, options, default SQLite data source), with its settings and data in a
+    /// temporary XDG folder and, instead of the GTK windows, a user interface that answers every call with a set or
+    /// default value.
+    /// </summary>
+    public sealed class ProgramState
+    {
+        public static readonly Dictionary<string, object> Answers = new Dictionary<string, object>();
+
+        public ProgramState()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "rdm-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "data"));
+
+            Daldevel.RemoteDesktopManager.Services.ServiceInitializer.Initialize();
+            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
+            ServiceMediator.DefaultInitialise();
+            Answers["get_FrmMain"] = new UI(typeof(IMainForm)).GetTransparentProxy();
+            ServiceContainer.Register(typeof(IUIService), new UI(typeof(IUIService)).GetTransparentProxy());
+
+            OptionManager.LoadOptions();
+            ConnectionManager.DataSource = DataSourceManager.GetDefaultDataSource();
+            ConnectionManager.RefreshConnections();
+        }
+
+        public string Folder { get; }
+
+        /// <summary>Adds entries as the add-entry window does: through ConnectionManager into the current data source.</summary>
+        public static Connection[] Add(params Connection[] connections)
+        {
+            foreach (Connection connection in connections)
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, connection, false);
+            }
+
+            return connections;
+        }
+
+        /// <summary>A username/password credential entry.</summary>
+        public static Connection Credential(string userName, string password)
+        {
+            var credential = new Connection { ConnectionType = ConnectionType.Credential, Name = userName };
+            credential.Credentials.CredentialType = CredentialResolverConnectionType.Default;
+            credential.Credentials.UserName = userName;
+            credential.Credentials.Password = password;
+            return credential;
+        }
+
+        private sealed class UI : RealProxy
+        {
+            public UI(Type type) : base(type)
+            {
+            }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                if (call.MethodName == "ShowWaitProgress")
+                {
+                    // The work shown with a wait message runs.
+                    call.Args.OfType<Action>().ToList().ForEach(action => action());
+                }
+
+                Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                object value;
+                if (!Answers.TryGetValue(call.MethodName, out value))
+                {
+                    value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                }
+
+                return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+            }
+        }
+    }
+
+    [CollectionDefinition("Program")]
+    public sealed class ProgramCollection : ICollectionFixture<ProgramState>
+    {
+    }
+}
