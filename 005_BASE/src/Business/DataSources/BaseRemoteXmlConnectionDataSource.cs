@@ -60,7 +60,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 }
 
                 this.WriteContent(WriteXml(connections.ToArray()));
-                return index < 0;
+                return true;
             }
         }
 

@@ -237,6 +237,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return true;
         }
 
+        /// <summary>Inserts or updates the entry: true when saved (ConnectionManager reads false as a failure), null without entry.</summary>
         public override bool? SaveConnection(Connection connection)
         {
             if (connection == null)
@@ -285,7 +286,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 CreateParameter("@Now", now),
                 CreateParameter("@User", user),
                 CreateParameter("@ID", id));
-            return false;
+            return true;
         }
 
         public override void SaveDataSourceSettings(DataSourceSettings dataSourceSettings)

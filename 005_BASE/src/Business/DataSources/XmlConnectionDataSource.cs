@@ -126,8 +126,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 List<Connection> connections = Load();
                 int index = connections.FindIndex(c => c.ID == connection.ID);
-                bool added = index < 0;
-                if (added)
+                if (index < 0)
                 {
                     connections.Add(connection);
                 }
@@ -137,7 +136,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 }
 
                 Write(connections);
-                return added;
+                return true;
             }
         }
 

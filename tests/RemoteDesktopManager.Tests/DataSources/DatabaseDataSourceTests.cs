@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Managers;
+using RemoteDesktopManager.Tests.Program;
+using Xunit;
+
+namespace RemoteDesktopManager.Tests.DataSources
+{
+    /// <summary>The database data sources: SQLite (the local one) and MySQL/MariaDB.</summary>
+    [Collection("Program")]
+    public class DatabaseDataSourceTests
+    {
+        private readonly ProgramState program;
+
+        public DatabaseDataSourceTests(ProgramState program)
+        {
+            this.program = program;
+        }
+
+        /// <summary>Saves, reads, updates and deletes an entry with a sub connection; the data source must be initialized.</summary>
+        private static void SaveLoadUpdateDelete(DatabaseConnectionDataSource dataSource)
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "web", Group = "Site", Host = "web1" };
+            entry.AddChild(new Connection { ConnectionType = ConnectionType.Putty, Name = "console" });
+
+            Assert.True(dataSource.SaveConnection(entry));
+            Connection loaded = dataSource.GetConnections().Single(c => c.ID == entry.ID);
+            Assert.Equal("web1", loaded.Host);
+            Assert.Same(loaded, loaded.Children.Single().Parent);
+
+            loaded.Host = "web2";
+            Assert.True(dataSource.SaveConnection(loaded));
+            Assert.Equal("web2", dataSource.GetConnections().Single(c => c.ID == entry.ID).Host);
+
+            Assert.True(dataSource.DeleteConnection(loaded));
+            Assert.DoesNotContain(dataSource.GetConnections(), c => c.ID == entry.ID);
+            Assert.False(dataSource.DeleteConnection(loaded));
+        }
+
+        [Fact]
+        public void SQLiteCreatesItsDatabaseAndKeepsEntries()
+        {
+            var dataSource = new SQLiteConnectionDataSource { Database = Path.Combine(program.Folder, "new", "Test.db") };
+
+            Assert.True(dataSource.Initialize());
+            Assert.True(File.Exists(dataSource.Database));
+            Assert.False(dataSource.Upgrader.NeedUpgrade);
+
+            SaveLoadUpdateDelete(dataSource);
+        }
+
+        [Fact]
+        public void EntriesAddedEditedAndDeletedInTheProgramReachTheLocalDatabase()
+        {
+            BaseConnectionDataSource dataSource = ConnectionManager.DataSource;
+            var entry = ProgramState.Add(new Connection { ConnectionType = ConnectionType.Putty, Name = "ssh-" + Guid.NewGuid(), Host = "h1" })[0];
+
+            Connection edited = ConnectionManager.FindConnection(entry.ID).Clone();
+            edited.Host = "h2";
+            ConnectionManager.SaveConnection(dataSource, edited);
+            Assert.Equal("h2", dataSource.GetConnections().Single(c => c.ID == entry.ID).Host);
+
+            Assert.True(ConnectionManager.DeleteConnection(dataSource, ConnectionManager.FindConnection(entry.ID)));
+            Assert.DoesNotContain(dataSource.GetConnections(), c => c.ID == entry.ID);
+            Assert.Null(ConnectionManager.FindConnection(entry.ID));
+        }
+    }
+}
