@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
@@ -67,6 +69,52 @@ namespace RemoteDesktopManager.Tests.DataSources
             Assert.True(ConnectionManager.DeleteConnection(dataSource, ConnectionManager.FindConnection(entry.ID)));
             Assert.DoesNotContain(dataSource.GetConnections(), c => c.ID == entry.ID);
             Assert.Null(ConnectionManager.FindConnection(entry.ID));
+        }
+
+        [Fact]
+        public void MariaDBDatabaseIsCreatedAndKeepsEntries()
+        {
+            string[] server = MariaDBServer().Split(':');
+            var account = new MySQLConnectionDataSource { Host = server[0], Port = int.Parse(server[1]), User = "rdm", Password = "rdm" };
+            string serverConnection = account.MySqlConnectionString;
+            var dataSource = new MySQLConnectionDataSource();
+            account.Assign(dataSource);
+            dataSource.Database = "rdmtests_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                // As the data source window's "Create database" does.
+                Assert.False(MySQLHelper.SchemaExists(dataSource.Database, serverConnection));
+                MySQLHelper.CreateSchema(dataSource.Database, serverConnection);
+                MySQLHelper.ExecuteNonQuery(dataSource.Upgrader.DBScriptInit, serverConnection);
+                Assert.True(dataSource.Upgrader.Upgrade(true));
+                Assert.Null(MySQLHelper.TestSchemaConnection(dataSource.MySqlConnectionString));
+
+                Assert.True(dataSource.Initialize());
+                SaveLoadUpdateDelete(dataSource);
+            }
+            finally
+            {
+                MySQLHelper.ExecuteNonQuery("DROP DATABASE IF EXISTS " + dataSource.Database, serverConnection);
+            }
+        }
+
+        /// <summary>"host:port" of the MariaDB server that .ci/run starts, else of the one .ci/mariadb starts (or reuses) now.</summary>
+        private static string MariaDBServer([CallerFilePath] string sourceFile = "")
+        {
+            string server = Environment.GetEnvironmentVariable("RDM_TEST_MARIADB");
+            if (!string.IsNullOrEmpty(server))
+            {
+                return server;
+            }
+
+            string script = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "..", ".ci", "mariadb"));
+            using (Process process = Process.Start(new ProcessStartInfo("bash", "\"" + script + "\"") { RedirectStandardOutput = true, UseShellExecute = false }))
+            {
+                server = process.StandardOutput.ReadToEnd().Trim();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, "No MariaDB server (install Debian's mariadb-server): " + script);
+                return server;
+            }
         }
     }
 }
