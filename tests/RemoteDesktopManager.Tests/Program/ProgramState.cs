@@ -11,6 +11,9 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Xunit;
 
+// The program keeps its state in static classes (services, options, the current data source): tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RemoteDesktopManager.Tests.Program
 {
     /// <summary>
