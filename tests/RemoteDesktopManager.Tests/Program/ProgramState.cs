@@ -21,7 +21,7 @@ namespace RemoteDesktopManager.Tests.Program
     /// temporary XDG folder and, instead of the GTK windows, a user interface that answers every call with a set or
     /// default value.
     /// </summary>
-    public sealed class ProgramState
+    public sealed class ProgramState : IDisposable
     {
         public static readonly Dictionary<string, object> Answers = new Dictionary<string, object>();
 
@@ -43,6 +43,11 @@ namespace RemoteDesktopManager.Tests.Program
         }
 
         public string Folder { get; }
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
+        }
 
         /// <summary>Adds entries as the add-entry window does: through ConnectionManager into the current data source.</summary>
         public static Connection[] Add(params Connection[] connections)
