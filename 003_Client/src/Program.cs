@@ -24,13 +24,18 @@ namespace Client
         }
 
         // Loads the options (on a first start they hold the local SQLite data source), opens the default data source
-        // and shows the main window.
+        // and shows the main window (which loads the vault of that data source).
         private static void Start()
         {
             OptionManager.LoadOptions();
             ConnectionManager.DataSource = DataSourceManager.GetDefaultDataSource();
 
             new MainWindow().ShowAll();
+
+            // On a first start the options made by InitializeOptions (the local data source) are not saved while the
+            // main form is not ready yet; write them now that it is.
+            if (!System.IO.File.Exists(FileManager.CurrentOptionFileName))
+                OptionManager.SaveOptions();
         }
     }
 }

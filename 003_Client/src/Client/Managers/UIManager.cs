@@ -48,17 +48,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static ILinuxMainForm FrmMain { get; set; }
 
-        /// <summary>What the navigation pane shows; changing it makes the main form show that view.</summary>
+        /// <summary>What the navigation pane shows; setting it makes the main form show (and load) that view, also when
+        /// it is the current one: the main window sets it at start to load the vault; the navigation buttons check the
+        /// current mode themselves.</summary>
         public static ViewMode ViewMode
         {
             get => viewMode;
             set
             {
-                if (viewMode == value)
-                {
-                    return;
-                }
-
                 viewMode = value;
                 FrmMain?.RefreshView(false);
             }

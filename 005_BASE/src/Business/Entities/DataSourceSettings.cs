@@ -89,7 +89,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DataSourceLicense[] Licenses { get; set; } = new DataSourceLicense[0];
         public bool LoadCredentialsInSessions { get; set; }
         public bool LoadSessionToolInSessions { get; set; }
-        public OfflineMode? OfflineMode { get; set; }
+        /// <summary>How far the data source lets its users work offline; by default it does not restrict (Edit), so
+        /// the offline mode is set by the data source, the policy and the user's rights.</summary>
+        public OfflineMode? OfflineMode { get; set; } = RemoteDesktopManager.OfflineMode.Edit;
 
         /// <summary>Days the offline copy stays usable.</summary>
         public int OfflineModeExpiration { get; set; }

@@ -32,6 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         private GroupConnection groupDetails;
         private ConnectionStats stats;
         private ConnectionTemplate template;
+        private DataSourceSettings root;
 
         public Connection()
         {
@@ -666,8 +667,18 @@ namespace Daldevel.RemoteDesktopManager.Business
             set => template = value;
         }
 
-        /// <summary>The data source settings, held by the root entry of a vault only.</summary>
-        public DataSourceSettings Root { get; set; }
+        /// <summary>The data source settings, held by the root entry of a vault only (kept only there); made on first
+        /// use like the other settings objects, since the settings views read it from any entry they show.</summary>
+        public DataSourceSettings Root
+        {
+            get => root ?? (root = new DataSourceSettings());
+            set => root = value;
+        }
+
+        public bool ShouldSerializeRoot()
+        {
+            return root != null && ConnectionType == ConnectionType.Root;
+        }
 
         [XmlIgnore, JsonIgnore]
         public ConnectionStats Stats => stats ?? (stats = new ConnectionStats());
