@@ -58,7 +58,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string DefaultPasswordTemplate { get; set; }
 
         /// <summary>Tags offered for entries, separated by spaces.</summary>
-        public string DefaultTags { get; set; }
+        public string DefaultTags { get; set; } = string.Empty;
 
         public bool DisableAutoUpdate { get; set; }
         public bool DisableAutoUpdateLinux { get; set; }
