@@ -496,7 +496,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        private static MessageType ToMessageType(MessageBoxIcon icon)
+        internal static MessageType ToMessageType(MessageBoxIcon icon)
         {
             switch (icon)
             {

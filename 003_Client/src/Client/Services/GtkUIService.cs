@@ -134,7 +134,7 @@ namespace Client
 
         public bool ShowConfirmationMessage(string message, bool defaultToNo, MessageBoxIcon icon)
         {
-            return RunMessage(ToMessageType(icon), ButtonsType.YesNo, null, message, defaultToNo ? ResponseType.No : ResponseType.Yes) == ResponseType.Yes;
+            return RunMessage(UIManager.ToMessageType(icon), ButtonsType.YesNo, null, message, defaultToNo ? ResponseType.No : ResponseType.Yes) == ResponseType.Yes;
         }
 
         public void ShowErrorDetailMessage(Exception exception)
@@ -426,21 +426,6 @@ namespace Client
                     return DialogResult.OK;
                 default:
                     return DialogResult.Cancel;
-            }
-        }
-
-        private static MessageType ToMessageType(MessageBoxIcon icon)
-        {
-            switch (icon)
-            {
-                case MessageBoxIcon.Error:
-                    return MessageType.Error;
-                case MessageBoxIcon.Warning:
-                    return MessageType.Warning;
-                case MessageBoxIcon.Question:
-                    return MessageType.Question;
-                default:
-                    return MessageType.Info;
             }
         }
 
