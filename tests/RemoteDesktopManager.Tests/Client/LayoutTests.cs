@@ -457,7 +457,7 @@ namespace RemoteDesktopManager.Tests.Client
             return result;
         }
 
-        private static class GtkInit
+        internal static class GtkInit
         {
             private static bool done;
 
@@ -488,7 +488,7 @@ namespace RemoteDesktopManager.Tests.Client
         // An X display for GTK: the one in DISPLAY, or an Xvfb of our own on a free display number. GTK is initialised
         // once per process and needs the display until the process ends, so a small shell watches this process and
         // stops the server when it is gone.
-        private static class Display
+        internal static class Display
         {
             public static void Ensure()
             {

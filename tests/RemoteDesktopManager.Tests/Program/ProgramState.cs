@@ -34,7 +34,7 @@ namespace RemoteDesktopManager.Tests.Program
             Daldevel.RemoteDesktopManager.Services.ServiceInitializer.Initialize();
             Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
             ServiceMediator.DefaultInitialise();
-            Answers["get_FrmMain"] = new UI(typeof(IMainForm)).GetTransparentProxy();
+            Answers["get_FrmMain"] = UIManager.FrmMain = (ILinuxMainForm)new UI(typeof(ILinuxMainForm)).GetTransparentProxy();
             ServiceContainer.Register(typeof(IUIService), new UI(typeof(IUIService)).GetTransparentProxy());
 
             OptionManager.LoadOptions();

@@ -34,13 +34,13 @@ namespace Client.Views.Navigation
             {
                 ConnectionTree.Selection.GetSelected(out var iter);
 
-                connectionsStore.GetIterFirst(out var first);
+                ConnectionTree.Model.GetIterFirst(out var first);
                 if (first.Equals(iter))
                 {
                     return String.Empty;
                 }
 
-                string name = connectionsStore.GetValue(iter, CONNECTIONSTORE_COLUMN_NAME) as string;
+                string name = ConnectionTree.Model.GetValue(iter, CONNECTIONSTORE_COLUMN_NAME) as string;
 
                 ConnectionTree.Selection.SelectedForeach((model, path, treeIter) =>
                 {
@@ -137,11 +137,11 @@ namespace Client.Views.Navigation
             TreeIter first = TreeIter.Zero;
             this.butDeleteFolder.Visible = false;
             this.butNewFolder.Visible = false;
-            connectionsStore.GetIterFirst(out first);
+            ConnectionTree.Model.GetIterFirst(out first);
             ConnectionTree.Selection.SelectedForeach((model, path, treeIter) =>
             {
                 folder = model.GetValue(treeIter, CONNECTIONSTORE_COLUMN_VALUE) as ICustomConnectionFolder;
-                this.butDeleteFolder.Visible = folder != null && !connectionsStore.IterHasChild(treeIter);
+                this.butDeleteFolder.Visible = folder != null && !model.IterHasChild(treeIter);
                 this.butNewFolder.Visible = first.Equals(treeIter) || folder != null;
             });
 

@@ -53,11 +53,11 @@ namespace Client.Windows.Select
 			{
 				treeFolders.Selection.GetSelected(out var selected);
 
-				FoldersStore.GetIterFirst(out var first);
+				treeFolders.Model.GetIterFirst(out var first);
 				if (first.Equals(selected))
 					return string.Empty;
 
-				string name = FoldersStore.GetValue(selected, CONNECTIONSTORE_COLUMN_NAME) as string;
+				string name = treeFolders.Model.GetValue(selected, CONNECTIONSTORE_COLUMN_NAME) as string;
 
 				treeFolders.Selection.SelectedForeach((model, path, treeIter) =>
 				{
@@ -72,7 +72,7 @@ namespace Client.Windows.Select
 
 		#region Private methods
 
-		private Gtk.TreeStore FoldersStore => treeFolders.Model as Gtk.TreeStore;
+		private Gtk.TreeStore FoldersStore => (treeFolders.Model as TreeModelFilter)?.ChildModel as Gtk.TreeStore;
 		private TreeIter SessionsRoot { get; set; }
 
 		private void Load()

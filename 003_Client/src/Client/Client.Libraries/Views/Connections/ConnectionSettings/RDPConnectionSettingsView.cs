@@ -455,7 +455,7 @@ namespace Client.Views.Connections.ConnectionSettings
             EnumHelper.PopulateLocalized<RDPType>(cbRDPType, (value) => (value == connection.RDP.RDPType));
 
             txtHost.Text = connection.Host;
-            port = connection.HostPort;
+            port = connection.HostPort > 0 ? connection.HostPort : DEFAULT_PORT;
             btnPort.Label = port == DEFAULT_PORT
                 ? LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture)
                 : port.ToString();
