@@ -67,7 +67,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public bool DefaultOpenEmbedded { get; set; } = true;
         public ProxySettings DefaultProxy { get; set; } = new ProxySettings();
         public VNCType DefaultVNCApplication { get; set; }
-        public VNCSelectDisplayMode DefaultVNCSelectDisplayMode { get; set; }
+        public VNCSelectDisplayMode DefaultVNCSelectDisplayMode { get; set; } = VNCSelectDisplayMode.Display;
         public WebBrowserApplication DefaultWebBrowserApplication { get; set; }
         public List<string> DeleteOnStartUp { get; set; } = new List<string>();
         public bool DisableAutoUpdate { get; set; }
@@ -97,7 +97,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public DefaultBoolean ForceLocalhostWithDynamicPort { get; set; }
         public bool ForceShowSessionListAtStartup { get; set; }
         public FreeRDPCodecLevel FreeRDPCodecLevel { get; set; }
-        public FreeRDPGatewayTransport FreeRDPGatewayTransport { get; set; }
+        public FreeRDPGatewayTransport FreeRDPGatewayTransport { get; set; } = FreeRDPGatewayTransport.Http;
         public string GoogleAuthenticatorAccountNameOverride { get; set; } = string.Empty;
         public bool IncludeAddressInFilter { get; set; }
         public bool IncludeAlternateHostInFilter { get; set; }
@@ -186,12 +186,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public ScreenSize RDPDisplaySize { get; set; }
         public string RDPKeyboardLayout { get; set; } = string.Empty;
         public bool RDPLogOffDisableOnMultipleSelection { get; set; }
-        public RDPLogOffMacroType RDPLogOffMacroType { get; set; }
+        public RDPLogOffMacroType RDPLogOffMacroType { get; set; } = RDPLogOffMacroType.StartMenu;
         public RDPLogOffMethod RDPLogOffMethod { get; set; }
         public bool RDPLogOffWhenDisconnecting { get; set; }
         public bool RDPOpenPromptCredentialHandleByHost { get; set; }
         public RDPScreenSizingMode RDPScreenSizingMode { get; set; }
-        public DefaultBoolean RDPSendInputAsUnicode { get; set; }
+        public DefaultBoolean RDPSendInputAsUnicode { get; set; } = DefaultBoolean.False;
         public bool ReOpenLastDatasource { get; set; }
         public string RegistrationEmail { get; set; } = string.Empty;
         public string RegistrationName { get; set; } = string.Empty;
