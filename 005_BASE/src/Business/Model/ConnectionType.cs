@@ -29,7 +29,7 @@ namespace Daldevel.RemoteDesktopManager
         Telnet = 22,
         Serial = 23,
         Mosh = 24,
-        NativeSshShell = 25,
+        NativeSshShell = SSHShell,
         NativeSftp = 26,
         NativeScp = 27,
         NativePortForward = 28,
