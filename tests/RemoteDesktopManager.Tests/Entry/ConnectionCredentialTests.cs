@@ -49,6 +49,20 @@ namespace RemoteDesktopManager.Tests.Entry
         }
 
         [Fact]
+        public void SshShellEntryOfQuickConnectKeepsTheUserAndPasswordTypedForIt()
+        {
+            var ssh = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "ssh-" + Guid.NewGuid() };
+            ConnectionTypeDescriptor descriptor = ConnectionTypeManager.Find(ssh);
+            descriptor.SetHostWithPort(ssh, "h2:2222");
+            descriptor.SetHostUserName(ssh, "root");
+            descriptor.SetHostPassword(ssh, "pw5");
+            ProgramState.Add(ssh);
+
+            Assert.Equal(2222, descriptor.GetHostPort(ssh));
+            AssertResolves(ssh, "root", "pw5");
+        }
+
+        [Fact]
         public void EmbeddedCredentialsResolveTheEntrysVariables()
         {
             Connection rdp = Rdp(string.Empty, "0C0C8D0A-CE6D-40E7-84D0-343D488E2DBA");
