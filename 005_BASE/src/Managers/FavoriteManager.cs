@@ -113,8 +113,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			if (connection == null)
 				return false;
 
-			bool isSharedUIFavorite = Kernel.ConnectionService.DataSourceSettings.DisableSharedFavorites == false && favoriteUI == FavoriteView.Shared;
-			bool isCurrentUIFavorite = Kernel.ConnectionService.DataSourceSettings.DisableLocalFavorites == false && (favoriteUI == FavoriteView.Current || favoriteUI == FavoriteView.UIViewMenu);
+			bool isAll = favoriteUI == FavoriteView.All || favoriteUI == FavoriteView.AllViewTypeSorted;
+			bool isSharedUIFavorite = Kernel.ConnectionService.DataSourceSettings.DisableSharedFavorites == false && (isAll || favoriteUI == FavoriteView.Shared);
+			bool isCurrentUIFavorite = Kernel.ConnectionService.DataSourceSettings.DisableLocalFavorites == false && (isAll || favoriteUI == FavoriteView.Current || favoriteUI == FavoriteView.UIViewMenu);
 			bool isLegacyUIFavorite = Kernel.ConnectionService.DataSourceSettings.DisableLocalFavorites == false && favoriteUI == FavoriteView.LocalLegacy;
 
 			if (isSharedUIFavorite && IsSharedFavorite(connection))
