@@ -27,6 +27,7 @@ namespace Client.Views.Preferences.AdvancedPreferences
 			Title = UIResources.lblAdvanced;
 			
 			chkAutoCloseTabOnDisconnect.Active = OptionManager.Options.AutoCloseTabOnDisconnect;
+			chkDisableLogoffConfirmationMessage.Active = OptionManager.Options.DisableLogoffConfirmationMessage;
 			
 			EnumHelper.PopulateLocalized<LocalLogRecordType>(cbLogTypes, value => value == OptionManager.Options.LocalLogRecord);
 		}
@@ -35,6 +36,7 @@ namespace Client.Views.Preferences.AdvancedPreferences
 		public bool Save()
 		{
 			OptionManager.Options.AutoCloseTabOnDisconnect = chkAutoCloseTabOnDisconnect.Active;
+			OptionManager.Options.DisableLogoffConfirmationMessage = chkDisableLogoffConfirmationMessage.Active;
 
             TreeIter iter;
             if (cbLogTypes.GetActiveIter(out iter))
