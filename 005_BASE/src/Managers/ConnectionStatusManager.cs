@@ -14,7 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         public const string ClearStatusID = "{B299F468-BC24-43cb-9417-4FEDFC813E7C}";
         public const string DisabledStatusID = "Disabled";
-        public const string ExpiredStatusID = "Expired";
+        public const string ExpiredStatusID = "{7B926104-9C7E-4c91-BDAC-DFCCC36B8D70}";
         public const string LockedStatusID = "Locked";
         public const string WarningStatusID = "Warning";
 
