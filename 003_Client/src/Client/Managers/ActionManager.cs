@@ -238,6 +238,55 @@ namespace Daldevel.RemoteDesktopManager.Managers
             RefreshConnections(false, false, true, false);
         }
 
+        // Shows a report in a tab: the entries (Entries), each credential or VPN entry with the entries that use it, or
+        // the strength and age of each entry's password (password analyzer).
+        public static void ShowReport(ReportDescriptor report)
+        {
+            Connection[] entries = ConnectionManager.Connections.Where(c => c.ConnectionType != ConnectionType.Group).ToArray();
+            string html;
+            if (report.ReportType == ReportType.Connection)
+            {
+                html = HtmlExportManager.Export(entries, report.Name, new HtmlExportParameters { ShowState = true });
+            }
+            else
+            {
+                bool vpn = report.ReportType == ReportType.VPNEntryUsage;
+                var rows = new System.Text.StringBuilder();
+                string Cell(string text) => "<td>" + System.Web.HttpUtility.HtmlEncode(text) + "</td>";
+                string PathOf(Connection c) => string.IsNullOrEmpty(c.GroupMain) ? c.Name : c.GroupMain + "\\" + c.Name;
+                if (report.ReportType == ReportType.PasswordAnalyser)
+                {
+                    rows.AppendLine($"<tr><th>{UIResources.lblName}</th><th>{UIResources.lblPassword}</th><th>{UIResources.gbPasswordAges}</th></tr>");
+                    foreach (Connection entry in entries)
+                    {
+                        string password = ConnectionTypeManager.GetHostPassword(entry, false);
+                        if (string.IsNullOrEmpty(password))
+                            continue;
+
+                        var history = entry.MetaInformation?.PasswordHistory;
+                        string age = history?.Length > 0 ? $"{(int)(DateTime.Now - history[0].ModifiedDateTime).TotalDays} {UIResources.lblDaysLowercase}" : string.Empty;
+                        rows.AppendLine("<tr>" + Cell(PathOf(entry)) + Cell(PasswordStrengthManager.GetQualityText(Helpers.PasswordQualityHelper.EstimatePasswordWithZxcvbnMethod(password))) + Cell(age) + "</tr>");
+                    }
+                }
+                else
+                {
+                    rows.AppendLine($"<tr><th>{UIResources.lblName}</th><th>{UIResources.lblEntries}</th></tr>");
+                    foreach (Connection used in entries.Where(c => c.ConnectionType == (vpn ? ConnectionType.VPN : ConnectionType.Credential)))
+                    {
+                        string id = used.ID.ToString();
+                        var users = entries.Where(c => string.Equals(vpn ? c.VPN?.ExistingSessionID : c.CredentialConnectionID, id, StringComparison.OrdinalIgnoreCase));
+                        rows.AppendLine("<tr>" + Cell(used.Name) + "<td>" + string.Join("<br>", users.Select(c => System.Web.HttpUtility.HtmlEncode(PathOf(c)))) + "</td></tr>");
+                    }
+                }
+
+                html = $"<html><head><meta charset=\"utf-8\"><style>{ReportManager.GetOptionReportCSS(report.ReportID)}</style></head><body><h2>{System.Web.HttpUtility.HtmlEncode(report.Name)}</h2><table>{rows}</table></body></html>";
+            }
+
+            var tab = new Connection { Name = report.Name, ConnectionType = ConnectionType.Report };
+            var view = new Client.Views.Embedded.EmbeddedReportViewerView(new EmbeddedConnectionResult(ConnectionType.Report, tab, OpenConnectionMode.Embedded), report, html);
+            EmbeddedViewManager.Open(tab, view, true, OpenConnectionMode.Embedded, false, report.ImageSmall);
+        }
+
         public static void ExpandAll(ITreeConnectionSource source) => source?.ExpandAll();
 
         public static void CollapseAll(ITreeConnectionSource source) => source?.CollapseAll();

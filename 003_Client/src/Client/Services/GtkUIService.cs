@@ -36,6 +36,12 @@ namespace Client
     {
         private uint pendingWaitSource;
 
+        // The report viewer: a report that is run opens in a tab.
+        public GtkUIService()
+        {
+            ReportDescriptor.Executed += (report, customize) => ActionManager.ShowReport(report);
+        }
+
         public string ServiceName => nameof(GtkUIService);
 
         #region State of the user interface

@@ -99,6 +99,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			reports.Add(new CredentialEntryUsageReportDescriptor());
 			reports.Add(new VPNEntryUsageReportDescriptor());
 			reports.Add(new ConnectionReportDescriptor());
+			reports.Add(new PasswordAnalyzerReportDescriptor());
 		}
 
 		#endregion #Methods
