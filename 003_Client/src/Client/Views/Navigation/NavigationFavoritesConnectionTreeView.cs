@@ -69,6 +69,7 @@ namespace Client.Views.Navigation
             ConnectionTree.OnSelectionChange += OnSelectionChange;
             
             mnuShowSubConnections.Active = OptionManager.Options.FavoriteShowSubConnections;
+            mnuApplyFilter.Active = OptionManager.Options.FavoriteApplyFilter;
 
             butDeleteFolder.Visible = false;
 
@@ -97,7 +98,7 @@ namespace Client.Views.Navigation
         }
         private void OnApplyFilter(object sender, EventArgs args)
         {
-            OptionManager.Options.FavoriteShowSubConnections = mnuShowSubConnections.Active;
+            OptionManager.Options.FavoriteApplyFilter = mnuApplyFilter.Active;
             OptionManager.SaveAllOptions();
         }
         
