@@ -11,7 +11,6 @@ namespace Daldevel.RemoteDesktopManager
         View,
         Select,
         SaveAs,
-        SwitchVault,
         CheckIn,
         CheckOut,
         CheckInPAM,
@@ -21,23 +20,26 @@ namespace Daldevel.RemoteDesktopManager
         ApproveAccessRequest,
         DenyAccessRequest,
         ShowAccessRequestList,
-        Requests,
         RequestQuarantine,
         Reports,
-        AccountLicenses,
-        AccountRegister,
         ImportLicense,
         ViewLicense,
         CloseWarning,
         HideWarningForSession,
         HideWarningForSessionUntilNextStart,
         SetDoNotDisplay,
-        DashboardHideWarning,
-        DashboardRemoveWarning,
-        DashboardReload,
-        DashboardSave,
         DownloadHtmlDashboard,
-        RefreshDashboard
+        RefreshDashboard,
+
+        // Other names the dashboards' links use for the actions above (NavigationInternalManager handles those).
+        SwitchVault = Reports,
+        Requests = ShowAccessRequestList,
+        AccountLicenses = ViewLicense,
+        AccountRegister = ImportLicense,
+        DashboardHideWarning = HideWarningForSession,
+        DashboardRemoveWarning = HideWarningForSessionUntilNextStart,
+        DashboardReload = RefreshDashboard,
+        DashboardSave = SaveAs
     }
 
     /// <summary>Which entries of the current data source a list holds.</summary>
