@@ -471,7 +471,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var window = new DataSourceOptionsWindow();
             try
             {
-                window.Run();
+                if (window.Run() == (int)ResponseType.Ok)
+                {
+                    OptionManager.Options.DataSourceList = window.DataSources.ToSortableBindingList();
+                    OptionManager.SaveOptions(true);
+                    if (DataSourceManager.FindDataSource(ConnectionManager.DataSource.ID) == null)
+                        ConnectionManager.DataSource = DataSourceManager.GetDefaultDataSource();
+                }
             }
             finally
             {

@@ -137,6 +137,11 @@ namespace Client.Views.Navigation
             var ds = (BaseConnectionDataSource)((ListStore)dataSourceList.Model).GetValue(iter, DATASOURCE_LIST_COLUMN_DATASOURCE);
             ConnectionManager.ClearLoadedDataSource();
             ConnectionManager.DataSource = ds;
+            if (OptionManager.Options.ReOpenLastDatasource && !ds.IsDefault)
+            {
+                OptionManager.SetDataSourceToDefault(ds.ID);
+                OptionManager.SaveOptions();
+            }
         }
 
         private void OnDoubleClick(IConnectionSource source)

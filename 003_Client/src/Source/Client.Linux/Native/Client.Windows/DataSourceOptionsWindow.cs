@@ -64,12 +64,13 @@ namespace Client.Windows
 			{
 				var iter = startupStore?.AppendValues(text, value) ?? TreeIter.Zero;
 
-				if (value == DataSourceStartUpType.Recover && OptionManager.Options.ReOpenLastDatasource)
+				if (value == DataSourceStartUpType.Recover && originalReOpenDataSource)
 				{
 					cbOnStartup.SetActiveIter(iter);
 					return;
 				}
-				cbOnStartup.SetActiveIter(iter);
+				if (value == DataSourceStartUpType.Default && !originalReOpenDataSource)
+					cbOnStartup.SetActiveIter(iter);
 			}, DataSourceStartUpType.TrueAtStartup);
 		}
 
@@ -151,7 +152,7 @@ namespace Client.Windows
 			var addWindow = new AddDataSourceWindow();
 			var response = (ResponseType)addWindow.Run();
 
-			if (response != ResponseType.Ok)
+			if (response != ResponseType.Accept)
 			{
 				addWindow.Destroy();
 				return;
