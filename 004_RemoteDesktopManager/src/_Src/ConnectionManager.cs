@@ -126,7 +126,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (Kernel.UIService.FrmMain == null)
                 return;
 
-            Kernel.UIService.FrmMain.RefreshView(force: false);
+            ThreadManager.Invoke(() => Kernel.UIService.FrmMain.RefreshView(force: false), true);
         }
 
         private static void RemoveConnectionsInGroup(Connection connectionGroup, InternalConnectionList result, bool dispose = false)
