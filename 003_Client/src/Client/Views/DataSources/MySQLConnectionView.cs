@@ -91,6 +91,7 @@ namespace Client.Views.DataSources
 
         public override bool Save()
         {
+            CommitIntoDataSource();
             if (string.IsNullOrWhiteSpace(dataSource.Name))
             {
                 UIManager.ShowValidationMessage(Properties.MsgResources.DatabaseNameIsRequired);

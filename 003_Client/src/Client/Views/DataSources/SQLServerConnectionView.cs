@@ -107,6 +107,7 @@ namespace Client.Views.DataSources
 
         public override bool Save()
         {
+            this.CommitIntoDataSource();
             //validation
             if (string.IsNullOrWhiteSpace(this.dataSource.Name))
             {

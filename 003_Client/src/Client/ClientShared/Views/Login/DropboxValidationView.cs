@@ -97,7 +97,7 @@ namespace Client.Views.Login
 
         private bool ChangedHandler(WebView.LoadChangedStruct evnt)
         {
-            if (evnt.evntType == WebKit.LoadEvent.Finished)
+            if (evnt.evntType == WebKit.LoadEvent.Finished && !string.IsNullOrEmpty(webView.GetUri()))
             {
                 var uri = new System.Uri(webView.GetUri());
                 HandleUrl(uri.ToString());
