@@ -289,7 +289,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>Shows the password generator; the generated password when the user picks one, else empty.</summary>
-        public static string ShowPasswordGenerator(bool passwordOnly = false, PasswordComplexity complexity = null, bool checkForProfile = false)
+        public static string ShowPasswordGenerator(bool passwordOnly = true, PasswordComplexity complexity = null, bool checkForProfile = false)
         {
             if (complexity == null && checkForProfile)
             {
@@ -299,7 +299,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var window = new PasswordGeneratorWindow(passwordOnly, complexity);
             try
             {
-                return window.Run() == (int)ResponseType.Ok ? window.SelectedPassword ?? string.Empty : string.Empty;
+                return window.Run() == (int)ResponseType.Accept ? window.SelectedPassword ?? string.Empty : string.Empty;
             }
             finally
             {

@@ -12,6 +12,7 @@ namespace Daldevel.RemoteDesktopManager
     /// <summary>What "copy user name" puts on the clipboard.</summary>
     public enum CredentialCopyOptionMode
     {
+        Both, // the default: user name and password are copied together and one by one
         User,
         UserDomain,
         DomainUser,

@@ -300,9 +300,10 @@ namespace Client.Linux
         {
             var result = new StringBuilder();
             bool consonant = RandomNumber(2) == 0;
+            string extra = (configuration.IncludeDigits ? Digits : string.Empty) + configuration.CustomCharacters;
             while (result.Length < Math.Max(1, configuration.Length))
             {
-                char c = Pick(consonant ? Consonants : Vowels);
+                char c = extra.Length > 0 && RandomNumber(4) == 0 ? Pick(extra) : Pick(consonant ? Consonants : Vowels);
                 switch (configuration.PronounceableCaseMode)
                 {
                     case PronounceableCaseMode.UpperCase:

@@ -67,6 +67,7 @@ namespace Client.Views.PasswordGenerator
 
         public override void LoadPasswordConfigurationIntoView(PasswordConfiguration passwordConfiguration)
         {
+	        caseModeStore.Clear();
 	        EnumHelper.EachLocalizedValue<PronounceableCaseMode>((mode, value) =>
 	        {
 		        var iter = caseModeStore.AppendValues(value, mode);

@@ -688,7 +688,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             var typePoco = ConnectionTypeManager.Find(connection.ConnectionType, connection.ConnectionSubType);
-            if (typePoco == null)
+            if (typePoco == null && connection.ConnectionType != ConnectionType.Credential)
             {
                 // nothing to do
                 return null;

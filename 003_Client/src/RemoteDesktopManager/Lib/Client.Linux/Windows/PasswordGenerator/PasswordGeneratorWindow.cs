@@ -380,6 +380,8 @@ namespace Client.Windows.PasswordGenerator
                     break;
             }
 
+            currentModeView?.LoadPasswordConfigurationIntoView(SelectedPasswordConfiguration);
+
             butAddTemplate.Sensitive = !isTemplate &&
                                        SelectedPasswordGeneratorMode != PasswordGeneratorMode.SSH &&
                                        (hasDataSourceAccess || PasswordTemplateManager.HasLocalAccess);

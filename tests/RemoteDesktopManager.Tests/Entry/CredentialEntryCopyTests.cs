@@ -1,0 +1,26 @@
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using RemoteDesktopManager.Tests.Program;
+using Xunit;
+
+namespace RemoteDesktopManager.Tests.Entry
+{
+    /// <summary>What the copy and view-password commands read from a credential entry itself.</summary>
+    [Collection("Program")]
+    public class CredentialEntryCopyTests
+    {
+        [Fact]
+        public void CredentialEntryGivesItsOwnUserDomainAndPassword()
+        {
+            Connection credential = ProgramState.Credential("ann", "pw1");
+            credential.Credentials.Domain = "CORP";
+            ProgramState.Add(credential);
+
+            Connection loaded = ConnectionManager.FindConnection(credential.ID);
+            Assert.Equal("ann", ConnectionManager.ExtractUserName(loaded, true));
+            Assert.Equal("pw1", ConnectionManager.ExtractPassword(loaded, true));
+            Assert.Equal("CORP", ConnectionManager.ExtractDomain(loaded, true));
+        }
+    }
+}
