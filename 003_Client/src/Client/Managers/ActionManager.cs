@@ -562,7 +562,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var window = new ChangeMasterKeyWindow();
             try
             {
-                return window.Run() == (int)ResponseType.Ok;
+                int response = window.Run();
+                if (response == (int)ResponseType.Ok && DataSourceManager.DataSource is BaseXmlConnectionDataSource xmlDataSource)
+                    xmlDataSource.MasterKey = Daldevel.Utils.StringUtils.ToSecureString(window.MasterKey);
+
+                return response == (int)ResponseType.Ok || response == (int)ResponseType.Reject;
             }
             finally
             {

@@ -40,6 +40,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     descriptor.SetHostPassword(connection, password);
             }
 
+            if (!OptionManager.Options.QuickConnect.Contains(host))
+            {
+                OptionManager.Options.QuickConnect.Insert(0, host);
+                OptionManager.SaveOptions(false);
+            }
+
             ConnectionResult result = Kernel.ConnectionService.OpenConnection(connection, new OpenConnectionParameter(parameter.ConnectionMode));
             return result != null;
         }

@@ -396,6 +396,7 @@ namespace Client.Windows
             this.butLockApplication.Sensitive = false;
             this.butQuickConnect.Sensitive = false;
             this.butToggleMenu.Sensitive = false;
+            this.mainMenu.Sensitive = false;
             this.mainStack.SetVisibleChildFull("LockScreen", StackTransitionType.SlideUp);
         }
 
@@ -485,6 +486,7 @@ namespace Client.Windows
             this.butLockApplication.Sensitive = true;
             this.butQuickConnect.Sensitive = true;
             this.butToggleMenu.Sensitive = true;
+            this.mainMenu.Sensitive = true;
 
             return true;
         }

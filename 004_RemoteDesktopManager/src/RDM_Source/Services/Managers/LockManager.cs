@@ -345,6 +345,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
             else
             {
                 VersionStamp = EncryptionManager.CalculateMD5(password);
+                foreach (BaseConnectionDataSource source in OptionManager.Options.DataSources)
+                {
+                    source.VersionStamp = VersionStamp;
+                }
             }
 
             OptionManager.SaveOptions(false);

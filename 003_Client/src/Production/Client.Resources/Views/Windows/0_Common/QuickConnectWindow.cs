@@ -52,7 +52,7 @@ namespace Client.Windows
             OptionManager.Options.QuickConnect.Clear();
             OptionManager.SaveOptions(false);
             txtHost.Text = string.Empty;
-            cbHosts.Clear();
+            ((ListStore)cbHosts.Model).Clear();
             ((ListStore)cbHosts.Model).AppendValues(string.Empty);
         }
 
@@ -86,7 +86,7 @@ namespace Client.Windows
 
         private void OnBrowseHosts(object sender, EventArgs args)
         {
-            UIManager.SelectHost(null);
+            txtHost.Text = UIManager.SelectHost(null) ?? txtHost.Text;
         }
 
         private bool OnConnect()
