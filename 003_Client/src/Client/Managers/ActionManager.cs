@@ -379,6 +379,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
 
             OpenSessionComment comment = ConnectionManager.GetMessagePasswordViewed(connection);
+            if (connection.ConnectionType == ConnectionType.Credential && connection.Credentials.CredentialType == CredentialResolverConnectionType.OTP)
+            {
+                var otpWindow = new ViewOTPWindow(connection, comment);
+                otpWindow.Run();
+                otpWindow.Destroy();
+                return;
+            }
+
             CredentialInfo credentials = ConnectionManager.ExtractCredentials(connection, true, true);
             var window = new ViewPasswordWindow(connection, credentials?.UserName, credentials?.Domain, credentials?.Password, comment);
             try

@@ -410,8 +410,9 @@ namespace Client
             public AuthAnvilEntryResult(AuthAnvilPasswordServerEntry entry, bool isConnected)
             {
                 this.IsConnected = isConnected;
-                if (entry != null)
-                    this.CredentialDynamicParameter = new CredentialDynamicParameterBrowseResult(true, entry.PasswordGuid.ToString(), entry.PasswordName);
+                this.CredentialDynamicParameter = entry != null
+                    ? new CredentialDynamicParameterBrowseResult(true, entry.PasswordGuid.ToString(), entry.PasswordName)
+                    : new CredentialDynamicParameterBrowseResult(false, null, string.Empty);
             }
 
             public CredentialDynamicParameterBrowseResult CredentialDynamicParameter { get; }

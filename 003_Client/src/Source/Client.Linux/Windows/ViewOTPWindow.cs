@@ -76,7 +76,7 @@ namespace Client.Windows
 
         private void TimerTick(object sender, ElapsedEventArgs e)
         {
-            this.RefreshUI();
+            Gtk.Application.Invoke((s, a) => this.RefreshUI());
         }
 
         public void OnCopyToClipboard(object sender, EventArgs args)
