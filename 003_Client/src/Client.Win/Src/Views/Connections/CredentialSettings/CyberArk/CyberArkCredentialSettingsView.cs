@@ -95,7 +95,7 @@ namespace Client.Views.Connections.CredentialSettings
             if (!this.cbVersion.GetActiveIter(out iter)) { return false; }
             credentialsConnection.Credentials.CyberArkApiVersion = (CyberArkApiVersion)this.cbVersion.Model.GetValue(iter, 1);
 
-            if (this.cbAuthenticationMode.GetActiveIter(out iter) && credentialsConnection.Credentials.CyberArkApiVersion != CyberArkApiVersion.V9) { return false; }
+            if (!this.cbAuthenticationMode.GetActiveIter(out iter) && credentialsConnection.Credentials.CyberArkApiVersion != CyberArkApiVersion.V9) { return false; }
             credentialsConnection.Credentials.CyberArkAuthenticationMode = (CyberArkAuthenticationMode)this.cbAuthenticationMode.Model.GetValue(iter, 1);
 
             credentialsConnection.Credentials.CyberArkUrl = this.txtWebServiceURL.Text;

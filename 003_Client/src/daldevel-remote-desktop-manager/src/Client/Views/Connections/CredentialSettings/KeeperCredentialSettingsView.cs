@@ -112,8 +112,9 @@ namespace Client.Views.Connections.CredentialSettings
 					credentialsConnection.Credentials.KeeperAccountName = window.KeeperRecordCredentials.Title;
 					credentialsConnection.Credentials.KeeperAccountId = window.KeeperRecordCredentials.Uid;
 					txtCredentials.Text = credentialsConnection.Credentials.KeeperAccountName;
-					window.Destroy();
 				}
+
+				window.Destroy();
 			}
 		}
 
