@@ -111,7 +111,14 @@ namespace Client.Windows.Select
         {
             TeamPassHelper.Uri = host;
             TeamPassHelper.ApiKey = apiKey;
-            entries = Task.Run(() => TeamPassHelper.GetFolders(username)).Result.ToArray();
+            try
+            {
+                entries = Task.Run(() => TeamPassHelper.GetFolders(username)).Result.ToArray();
+            }
+            catch (AggregateException ex)
+            {
+                UIManager.ShowErrorMessage(ex.InnerException?.Message ?? ex.Message);
+            }
 
             RefreshTree();
         }
