@@ -428,6 +428,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
 
             OpenSessionComment comment = ConnectionManager.GetMessagePasswordViewed(connection);
+            if (connection.ConnectionType == ConnectionType.Credential && connection.Credentials.CredentialType == CredentialResolverConnectionType.OTP)
+            {
+                var otpWindow = new ViewOTPWindow(connection, comment);
+                otpWindow.Run();
+                otpWindow.Destroy();
+                return;
+            }
+
             CredentialInfo credentials = ConnectionManager.ExtractCredentials(connection, true, true);
             var window = new ViewPasswordWindow(connection, credentials?.UserName, credentials?.Domain, credentials?.Password, comment);
             try
@@ -617,7 +625,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var window = new ChangeMasterKeyWindow();
             try
             {
-                return window.Run() == (int)ResponseType.Ok;
+                int response = window.Run();
+                if (response == (int)ResponseType.Ok && DataSourceManager.DataSource is BaseXmlConnectionDataSource xmlDataSource)
+                    xmlDataSource.MasterKey = Daldevel.Utils.StringUtils.ToSecureString(window.MasterKey);
+
+                return response == (int)ResponseType.Ok || response == (int)ResponseType.Reject;
             }
             finally
             {
