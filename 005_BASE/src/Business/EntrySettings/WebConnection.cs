@@ -83,7 +83,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int OTPTimeStep { get; set; } = DefaultOTPTimeStep;
 
-        public OTPCodeSize OTPCodeSize { get; set; }
+        public OTPCodeSize OTPCodeSize { get; set; } = OTPCodeSize.Six;
 
         public OTPHashAlgorithm OTPHashAlgorithm { get; set; }
 
