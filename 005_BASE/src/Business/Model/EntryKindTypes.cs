@@ -49,7 +49,7 @@ namespace Daldevel.RemoteDesktopManager
         Account = Credential,
         DynamicCredential = Credential,
         WebBrowser = Web,
-        WebPage = Web,
+        WebPage = Credential,
         Alarm2 = Alarm,
         BankAccount2 = BankAccount,
         Card = CreditCard,

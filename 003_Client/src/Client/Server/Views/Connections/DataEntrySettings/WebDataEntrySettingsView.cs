@@ -79,7 +79,7 @@ namespace Client.Views.Connections.DataEntrySettings
 
         public bool Save()
         {
-            if (this.connection.DataEntry.ConnectionTypeInfos.FirstOrDefault(typeInfo => typeInfo.DataEntryConnectionType == DataEntryConnectionType.WifiNetwork) == null)
+            if (this.connection.DataEntry.ConnectionTypeInfos.FirstOrDefault(typeInfo => typeInfo.DataEntryConnectionType == DataEntryConnectionType.Web) == null)
             {
                 this.txtUsername.Text = string.Empty;
                 this.txtDomain.Text = string.Empty;
