@@ -152,7 +152,7 @@ namespace Client.Views.Dashboard
             {
                 string html = HtmlExportManager.Export(new List<Connection> { connection }, connection.NameExpanded, param);
 
-                connection.Clone(false, true);
+                connection = connection.Clone(false, true);
 
                 connection.AllowPasswordVariable = false;
                 // Don't replace the variables when it's a password list
