@@ -1,7 +1,9 @@
 using Client.Views.Connections.DataEntrySettings;
+using Client.Views.Connections.DocumentSettings;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
+using RemoteDesktopManager.Tests.Program;
 using Xunit;
 
 namespace RemoteDesktopManager.Tests.Client
@@ -34,6 +36,22 @@ namespace RemoteDesktopManager.Tests.Client
 
             Assert.Equal("ann", web.DataEntry.WebUserName);
             Assert.Equal("bob", credential.DataEntry.UserName);
+        }
+
+        // A built-in rich text document keeps its text: the page stores it as the entry's document attachment.
+        [Fact]
+        public void RichTextDocumentKeepsItsText()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var document = new Connection { ConnectionType = ConnectionType.Document, Name = "notes" };
+            document.Document.DocumentType = DocumentConnectionType.Rtf;
+            document.Document.Data = System.Text.Encoding.UTF8.GetBytes("hello");
+            Assert.True(new TextRTFDocumentSettingsView(document).Save());
+            ProgramState.Add(document);
+            document.EmbeddedDataInfo = null;
+
+            Assert.Equal("hello", DocumentTypeManager.ExportDocumentToString(document));
         }
 
         private static Connection DataEntry(DataEntryConnectionType type)

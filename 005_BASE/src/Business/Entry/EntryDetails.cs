@@ -99,7 +99,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Path { get; set; } = string.Empty;
 
-        public string SubType { get; set; } = string.Empty;
+        public string SubType { get; set; } = nameof(PrivateAttachmentType.Document);
 
         public byte[] Data { get; set; }
     }
