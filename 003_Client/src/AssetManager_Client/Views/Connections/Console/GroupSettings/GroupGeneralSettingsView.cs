@@ -96,6 +96,7 @@ namespace Client.Views.Connections.GroupSettings
             cbFolderList.Sensitive = isNew; // Only allow changing Group location (folder icon) for new connections or duplicates
 
             chkAllowAddEntryInGroup.Active = connection.GroupDetails.AllowAddEntryInGroup;
+            chkAllowCredsReveal.Active = connection.AllowClipboard;
 
             LoadGroups();
 
@@ -224,6 +225,8 @@ namespace Client.Views.Connections.GroupSettings
             }
 
             Connection.Name = TrimName(txtName.Text);
+            Connection.GroupDetails.AllowAddEntryInGroup = chkAllowAddEntryInGroup.Active;
+            Connection.AllowClipboard = chkAllowCredsReveal.Active;
 
             Connection.PersonalConnectionID = string.Empty;
             Connection.CredentialConnectionSavedPath = string.Empty;
