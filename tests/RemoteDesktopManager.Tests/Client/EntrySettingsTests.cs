@@ -54,6 +54,22 @@ namespace RemoteDesktopManager.Tests.Client
             Assert.Equal("hello", DocumentTypeManager.ExportDocumentToString(document));
         }
 
+        // The entry settings window has an SSH shell page for SSH shell entries, and it writes the host into the entry.
+        [Fact]
+        public void SshShellEntryHasItsSettingsPage()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var ssh = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "shell" };
+            ssh.Terminal.Host = "h1";
+            var page = (object)global::Client.SettingsViewFactories.SettingsView.Create(new NativeSshShellConnectionTypeDescriptor(), ssh) as global::Client.Interfaces.ISettingPage;
+
+            Assert.NotNull(page);
+            ssh.Terminal.Host = string.Empty;
+            Assert.True(page.Save());
+            Assert.Equal("h1", ssh.Terminal.Host);
+        }
+
         private static Connection DataEntry(DataEntryConnectionType type)
         {
             var connection = new Connection { ConnectionType = ConnectionType.DataEntry, Name = type.ToString() };
