@@ -38,6 +38,27 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             ConnectionType kind = ToConnectionKind(addConnectionType);
 
+            // A session added while a session is selected: the user chooses a new entry or a sub connection of it.
+            Connection parent = kind == ConnectionType.None ? source?.CurrentConnection : null;
+            bool asChild = false;
+            if (parent != null && !parent.IsChild && SubConnectionManager.IsSupported && ConnectionDefinitionManager.IsSessionType(parent))
+            {
+                var childWindow = new AddEntryAsChildWindow(parent);
+                int answer;
+                try
+                {
+                    answer = childWindow.Run();
+                }
+                finally
+                {
+                    childWindow.Destroy();
+                }
+
+                if (answer != (int)ResponseType.Accept && answer != (int)ResponseType.Reject)
+                    return;
+                asChild = answer == (int)ResponseType.Accept;
+            }
+
             IConnectionTypeDescriptor descriptor;
             var typeWindow = new TypeDescriptorSelectionWindow(kind, null);
             try
@@ -56,6 +77,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Connection connection = CreateConnection(descriptor, kind, group);
             if (connection == null)
                 return;
+
+            if (asChild)
+            {
+                Connection edited = parent.Copy();
+                connection.Parent = edited;
+                if (!(UIService.ShowConnectionEditor(new ConnectionEditorParameters { Connection = connection, IsNew = true }) is ConnectionEditorResult result) || !result.Edited)
+                    return;
+                edited.AddChild(connection);
+                ConnectionManager.SaveConnection(ConnectionManager.DataSource, edited, parent);
+                RefreshConnections(false, false, true, false);
+                return;
+            }
 
             if (EditConnection(new ConnectionEditorParameters { Connection = connection, IsNew = true }) == DialogResult.OK)
             {
