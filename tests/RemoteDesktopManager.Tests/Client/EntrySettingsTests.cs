@@ -70,6 +70,21 @@ namespace RemoteDesktopManager.Tests.Client
             Assert.Equal("h1", ssh.Terminal.Host);
         }
 
+        // A linked document stored as the entry's attachment ("Update document") is exported again with its content.
+        [Fact]
+        public void DocumentStoredAsAttachmentIsExported()
+        {
+            var document = new Connection { ConnectionType = ConnectionType.Document, Name = "manual" };
+            document.Document.DocumentType = DocumentConnectionType.Pdf;
+            document.Document.DocumentDataMode = DocumentDataMode.PrivateAttachment;
+            ProgramState.Add(document);
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "%PDF");
+            ConnectionManager.UpdateDocument(document, file);
+
+            Assert.Equal("%PDF", DocumentTypeManager.ExportDocumentToString(document));
+        }
+
         private static Connection DataEntry(DataEntryConnectionType type)
         {
             var connection = new Connection { ConnectionType = ConnectionType.DataEntry, Name = type.ToString() };

@@ -51,7 +51,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (IsEmbeddedDataInAttachment(connection))
             {
                 var attachments = ConnectionService.DataSource?.Attachment;
-                var item = attachments?.GetEmbeddedAttachment(connection.ID.ToString(), PrivateAttachmentType.Document);
+                var item = attachments?.GetEmbeddedAttachment(connection.ID.ToString(), PrivateAttachmentType.Document)
+                    ?? attachments?.GetEmbeddedAttachment(connection.ID.ToString(), PrivateAttachmentType.None);
                 return item == null ? null : attachments.GetDocument(item);
             }
 
