@@ -1,0 +1,95 @@
+using Client.Views.Connections.DataEntrySettings;
+using Client.Views.Connections.DocumentSettings;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using RemoteDesktopManager.Tests.Program;
+using Xunit;
+
+namespace RemoteDesktopManager.Tests.Client
+{
+    [Collection("Program")]
+    public class EntrySettingsTests
+    {
+        // A web browser entry whose web settings are not the defaults is stored (its one-time password code size is valid).
+        [Fact]
+        public void WebBrowserEntryWithWebSettingsIsStored()
+        {
+            var web = new Connection { ConnectionType = ConnectionType.WebBrowser, Name = "site" };
+            web.Web.ProxyEnabled = true;
+
+            Assert.Contains("<ProxyEnabled>true</ProxyEnabled>", SerializationManager.SaveObjectToString(web));
+        }
+
+        // The Web and Credential data entry pages keep the user name they show when saved.
+        [Fact]
+        public void WebAndCredentialDataEntriesKeepTheirUserName()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var web = DataEntry(DataEntryConnectionType.Web);
+            web.DataEntry.WebUserName = "ann";
+            Assert.True(new WebDataEntrySettingsView(web).Save());
+            var credential = DataEntry(DataEntryConnectionType.Credential);
+            credential.DataEntry.UserName = "bob";
+            Assert.True(new CredentialDataEntrySettingsView(credential).Save());
+
+            Assert.Equal("ann", web.DataEntry.WebUserName);
+            Assert.Equal("bob", credential.DataEntry.UserName);
+        }
+
+        // A built-in rich text document keeps its text: the page stores it as the entry's document attachment.
+        [Fact]
+        public void RichTextDocumentKeepsItsText()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var document = new Connection { ConnectionType = ConnectionType.Document, Name = "notes" };
+            document.Document.DocumentType = DocumentConnectionType.Rtf;
+            document.Document.Data = System.Text.Encoding.UTF8.GetBytes("hello");
+            Assert.True(new TextRTFDocumentSettingsView(document).Save());
+            ProgramState.Add(document);
+            document.EmbeddedDataInfo = null;
+
+            Assert.Equal("hello", DocumentTypeManager.ExportDocumentToString(document));
+        }
+
+        // The entry settings window has an SSH shell page for SSH shell entries, and it writes the host into the entry.
+        [Fact]
+        public void SshShellEntryHasItsSettingsPage()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var ssh = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "shell" };
+            ssh.Terminal.Host = "h1";
+            var page = (object)global::Client.SettingsViewFactories.SettingsView.Create(new NativeSshShellConnectionTypeDescriptor(), ssh) as global::Client.Interfaces.ISettingPage;
+
+            Assert.NotNull(page);
+            ssh.Terminal.Host = string.Empty;
+            Assert.True(page.Save());
+            Assert.Equal("h1", ssh.Terminal.Host);
+        }
+
+        // A linked document stored as the entry's attachment ("Update document") is exported again with its content.
+        [Fact]
+        public void DocumentStoredAsAttachmentIsExported()
+        {
+            var document = new Connection { ConnectionType = ConnectionType.Document, Name = "manual" };
+            document.Document.DocumentType = DocumentConnectionType.Pdf;
+            document.Document.DocumentDataMode = DocumentDataMode.PrivateAttachment;
+            ProgramState.Add(document);
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "%PDF");
+            ConnectionManager.UpdateDocument(document, file);
+
+            Assert.Equal("%PDF", DocumentTypeManager.ExportDocumentToString(document));
+        }
+
+        private static Connection DataEntry(DataEntryConnectionType type)
+        {
+            var connection = new Connection { ConnectionType = ConnectionType.DataEntry, Name = type.ToString() };
+            connection.DataEntry.ConnectionTypeInfos = new[] { new DataEntryConnectionTypeInfo(type, string.Empty) };
+            return connection;
+        }
+    }
+}
