@@ -621,6 +621,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (resetCache)
                 ConnectionManager.ResetCache();
 
+            if (goOnline && OfflineManager.IsOffline)
+                OfflineManager.GoOnline();
+
             if (changingRepository)
                 UIService.FrmMain?.RefreshViewChangeRepository(goOnline);
             else

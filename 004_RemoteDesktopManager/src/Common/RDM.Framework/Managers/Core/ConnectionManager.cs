@@ -69,7 +69,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         {
                             ConnectionManager.ClearConnections(true);
                             ConnectionManager.ClearLoadedDataSource();
-                            return ConnectionManager.LoadConnectionsFromOffline(dataSource, true);
+                            ConnectionManager.LoadConnectionsFromOffline(dataSource, true);
+                            return true;
                         }
                         else
                         {
