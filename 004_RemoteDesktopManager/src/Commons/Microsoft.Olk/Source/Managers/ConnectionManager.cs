@@ -114,7 +114,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             if (connection.SharedTemplate)
                             {
                                 layoutOfflineManagerMergeTimeProfiler.Run();
-                                TemplateManager.AddSharedTemplate(connection);
+                                TemplateManager.AddSharedTemplate(connection, false);
                                 OfflineManager.Merge(connection);
                                 layoutOfflineManagerMergeTimeProfiler.Pause();
                             }
@@ -641,7 +641,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         if (con.SharedTemplate)
                         {
-                            TemplateManager.AddSharedTemplate(con);
+                            TemplateManager.AddSharedTemplate(con, false);
                         }
                         else if (con.Groups.Length > 1)
                         {
