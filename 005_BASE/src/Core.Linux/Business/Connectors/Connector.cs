@@ -112,7 +112,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 #region Virtual methods
 
 		protected virtual BaseConnector CreateConnector(IConnectorFactory connectorFactory, Connection connection, OpenConnectionMode openConnectionMode) {
-			return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor);
+			return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor, openConnectionMode != OpenConnectionMode.External && (connection.OpenEmbedded || openConnectionMode == OpenConnectionMode.Embedded));
 		}
 
 		protected virtual void ExportToHtmlCustom(Connection connection, HtmlExportParameters parameters, System.Text.StringBuilder div)
