@@ -30,6 +30,23 @@ namespace GtkVnc
         [DllImport(Lib)] private static extern void vnc_display_send_keys(IntPtr display, uint[] keyvals, int count);
         [DllImport(Lib)] private static extern void vnc_display_send_keys_ex(IntPtr display, uint[] keyvals, int count, int kind);
         [DllImport(Lib)] private static extern void vnc_display_send_pointer(IntPtr display, int x, int y, int buttonMask);
+        [DllImport(Lib)] private static extern IntPtr vnc_display_get_connection(IntPtr display);
+
+        // The display's VncConnection: the screen updates are its signal, not the display's.
+        private VncConnection connection;
+
+        private VncConnection Connection => this.connection ?? (this.connection = new VncConnection(vnc_display_get_connection(this.Handle)));
+
+        private sealed class VncConnection : GLib.Object
+        {
+            public VncConnection(IntPtr raw) : base(raw)
+            {
+            }
+
+            public void AddHandler(string name, EventHandler handler) => this.AddSignalHandler(name, handler, typeof(GLib.SignalArgs));
+
+            public void RemoveHandler(string name, EventHandler handler) => this.RemoveSignalHandler(name, handler);
+        }
 
         public Display() : base(vnc_display_new())
         {
@@ -84,8 +101,8 @@ namespace GtkVnc
         // A part of the remote screen changed (x, y, width, height in Args[0..3]).
         public event EventHandler FramebufferUpdate
         {
-            add => this.AddSignalHandler("vnc-framebuffer-update", value, typeof(GLib.SignalArgs));
-            remove => this.RemoveSignalHandler("vnc-framebuffer-update", value);
+            add => this.Connection.AddHandler("vnc-framebuffer-update", value);
+            remove => this.Connection.RemoveHandler("vnc-framebuffer-update", value);
         }
 
         // The remote screen changed size (width, height in Args[0..1]).
