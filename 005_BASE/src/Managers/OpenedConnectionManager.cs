@@ -10,7 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// <summary>
     /// The sessions opened outside the main window (an external process per session), each followed by a
     /// <see cref="ConnectionWatcher"/>: when its process ends the session leaves the list and its log entry is closed.
-    /// Sessions shown in tabs are known to the embedded view service.
+    /// Sessions shown in tabs are known to the embedded view service; the list holds both.
     /// </summary>
     public static class OpenedConnectionManager
     {
@@ -32,7 +32,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 lock (sync)
                 {
-                    return watchers.Where(w => !w.IsClosed).Select(w => new OpenedConnection(w.ConnectionID, w.ConnectionResult.Connection?.NameExpanded ?? string.Empty, w.ConnectionResult.StartTime)).ToArray();
+                    return watchers.Where(w => !w.IsClosed).Select(w => new OpenedConnection(w.ConnectionID, w.ConnectionResult.Connection?.NameExpanded ?? string.Empty, w.ConnectionResult.StartTime))
+                        .Concat(EmbeddedViewManager.Children.Where(v => v.Connection != null && !v.Connection.IsQuickConnect)
+                            .Select(v => new OpenedConnection(v.Connection.ID, v.Connection.NameExpanded, v.ConnectionResult?.StartTime ?? DateTime.Now))).ToArray();
                 }
             }
         }
