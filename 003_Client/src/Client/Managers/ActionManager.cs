@@ -375,6 +375,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 ConnectionManager.CloseConnection(connection);
 
             CheckInAutomaticallyOnClose(connection);
+            UIService.FrmMain?.SetControlStates();
         }
 
         // An entry checked out automatically when it was opened is checked in again when its session closes.
