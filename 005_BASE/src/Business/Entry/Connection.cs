@@ -429,19 +429,19 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string HostUserName
         {
             get => ConnectionType == ConnectionType.Group ? GroupDetails.UserName : ConnectionType == ConnectionType.Host ? HostDetails.UserName : ConnectionType == ConnectionType.RDPConfigured ? RDP.UserName ?? string.Empty : hostUserName;
-            set => SetHostValue(ref hostUserName, value, (g, v) => g.UserName = v, (h, v) => h.UserName = v, (r, v) => r.UserName = v);
+            set => SetHostValue(ref hostUserName, value, (g, v) => g.UserName = v, (h, v) => h.UserName = v, (r, v) => r.UserName = v, (t, v) => t.Username = v);
         }
 
         public string HostPassword
         {
             get => ConnectionType == ConnectionType.Group ? GroupDetails.Password : ConnectionType == ConnectionType.Host ? HostDetails.Password : ConnectionType == ConnectionType.RDPConfigured ? RDP.Password ?? string.Empty : hostPassword;
-            set => SetHostValue(ref hostPassword, value, (g, v) => g.Password = v, (h, v) => h.Password = v, (r, v) => r.Password = v);
+            set => SetHostValue(ref hostPassword, value, (g, v) => g.Password = v, (h, v) => h.Password = v, (r, v) => r.Password = v, (t, v) => t.Password = v);
         }
 
         public string HostDomain
         {
             get => ConnectionType == ConnectionType.Group ? GroupDetails.Domain : ConnectionType == ConnectionType.Host ? HostDetails.Domain : ConnectionType == ConnectionType.RDPConfigured ? RDP.Domain ?? string.Empty : hostDomain;
-            set => SetHostValue(ref hostDomain, value, (g, v) => g.Domain = v, (h, v) => h.Domain = v, (r, v) => r.Domain = v);
+            set => SetHostValue(ref hostDomain, value, (g, v) => g.Domain = v, (h, v) => h.Domain = v, (r, v) => r.Domain = v, (t, v) => t.Domain = v);
         }
 
         /// <summary>The port of the host; 0 or less means the default port of the entry type.</summary>
@@ -479,7 +479,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         // Folders, hosts and RDP entries keep their host values in their settings object (RDP: the credentials).
-        private void SetHostValue(ref string field, string value, Action<GroupConnection, string> setGroup, Action<HostConnection, string> setHost, Action<RDPConnection, string> setRdp = null)
+        private void SetHostValue(ref string field, string value, Action<GroupConnection, string> setGroup, Action<HostConnection, string> setHost, Action<RDPConnection, string> setRdp = null, Action<TerminalConnection, string> setTerminal = null)
         {
             field = value ?? string.Empty;
             if (ConnectionType == ConnectionType.Group)
@@ -493,6 +493,10 @@ namespace Daldevel.RemoteDesktopManager.Business
             else if (ConnectionType == ConnectionType.RDPConfigured)
             {
                 setRdp?.Invoke(RDP, field);
+            }
+            else if (ConnectionType == ConnectionType.NativeSshShell)
+            {
+                setTerminal?.Invoke(Terminal, field);
             }
         }
 

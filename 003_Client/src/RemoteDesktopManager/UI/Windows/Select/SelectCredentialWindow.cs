@@ -157,6 +157,9 @@ namespace Client.Windows.Select
                     ID = Guid.Parse("2904ECF2-D3B5-4912-95DC-93F091CA032D"),
                     Name = "Custom",
                     ConnectionType = ConnectionType.CredentialEntry,
+                    HostUserName = this.txtUsername.Text,
+                    HostDomain = this.txtDomain.Text,
+                    HostPassword = this.txtPassword.Text,
                     Credentials =
                     {
                         UserName = this.txtUsername.Text,
