@@ -69,11 +69,13 @@ namespace Daldevel.RemoteDesktopManager
         Manual = 1,
         AlwaysAsk = 2,
         Always = 3,
-        PromptForActive = 4,
-        AutoDetectPing = 5,
-        AutoDetectPortScan = 6,
         BestRespondingPing = 7,
         BestRespondingTcp = 8,
+
+        // The names the entry settings use for the same modes.
+        PromptForActive = AlwaysAsk,
+        AutoDetectPing = BestRespondingPing,
+        AutoDetectPortScan = BestRespondingTcp,
     }
 
     public enum DomainOverrideType
