@@ -39,7 +39,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             ConnectionType kind = ToConnectionKind(addConnectionType);
 
             // A session added while a session is selected: the user chooses a new entry or a sub connection of it.
-            Connection parent = kind == ConnectionType.None ? source?.CurrentConnection : null;
+            Connection parent = kind == ConnectionType.None && source?.IsConnectionRootSelected == false ? source.CurrentConnectionWithGroup : null;
             bool asChild = false;
             if (parent != null && !parent.IsChild && SubConnectionManager.IsSupported && ConnectionDefinitionManager.IsSessionType(parent))
             {
