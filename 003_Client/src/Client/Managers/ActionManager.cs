@@ -787,7 +787,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         // A new entry of the type the descriptor describes, in the given folder.
-        private static Connection CreateConnection(IConnectionTypeDescriptor descriptor, ConnectionType kind, string group)
+        internal static Connection CreateConnection(IConnectionTypeDescriptor descriptor, ConnectionType kind, string group)
         {
             ConnectionType connectionType = kind == ConnectionType.None && descriptor.TypeValue is ConnectionType sessionType ? sessionType : kind;
             Connection connection = ConnectionManager.CreateNewConnection(group, string.Empty, connectionType);

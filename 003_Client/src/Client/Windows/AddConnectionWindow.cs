@@ -137,45 +137,6 @@ namespace Client.Windows
             return !string.IsNullOrEmpty(text) && text.IndexOf(search, StringComparison.CurrentCultureIgnoreCase) >= 0;
         }
 
-        // A new entry of the type the descriptor describes.
-        private Connection CreateConnection(IConnectionTypeDescriptor descriptor)
-        {
-            ConnectionType kind = this.Kind;
-            ConnectionType connectionType = kind == ConnectionType.None && descriptor.TypeValue is ConnectionType sessionType ? sessionType : kind;
-            Connection connection = ConnectionManager.CreateNewConnection(string.Empty, string.Empty, connectionType);
-            if (connection == null)
-            {
-                return null;
-            }
-
-            switch (kind)
-            {
-                case ConnectionType.Credential:
-                    connection.Credentials.CredentialType = (CredentialResolverConnectionType)descriptor.TypeValue;
-                    connection.Credentials.ConnectionSubType = descriptor.SubType;
-                    break;
-                case ConnectionType.DataEntry:
-                    connection.DataEntry.ConnectionTypes = new List<DataEntryConnectionTypeInfo>
-                    {
-                        new DataEntryConnectionTypeInfo((DataEntryConnectionType)descriptor.TypeValue, descriptor.SubType),
-                    };
-                    break;
-                case ConnectionType.Document:
-                    connection.Document.DocumentType = (DocumentConnectionType)descriptor.TypeValue;
-                    connection.Document.ConnectionSubType = descriptor.SubType;
-                    break;
-                case ConnectionType.Group:
-                    connection.GroupDetails.GroupType = (GroupConnectionType)descriptor.TypeValue;
-                    connection.GroupDetails.ConnectionSubType = descriptor.SubType;
-                    break;
-                default:
-                    connection.ConnectionSubType = descriptor.SubType;
-                    break;
-            }
-
-            return connection;
-        }
-
         private void OnSearchChanged(object sender, EventArgs args)
         {
             this.filter.Refilter();
@@ -201,7 +162,7 @@ namespace Client.Windows
                 return;
             }
 
-            this.SelectedConnection = this.CreateConnection(this.SelectedDescriptor);
+            this.SelectedConnection = ActionManager.CreateConnection(this.SelectedDescriptor, this.Kind, string.Empty);
             if (this.SelectedConnection == null)
             {
                 UIManager.ShowErrorMessage(Daldevel.RemoteDesktopManager.Properties.MsgResources.UnableToCreateTheEntryNoDataSourceIsOpen);
