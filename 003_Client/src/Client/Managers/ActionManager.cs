@@ -12,6 +12,7 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.Utils;
 using Gtk;
 using RemoteDesktopManager.AddOn;
 using Clipboard = Gtk.Clipboard;
@@ -285,7 +286,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 bool vpn = report.ReportType == ReportType.VPNEntryUsage;
                 var rows = new System.Text.StringBuilder();
-                string Cell(string text) => "<td>" + System.Web.HttpUtility.HtmlEncode(text) + "</td>";
+                string Cell(string text) => "<td>" + text.HtmlEncode() + "</td>";
                 string PathOf(Connection c) => string.IsNullOrEmpty(c.GroupMain) ? c.Name : c.GroupMain + "\\" + c.Name;
                 if (report.ReportType == ReportType.PasswordAnalyser)
                 {
@@ -308,11 +309,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         string id = used.ID.ToString();
                         var users = entries.Where(c => string.Equals(vpn ? c.VPN?.ExistingSessionID : c.CredentialConnectionID, id, StringComparison.OrdinalIgnoreCase));
-                        rows.AppendLine("<tr>" + Cell(used.Name) + "<td>" + string.Join("<br>", users.Select(c => System.Web.HttpUtility.HtmlEncode(PathOf(c)))) + "</td></tr>");
+                        rows.AppendLine("<tr>" + Cell(used.Name) + "<td>" + string.Join("<br>", users.Select(c => PathOf(c).HtmlEncode())) + "</td></tr>");
                     }
                 }
 
-                html = $"<html><head><meta charset=\"utf-8\"><style>{ReportManager.GetOptionReportCSS(report.ReportID)}</style></head><body><h2>{System.Web.HttpUtility.HtmlEncode(report.Name)}</h2><table>{rows}</table></body></html>";
+                html = $"<html><head><meta charset=\"utf-8\"><style>{ReportManager.GetOptionReportCSS(report.ReportID)}</style></head><body><h2>{report.Name.HtmlEncode()}</h2><table>{rows}</table></body></html>";
             }
 
             var tab = new Connection { Name = report.Name, ConnectionType = ConnectionType.Report };
