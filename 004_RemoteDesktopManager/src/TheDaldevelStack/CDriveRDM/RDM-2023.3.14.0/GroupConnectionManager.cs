@@ -220,14 +220,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     if (entry == null) continue;
                     string[] groupsToChange;
                     Connection c;
-                    if (entry.ConnectionType == ConnectionType.VirtualFolder)
+                    if (entry.IsGroupType(true))
                     {
                         var ngroup = (group + "\\" + entry.Name).Trim('\\');
                         
                         c = copy ? entry.Clone(false, true) : entry;
                         Connection[] virtualGroupChildren = GetConnectionListInGroup(entry.Group, false, string.Empty, PrivateConnectionManager.IsCurrent);
-                        virtualGroupChildren = virtualGroupChildren.Where(x => (x.ConnectionType == ConnectionType.VirtualFolder && x.ParentGroupName == entry.Group)
-                                                                               || (x.ConnectionType != ConnectionType.VirtualFolder && x.GroupMain == entry.Group && x != entry)).ToArray();
+                        virtualGroupChildren = virtualGroupChildren.Where(x => (x.IsGroupType(true) && x.ParentGroupName == entry.Group)
+                                                                               || (!x.IsGroupType(true) && x.GroupMain == entry.Group && x != entry)).ToArray();
                         var oldGr = c.GroupMain;
                         c.Group = ngroup;
                         c.ResetGroupMain(ngroup);
