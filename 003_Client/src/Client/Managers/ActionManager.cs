@@ -195,6 +195,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     Connection original = connection.Copy();
                     connection.Group = newName + group.Substring(oldName.Length);
+                    if (connection.IsGroupType(true) && string.Equals(group, oldName, StringComparison.Ordinal))
+                        connection.Name = newName.Split('\\').Last();
                     ConnectionManager.SaveConnection(ConnectionManager.DataSource, connection, original);
                 }
             }
