@@ -235,6 +235,11 @@ namespace Client.Windows
         
         public void DispatchSignal(object sender, string optionName, object option)
         {
+            if (!(sender is Widget page) || !page.IsAncestor(settingsStack))
+            {
+                return;
+            }
+
             foreach (var child in settingsStack.Children)
             {
                 if (child == sender)
