@@ -65,7 +65,7 @@ namespace Client.Views.Connections.CredentialSettings
                 }
             }
 
-            if (string.IsNullOrWhiteSpace(this.credentialsConnection.Credentials.DPSServer))
+            if (string.IsNullOrWhiteSpace(this.txtServer.Text))
             {
                 UIService.ShowErrorMessage(MsgResources.TheServerUrlIsRequired);
                 return false;
@@ -115,7 +115,7 @@ namespace Client.Views.Connections.CredentialSettings
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(this.credentialsConnection.Credentials.DPSServer))
+            if (string.IsNullOrWhiteSpace(this.txtServer.Text))
             {
                 UIService.ShowErrorMessage(MsgResources.TheServerUrlIsRequired);
                 return;
@@ -161,7 +161,7 @@ namespace Client.Views.Connections.CredentialSettings
 
         private void OnBrowseVault(object sender, EventArgs args)
         {
-            if (string.IsNullOrWhiteSpace(this.credentialsConnection.Credentials.DPSServer))
+            if (string.IsNullOrWhiteSpace(this.txtServer.Text))
             {
                 UIService.ShowErrorMessage(MsgResources.TheServerUrlIsRequired);
                 return;
