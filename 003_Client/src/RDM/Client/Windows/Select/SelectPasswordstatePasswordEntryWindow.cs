@@ -92,6 +92,11 @@ namespace Client.Windows.Select
             }
 
             var itemKeyValuePairs = this.passwordstateReader.GetPasswords().Select(pl => new KeyValuePair<string, RDMPassword>(pl.ToString(), pl)).OrderBy(kv => kv.Key).ToArray();
+            if (this.passwordstateReader.LastError != null)
+            {
+                Daldevel.RemoteDesktopManager.Kernel.UIService.ShowErrorMessage(this.passwordstateReader.LastError.Message);
+            }
+
             this.LoadItemsInTreeView(itemKeyValuePairs);
         }
 

@@ -91,6 +91,11 @@ namespace Client.Windows.Select
             }
 
             var itemKeyValuePairs = this.passwordstateReader.GetPasswordLists().Select(pl => new KeyValuePair<string, RDMPasswordList>(pl.ToString(), pl)).OrderBy(kv => kv.Key).ToArray();
+            if (this.passwordstateReader.LastError != null)
+            {
+                Daldevel.RemoteDesktopManager.Kernel.UIService.ShowErrorMessage(this.passwordstateReader.LastError.Message);
+            }
+
             this.LoadItemsInTreeView(itemKeyValuePairs);
         }
 

@@ -83,6 +83,11 @@ namespace Client.Windows.Select
         {
             var pleasantPasswordServerReader = new PleasantPasswordServerReader(this.credentialConnection);
             this.rootFolder = pleasantPasswordServerReader.GetDatabaseHierarchy();
+            if (pleasantPasswordServerReader.LastError != null)
+            {
+                Daldevel.RemoteDesktopManager.Kernel.UIService.ShowErrorMessage(pleasantPasswordServerReader.LastError.Message);
+            }
+
             this.RefreshTree();
         }
 
