@@ -56,7 +56,7 @@ namespace Client.Views.Connections.CredentialSettings
                 return false;
             }
 
-            if (!this.credentialsConnection.Credentials.DPSAlwaysPromptWithList)
+            if (!this.chkAlwaysPromptWithList.Active)
             {
                 if (string.IsNullOrEmpty(this.credentialsConnection.Credentials.DPSCredentialId))
                 {
