@@ -47,6 +47,16 @@ namespace Client.Views.Preferences.UserInterfacePreferences
 
         public bool Save()
         {
+            if (cbShortcutOverlay.GetActiveIter(out var shortcutOverlay))
+            {
+                OptionManager.Options.ShortcutOverlayMode = (ShortcutOverlayMode)storeShortcutOverlay.GetValue(shortcutOverlay, 1);
+            }
+
+            if (cbJumpDisplayClue.GetActiveIter(out var jumpDisplayClue))
+            {
+                OptionManager.Options.JumpDisplayClue = (JumpDisplayClue)storeJumpDisplayClue.GetValue(jumpDisplayClue, 1);
+            }
+
             OptionManager.Options.AutoFocusTabOnItemSelect = chkAutoFocusTabOnItemSelect.Active;
             OptionManager.Options.AutoFocusItemOnTabSelect = chkAutoFocusItemOnTabSelect.Active;
             OptionManager.Options.DisableDragAndDrop = chkDisableDragAndDrop.Active;
