@@ -205,14 +205,28 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         /// <summary>
         /// Start of the period a log date filter covers (null: no lower bound). The filter is the log views'
-        /// date filter enum: "Today", "DateRange" (from <paramref name="custom"/>) or no filter.
+        /// date filter enum: "Today", "Yesterday", "Last7Days", "Last30Days", "ThisMonth", "LastMonth", "ThisYear",
+        /// "DateRange" (from <paramref name="custom"/>) or no filter.
         /// </summary>
         public static DateTime? GetStartDate<TFilter>(TFilter dateFilter, DateTime? custom = null) where TFilter : struct, Enum
         {
+            DateTime today = DateTime.Today;
             switch (dateFilter.ToString())
             {
                 case "Today":
-                    return DateTime.Today;
+                    return today;
+                case "Yesterday":
+                    return today.AddDays(-1);
+                case "Last7Days":
+                    return today.AddDays(-7);
+                case "Last30Days":
+                    return today.AddDays(-30);
+                case "ThisMonth":
+                    return today.AddDays(1 - today.Day);
+                case "LastMonth":
+                    return today.AddDays(1 - today.Day).AddMonths(-1);
+                case "ThisYear":
+                    return today.AddDays(1 - today.DayOfYear);
                 case "DateRange":
                     return custom?.Date;
                 default:
@@ -223,10 +237,19 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>End of the period a log date filter covers (null: no upper bound).</summary>
         public static DateTime? GetEndDate<TFilter>(TFilter dateFilter, DateTime? custom = null) where TFilter : struct, Enum
         {
+            DateTime today = DateTime.Today;
             switch (dateFilter.ToString())
             {
                 case "Today":
-                    return DateTime.Today.AddDays(1).AddTicks(-1);
+                case "Last7Days":
+                case "Last30Days":
+                case "ThisMonth":
+                case "ThisYear":
+                    return today.AddDays(1).AddTicks(-1);
+                case "Yesterday":
+                    return today.AddTicks(-1);
+                case "LastMonth":
+                    return today.AddDays(1 - today.Day).AddTicks(-1);
                 case "DateRange":
                     return custom?.Date.AddDays(1).AddTicks(-1);
                 default:
