@@ -13,7 +13,7 @@ namespace RemoteDesktopManager.Tests.Managers
     {
         private static Connection Entry()
         {
-            var entry = new Connection { ConnectionType = ConnectionType.Putty, Name = "db", Group = "Site\\Rack", Host = "db1.example.test" };
+            var entry = new Connection { ConnectionType = ConnectionType.Putty, Name = "db", Group = "Site\\Rack", Url = "db1.example.test" };
             entry.HostUserName = "ann";
             entry.HostPassword = "secret";
             return entry;

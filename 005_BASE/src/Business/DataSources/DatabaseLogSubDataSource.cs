@@ -349,7 +349,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 P("@ConnectionName", GetConnectionName(connection)),
                 P("@ConnectionTypeName", connection?.ConnectionType.ToString()),
                 P("@GroupName", GetConnectionGroup(connection)),
-                P("@HostName", connection?.Host),
+                P("@HostName", ConnectionTypeManager.GetHost(connection)),
                 P("@RepositoryID", info.RepositoryID),
                 P("@Message", message),
                 P("@MessageType", messageType),

@@ -180,12 +180,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     return connection.GroupDetails.Host;
                 }
 
-                if (string.IsNullOrEmpty(connection.Host))
-                {
-                    return connection.Host;
-                }
+                string retVal = ConnectionTypeManager.GetHost(connection);
 
-                string retVal = connection.Host;
+                if (string.IsNullOrEmpty(retVal))
+                {
+                    return retVal;
+                }
 
                 if (retVal.Contains("$NAME$"))
                 {
@@ -207,12 +207,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     return GetHostWithoutDomain(connection.GroupDetails.Host);
                 }
 
-                if (string.IsNullOrEmpty(connection.Host))
-                {
-                    return connection.Host;
-                }
+                string retVal = ConnectionTypeManager.GetHost(connection);
 
-                string retVal = connection.Host;
+                if (string.IsNullOrEmpty(retVal))
+                {
+                    return retVal;
+                }
 
                 if (retVal.Contains("$NAME$"))
                 {
