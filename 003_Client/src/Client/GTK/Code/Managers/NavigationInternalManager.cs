@@ -32,8 +32,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 			switch (action)
 			{
+				case ProtocolHandlerAction.Open:
 				case ProtocolHandlerAction.ConnectSession:
 					ProcessOpen(uri);
+					break;
+				case ProtocolHandlerAction.View:
+					ProcessView(uri);
 					break;
 				case ProtocolHandlerAction.CheckOut:
 				case ProtocolHandlerAction.CheckIn:
@@ -149,6 +153,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			var connection = FindConnection(session);
 			UIService.FrmMain.SelectDataSource(new Guid(dataSource));
 			((IConnectionSource)UIService.FrmMain).SelectConnection(connection);
+		}
+
+		static void ProcessView(Uri uri)
+		{
+			var reportID = ProtocolHandlerManager.ExtractUrlDefaultParameter(uri);
+
+			if (string.IsNullOrEmpty(reportID))
+				return;
+
+			ReportManager.GetReportDescriptor(reportID.ToGuid())?.Execute(false);
 		}
 
 		static void ProcessPam(Uri uri, ProtocolHandlerAction action)
