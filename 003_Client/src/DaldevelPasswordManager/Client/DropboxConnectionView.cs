@@ -144,6 +144,8 @@ namespace Client.Views.DataSources
                 this.dataSource.MasterKeyPassword = txtMasterKey.Text;
             }
 
+            SaveControlsValues();
+
             //Validations
             if (String.IsNullOrWhiteSpace(this.dataSource.Name))
             {
@@ -157,7 +159,6 @@ namespace Client.Views.DataSources
                 return false;
             }
 
-            SaveControlsValues();
             return true;
         }
 
