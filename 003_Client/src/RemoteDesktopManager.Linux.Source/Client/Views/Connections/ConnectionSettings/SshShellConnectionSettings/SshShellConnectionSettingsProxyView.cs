@@ -184,12 +184,12 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
             PortSelectionWindow portSelectionWindow = new PortSelectionWindow(DEFAULT_PORT, port);
             var lpButTextEmpty = LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture);
             int num = portSelectionWindow.Run();
-            if (num == (int) ResponseType.Ok)
+            if (num == (int) ResponseType.Apply)
             {
                 port = portSelectionWindow.Port;
                 butPort.Label = ((port == DEFAULT_PORT) ? lpButTextEmpty : portSelectionWindow.Port.ToString());
             }
-            else if (num == (int) ResponseType.Cancel)
+            else if (num == (int) ResponseType.Accept)
             {
                 port = portSelectionWindow.DefaultPort;
                 butPort.Label = lpButTextEmpty;
