@@ -31,6 +31,15 @@ namespace GtkVnc
         [DllImport(Lib)] private static extern void vnc_display_send_keys_ex(IntPtr display, uint[] keyvals, int count, int kind);
         [DllImport(Lib)] private static extern void vnc_display_send_pointer(IntPtr display, int x, int y, int buttonMask);
         [DllImport(Lib)] private static extern IntPtr vnc_display_get_connection(IntPtr display);
+        [DllImport("libgobject-2.0.so.0")] private static extern ulong g_signal_connect_data(IntPtr instance, string signal, CredentialHandler handler, IntPtr data, IntPtr destroyData, int flags);
+
+        // "vnc-auth-credential" hands a GValueArray that gtk-vnc owns: GTK#'s generic marshalling wraps it in a
+        // GLib.ValueArray that frees it (the program then ends with SIGSEGV), so this signal is connected natively.
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate void CredentialHandler(IntPtr display, IntPtr credentials, IntPtr data);
+
+        private CredentialHandler credentialHandler;
+        private EventHandler authCredential;
 
         // The display's VncConnection: the screen updates are its signal, not the display's.
         private VncConnection connection;
@@ -84,11 +93,21 @@ namespace GtkVnc
             set => vnc_display_set_shared_flag(this.Handle, value);
         }
 
-        // The server asks for credentials (the kinds in a GValueArray, Args[0]).
+        // The server asks for credentials.
         public event EventHandler AuthCredential
         {
-            add => this.AddSignalHandler("vnc-auth-credential", value, typeof(GLib.SignalArgs));
-            remove => this.RemoveSignalHandler("vnc-auth-credential", value);
+            add
+            {
+                if (this.credentialHandler == null)
+                {
+                    this.credentialHandler = (display, credentials, data) => this.authCredential?.Invoke(this, EventArgs.Empty);
+                    g_signal_connect_data(this.Handle, "vnc-auth-credential", this.credentialHandler, IntPtr.Zero, IntPtr.Zero, 0);
+                }
+
+                this.authCredential += value;
+            }
+
+            remove => this.authCredential -= value;
         }
 
         // The server refused the credentials (its message in Args[0]).
