@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             : base(name, connectionType, svgName)
         {
             this.SupportEmbedded = true;
-            this.SupportExternal = false;
+            this.SupportExternal = true;
             this.SupportConnectionOverrides = true;
             this.SupportFullscreen = true;
             this.SupportPing = true;
