@@ -24,5 +24,14 @@ namespace RemoteDesktopManager.Tests.Sessions
             Assert.IsType<EmbeddedVNCConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.Default));
             Assert.IsType<ExternalVNCConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.External));
         }
+
+        [Fact]
+        public void VncEntryWithExternalDisplayOpensInVncviewer()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.VNC, Name = "vnc", Host = "127.0.0.1", DisplayMode = ConnectionDisplayMode.External };
+            var descriptor = ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType);
+
+            Assert.IsType<ExternalVNCConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.Default));
+        }
     }
 }

@@ -18,6 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         private string name = string.Empty;
         private string group = string.Empty;
         private string groupMain;
+        private bool undocked;
         private string nameFormatted;
         private Connection[] children = new Connection[0];
 
@@ -206,8 +207,13 @@ namespace Daldevel.RemoteDesktopManager.Business
         [XmlIgnore, JsonIgnore]
         public object Tag { get; set; }
 
+        /// <summary>Opened in a window of its own: undocked by the user, or the entry's display mode is Window.</summary>
         [XmlIgnore, JsonIgnore]
-        public bool Undocked { get; set; }
+        public bool Undocked
+        {
+            get => undocked || DisplayMode == ConnectionDisplayMode.Window;
+            set => undocked = value;
+        }
 
         [XmlIgnore, JsonIgnore]
         public Daldevel.Drawing.Image LargeImage { get; set; }
@@ -563,7 +569,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         #region Display and session behaviour
 
-        public bool OpenEmbedded { get; set; } = true;
+        /// <summary>Opened in the program (tab, window or full screen) unless the entry's display mode is External.</summary>
+        public bool OpenEmbedded
+        {
+            get => DisplayMode != ConnectionDisplayMode.External;
+            set => DisplayMode = value ? (OpenEmbedded ? DisplayMode : ConnectionDisplayMode.Embedded) : ConnectionDisplayMode.External;
+        }
 
         public ConnectionDisplayMode DisplayMode { get; set; }
 
