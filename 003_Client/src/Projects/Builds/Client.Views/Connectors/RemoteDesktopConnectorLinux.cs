@@ -60,6 +60,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
                 return null;
             }
 
+            process.Exited += (sender, e) => File.Delete(rdpFileName);
+
             try
             {
                 process.Start();
@@ -78,8 +80,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
                 }
 
                 process.StandardInput.WriteLine(tmpPwd);
-                System.Threading.Thread.Sleep(60);
-                File.Delete(rdpFileName);
                 return new ConnectionResult(ConnectionType.RDP, connection, openConnectionMode, process);
             }
             catch (Exception ex)
