@@ -149,7 +149,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var window = new SelectComputerWindow();
             try
             {
-                return window.Run() == (int)ResponseType.Ok ? window.SelectedHost : null;
+                return window.Run() == (int)ResponseType.Accept ? window.SelectedHost : null;
             }
             finally
             {
