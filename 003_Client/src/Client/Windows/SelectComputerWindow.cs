@@ -95,7 +95,7 @@ namespace Client.Windows
         }
         private void DiscoverHosts(object sender, DoWorkEventArgs args)
         {
-            string ipPrefix = "192.168.1.";
+            string ipPrefix = Environment.GetEnvironmentVariable("RDM_DISCOVERY_PREFIX") ?? "192.168.1.";
            
 
             countdown = new CountdownEvent(254);
