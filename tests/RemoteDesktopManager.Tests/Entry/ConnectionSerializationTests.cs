@@ -1,6 +1,10 @@
+using System;
+using System.IO;
+using System.Linq;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
+using RemoteDesktopManager.Tests.Program;
 using Xunit;
 
 namespace RemoteDesktopManager.Tests.Entry
@@ -9,6 +13,13 @@ namespace RemoteDesktopManager.Tests.Entry
     [Collection("Program")]
     public class ConnectionSerializationTests
     {
+        private readonly ProgramState program;
+
+        public ConnectionSerializationTests(ProgramState program)
+        {
+            this.program = program;
+        }
+
         [Fact]
         public void EntryRoundTripsWithItsSettingsAndItsSubConnectionsRelinked()
         {
@@ -40,6 +51,41 @@ namespace RemoteDesktopManager.Tests.Entry
             var entries = SerializationManager.LoadObjectFromString<Connection>(new[] { SerializationManager.SaveObjectToString(new Connection()), "<broken" }, out ok, true);
             Assert.False(ok);
             Assert.Single(entries);
+        }
+
+        // File > Export (selection, all entries) writes a file that File > Import entries brings back into the selected folder.
+        [Fact]
+        public void ExportedEntriesComeBackWithTheirSettingsWhenImported()
+        {
+            string folder = "Exported" + Guid.NewGuid().ToString("N");
+            var rdp = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "web", Group = folder, HostFull = "web1:3390" };
+            rdp.HostUserName = "ann";
+            ProgramState.Add(rdp);
+            ProgramState.Answers["get_CurrentConnectionsWithGroups"] = new[] { rdp };
+            try
+            {
+                foreach (bool all in new[] { false, true })
+                {
+                    string file = Path.Combine(program.Folder, all + ".rdm");
+                    ProgramState.Answers["ShowSavePanel"] = file;
+                    if (all)
+                        ActionManager.ExportAllConnections(false);
+                    else
+                        ActionStateManager.ExportSelectionState.Command(UIManager.FrmMain);
+                    ProgramState.Answers["ShowOpenPanel"] = new[] { file };
+                    ProgramState.Answers["get_CurrentGroup"] = "Imported" + all;
+                    ActionStateManager.ImportConnectionState.Command(UIManager.FrmMain);
+                    ConnectionManager.RefreshConnections();
+
+                    Connection imported = ConnectionManager.Connections.Single(c => c.Group == "Imported" + all + "\\" + folder);
+                    Assert.Equal("web1:3390", imported.HostWithPort);
+                    Assert.Equal("ann", imported.HostUserName);
+                }
+            }
+            finally
+            {
+                new[] { "get_CurrentConnectionsWithGroups", "ShowSavePanel", "ShowOpenPanel", "get_CurrentGroup" }.ToList().ForEach(k => ProgramState.Answers.Remove(k));
+            }
         }
     }
 }

@@ -25,6 +25,9 @@ namespace RemoteDesktopManager.Tests.Program
     {
         public static readonly Dictionary<string, object> Answers = new Dictionary<string, object>();
 
+        /// <summary>The calls the user interface got (messages shown, panels asked for), in their order.</summary>
+        public static readonly List<IMethodCallMessage> Calls = new List<IMethodCallMessage>();
+
         public ProgramState()
         {
             Folder = Path.Combine(Path.GetTempPath(), "rdm-tests-" + Guid.NewGuid().ToString("N"));
@@ -70,6 +73,41 @@ namespace RemoteDesktopManager.Tests.Program
             return credential;
         }
 
+        /// <summary>
+        /// Runs work that shows modal GTK windows (each runs its own loop) and hands each window to answer once it is
+        /// shown, in a loop of its own, so that answer may set fields and respond; gives the windows in the order shown.
+        /// </summary>
+        public static List<Gtk.Window> AnswerWindows(Action<Gtk.Window> answer, Action work)
+        {
+            Client.LayoutTests.Display.Ensure();
+            Client.LayoutTests.GtkInit.Ensure();
+            var shown = new List<Gtk.Window>();
+            uint timer = GLib.Timeout.Add(20, () =>
+            {
+                foreach (Gtk.Window window in Gtk.Window.ListToplevels().Where(w => w.Visible && !shown.Contains(w)))
+                {
+                    shown.Add(window);
+                    GLib.Timeout.Add(0, () =>
+                    {
+                        answer(window);
+                        return false;
+                    });
+                }
+
+                return true;
+            });
+            try
+            {
+                work();
+            }
+            finally
+            {
+                GLib.Source.Remove(timer);
+            }
+
+            return shown;
+        }
+
         private sealed class UI : RealProxy
         {
             public UI(Type type) : base(type)
@@ -79,9 +117,14 @@ namespace RemoteDesktopManager.Tests.Program
             public override IMessage Invoke(IMessage message)
             {
                 var call = (IMethodCallMessage)message;
-                if (call.MethodName == "ShowWaitProgress")
+                lock (Calls)
                 {
-                    // The work shown with a wait message runs.
+                    Calls.Add(call);
+                }
+
+                if (call.MethodName == "ShowWaitProgress" || call.MethodName == "Invoke")
+                {
+                    // The work shown with a wait message, or handed to the UI thread, runs.
                     call.Args.OfType<Action>().ToList().ForEach(action => action());
                 }
 
@@ -90,6 +133,12 @@ namespace RemoteDesktopManager.Tests.Program
                 if (!Answers.TryGetValue(call.MethodName, out value))
                 {
                     value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                }
+                else if (type == typeof(void))
+                {
+                    // A file panel hands its answer (the chosen file names) to its callback.
+                    call.Args.OfType<Delegate>().Where(d => !(d is Action)).ToList().ForEach(d => d.DynamicInvoke(value));
+                    value = null;
                 }
 
                 return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
