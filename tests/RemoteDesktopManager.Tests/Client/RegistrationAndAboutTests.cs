@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
 using System.Reflection;
 using Client.Windows;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using RemoteDesktopManager.Tests.Program;
@@ -47,6 +51,40 @@ namespace RemoteDesktopManager.Tests.Client
             Assert.Equal(serial, OptionManager.Options.RegistrationSerial);
 
             void Press(RegistrationOptionWindow window) => window.GetType().GetMethod("OnOk", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+        }
+
+        // Help > About shows the version of the program's assembly; Help > Check for updates says when the update server
+        // can't be reached (the options' proxy, which the program reads with its options, at a closed local port).
+        [Fact]
+        public void AboutShowsTheAssemblyVersionAndAnUnreachableUpdateServerIsReported()
+        {
+            var versions = new List<string>();
+            ProgramState.AnswerWindows(window =>
+            {
+                if (window is AboutWindow about)
+                {
+                    versions.Add(Field<Gtk.Label>(about, "txtVersion").Text);
+                    about.Respond(Gtk.ResponseType.Close);
+                }
+            }, () => ActionStateManager.AboutState.Command(null));
+            Assert.Equal(string.Format(UIResources.lblVersionX, typeof(ActionManager).Assembly.GetName().Version), Assert.Single(versions));
+
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            OptionManager.Options.DefaultProxy = new ProxySettings { ProxySettingType = ProxySettingType.Custom, Address = "127.0.0.1", Port = Daldevel.RemoteDesktopManager.Managers.UIManager.GeneratePort(0) };
+            OptionManager.SaveOptions(true);
+            OptionManager.LoadOptions();
+            try
+            {
+                ProgramState.Calls.Clear();
+                Daldevel.RemoteDesktopManager.Kernel.UpdateService.CheckForUpdateAsync(false, false).Wait();
+                Assert.Contains(ProgramState.Calls, c => c.MethodName == "ShowErrorMessage" && (string)c.Args[0] == MsgResources.UnableToCheckForUpdates);
+            }
+            finally
+            {
+                OptionManager.Options.DefaultProxy = new ProxySettings();
+                OptionManager.SaveOptions(true);
+                WebRequest.DefaultWebProxy = proxy;
+            }
         }
 
         private static T Field<T>(object window, string name) => (T)window.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
