@@ -6,6 +6,7 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Properties;
 using RemoteDesktopManager.Tests.Program;
 using Xunit;
 
@@ -22,8 +23,9 @@ namespace RemoteDesktopManager.Tests.DataSources
             string code = Totp(Encoding.ASCII.GetBytes("12345678901234567890"), DateTime.UtcNow);
             string[] typed = { ((int.Parse(code) + 500000) % 1000000).ToString("D6"), code };
             BaseConnectionDataSource dataSource = ConnectionManager.DataSource;
-            dataSource.TwoFactorInfo = new TwoFactorInfo { AuthenticationType = TwoFactorAuthenticationType.GoogleAuthenticator, Key = "GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQ" };
+            dataSource.TwoFactorInfo = new TwoFactorInfo { AuthenticationType = TwoFactorAuthenticationType.GoogleAuthenticator, Key = "GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQ" }; // Base32 of the secret
             int asked = 0;
+            ProgramState.Calls.Clear();
             try
             {
                 ProgramState.AnswerWindows(window =>
@@ -41,6 +43,7 @@ namespace RemoteDesktopManager.Tests.DataSources
 
             Assert.True(ConnectionManager.IsReady);
             Assert.Equal(2, asked);
+            Assert.Contains(ProgramState.Calls, c => c.MethodName == "ShowErrorMessage" && (string)c.Args[0] == MsgResources.UnableToValidateYourGoogleAuthenticator);
         }
 
         // RFC 6238 (TOTP, HMAC-SHA1, 30 s steps, 6 digits), dynamic truncation as in RFC 4226.

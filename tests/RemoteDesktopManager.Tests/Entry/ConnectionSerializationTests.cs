@@ -75,7 +75,7 @@ namespace RemoteDesktopManager.Tests.Entry
                     ProgramState.Answers["ShowOpenPanel"] = new[] { file };
                     ProgramState.Answers["get_CurrentGroup"] = "Imported" + all;
                     ActionStateManager.ImportConnectionState.Command(UIManager.FrmMain);
-                    ConnectionManager.RefreshConnections();
+                    ConnectionManager.RefreshConnections(); // what the main window's refresh view does
 
                     Connection imported = ConnectionManager.Connections.Single(c => c.Group == "Imported" + all + "\\" + folder);
                     Assert.Equal("web1:3390", imported.HostWithPort);

@@ -75,9 +75,9 @@ namespace RemoteDesktopManager.Tests.Program
 
         /// <summary>
         /// Runs work that shows modal GTK windows (each runs its own loop) and hands each window to answer once it is
-        /// shown, in a loop of its own, so that answer may set fields and respond; gives the windows in the order shown.
+        /// shown, in a loop of its own, so that answer may set fields and respond.
         /// </summary>
-        public static List<Gtk.Window> AnswerWindows(Action<Gtk.Window> answer, Action work)
+        public static void AnswerWindows(Action<Gtk.Window> answer, Action work)
         {
             Client.LayoutTests.Display.Ensure();
             Client.LayoutTests.GtkInit.Ensure();
@@ -104,8 +104,6 @@ namespace RemoteDesktopManager.Tests.Program
             {
                 GLib.Source.Remove(timer);
             }
-
-            return shown;
         }
 
         private sealed class UI : RealProxy
