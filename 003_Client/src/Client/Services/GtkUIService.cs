@@ -309,8 +309,13 @@ namespace Client
                 if (this.pendingWaitSource != 0)
                     GLib.Source.Remove(this.pendingWaitSource);
 
+                var owner = UIManager.GetCurrentModalWindow();
                 this.pendingWaitSource = GLib.Timeout.Add((uint)delay, () =>
                 {
+                    // A window opened since (a prompt) waits for the user, not the program: don't cover it, wait until it is closed.
+                    if (UIManager.GetCurrentModalWindow() != owner)
+                        return true;
+
                     this.pendingWaitSource = 0;
                     UIManager.ShowWaitProgress(message);
                     return false;
