@@ -97,6 +97,7 @@ namespace Client.Windows
             {
                 this.rbEnterpriseTrial.Active = true;
                 this.txtTrialSerial.Text = OptionManager.Options.RegistrationSerial;
+                this.lblExpiration.Visible = true;
                 this.lblExpiration.Text = RegistrationManager.GetTrialRemainingDaysLabel();
             }
             else
