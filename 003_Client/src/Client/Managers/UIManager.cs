@@ -123,6 +123,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static void MinimizeApplication()
         {
             (FrmMain as GtkWindow)?.Iconify();
+
+            if (OptionManager.Options.AutoLockOnMinimize)
+                LockService.Lock(false, true);
         }
 
         public static void RefreshView()
