@@ -28,6 +28,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public override DataSourceUsage DataSourceUsage => DataSourceUsage.Default;
 
+        public override bool SupportMasterKey => true;
+
         public override string SvgName => "Xml";
 
         public override string TypeName => "XML";
