@@ -147,7 +147,7 @@ namespace Client.Windows
                 {
                     ResponseType response = (ResponseType)wnd.Run();
 
-                    if (response != ResponseType.Accept)
+                    if (response != ResponseType.Ok)
                         return;
                 }
 
