@@ -97,6 +97,7 @@ namespace Client.Windows
             {
                 this.rbEnterpriseTrial.Active = true;
                 this.txtTrialSerial.Text = OptionManager.Options.RegistrationSerial;
+                this.lblExpiration.Visible = true;
                 this.lblExpiration.Text = RegistrationManager.GetTrialRemainingDaysLabel();
             }
             else
@@ -146,7 +147,7 @@ namespace Client.Windows
                 {
                     ResponseType response = (ResponseType)wnd.Run();
 
-                    if (response != ResponseType.Accept)
+                    if (response != ResponseType.Ok)
                         return;
                 }
 
