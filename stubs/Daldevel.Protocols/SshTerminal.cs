@@ -96,11 +96,22 @@ namespace Daldevel.Protocols
             this.IsConnected = true;
         }
 
-        // Ends the session with ssh's escape sequence (newline, ~, .).
+        // Ends the session by ending the ssh process started in the terminal (ssh reads its escape sequence ~. only once
+        // logged in: at a password or host key prompt it went on waiting).
         public void Disconnect()
         {
-            if (this.IsConnected)
-                this.terminal.FeedChild("\n~.");
+            if (!this.IsConnected || this.terminal.ChildPid <= 0)
+                return;
+
+            try
+            {
+                using (var process = System.Diagnostics.Process.GetProcessById(this.terminal.ChildPid))
+                    process.Kill();
+            }
+            catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException)
+            {
+                // Already ended.
+            }
         }
 
         // Types text in the session.

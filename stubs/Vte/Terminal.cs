@@ -12,7 +12,7 @@ namespace Vte
 
         [DllImport(Lib)] private static extern IntPtr vte_terminal_new();
         [DllImport(Lib)] private static extern IntPtr vte_terminal_get_type();
-        [DllImport(Lib)] private static extern void vte_terminal_spawn_async(IntPtr terminal, int ptyFlags, IntPtr workingDirectory, IntPtr[] argv, IntPtr[] envv, int spawnFlags, IntPtr childSetup, IntPtr childSetupData, IntPtr childSetupDataDestroy, int timeout, IntPtr cancellable, IntPtr callback, IntPtr userData);
+        [DllImport(Lib)] private static extern void vte_terminal_spawn_async(IntPtr terminal, int ptyFlags, IntPtr workingDirectory, IntPtr[] argv, IntPtr[] envv, int spawnFlags, IntPtr childSetup, IntPtr childSetupData, IntPtr childSetupDataDestroy, int timeout, IntPtr cancellable, SpawnCallback callback, IntPtr userData);
         [DllImport(Lib)] private static extern void vte_terminal_feed(IntPtr terminal, byte[] data, IntPtr length);
         [DllImport(Lib)] private static extern void vte_terminal_feed_child(IntPtr terminal, byte[] text, IntPtr length);
         [DllImport(Lib)] private static extern IntPtr vte_terminal_get_text(IntPtr terminal, IntPtr isSelected, IntPtr userData, IntPtr attributes);
@@ -25,6 +25,12 @@ namespace Vte
         [DllImport("libglib-2.0.so.0")] private static extern void g_free(IntPtr mem);
         [DllImport("libgtk-3.so.0")] private static extern IntPtr gtk_scrollable_get_vadjustment(IntPtr scrollable);
 
+        // VteTerminalSpawnAsyncCallback: the process id of the child started (-1 when it could not start).
+        private delegate void SpawnCallback(IntPtr terminal, int pid, IntPtr error, IntPtr userData);
+
+        // Kept while the terminal lives: VTE calls it once the child has started.
+        private SpawnCallback spawned;
+
         public Terminal() : base(vte_terminal_new())
         {
         }
@@ -34,6 +40,9 @@ namespace Vte
         }
 
         public static new GLib.GType GType => new GLib.GType(vte_terminal_get_type());
+
+        // The process id of the last child started by Spawn; 0 until it has started.
+        public int ChildPid { get; private set; }
 
         public long ColumnCount => vte_terminal_get_column_count(this.Handle).ToInt64();
 
@@ -106,10 +115,12 @@ namespace Vte
             IntPtr directory = workingDirectory == null ? IntPtr.Zero : GLib.Marshaller.StringToPtrGStrdup(workingDirectory);
             IntPtr[] nativeArgv = ToNative(argv);
             IntPtr[] nativeEnv = environment == null ? null : ToNative(environment);
+            this.ChildPid = 0;
+            this.spawned = (terminal, pid, error, userData) => this.ChildPid = pid;
             try
             {
                 // VTE_PTY_DEFAULT, G_SPAWN_SEARCH_PATH (1 << 2), no timeout (-1).
-                vte_terminal_spawn_async(this.Handle, 0, directory, nativeArgv, nativeEnv, 1 << 2, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, -1, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                vte_terminal_spawn_async(this.Handle, 0, directory, nativeArgv, nativeEnv, 1 << 2, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, -1, IntPtr.Zero, this.spawned, IntPtr.Zero);
             }
             finally
             {
