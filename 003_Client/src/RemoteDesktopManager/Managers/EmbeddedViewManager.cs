@@ -96,12 +96,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             view.ConnectionResult?.Disconnect();
             view.Terminate();
             view.Close();
-            foreach (Widget tabPage in TabContainer.Children)
-            {
-                TabPage page = tabPage as TabPage;
-                if (page != null && page.EmbeddedView == view)
-                    Close(page);
-            }
+            // The tab page holding the view, in the main window or in an undocked (full screen) window.
+            if ((view as Widget)?.Parent is TabPage page)
+                Close(page);
             OpenedConnectionManager.UpdateOpenedConnections();
             RefreshDashboard(UIManager.FrmMain.TreeSource);
         }
@@ -382,6 +379,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 ConnectionStateManager.RefreshConnectionStates();
 
             bool closed = false;
+            children.Remove(embeddedContainer.EmbeddedView);
             foreach (Window undockedWindow in undockedWindows)
             {
                 if (undockedWindow.Child is Notebook notebook && notebook.Children.Contains(embeddedContainer))
@@ -395,10 +393,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             if (!closed)
-            {
                 TabContainer.Remove(embeddedContainer);
-                children.Remove(embeddedContainer.EmbeddedView);
-            }
             ThumbnailManager.ViewClosed(embeddedContainer.EmbeddedView);
             embeddedContainer.IsConnected = false;
             embeddedContainer.Dispose();
