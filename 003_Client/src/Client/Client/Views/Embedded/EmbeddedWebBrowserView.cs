@@ -7,6 +7,7 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 
 namespace Client.Views.Embedded
@@ -61,8 +62,8 @@ namespace Client.Views.Embedded
 
         public override bool Setup(Connection connection, OpenConnectionMode mode)
         {
-
-            url = webConnection.WebBrowserUrl;
+            // The entry's variables ($HOST$, custom ones), then the global ones ($DATE_YEAR$) as the external browser gets them.
+            url = VariableManager.ExpandVariables(VariableManager.FormatUri(webConnection.WebBrowserUrl, connection));
 
             if (webConnection != null
                 && !string.IsNullOrEmpty(webConnection.WebBrowserUserName)
