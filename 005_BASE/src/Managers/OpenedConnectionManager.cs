@@ -8,9 +8,9 @@ using Daldevel.RemoteDesktopManager.Services;
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>
-    /// The sessions opened outside the main window (an external process per session), each followed by a
-    /// <see cref="ConnectionWatcher"/>: when its process ends the session leaves the list and its log entry is closed.
-    /// Sessions shown in tabs are known to the embedded view service; the list holds both.
+    /// The opened sessions, in tabs or outside the main window (an external process per session), each followed by a
+    /// <see cref="ConnectionWatcher"/>: when the session or its process ends it leaves the list and its log entry is closed.
+    /// The views of the sessions in tabs are known to the embedded view service.
     /// </summary>
     public static class OpenedConnectionManager
     {
@@ -32,9 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 lock (sync)
                 {
-                    return watchers.Where(w => !w.IsClosed).Select(w => new OpenedConnection(w.ConnectionID, w.ConnectionResult.Connection?.NameExpanded ?? string.Empty, w.ConnectionResult.StartTime))
-                        .Concat(EmbeddedViewManager.Children.Where(v => v.Connection != null && !v.Connection.IsQuickConnect)
-                            .Select(v => new OpenedConnection(v.Connection.ID, v.Connection.NameExpanded, v.ConnectionResult?.StartTime ?? DateTime.Now))).ToArray();
+                    return watchers.Where(w => !w.IsClosed).Select(w => new OpenedConnection(w.ConnectionID, w.ConnectionResult.Connection?.NameExpanded ?? string.Empty, w.ConnectionResult.StartTime)).ToArray();
                 }
             }
         }
@@ -190,7 +188,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Connection connection = watcher.ConnectionResult.Connection;
             try
             {
-                if (connection != null && !connection.IsQuickConnect)
+                if (connection != null)
                 {
                     int activeTime = (int)(DateTime.Now - watcher.ConnectionResult.StartTime).TotalSeconds;
                     LogManager.LogConnectionClosed(new LogConnectionClosedInfo(watcher.ConnectionResult.ID.ToString(), Kernel.DataSourceService.DataSourceID,

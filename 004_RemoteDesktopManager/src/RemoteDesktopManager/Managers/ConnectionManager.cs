@@ -232,7 +232,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     if (!parameter.IsBeforeDataSourceLoad)
                         LogManager.LogConnectionOpened(logInfo);
 
-                    if (result.Process != null || result is CustomConnectionResult)
+                    if (result.Process != null || result is CustomConnectionResult || result is EmbeddedConnectionResult)
                     {
                         if (connection.VPN.CloseMode == VPNCloseMode.WithConnection || connection.VPN.Application == VPNApplication.PanWatchdog)
                         {
