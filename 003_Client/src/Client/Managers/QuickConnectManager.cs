@@ -23,6 +23,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             string host = parameter.HostName.Trim();
             connection.Name = host;
+            connection.IsQuickConnect = true;
 
             ConnectionTypeDescriptor descriptor = ConnectionTypeManager.Find(connection);
             if (descriptor == null)

@@ -57,9 +57,10 @@ namespace Client.Views.Navigation
             store.Clear();
             foreach (OpenedConnection conn in OpenedConnectionManager.OpenedConnections)
             {
+                // A quick connect session, or one left open from another data source, has no entry in this vault.
                 Connection cnx = ConnectionManager.FindConnection(conn.ConnectionID);
                 store.AppendValues(
-                    cnx.LargeImage.ToPixbuf(),
+                    cnx?.LargeImage.ToPixbuf(),
                     conn.Title,
                     conn.StartTime.ToString(System.Globalization.CultureInfo.InvariantCulture),
                     ImageResources.StatusEmbeddedSmall.ToPixbuf(),
