@@ -16,7 +16,7 @@ namespace Client.Views.Embedded
         public EmbeddedSshTerminalView(EmbeddedConnectionResult result) : base(result)
         {
             this.Terminal = new SshTerminal();
-            this.Terminal.Disconnected += (sender, args) => this.ConnectionResult?.Disconnect();
+            this.Terminal.Disconnected += (sender, args) => this.OnDisconnected();
             this.Add(this.Terminal);
         }
 
@@ -64,6 +64,16 @@ namespace Client.Views.Embedded
             var paste = new MenuItem("Paste") { Name = "mnuPaste" };
             paste.Activated += (sender, args) => this.Terminal.Paste();
             return new[] { copy, paste };
+        }
+
+        // ssh ended: the tab closes as by its close button when the preferences say so (unless it is closing already),
+        // otherwise only the session ends and the tab keeps what ssh wrote.
+        private void OnDisconnected()
+        {
+            if (OptionManager.Options.AutoCloseTabOnDisconnect && this.ConnectionResult?.IsClosed == false)
+                ActionManager.CloseConnection(this.Connection);
+            else
+                this.ConnectionResult?.Disconnect();
         }
     }
 }
