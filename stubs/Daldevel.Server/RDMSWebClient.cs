@@ -676,13 +676,14 @@ namespace Daldevel.Server.ApiWrapper
 
         #endregion
 
-        /// <summary>Sends only the properties that can be set back (values computed by the objects stay out of the requests).</summary>
+        /// <summary>Sends only the properties that can be set back (values computed by the objects stay out of the requests); the
+        /// bodies made as anonymous objects are sent whole.</summary>
         private sealed class WritablePropertiesResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
         {
             protected override Newtonsoft.Json.Serialization.JsonProperty CreateProperty(System.Reflection.MemberInfo member, MemberSerialization memberSerialization)
             {
                 Newtonsoft.Json.Serialization.JsonProperty property = base.CreateProperty(member, memberSerialization);
-                if (!property.Writable && member is System.Reflection.PropertyInfo)
+                if (!property.Writable && member is System.Reflection.PropertyInfo && !member.DeclaringType.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false))
                 {
                     property.ShouldSerialize = _ => false;
                 }
