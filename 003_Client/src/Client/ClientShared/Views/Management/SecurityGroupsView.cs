@@ -272,7 +272,7 @@ namespace Client.Views.Management
 
         private void OnAdd(object sender, EventArgs args)
         {
-            EditOrAddGroupInfo(new GroupInfoEntity());
+            EditOrAddGroupInfo(new GroupInfoEntity { ID = Guid.NewGuid() });
         }
 
         private void OnEdit(object sender, EventArgs args)
