@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Business.Entities;
+using Daldevel.RemoteDesktopManager.Managers;
+using RemoteDesktopManager.Tests.Program;
+using Xunit;
+
+namespace RemoteDesktopManager.Tests.DataSources
+{
+    /// <summary>Users and security through the Remote Desktop Manager Server data source, against the stand-in (stubs/RDMSServer).</summary>
+    [Collection("Program")]
+    public class RdmsSecurityTests
+    {
+        private readonly ProgramState program;
+
+        public RdmsSecurityTests(ProgramState program)
+        {
+            this.program = program;
+        }
+
+        [Fact]
+        public void SecurityGroupSavedThroughTheRdmsDataSourceComesBack()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RDMSServer.exe");
+            string arguments = string.Format("\"{0}\" {1} \"{2}\" admin S3cret!", server, port, Path.Combine(program.Folder, "rdms.json"));
+            BaseConnectionDataSource current = ConnectionManager.DataSource;
+            using (Process process = Process.Start(new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                try
+                {
+                    Assert.StartsWith("Remote Desktop Manager Server stand-in", process.StandardOutput.ReadLine());
+
+                    // As the Users and Security window saves a new group: through the current data source's security.
+                    ConnectionManager.DataSource = Rdms(port);
+                    var group = new GroupInfoEntity { ID = Guid.NewGuid(), Name = "Operators", Description = "Night shift" };
+                    Assert.Equal(SaveDataRowResult.Inserted, SecurityManager.DefaultManager.SaveGroupInfo(group));
+
+                    GroupInfoEntity loaded = Rdms(port).Security.GetGroupInfos().Single();
+                    Assert.Equal(group.ID, loaded.ID);
+                    Assert.Equal("Operators", loaded.Name);
+                    Assert.Equal("Night shift", loaded.Description);
+                }
+                finally
+                {
+                    ConnectionManager.DataSource = current;
+                    process.Kill();
+                }
+            }
+        }
+
+        /// <summary>An RDMS data source as the data source window adds it, signing in with its kept user name and password.</summary>
+        private static RDMSConnectionDataSource Rdms(int port)
+        {
+            return new RDMSConnectionDataSource { Name = "RDMS", Server = "http://127.0.0.1:" + port, UserName = "admin", Password = "S3cret!" };
+        }
+    }
+}
