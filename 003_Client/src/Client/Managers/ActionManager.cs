@@ -441,8 +441,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (!CanCopyPassword(connection))
                 return;
 
+            // A one-time password credential copies its current code, as View password shows it.
+            string password = IsCredentialOfType(connection, CredentialResolverConnectionType.OTP) ? OtpHelper.Generate(connection, false)?.Code
+                : ConnectionManager.ExtractPassword(connection, true);
+            if (password == null)
+                return;
+
             LogManager.LogConnectionInformation(connection, MsgResources.PasswordCopiedToClipboard);
-            CopyToClipboard(ConnectionManager.ExtractPassword(connection, true));
+            CopyToClipboard(password);
         }
 
         public static void CopyUrl(Connection connection) => CopyToClipboard(connection == null ? null : ConnectionManager.ExtractUrl(connection, true));
@@ -463,7 +469,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
 
             OpenSessionComment comment = ConnectionManager.GetMessagePasswordViewed(connection);
-            if (connection.ConnectionType == ConnectionType.Credential && connection.Credentials.CredentialType == CredentialResolverConnectionType.OTP)
+            if (IsCredentialOfType(connection, CredentialResolverConnectionType.OTP))
             {
                 var otpWindow = new ViewOTPWindow(connection, comment);
                 otpWindow.Run();
@@ -517,6 +523,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 window.Destroy();
             }
+        }
+
+        private static bool IsCredentialOfType(Connection connection, CredentialResolverConnectionType credentialType)
+        {
+            return connection.ConnectionType == ConnectionType.Credential && connection.Credentials.CredentialType == credentialType;
         }
 
         private static void CopyToClipboard(string text)
