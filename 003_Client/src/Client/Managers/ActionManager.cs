@@ -443,6 +443,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             // A one-time password credential copies its current code, as View password shows it.
             string password = IsCredentialOfType(connection, CredentialResolverConnectionType.OTP) ? OtpHelper.Generate(connection, false)?.Code
+                : IsCredentialOfType(connection, CredentialResolverConnectionType.MultiCredentials) ? SelectPasswordListItem(connection)?.Password
                 : ConnectionManager.ExtractPassword(connection, true);
             if (password == null)
                 return;
@@ -477,7 +478,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            CredentialInfo credentials = ConnectionManager.ExtractCredentials(connection, true, true);
+            CredentialInfo credentials = IsCredentialOfType(connection, CredentialResolverConnectionType.MultiCredentials)
+                ? SelectPasswordListItem(connection)
+                : ConnectionManager.ExtractCredentials(connection, true, true);
+            if (credentials == null)
+                return;
+
             var window = new ViewPasswordWindow(connection, credentials?.UserName, credentials?.Domain, credentials?.Password, comment);
             try
             {
@@ -518,6 +524,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
             try
             {
                 return window.Run() == (int)ResponseType.Ok ? window.SelectedConnection : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        // The credentials of the item of a password list credential that the user picks; null when none is picked.
+        private static CredentialInfo SelectPasswordListItem(Connection connection)
+        {
+            var window = new SelectPasswordListEntryWindow(PasswordListHelper.SortPasswordListItems(connection.Credentials.PasswordList, connection.Credentials.PasswordListSortPriority), connection);
+            try
+            {
+                PasswordListItem item = window.Run() == (int)ResponseType.Ok ? window.CurrentItem : null;
+                return item == null ? null : new CredentialInfo { UserName = item.User, Domain = item.Domain, Password = item.Password };
             }
             finally
             {
