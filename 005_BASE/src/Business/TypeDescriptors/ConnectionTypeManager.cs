@@ -199,6 +199,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostDomain(connection);
+                case ConnectionType.DataEntry:
+                    return connection.AsWebConnection().WebBrowserDomain;
                 default:
                     return Find(connection)?.GetHostDomain(connection);
             }
@@ -220,6 +222,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostPassword(connection);
+                case ConnectionType.DataEntry:
+                    return connection.AsWebConnection().WebBrowserPassword;
                 default:
                     return Find(connection)?.GetHostPassword(connection, resolving);
             }
@@ -241,6 +245,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostUserName(connection);
+                case ConnectionType.DataEntry:
+                    return connection.AsWebConnection().WebBrowserUserName;
                 default:
                     return Find(connection)?.GetHostUserName(connection);
             }
@@ -305,6 +311,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
         public static string GetUrl(Connection connection)
         {
+            if (connection?.ConnectionType == ConnectionType.DataEntry)
+            {
+                return connection.AsWebConnection().WebBrowserUrl;
+            }
+
             return connection == null ? null : Find(connection)?.GetUrl(connection);
         }
         public static bool PrepareCustomOpen(Connection connection)

@@ -688,7 +688,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             var typePoco = ConnectionTypeManager.Find(connection.ConnectionType, connection.ConnectionSubType);
-            if (typePoco == null && connection.ConnectionType != ConnectionType.Credential)
+            if (typePoco == null && connection.ConnectionType != ConnectionType.Credential && connection.ConnectionType != ConnectionType.DataEntry)
             {
                 // nothing to do
                 return null;
