@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RemoteDesktopManager.Tests.Sessions
 {
-    /// <summary>A VNC entry set to open embedded gets the gtk-vnc tab connector; opened external, the vncviewer one.</summary>
+    /// <summary>A VNC entry set to open embedded gets the gtk-vnc tab connector; opened external, the vncviewer one. A document entry opens with the document connector.</summary>
     [Collection("Program")]
     public class ConnectorSelectionTests
     {
@@ -23,6 +23,12 @@ namespace RemoteDesktopManager.Tests.Sessions
 
             Assert.IsType<EmbeddedVNCConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.Default));
             Assert.IsType<ExternalVNCConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.External));
+        }
+
+        [Fact]
+        public void DocumentEntryOpensWithTheDocumentConnector()
+        {
+            Assert.IsType<ConnectionDocumentConnectorDescriptor>(ConnectionTypeManager.FindConnector(ConnectionType.Document, string.Empty));
         }
     }
 }

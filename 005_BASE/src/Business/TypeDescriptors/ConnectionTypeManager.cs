@@ -17,6 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static readonly object SyncRoot = new object();
         private static Dictionary<ConnectionTypeDescriptor, IConnectionConnectorDescriptor> connectors;
         private static ConnectionTypeDescriptor[] descriptors;
+        private static readonly IConnectionConnectorDescriptor documentConnector = new ConnectionDocumentConnectorDescriptor();
 
         public static ConnectionTypeDescriptor[] Descriptors
         {
@@ -48,6 +49,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// <summary>The connector descriptor of a session type, tied to the type's descriptor.</summary>
         public static IConnectionConnectorDescriptor FindConnector(ConnectionType connectionType, string connectionSubType)
         {
+            if (connectionType == ConnectionType.Document)
+            {
+                // Documents have no session type descriptor: their connector takes the entry's document kind.
+                return documentConnector;
+            }
+
             var descriptor = Find(connectionType, connectionSubType);
             if (descriptor == null)
             {
