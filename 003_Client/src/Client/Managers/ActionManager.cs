@@ -836,6 +836,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     break;
                 case ConnectionType.DataEntry:
                     connection.DataEntry.ConnectionTypeInfos = new[] { new DataEntryConnectionTypeInfo((DataEntryConnectionType)descriptor.TypeValue, descriptor.SubType) };
+                    // A new secure note is plain text, a kind whose text its settings page keeps.
+                    connection.DataEntry.SecureNoteType = SecureNoteType.Text;
                     break;
                 case ConnectionType.Document:
                     connection.Document.DocumentType = (DocumentConnectionType)descriptor.TypeValue;
