@@ -357,6 +357,12 @@ namespace Client.Windows
                 case ViewMode.PersonalVault:
                     this.personalConnectionTreeView.ConnectionTree.ApplyFilter(this.FilterText);
                     break;
+
+                case ViewMode.Favorites:
+                    this.navigationFavoritesView.LoadFavoriteConnections();
+                    if (!string.IsNullOrEmpty(this.Filter))
+                        this.navigationFavoritesView.ConnectionTree.ApplyFilter(this.FilterText);
+                    break;
             }
 
             this.connectionTreeView.ConnectionTree.ScrollToSelectedConnection();
