@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RemoteDesktopManager.Tests.Sessions
 {
-    /// <summary>A VNC entry set to open embedded gets the gtk-vnc tab connector; opened external, the vncviewer one.</summary>
+    /// <summary>A VNC entry set to open embedded gets the gtk-vnc tab connector; opened external, the vncviewer one. A document entry opens with the document connector.</summary>
     [Collection("Program")]
     public class ConnectorSelectionTests
     {
@@ -32,6 +32,12 @@ namespace RemoteDesktopManager.Tests.Sessions
             var descriptor = ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType);
 
             Assert.IsType<ExternalVNCConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.Default));
+        }
+
+        [Fact]
+        public void DocumentEntryOpensWithTheDocumentConnector()
+        {
+            Assert.IsType<ConnectionDocumentConnectorDescriptor>(ConnectionTypeManager.FindConnector(ConnectionType.Document, string.Empty));
         }
     }
 }

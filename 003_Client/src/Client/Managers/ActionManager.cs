@@ -443,8 +443,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (!CanCopyPassword(connection))
                 return;
 
+            // A one-time password credential copies its current code, as View password shows it.
+            string password = IsCredentialOfType(connection, CredentialResolverConnectionType.OTP) ? OtpHelper.Generate(connection, false)?.Code
+                : IsCredentialOfType(connection, CredentialResolverConnectionType.MultiCredentials) ? SelectPasswordListItem(connection)?.Password
+                : ConnectionManager.ExtractPassword(connection, true);
+            if (password == null)
+                return;
+
             LogManager.LogConnectionInformation(connection, MsgResources.PasswordCopiedToClipboard);
-            CopyToClipboard(ConnectionManager.ExtractPassword(connection, true));
+            CopyToClipboard(password);
         }
 
         public static void CopyUrl(Connection connection) => CopyToClipboard(connection == null ? null : ConnectionManager.ExtractUrl(connection, true));
@@ -465,7 +472,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
 
             OpenSessionComment comment = ConnectionManager.GetMessagePasswordViewed(connection);
-            if (connection.ConnectionType == ConnectionType.Credential && connection.Credentials.CredentialType == CredentialResolverConnectionType.OTP)
+            if (IsCredentialOfType(connection, CredentialResolverConnectionType.OTP))
             {
                 var otpWindow = new ViewOTPWindow(connection, comment);
                 otpWindow.Run();
@@ -473,7 +480,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            CredentialInfo credentials = ConnectionManager.ExtractCredentials(connection, true, true);
+            CredentialInfo credentials = IsCredentialOfType(connection, CredentialResolverConnectionType.MultiCredentials)
+                ? SelectPasswordListItem(connection)
+                : ConnectionManager.ExtractCredentials(connection, true, true);
+            if (credentials == null)
+                return;
+
             var window = new ViewPasswordWindow(connection, credentials?.UserName, credentials?.Domain, credentials?.Password, comment);
             try
             {
@@ -519,6 +531,26 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 window.Destroy();
             }
+        }
+
+        // The credentials of the item of a password list credential that the user picks; null when none is picked.
+        private static CredentialInfo SelectPasswordListItem(Connection connection)
+        {
+            var window = new SelectPasswordListEntryWindow(PasswordListHelper.SortPasswordListItems(connection.Credentials.PasswordList, connection.Credentials.PasswordListSortPriority), connection);
+            try
+            {
+                PasswordListItem item = window.Run() == (int)ResponseType.Ok ? window.CurrentItem : null;
+                return item == null ? null : new CredentialInfo { UserName = item.User, Domain = item.Domain, Password = item.Password };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        private static bool IsCredentialOfType(Connection connection, CredentialResolverConnectionType credentialType)
+        {
+            return connection.ConnectionType == ConnectionType.Credential && connection.Credentials.CredentialType == credentialType;
         }
 
         private static void CopyToClipboard(string text)
@@ -806,6 +838,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     break;
                 case ConnectionType.DataEntry:
                     connection.DataEntry.ConnectionTypeInfos = new[] { new DataEntryConnectionTypeInfo((DataEntryConnectionType)descriptor.TypeValue, descriptor.SubType) };
+                    // A new secure note is plain text, a kind whose text its settings page keeps.
+                    connection.DataEntry.SecureNoteType = SecureNoteType.Text;
                     break;
                 case ConnectionType.Document:
                     connection.Document.DocumentType = (DocumentConnectionType)descriptor.TypeValue;

@@ -17,6 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static readonly object SyncRoot = new object();
         private static Dictionary<ConnectionTypeDescriptor, IConnectionConnectorDescriptor> connectors;
         private static ConnectionTypeDescriptor[] descriptors;
+        private static readonly IConnectionConnectorDescriptor documentConnector = new ConnectionDocumentConnectorDescriptor();
 
         public static ConnectionTypeDescriptor[] Descriptors
         {
@@ -48,6 +49,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// <summary>The connector descriptor of a session type, tied to the type's descriptor.</summary>
         public static IConnectionConnectorDescriptor FindConnector(ConnectionType connectionType, string connectionSubType)
         {
+            if (connectionType == ConnectionType.Document)
+            {
+                // Documents have no session type descriptor: their connector takes the entry's document kind.
+                return documentConnector;
+            }
+
             var descriptor = Find(connectionType, connectionSubType);
             if (descriptor == null)
             {
@@ -199,6 +206,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostDomain(connection);
+                case ConnectionType.DataEntry:
+                    return connection.AsWebConnection().WebBrowserDomain;
                 default:
                     return Find(connection)?.GetHostDomain(connection);
             }
@@ -220,6 +229,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostPassword(connection);
+                case ConnectionType.DataEntry:
+                    return connection.AsWebConnection().WebBrowserPassword;
                 default:
                     return Find(connection)?.GetHostPassword(connection, resolving);
             }
@@ -241,6 +252,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 case ConnectionType.Group:
                     return GroupConnectionTypeManager.GetHostUserName(connection);
+                case ConnectionType.DataEntry:
+                    return connection.AsWebConnection().WebBrowserUserName;
                 default:
                     return Find(connection)?.GetHostUserName(connection);
             }
@@ -305,6 +318,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
         public static string GetUrl(Connection connection)
         {
+            if (connection?.ConnectionType == ConnectionType.DataEntry)
+            {
+                return connection.AsWebConnection().WebBrowserUrl;
+            }
+
             return connection == null ? null : Find(connection)?.GetUrl(connection);
         }
         public static bool PrepareCustomOpen(Connection connection)
