@@ -60,7 +60,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
                 return null;
             }
 
-            process.Exited += (sender, e) => File.Delete(rdpFileName);
+            if (string.IsNullOrEmpty(connection.RDPFileName))
+            {
+                // Only the temporary file made for this session; an entry's own .rdp file stays.
+                process.Exited += (sender, e) => File.Delete(rdpFileName);
+            }
 
             try
             {
