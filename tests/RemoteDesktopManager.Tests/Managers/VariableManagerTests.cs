@@ -57,5 +57,13 @@ namespace RemoteDesktopManager.Tests.Managers
                 Environment.SetEnvironmentVariable("RDM_TEST_SHARE", null);
             }
         }
+
+        [Fact]
+        public void OpeningAnEntryExpandsTheVariablesOfItsHost()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "web01", Host = "$NAME$.example.test" };
+
+            Assert.Equal("web01.example.test", ConnectionManager.Prepare(entry, false, true, false).Host);
+        }
     }
 }

@@ -64,7 +64,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                 properties = typeof(Connection)
                     .GetProperties(BindingFlags.Public | BindingFlags.Instance)
                     .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0
-                        && p.GetSetMethod() != null && p.IsDefined(typeof(XmlIgnoreAttribute), true))
+                        && p.GetSetMethod() != null && p.IsDefined(typeof(XmlIgnoreAttribute), true)
+                        && p.Name != nameof(Connection.HostFull)) // made of the host (or URL) and port, which the XML holds
                     .ToArray();
             }
 
