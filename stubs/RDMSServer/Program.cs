@@ -1,7 +1,8 @@
 // Stands in for the Remote Desktop Manager Server (RDMS), the server that the program's RDMS data source is a client
 // of (stubs/Daldevel.Server/RDMSWebClient.cs). It listens on 127.0.0.1 at the port given and answers the routes that
 // the program sends for sign-in (one administrator account, named on the command line), entries, vaults, data source
-// settings (legacy security on until others are saved), users, roles and security groups, with the client's result
+// settings (legacy security on until others are saved), users, roles and security groups, and the connection log
+// lines that the program writes (a session's opening, its end, the lines of an entry), with the client's result
 // envelope (Result, ErrorMessage, Data); it keeps what it is sent in a JSON file and answers only with that and the
 // administrator. Any other route is answered with the error "not supported by this stand-in".
 //   mono RDMSServer.exe PORT STORE.json ADMIN-NAME ADMIN-PASSWORD
@@ -157,6 +158,14 @@ namespace RDMSServer
                     return Data(new JArray(Table("Roles").Properties().Select(p => p.Value)));
                 case "POST roles":
                     return Put("Roles", body, "UserSecurity.ID");
+
+                case "POST logs":
+                    return Put("Logs", body, "ID");
+                case "PUT logs/{id}/end":
+                    return EndLog(id, body);
+                case "POST logs/search":
+                    return Data(new JArray(Table("Logs").Properties().Select(p => p.Value).Where(l => InFilter(l, body))
+                        .OrderByDescending(l => (DateTime?)l["StartDateTimeUTC"])));
             }
 
             return Envelope(NotImplemented, "not supported by this stand-in");
@@ -196,6 +205,31 @@ namespace RDMSServer
         /// <summary>The security groups that a user was saved with.</summary>
         private static IEnumerable<JToken> GroupsOf(string userId) =>
             ((userId == (string)store["AdministratorID"] ? Administrator() : Table("Users")[userId])?["Groups"] ?? new JArray()).Select(g => Table("Groups")[((string)g).ToLowerInvariant()]).Where(g => g != null);
+
+        /// <summary>Sets the end of a session's log line (its end dates, close prompt and active time as sent).</summary>
+        private static JObject EndLog(string id, JToken body)
+        {
+            var line = (JObject)Table("Logs")[id.ToLowerInvariant()];
+            if (line == null)
+            {
+                return Envelope(NotFound, "No such log line.");
+            }
+
+            foreach (string name in new[] { "EndDateTime", "EndDateTimeUTC", "ClosePrompt", "ActiveTime" }.Where(name => body?[name] != null))
+            {
+                line[name] = body[name];
+            }
+
+            Save();
+            return Data(null);
+        }
+
+        /// <summary>Whether a log line is one of the entry, user and time frame (UTC start) of a LogFilterEntity.</summary>
+        private static bool InFilter(JToken line, JToken filter) =>
+            (filter?["ConnectionID"] == null || string.Equals((string)line["ConnectionID"], (string)filter["ConnectionID"], StringComparison.OrdinalIgnoreCase)) &&
+            (filter?["Username"] == null || (string)line["Username"] == (string)filter["Username"]) &&
+            (filter?["FromDate"] == null || (DateTime?)line["StartDateTimeUTC"] >= (DateTime)filter["FromDate"]) &&
+            (filter?["ToDate"] == null || (DateTime?)line["StartDateTimeUTC"] <= (DateTime)filter["ToDate"]);
 
         private static bool SameVault(string a, string b) =>
             string.Equals(string.IsNullOrEmpty(a) ? Guid.Empty.ToString() : a, string.IsNullOrEmpty(b) ? Guid.Empty.ToString() : b, StringComparison.OrdinalIgnoreCase);

@@ -642,6 +642,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return string.IsNullOrEmpty(Name) ? Server : Name;
         }
 
+        protected override LogSubDataSource CreateLogSubDataSource()
+        {
+            return new RDMSLogSubDataSource();
+        }
+
         protected override SecuritySubDataSource CreateSecuritySubDataSource()
         {
             return new RDMSSecuritySubDataSource();
