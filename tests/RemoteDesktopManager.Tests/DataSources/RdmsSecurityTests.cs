@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -14,7 +15,7 @@ using Xunit;
 
 namespace RemoteDesktopManager.Tests.DataSources
 {
-    /// <summary>Users and security through the Remote Desktop Manager Server data source, against the stand-in (stubs/RDMSServer).</summary>
+    /// <summary>Users and security, and the connection log, through the Remote Desktop Manager Server data source, against the stand-in (stubs/RDMSServer).</summary>
     [Collection("Program")]
     public class RdmsSecurityTests
     {
@@ -28,29 +29,66 @@ namespace RemoteDesktopManager.Tests.DataSources
         [Fact]
         public void SecurityGroupSavedThroughTheRdmsDataSourceComesBack()
         {
+            WithStandIn(port =>
+            {
+                // As the Users and Security window saves a new group: through the current data source's security.
+                ConnectionManager.DataSource = Rdms(port);
+                var group = new GroupInfoEntity { ID = Guid.NewGuid(), Name = "Operators", Description = "Night shift" };
+                Assert.Equal(SaveDataRowResult.Inserted, SecurityManager.DefaultManager.SaveGroupInfo(group));
+
+                GroupInfoEntity loaded = Rdms(port).Security.GetGroupInfos().Single();
+                Assert.Equal(group.ID, loaded.ID);
+                Assert.Equal("Operators", loaded.Name);
+                Assert.Equal("Night shift", loaded.Description);
+            });
+        }
+
+        [Fact]
+        public void SessionOpenedAndClosedOnTheRdmsDataSourceIsListedWithItsEnd()
+        {
+            WithStandIn(port =>
+            {
+                // As a session in a tab is logged when it opens and when it closes, on the current data source.
+                RDMSConnectionDataSource rdms = Rdms(port);
+                OptionManager.Options.DataSourceList.Add(rdms);
+                ConnectionManager.DataSource = rdms;
+                try
+                {
+                    var entry = new Connection { ConnectionType = ConnectionType.NativeSshShell, Name = "ssh" };
+                    var result = new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default);
+                    LogManager.LogConnectionOpened(new LogConnectionOpenedInfo(entry, rdms.ID.ToString(), null, "Open session", string.Empty, result.ID));
+                    OpenedConnectionManager.AddOpenedConnection(new ConnectionWatcher(result, null, string.Empty));
+                    result.Disconnect();
+
+                    // As the entry's Logs tab lists them (ConnectionLogListView.RefreshData), read back from the server.
+                    ConnectionLogEntity log = Assert.Single(Rdms(port).Log.GetLog(new LogFilter { ConnectionID = entry.ID }));
+                    Assert.Equal(result.ID, log.ID);
+                    Assert.NotNull(log.EndDateTime);
+                }
+                finally
+                {
+                    OptionManager.Options.DataSourceList.Remove(rdms);
+                }
+            });
+        }
+
+        /// <summary>Runs work with the stand-in started on a free port, and the current data source set back after it.</summary>
+        private void WithStandIn(Action<int> work)
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
             string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RDMSServer.exe");
-            string arguments = string.Format("\"{0}\" {1} \"{2}\" admin S3cret!", server, port, Path.Combine(program.Folder, "rdms.json"));
+            string arguments = string.Format("\"{0}\" {1} \"{2}\" admin S3cret!", server, port, Path.Combine(program.Folder, "rdms-" + port + ".json"));
             BaseConnectionDataSource current = ConnectionManager.DataSource;
             using (Process process = Process.Start(new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 try
                 {
                     Assert.StartsWith("Remote Desktop Manager Server stand-in", process.StandardOutput.ReadLine());
-
-                    // As the Users and Security window saves a new group: through the current data source's security.
-                    ConnectionManager.DataSource = Rdms(port);
-                    var group = new GroupInfoEntity { ID = Guid.NewGuid(), Name = "Operators", Description = "Night shift" };
-                    Assert.Equal(SaveDataRowResult.Inserted, SecurityManager.DefaultManager.SaveGroupInfo(group));
-
-                    GroupInfoEntity loaded = Rdms(port).Security.GetGroupInfos().Single();
-                    Assert.Equal(group.ID, loaded.ID);
-                    Assert.Equal("Operators", loaded.Name);
-                    Assert.Equal("Night shift", loaded.Description);
+                    work(port);
                 }
                 finally
                 {
