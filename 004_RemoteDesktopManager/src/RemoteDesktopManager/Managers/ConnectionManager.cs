@@ -206,7 +206,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     if (connection.IsQuickConnect)
                         text += BusinessResources.ConnectionDefaultMessage_OpenSessionQuickConnect;
 
-                    var logInfo = new LogConnectionOpenedInfo(connection, DataSourceManager.DataSourceID, connection.RepositoryID, text, connection.HostUserName, result.ID);
+                    var logInfo = new LogConnectionOpenedInfo(connection, DataSourceManager.DataSourceID, connection.RepositoryID, text, ConnectionTypeManager.GetHostUserName(connection), result.ID);
 
                     if (commentResult != null)
                     {
