@@ -210,7 +210,8 @@ namespace Client.Windows
                 {
                     Console.WriteLine("Ping Successful for " + args.Reply.Address);
                     IPHostEntry hostEntry = Dns.GetHostEntry(args.Reply.Address);
-                    AddHost(new object[] { hostEntry.HostName ?? string.Empty, string.Empty, args.Reply.Address.ToString() , string.Empty});
+                    // The replies come on pool threads; the list is GTK's, changed on the user interface thread only.
+                    ThreadManager.Invoke(() => AddHost(new object[] { hostEntry.HostName ?? string.Empty, string.Empty, args.Reply.Address.ToString() , string.Empty}));
                    
                     return;
                 }
