@@ -424,7 +424,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (connection?.Undocked == true && openConnectionMode != OpenConnectionMode.New || openConnectionMode == OpenConnectionMode.Undocked || openConnectionMode == OpenConnectionMode.Fullscreen)
             {
                 Window window = new Window(page.EmbeddedView?.Connection?.Name ?? string.Empty);
-                if (connection != null && (connection.ScreenSize == ScreenSize.Fullscreen || openConnectionMode == OpenConnectionMode.Fullscreen || connection.ScreenSize == ScreenSize.Auto))
+                if (connection != null && (connection.ScreenSize == ScreenSize.Fullscreen || openConnectionMode == OpenConnectionMode.Fullscreen || connection.ScreenSize == ScreenSize.Auto || connection.DisplayMode == ConnectionDisplayMode.FullScreen))
                 {
                     window.Maximize();
                     window.ShowAll();

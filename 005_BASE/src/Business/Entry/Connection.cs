@@ -207,11 +207,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         [XmlIgnore, JsonIgnore]
         public object Tag { get; set; }
 
-        /// <summary>Opened in a window of its own: undocked by the user, or the entry's display mode is Window.</summary>
+        /// <summary>Opened in a window of its own: undocked by the user, or the entry's display mode is Window or Full screen.</summary>
         [XmlIgnore, JsonIgnore]
         public bool Undocked
         {
-            get => undocked || DisplayMode == ConnectionDisplayMode.Window;
+            get => undocked || DisplayMode == ConnectionDisplayMode.Window || DisplayMode == ConnectionDisplayMode.FullScreen;
             set => undocked = value;
         }
 
