@@ -191,7 +191,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (connection != null)
                 {
                     int activeTime = (int)(DateTime.Now - watcher.ConnectionResult.StartTime).TotalSeconds;
-                    LogManager.LogConnectionClosed(new LogConnectionClosedInfo(watcher.ConnectionResult.ID.ToString(), Kernel.DataSourceService.DataSourceID,
+                    LogManager.LogConnectionClosed(new LogConnectionClosedInfo(watcher.ConnectionResult.ID.ToString(), watcher.DataSourceID,
                         connection.RepositoryID, connection, null, false, activeTime));
                 }
             }

@@ -41,6 +41,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string TicketNumber { get; }
 
+        /// <summary>The data source current when the session opened, whose log holds its opening.</summary>
+        public string DataSourceID { get; } = Kernel.DataSourceService.DataSourceID;
+
         public Guid ConnectionID => this.ConnectionResult.Connection?.ID ?? Guid.Empty;
 
         public ConnectionType ConnectionType => this.ConnectionResult.ConnectionType;
