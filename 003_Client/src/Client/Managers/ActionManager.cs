@@ -258,11 +258,31 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void AddToLocalFavorite(IConnectionSource source)
         {
-            foreach (Connection connection in source?.CurrentConnectionsWithGroups ?? new Connection[0])
-                FavoriteManager.AddInRoot(connection);
+            string folderName = SelectFavoriteFolder();
+            if (folderName == null)
+                return;
 
-            FavoriteManager.SaveFavoriteFolders();
+            foreach (Connection connection in source?.CurrentConnectionsWithGroups ?? new Connection[0])
+                FavoriteManager.AddToFavorite(connection, folderName);
+
             RefreshConnections(false, false, true, false);
+        }
+
+        // The favorite folder the user picks (empty for the root, null on Cancel); the root when there is no folder.
+        private static string SelectFavoriteFolder()
+        {
+            if (!FavoriteManager.Folders.Any(f => !string.IsNullOrEmpty(f.Name)))
+                return string.Empty;
+
+            var window = new SelectFavoriteFolderWindow();
+            try
+            {
+                return window.Run() == (int)ResponseType.Ok ? window.CurrentCustomFolder : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
         }
 
         public static void RemoveFromLocalFavorite(IConnectionSource source)

@@ -215,7 +215,7 @@ namespace Client.Windows.Select
 
 		private void OnSelectionChange(IConnectionSource source)
 		{
-			butOk.Sensitive = !treeFolders.IsGroupSelected && !string.IsNullOrEmpty(CurrentCustomFolder);
+			butOk.Sensitive = !treeFolders.IsGroupSelected && treeFolders.Selection.CountSelectedRows() > 0;
 		}
 
 		#endregion
