@@ -30,7 +30,7 @@ namespace Client
             OptionManager.LoadOptions();
             ConnectionManager.DataSource = DataSourceManager.GetDefaultDataSource();
 
-            new MainWindow().ShowAll();
+            new MainWindow().Show();
 
             // On a first start the options made by InitializeOptions (the local data source) are not saved while the
             // main form is not ready yet; write them now that it is.
