@@ -615,7 +615,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void DataSourceSystemSettings()
         {
-            var window = new DataSourceWindow(ConnectionManager.DataSource);
+            var window = new DataSourceSettingsWindow(ConnectionManager.DataSource);
             try
             {
                 window.Run();
