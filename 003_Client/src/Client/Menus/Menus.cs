@@ -294,7 +294,7 @@ namespace Client.Menus
         public OpenedSessionMenu(OpenedConnection openedConnection)
         {
             this.openedConnection = openedConnection;
-            Connection connection = openedConnection == null ? null : ConnectionManager.FindConnection(openedConnection.ConnectionID);
+            Connection connection = openedConnection == null ? null : OpenedConnectionManager.Find(openedConnection.ConnectionID)?.ConnectionResult.Connection;
 
             var focus = new MenuItem("Show") { Name = "mnuFocus", Sensitive = connection != null && ConnectionManager.CanFocusConnection(connection) };
             focus.Activated += (sender, args) => ConnectionManager.FocusConnection(connection);
