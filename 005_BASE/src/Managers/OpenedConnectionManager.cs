@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Managers
@@ -89,10 +90,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return FindAll(connectionId).FirstOrDefault(w => w.ConnectionType == connectionType);
         }
 
-        /// <summary>Brings the window of the session opened from the entry to the front (external sessions, through wmctrl).</summary>
+        /// <summary>Brings the session opened from the entry to the front: its tab, or its window (external sessions, through wmctrl).</summary>
         public static bool Focus(Guid connectionId, ConnectionType connectionType, string group)
         {
             ConnectionWatcher watcher = FindByConnectionType(connectionId, connectionType) ?? Find(connectionId);
+            if (watcher?.ConnectionResult is EmbeddedConnectionResult)
+            {
+                return ServiceContainer.TryResolve<IEmbeddedViewService>()?.FocusEmbeddedView(watcher.ConnectionResult.Connection) ?? false;
+            }
+
             Process process = watcher?.ConnectionResult.Process;
             if (process == null)
             {

@@ -18,5 +18,7 @@ namespace Client
         public IEmbeddedView GetEmbeddedView(Connection connection) => EmbeddedViewManager.GetEmbeddedView(connection);
 
         public IEmbeddedView GetEmbeddedView(EmbeddedConnectionResult connectionResult) => connectionResult == null ? null : EmbeddedViewManager.GetEmbeddedView(connectionResult);
+
+        public bool FocusEmbeddedView(Connection connection) => EmbeddedViewManager.FocusEmbeddedView(page => page.EmbeddedView?.Connection?.ID == connection?.ID);
     }
 }

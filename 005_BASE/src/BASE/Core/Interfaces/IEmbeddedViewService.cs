@@ -14,5 +14,8 @@ namespace Daldevel.RemoteDesktopManager.Services
         IEmbeddedView GetEmbeddedView(Connection connection);
 
         IEmbeddedView GetEmbeddedView(EmbeddedConnectionResult connectionResult);
+
+        // Brings the tab of the entry's session to the front; false when no tab holds it.
+        bool FocusEmbeddedView(Connection connection);
     }
 }
