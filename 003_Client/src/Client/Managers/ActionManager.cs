@@ -672,6 +672,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static RepositoryEntity SelectRepository(RepositoryEntity current)
         {
+            RepositoryManager.Refresh();
             var window = new SelectRepositoryWindow(RepositoryManager.Repositories, current);
             try
             {
