@@ -2,7 +2,8 @@
 // of (stubs/Daldevel.Server/RDMSWebClient.cs). It listens on 127.0.0.1 at the port given and answers the routes that
 // the program sends for sign-in (one administrator account, named on the command line), entries, vaults, data source
 // settings (legacy security on until others are saved), users, roles and security groups, and the connection log
-// lines that the program writes (a session's opening, its end, the lines of an entry), with the client's result
+// lines that the program writes (a session's opening, its end, the lines of an entry), and, for credential entries of
+// kind DPS, the credential tree of a vault and the user name, domain and password of one entry, with the client's result
 // envelope (Result, ErrorMessage, Data); it keeps what it is sent in a JSON file and answers only with that and the
 // administrator. Any other route is answered with the error "not supported by this stand-in".
 //   mono RDMSServer.exe PORT STORE.json ADMIN-NAME ADMIN-PASSWORD
@@ -12,6 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -21,6 +23,11 @@ namespace RDMSServer
     {
         // SaveResult of the client's envelope.
         private const int Success = 1, AccessDenied = 2, UnauthorizedAccess = 3, NotFound = 6, NotImplemented = 7;
+
+        // The names the client gives its entry types Credential (4) and Group (3), and the folder type of a credential tree.
+        private static readonly string[] CredentialTypes = { "Credential", "CredentialEntry", "CredentialResolver", "EmbeddedCredentialEntry", "MetaCredentials", "4" };
+        private static readonly string[] FolderTypes = { "Group", "ConnectionGroup", "3" };
+        private const string FolderType = "GroupCredentialResolver";
 
         private static readonly HashSet<string> Sessions = new HashSet<string>();
         private static string storePath, adminName, adminPassword;
@@ -129,6 +136,10 @@ namespace RDMSServer
                     return Data(null);
                 case "DELETE connections/{id}":
                     return Remove("Entries", id);
+                case "GET repositories/{id}/credentials/tree":
+                    return CredentialTree(id);
+                case "GET connections/{id}/credentials":
+                    return CredentialDetails(id);
 
                 case "GET datasource/settings":
                     return Data(Settings());
@@ -230,6 +241,71 @@ namespace RDMSServer
             (filter?["Username"] == null || (string)line["Username"] == (string)filter["Username"]) &&
             (filter?["FromDate"] == null || (DateTime?)line["StartDateTimeUTC"] >= (DateTime)filter["FromDate"]) &&
             (filter?["ToDate"] == null || (DateTime?)line["StartDateTimeUTC"] <= (DateTime)filter["ToDate"]);
+
+        /// <summary>
+        /// The credential entries of a vault in their folders (a folder node has the id and name of the folder entry
+        /// saved with that path, or only the path's name when none was), under a node of the vault.
+        /// </summary>
+        private static JObject CredentialTree(string vault)
+        {
+            JToken saved = Table("Vaults")[vault.ToLowerInvariant()];
+            if (saved == null && Guid.Parse(vault) != Guid.Empty)
+            {
+                return Envelope(NotFound, "No such vault.");
+            }
+
+            JToken[] entries = Table("Entries").Properties().Select(p => p.Value).Where(e => SameVault((string)e["RepositoryID"], vault)).ToArray();
+            JObject root = Node(vault, (string)saved?["Name"], FolderType);
+            foreach (JToken entry in entries.Where(e => CredentialTypes.Contains((string)e["ConnectionType"])).OrderBy(e => (string)e["Name"]))
+            {
+                JObject parent = root;
+                string path = null;
+                foreach (string name in ((string)entry["GroupName"] ?? string.Empty).Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    path = path == null ? name : path + "\\" + name;
+                    JObject folder = ((JArray)parent["Children"]).OfType<JObject>().FirstOrDefault(n => (string)n["ConnectionType"] == FolderType && (string)n["Name"] == name);
+                    if (folder == null)
+                    {
+                        JToken folderEntry = entries.FirstOrDefault(e => FolderTypes.Contains((string)e["ConnectionType"]) && (string)e["GroupName"] == path);
+                        folder = Node((string)folderEntry?["ID"] ?? Guid.Empty.ToString(), name, FolderType);
+                        ((JArray)parent["Children"]).Add(folder);
+                    }
+
+                    parent = folder;
+                }
+
+                ((JArray)parent["Children"]).Add(Node((string)entry["ID"], (string)entry["Name"], (string)entry["ConnectionType"]));
+            }
+
+            return Data(root);
+        }
+
+        private static JObject Node(string id, string name, string type) =>
+            new JObject { ["Id"] = id, ["Name"] = name ?? string.Empty, ["ConnectionType"] = type, ["Children"] = new JArray() };
+
+        /// <summary>The user name, domain and password of a credential entry, read from the entry as it was saved (plain XML).</summary>
+        private static JObject CredentialDetails(string id)
+        {
+            JToken entry = Table("Entries")[id.ToLowerInvariant()];
+            if (entry == null || !CredentialTypes.Contains((string)entry["ConnectionType"]))
+            {
+                return Envelope(NotFound, "No such credential entry.");
+            }
+
+            string data = (string)entry["Data"] ?? string.Empty;
+            if (!data.TrimStart().StartsWith("<"))
+            {
+                return Envelope(AccessDenied, "The entry was saved encrypted; this stand-in cannot read it.");
+            }
+
+            XElement credentials = XDocument.Parse(data).Root?.Element("Credentials");
+            var details = new XElement("CredentialEntryDetails",
+                new XElement("Domain", (string)credentials?.Element("Domain") ?? string.Empty),
+                new XElement("Name", (string)entry["Name"] ?? string.Empty),
+                new XElement("Password", (string)credentials?.Element("Password") ?? string.Empty),
+                new XElement("UserName", (string)credentials?.Element("UserName") ?? string.Empty));
+            return Data(Encoding.UTF8.GetBytes(details.ToString()));
+        }
 
         private static bool SameVault(string a, string b) =>
             string.Equals(string.IsNullOrEmpty(a) ? Guid.Empty.ToString() : a, string.IsNullOrEmpty(b) ? Guid.Empty.ToString() : b, StringComparison.OrdinalIgnoreCase);

@@ -13,7 +13,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override CredentialResolver CreateResolver(CredentialsConnection credentialConnection)
         {
-            return new CredentialResolver(credentialConnection);
+            return new CredentialDPSResolver(credentialConnection);
         }
     }
 }
