@@ -15,7 +15,7 @@ using Xunit;
 
 namespace RemoteDesktopManager.Tests.DataSources
 {
-    /// <summary>Users and security, and the connection log, through the Remote Desktop Manager Server data source, against the stand-in (stubs/RDMSServer).</summary>
+    /// <summary>Users and security, the connection log and DPS credentials, through the Remote Desktop Manager Server data source, against the stand-in (stubs/RDMSServer).</summary>
     [Collection("Program")]
     public class RdmsSecurityTests
     {
@@ -69,6 +69,31 @@ namespace RemoteDesktopManager.Tests.DataSources
                 {
                     OptionManager.Options.DataSourceList.Remove(rdms);
                 }
+            });
+        }
+
+        [Fact]
+        public void CredentialOfAServerVaultIsListedAndResolvedThroughADpsEntry()
+        {
+            WithStandIn(port =>
+            {
+                // A credential entry made on the RDMS data source (default vault), as the entry window saves it.
+                var credential = new Connection { ConnectionType = ConnectionType.Credential, Name = "ops" };
+                credential.Credentials.UserName = "rdmuser";
+                credential.Credentials.Domain = "lab";
+                credential.Credentials.Password = "rdmpass";
+                Assert.True(Rdms(port).SaveConnection(credential));
+                Assert.Equal("ops", Assert.Single(Rdms(port).GetCredentialTree(Guid.Empty).Children).Name);
+
+                // A DPS credential entry pointed at it, resolved as a session resolves its credential entry.
+                var dps = new Connection { ConnectionType = ConnectionType.Credential, Name = "DPS" };
+                dps.Credentials.CredentialType = CredentialResolverConnectionType.DaldevelPasswordServer;
+                dps.Credentials.DPSServer = "http://127.0.0.1:" + port;
+                dps.Credentials.DPSUsername = "admin";
+                dps.Credentials.DPSPassword = "S3cret!";
+                dps.Credentials.DPSCredentialId = credential.ID.ToString();
+                CredentialResolver resolver = CredentialTypeManager.ResolveCredentials(dps, null, CredentialRepositoryDestination.Connection, CredentialResolveMode.Always, true);
+                Assert.Equal(new[] { "rdmuser", "lab", "rdmpass" }, new[] { resolver?.UserName, resolver?.Domain, resolver?.Password });
             });
         }
 
