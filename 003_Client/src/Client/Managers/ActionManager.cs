@@ -580,12 +580,41 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (connections == null || connections.Length == 0)
                 return;
 
+            bool includeCredentials;
+            string masterKey;
+            var window = new SelectExportModeWindow();
+            try
+            {
+                if (window.Run() != (int)ResponseType.Ok)
+                    return;
+
+                includeCredentials = window.IncludeCredentials;
+                masterKey = window.MasterKey;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+
             string[] filter = xml ? FilterConsts.XML_FILTER : ApplicationManager.Descriptor.DefaultFilter;
             UIService.ShowSavePanel(filter, ConnectionManager.DataSource?.Name ?? "Export", true, true, fileName =>
             {
-                if (!string.IsNullOrEmpty(fileName))
-                    ImportExportManager.ExportToRDMFile(fileName, connections, true, false, xml, null, false);
+                if (string.IsNullOrEmpty(fileName))
+                    return;
+
+                if (!xml)
+                    ImportExportManager.ExportToRDMFile(fileName, connections, includeCredentials, false, false, masterKey.ToSecureString(), false);
+                else
+                    Kernel.ImportExportService.Instance.ExportConnectionToXmlFile(includeCredentials ? connections : connections.Select(WithoutCredential).ToArray(), fileName, masterKey);
             });
+        }
+
+        // A copy of the entry without its credentials, for an export that leaves them out.
+        private static Connection WithoutCredential(Connection connection)
+        {
+            Connection copy = connection.Clone();
+            copy.ClearCredentialsAndSecrets();
+            return copy;
         }
 
         #endregion

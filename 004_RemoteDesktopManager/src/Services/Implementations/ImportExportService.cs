@@ -130,7 +130,7 @@ namespace Daldevel.RemoteDesktopManager.Services
                 Connection copy = connection.Clone();
                 if (!includeCredentials)
                 {
-                    copy.ClearCredential();
+                    copy.ClearCredentialsAndSecrets();
                 }
 
                 if (removeAllGroups)

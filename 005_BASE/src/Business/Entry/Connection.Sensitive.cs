@@ -77,6 +77,16 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
         }
 
+        /// <summary>Leaves the credentials out (an export without them): the credential source, and every password and secret of the entry and its sub connections.</summary>
+        public void ClearCredentialsAndSecrets()
+        {
+            ClearCredential();
+            foreach (SensitivePropertyDefinition definition in GetSensitivePropertyDefinitions(SensitivePropertyType.Password).Concat(GetSensitivePropertyDefinitions(SensitivePropertyType.Sensitive)))
+            {
+                definition.RawValue = string.Empty;
+            }
+        }
+
         /// <summary>Records this entry as the origin of its sealed passwords, so that copies of them can be opened later.</summary>
         public void PreparePasswords()
         {
