@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services;
 using RemoteDesktopManager.Tests.Program;
 using Xunit;
+using SelectExportModeWindow = Client.Windows.SelectExportModeWindow;
 
 namespace RemoteDesktopManager.Tests.Entry
 {
@@ -53,39 +56,77 @@ namespace RemoteDesktopManager.Tests.Entry
             Assert.Single(entries);
         }
 
-        // File > Export (selection, all entries) writes a file that File > Import entries brings back into the selected folder.
+        // File > Export (selection, all entries, XML) asks whether to include the credentials and a master key (Cancel
+        // writes nothing), and writes a file that File > Import entries brings back into the selected folder, asking
+        // for the key of a protected file.
         [Fact]
         public void ExportedEntriesComeBackWithTheirSettingsWhenImported()
         {
             string folder = "Exported" + Guid.NewGuid().ToString("N");
             var rdp = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "web", Group = folder, HostFull = "web1:3390" };
             rdp.HostUserName = "ann";
-            ProgramState.Add(rdp);
-            ProgramState.Answers["get_CurrentConnectionsWithGroups"] = new[] { rdp };
+            rdp.HostPassword = "pw-ann-9";
+            Connection credential = ProgramState.Credential("bob", "pw-bob-7");
+            credential.Group = folder;
+            ProgramState.Add(rdp, credential);
+            ProgramState.Answers["get_CurrentConnectionsWithGroups"] = new[] { rdp, credential };
             try
             {
-                foreach (bool all in new[] { false, true })
+                ProgramState.Calls.Clear();
+                ProgramState.AnswerWindows(window => (window as SelectExportModeWindow)?.Respond(Gtk.ResponseType.Cancel), () => ActionStateManager.ExportSelectionState.Command(UIManager.FrmMain));
+                Assert.DoesNotContain(ProgramState.Calls, c => c.MethodName == "ShowSavePanel");
+
+                var exports = new (string File, bool Credentials, string Key, Action Export)[]
                 {
-                    string file = Path.Combine(program.Folder, all + ".rdm");
+                    ("selection.rdm", true, "key-42", () => ActionStateManager.ExportSelectionState.Command(UIManager.FrmMain)),
+                    ("all.rdm", false, "", () => ActionManager.ExportAllConnections(false)),
+                    ("selection.xml", false, "key-43", () => ActionStateManager.ExportSelectionXmlState.Command(UIManager.FrmMain)),
+                };
+                foreach (var export in exports)
+                {
+                    string file = Path.Combine(program.Folder, export.File);
                     ProgramState.Answers["ShowSavePanel"] = file;
-                    if (all)
-                        ActionManager.ExportAllConnections(false);
-                    else
-                        ActionStateManager.ExportSelectionState.Command(UIManager.FrmMain);
+                    ProgramState.AnswerWindows(window =>
+                    {
+                        if (window is SelectExportModeWindow dialog)
+                        {
+                            Field<Gtk.CheckButton>(dialog, "chkIncludeCredentials").Active = export.Credentials;
+                            Field<Gtk.CheckButton>(dialog, "chkUseMasterKey").Active = export.Key.Length > 0;
+                            Field<Gtk.Entry>(dialog, "txtMasterKey").Text = export.Key;
+                            dialog.Respond(Gtk.ResponseType.Ok);
+                        }
+                    }, export.Export);
+                    string text = File.ReadAllText(file);
+                    Assert.Equal(export.Key.Length == 0, text.Contains(folder));
+                    Assert.DoesNotContain("pw-", text); // each export either leaves the credentials out or is encrypted
+
+                    ProgramState.Answers["ShowXmlMasteyKeyLogin"] = new KeyAnswer { MasterKey = export.Key };
                     ProgramState.Answers["ShowOpenPanel"] = new[] { file };
-                    ProgramState.Answers["get_CurrentGroup"] = "Imported" + all;
+                    ProgramState.Answers["get_CurrentGroup"] = "Imported" + export.File;
                     ActionStateManager.ImportConnectionState.Command(UIManager.FrmMain);
                     ConnectionManager.RefreshConnections(); // what the main window's refresh view does
 
-                    Connection imported = ConnectionManager.Connections.Single(c => c.Group == "Imported" + all + "\\" + folder);
-                    Assert.Equal("web1:3390", imported.HostWithPort);
-                    Assert.Equal("ann", imported.HostUserName);
+                    Connection[] imported = ConnectionManager.Connections.Where(c => c.Group == "Imported" + export.File + "\\" + folder).ToArray();
+                    Connection session = imported.Single(c => c.ConnectionType == ConnectionType.RDPConfigured);
+                    Assert.Equal("web1:3390", session.HostWithPort);
+                    Assert.Equal(export.Credentials ? "ann" : string.Empty, session.HostUserName);
+                    Assert.Equal(export.Credentials ? "pw-ann-9" : string.Empty, session.HostPassword);
+                    Assert.Equal(export.Credentials ? "pw-bob-7" : string.Empty, imported.Single(c => c.ConnectionType == ConnectionType.Credential).Credentials.Password);
                 }
             }
             finally
             {
-                new[] { "get_CurrentConnectionsWithGroups", "ShowSavePanel", "ShowOpenPanel", "get_CurrentGroup" }.ToList().ForEach(k => ProgramState.Answers.Remove(k));
+                new[] { "get_CurrentConnectionsWithGroups", "ShowSavePanel", "ShowOpenPanel", "get_CurrentGroup", "ShowXmlMasteyKeyLogin" }.ToList().ForEach(k => ProgramState.Answers.Remove(k));
             }
+        }
+
+        private static T Field<T>(object window, string name) => (T)window.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+
+        private sealed class KeyAnswer : IXmlMasterKeyLoginResult
+        {
+            public bool Canceled => false;
+
+            public string MasterKey { get; set; }
         }
     }
 }
