@@ -156,6 +156,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
             {
                 Console.WriteLine(ex);
                 UIManager.ShowMessage("No application knows how to open " + fileName);
+                return null;
             }
 
             if (process.Id < 0)
