@@ -29,6 +29,16 @@ namespace RemoteDesktopManager.Tests.Managers
             Assert.Equal(entry.ID.ToString(), VariableManager.ReplaceVariables("$SESSION_ID$", entry));
         }
 
+        // $USERNAME$ is the user the entry's type keeps: an SSH shell entry's is in its terminal settings.
+        [Fact]
+        public void UserNameVariableIsTheEntryTypesUser()
+        {
+            var ssh = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "shell" };
+            ssh.Terminal.Username = "bob";
+
+            Assert.Equal("ssh bob@", VariableManager.ReplaceVariables("ssh $USERNAME$@", ssh));
+        }
+
         [Fact]
         public void PasswordVariableExpandsOnlyWhereTheEntryAllowsIt()
         {

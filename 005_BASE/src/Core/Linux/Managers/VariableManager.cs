@@ -947,7 +947,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     value = Replace(value, UserNameVariable, () =>
                     {
-                        return connection.HostUserName;
+                        return ConnectionTypeManager.GetHostUserName(connection);
                     });
                 }
 
