@@ -125,7 +125,7 @@ namespace RDMSServer
                     return Data(new JObject
                     {
                         ["Data"] = Settings(),
-                        ["Connections"] = new JArray(Table("Entries").Properties().Select(p => p.Value).Where(e => SameVault((string)e["RepositoryID"], vault))),
+                        ["Connections"] = new JArray(EntriesOf(vault)),
                     });
                 case "POST connections":
                     JObject saved = Put("Entries", body, "ID");
@@ -254,7 +254,7 @@ namespace RDMSServer
                 return Envelope(NotFound, "No such vault.");
             }
 
-            JToken[] entries = Table("Entries").Properties().Select(p => p.Value).Where(e => SameVault((string)e["RepositoryID"], vault)).ToArray();
+            JToken[] entries = EntriesOf(vault).ToArray();
             JObject root = Node(vault, (string)saved?["Name"], FolderType);
             foreach (JToken entry in entries.Where(e => CredentialTypes.Contains((string)e["ConnectionType"])).OrderBy(e => (string)e["Name"]))
             {
@@ -306,6 +306,9 @@ namespace RDMSServer
                 new XElement("UserName", (string)credentials?.Element("UserName") ?? string.Empty));
             return Data(Encoding.UTF8.GetBytes(details.ToString()));
         }
+
+        private static IEnumerable<JToken> EntriesOf(string vault) =>
+            Table("Entries").Properties().Select(p => p.Value).Where(e => SameVault((string)e["RepositoryID"], vault));
 
         private static bool SameVault(string a, string b) =>
             string.Equals(string.IsNullOrEmpty(a) ? Guid.Empty.ToString() : a, string.IsNullOrEmpty(b) ? Guid.Empty.ToString() : b, StringComparison.OrdinalIgnoreCase);
