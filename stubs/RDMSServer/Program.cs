@@ -1,11 +1,12 @@
 // Stands in for the Remote Desktop Manager Server (RDMS), the server that the program's RDMS data source is a client
 // of (stubs/Daldevel.Server/RDMSWebClient.cs). It listens on 127.0.0.1 at the port given and answers the routes that
-// the program sends for sign-in (one administrator account, named on the command line), entries, vaults, data source
-// settings (legacy security on until others are saved), users, roles and security groups, and the connection log
-// lines that the program writes (a session's opening, its end, the lines of an entry), and, for credential entries of
-// kind DPS, the credential tree of a vault and the user name, domain and password of one entry, with the client's result
-// envelope (Result, ErrorMessage, Data); it keeps what it is sent in a JSON file and answers only with that and the
-// administrator. Any other route is answered with the error "not supported by this stand-in".
+// the program sends for sign-in (one administrator account, named on the command line), entries, vaults (its default
+// one, "Default", first), data source settings (legacy security on until others are saved), users, roles and security
+// groups, and the connection log lines that the program writes (a session's opening, its end, the lines of an entry),
+// and, for credential entries of kind DPS, the credential tree of a vault and the user name, domain and password of one
+// entry, with the client's result envelope (Result, ErrorMessage, Data); it keeps what it is sent in a JSON file and
+// answers only with that and the administrator. Any other route is answered with the error "not supported by this
+// stand-in".
 //   mono RDMSServer.exe PORT STORE.json ADMIN-NAME ADMIN-PASSWORD
 using System;
 using System.Collections.Generic;
@@ -149,9 +150,9 @@ namespace RDMSServer
                     return Data(null);
 
                 case "GET repositories":
-                    return Data(new JArray(Table("Vaults").Properties().Select(p => p.Value)));
+                    return Data(new JArray(new[] { DefaultVault() }.Concat(Table("Vaults").Properties().Select(p => p.Value))));
                 case "GET repositories/{id}":
-                    return Data(Table("Vaults")[id]);
+                    return Data(Guid.Parse(id) == Guid.Empty ? DefaultVault() : Table("Vaults")[id.ToLowerInvariant()]);
                 case "POST repositories":
                     return Put("Vaults", body, "ID");
 
@@ -209,6 +210,9 @@ namespace RDMSServer
             return user;
         }
 
+        /// <summary>The server's default vault, which every server has and whose entries are those saved with no vault.</summary>
+        private static JObject DefaultVault() => new JObject { ["ID"] = Guid.Empty, ["Name"] = "Default" };
+
         /// <summary>The data source settings as last saved; until then, settings that only turn the legacy security on.</summary>
         private static JToken Settings() =>
             store["DataSourceSettings"] ?? "<?xml version=\"1.0\"?><DataSourceSettings><UseLegacySecurity>true</UseLegacySecurity></DataSourceSettings>";
@@ -248,8 +252,8 @@ namespace RDMSServer
         /// </summary>
         private static JObject CredentialTree(string vault)
         {
-            JToken saved = Table("Vaults")[vault.ToLowerInvariant()];
-            if (saved == null && Guid.Parse(vault) != Guid.Empty)
+            JToken saved = Guid.Parse(vault) == Guid.Empty ? DefaultVault() : Table("Vaults")[vault.ToLowerInvariant()];
+            if (saved == null)
             {
                 return Envelope(NotFound, "No such vault.");
             }

@@ -4,6 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using Client.Views.Controls.Dashboard;
+using Client.Views.Dashboard;
+using Client.Windows.Select;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
@@ -94,6 +98,54 @@ namespace RemoteDesktopManager.Tests.DataSources
                 dps.Credentials.DPSCredentialId = credential.ID.ToString();
                 CredentialResolver resolver = CredentialTypeManager.ResolveCredentials(dps, null, CredentialRepositoryDestination.Connection, CredentialResolveMode.Always, true);
                 Assert.Equal(new[] { "rdmuser", "lab", "rdmpass" }, new[] { resolver?.UserName, resolver?.Domain, resolver?.Password });
+            });
+        }
+
+        [Fact]
+        public void VaultPickerShowsTheCurrentVaultSelected()
+        {
+            WithStandIn(port =>
+            {
+                // A server vault that the data source has open, as after a data source switch (its vault list not loaded yet).
+                var vault = new RepositoryEntity { ID = Guid.NewGuid(), Name = "Ops" };
+                Rdms(port).Security.SaveRepository(vault);
+                RDMSConnectionDataSource rdms = Rdms(port);
+                rdms.RepositoryID = vault.IDString;
+                ConnectionManager.DataSource = rdms;
+                RepositoryManager.ResetCache();
+
+                // The dashboard's Vaults button: the Select Repository window opens on the current vault.
+                RepositoryEntity selected = null;
+                ProgramState.AnswerWindows(window =>
+                {
+                    selected = (window as SelectRepositoryWindow)?.Repository;
+                    (window as Gtk.Dialog)?.Respond(Gtk.ResponseType.Cancel);
+                }, ActionManager.ChangeCurrentRepository);
+                Assert.Equal(vault.ID, selected?.ID);
+            });
+        }
+
+        [Fact]
+        public void RootDashboardOffersDataSourceSettingsUnderAdministrationOnTheServerOnly()
+        {
+            WithStandIn(port =>
+            {
+                Client.LayoutTests.Display.Ensure();
+                Client.LayoutTests.GtkInit.Ensure();
+
+                // The root dashboard's Administration section: the Data source settings button shows on the server, not on the local data source.
+                BaseConnectionDataSource local = ConnectionManager.DataSource;
+                ConnectionManager.DataSource = Rdms(port);
+                var dashboard = new DashboardRootView();
+                var admin = (Gtk.Bin)typeof(DashboardRootView).GetField("adminContainer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dashboard);
+                Func<bool> settingsShown = () => (admin.Child as Gtk.Container)?.Children.OfType<DashboardActionItem>().Any(item => ((Gtk.Widget)item.ActionButton).Visible) == true;
+                dashboard.SetControlState();
+                Assert.True(settingsShown());
+
+                ConnectionManager.DataSource = local;
+                dashboard.SetControlState();
+                Assert.False(settingsShown());
+                dashboard.Destroy();
             });
         }
 

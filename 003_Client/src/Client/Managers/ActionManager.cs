@@ -721,7 +721,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static RepositoryEntity SelectRepository(RepositoryEntity current)
         {
-            RepositoryManager.Refresh();
             var window = new SelectRepositoryWindow(RepositoryManager.Repositories, current);
             try
             {
@@ -735,6 +734,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void ChangeCurrentRepository()
         {
+            RepositoryManager.Refresh();
             RepositoryEntity repository = SelectRepository(RepositoryManager.Repository);
             if (repository == null || !RepositoryManager.ChangeRepository(repository.ID))
                 return;

@@ -62,7 +62,7 @@ namespace Client.Windows.Select
                 // Verifies if the repository is the initial selection
                 if (repository.ID == initialSelection?.ID)
                 {
-                    tvRepositories.Selection.SelectIter(iter);
+                    tvRepositories.Selection.SelectIter(modelFilter.ConvertChildIterToIter(iter));
                 }
             }
         }

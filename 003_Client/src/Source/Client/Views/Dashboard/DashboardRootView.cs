@@ -59,6 +59,7 @@ namespace Client.Views.Dashboard
             });
 
             actionContainer.Add(actionList);
+            adminContainer.Add(adminList);
 
             splitView.Add2(SecondaryView);
 
