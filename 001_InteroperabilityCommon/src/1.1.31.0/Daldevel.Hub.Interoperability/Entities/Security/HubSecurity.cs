@@ -70,7 +70,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Security
             var assetRepositorySecurity = new AssetElementSecurity(assetPermissions)
             {
                 SecurityRightKeys = securityRightKeys,
-                SecurityOverride = SecurityRoleOverride.Inherit
+                SecurityOverride = SecurityOverride
             };
 
             return assetRepositorySecurity;
@@ -83,7 +83,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Security
         /// <returns></returns>
         private AssetPermission[] ToAssetPermissions(List<Permission> permissions)
         {
-            AssetPermission[] assetPermissions = Permissions.Where(p => p.Users.Count > 0).Select(permission => new AssetPermission
+            AssetPermission[] assetPermissions = Permissions.Where(p => p.Users.Count > 0 || p.Roles?.Any() == true).Select(permission => new AssetPermission
                 {
                     SecurityRightKey = permission.SecurityRightKey.ToString(),
                     Roles = permission.Roles,
