@@ -143,6 +143,23 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
                 new AssetProperty("!Host", AssetPropertyType.String, Host),
                 new AssetProperty("!Port", AssetPropertyType.NoDataEntry | AssetPropertyType.Integer, Port),
                 new AssetProperty("!UseVNCPwd", AssetPropertyType.Boolean, UseVNCPwd),
+                new AssetProperty("!Fullscreen", AssetPropertyType.Boolean, Fullscreen),
+                new AssetProperty("!Scaled", AssetPropertyType.Boolean, Scaled),
+                new AssetProperty("!ColorDepth", AssetPropertyType.Integer, ColorDepth),
+                new AssetProperty("!ViewOnly", AssetPropertyType.Boolean, ViewOnly),
+                new AssetProperty("!ReqSSession", AssetPropertyType.Boolean, ReqSSession),
+                new AssetProperty("!DisClip", AssetPropertyType.Boolean, DisClip),
+                new AssetProperty("!ShowStatWd", AssetPropertyType.Boolean, ShowStatWd),
+                new AssetProperty("!HideToolStrip", AssetPropertyType.Boolean, HideToolStrip),
+                new AssetProperty("!CursorMode", AssetPropertyType.Integer, CursorMode),
+                new AssetProperty("!Emul3BTN", AssetPropertyType.Boolean, Emul3BTN),
+                new AssetProperty("!SwapButtons", AssetPropertyType.Boolean, SwapButtons),
+                new AssetProperty("!TrMouseMove", AssetPropertyType.Boolean, TrMouseMove),
+                new AssetProperty("!Encoding", AssetPropertyType.Integer, Encoding),
+                new AssetProperty("!CusCompLvl", AssetPropertyType.Integer, CusCompLvl),
+                new AssetProperty("!JpegCompLvl", AssetPropertyType.Integer, JpegCompLvl),
+                new AssetProperty("!ProxyHost", AssetPropertyType.String, ProxyHost ?? ""),
+                new AssetProperty("!Keyboard", AssetPropertyType.Integer, Keyboard),
             };
 
             assetEntry.Properties = properties.ToArray();
