@@ -71,6 +71,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
             {
                 new AssetProperty("!Target", AssetPropertyType.String, Target),
                 new AssetProperty("!PrefAuthType", AssetPropertyType.Integer, PrefAuthType),
+                new AssetProperty("!Scaled", AssetPropertyType.Boolean, Scaled),
             };
 
             assetEntry.Properties = properties.ToArray();
