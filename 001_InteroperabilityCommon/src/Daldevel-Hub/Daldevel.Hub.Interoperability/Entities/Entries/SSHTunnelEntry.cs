@@ -212,6 +212,21 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
             properties.Add(new AssetProperty("!PKPP", AssetPropertyType.EncryptedString, PrivateKeyPassPhrase));
             properties.Add(new AssetProperty("!PKPromptForPP", AssetPropertyType.Boolean, PrivateKeyPromptForPassPhrase));
             properties.Add(new AssetProperty("!PKType", AssetPropertyType.Int64, PrivateKeyType));
+            properties.Add(new AssetProperty("!AllowAgentForwa", AssetPropertyType.Boolean, AllowAgentForwa));
+            properties.Add(new AssetProperty("!AlwaysAcceptFin", AssetPropertyType.Int64, AlwaysAcceptFin));
+            properties.Add(new AssetProperty("!DcAction", AssetPropertyType.Int64, DcAction));
+            properties.Add(new AssetProperty("!GssApiAuthentic", AssetPropertyType.Boolean, GssApiAuthentic));
+            properties.Add(new AssetProperty("!EnableLogging", AssetPropertyType.Boolean, EnableLogging));
+            properties.Add(new AssetProperty("!EnableTCPKeepal", AssetPropertyType.Boolean, EnableTCPKeepal));
+            properties.Add(new AssetProperty("!HideOnCon", AssetPropertyType.Boolean, HideOnCon));
+            properties.Add(new AssetProperty("!InternetProtoco", AssetPropertyType.Int64, InternetProtoco));
+            properties.Add(new AssetProperty("!TCPKeepaliveInt", AssetPropertyType.Int64, TCPKeepaliveInt));
+            properties.Add(new AssetProperty("!LogPath", AssetPropertyType.String, LogPath));
+            properties.Add(new AssetProperty("!NoShell", AssetPropertyType.Boolean, NoShell));
+            properties.Add(new AssetProperty("!ReconnectDelay", AssetPropertyType.Int64, ReconnectDelay));
+            properties.Add(new AssetProperty("!ShowLogs", AssetPropertyType.Boolean, ShowLogs));
+            properties.Add(new AssetProperty("!TryAgent", AssetPropertyType.Boolean, TryAgent));
+            properties.Add(new AssetProperty("!Verbose", AssetPropertyType.Boolean, Verbose));
             
             asset.Properties = properties.ToArray();
             
