@@ -162,6 +162,9 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
             properties.Add(new AssetProperty("!ProxyIncludeLoc", AssetPropertyType.Boolean, ProxyIncludeLocaleHostConnection));
             properties.Add(new AssetProperty("!ProxyDnsLookup", AssetPropertyType.ProxyDnsLookup, ProxyDnsLookup));
             properties.Add(new AssetProperty("!ProxyConCmd", AssetPropertyType.String, ProxyCommand));
+            properties.Add(new AssetProperty("!InternetProt", AssetPropertyType.Int64, InternetProt));
+            properties.Add(new AssetProperty("!TcpKeepAlive", AssetPropertyType.Boolean, TcpKeepAlive));
+            properties.Add(new AssetProperty("!Verbose", AssetPropertyType.Boolean, Verbose));
             asset.Properties = properties.ToArray();
             
             return asset;
