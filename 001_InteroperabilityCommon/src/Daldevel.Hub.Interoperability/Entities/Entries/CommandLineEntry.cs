@@ -92,7 +92,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
                 case "!RunAsPromptCred": RunAsPromptCred = p.BooleanValues.First(); break;
                 case "!CredentialSrc": CredentialSrc = p.IntegerValues.First(); break;
                 case "!NetOnly": NetOnly = p.BooleanValues.First(); break;
-                default: return false;
+                default: break;
             }
 
             return true;
@@ -148,7 +148,19 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
                 new AssetProperty("!Param2Label", AssetPropertyType.String, Param2Label),
                 new AssetProperty("!Param3Label", AssetPropertyType.String, Param3Label),
                 new AssetProperty("!Param4Label", AssetPropertyType.String, Param4Label),
-                new AssetProperty("!Param5Label", AssetPropertyType.String, Param5Label)
+                new AssetProperty("!Param5Label", AssetPropertyType.String, Param5Label),
+                new AssetProperty("!CaptureOutMode", AssetPropertyType.Integer, CaptureOutMode),
+                new AssetProperty("!ExecMode", AssetPropertyType.Integer, ExecMode),
+                new AssetProperty("!CaptureOutFP", AssetPropertyType.String, CaptureOutFP),
+                new AssetProperty("!RunAsAdmin", AssetPropertyType.Bool, RunAsAdmin),
+                new AssetProperty("!Run64Bits", AssetPropertyType.Bool, Run64Bits),
+                new AssetProperty("!UseShellExec", AssetPropertyType.Bool, UseShellExec),
+                new AssetProperty("!CmdLineWaitExit", AssetPropertyType.Bool, CmdLineWaitExit),
+                new AssetProperty("!RunAsUserName", AssetPropertyType.String, RunAsUserName),
+                new AssetProperty("!RunAsDomain", AssetPropertyType.String, RunAsDomain),
+                new AssetProperty("!RunAsPromptCred", AssetPropertyType.Bool, RunAsPromptCred),
+                new AssetProperty("!CredentialSrc", AssetPropertyType.Integer, CredentialSrc),
+                new AssetProperty("!NetOnly", AssetPropertyType.Bool, NetOnly)
             }.ToList().ToArray();
 
             return assetEntry;
