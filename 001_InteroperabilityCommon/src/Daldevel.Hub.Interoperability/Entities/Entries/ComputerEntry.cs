@@ -32,7 +32,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
                 }
                 else
                 {
-                    return false;
+                    return true;
                 }
                 return true;
             });
