@@ -184,6 +184,21 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
             assetProperties.Add(new AssetProperty("!PKPP", AssetPropertyType.ProtectedString, PrivateKeyPassPhrase));
             assetProperties.Add(new AssetProperty("!PKPromptForPP", AssetPropertyType.Boolean, PrivateKeyPromptForPassPhrase));
             assetProperties.Add(new AssetProperty("!PKType", AssetPropertyType.Integer, PrivateKeyType));
+            assetProperties.Add(new AssetProperty("!InternetProtoco", AssetPropertyType.Integer, InternetProtoco));
+            assetProperties.Add(new AssetProperty("!DcAction", AssetPropertyType.Integer, TerminalDisconnectAction));
+            assetProperties.Add(new AssetProperty("!ReconnectDelay", AssetPropertyType.Integer, ReconnectDelay));
+            assetProperties.Add(new AssetProperty("!EnableLogging", AssetPropertyType.Boolean, EnableLogging));
+            assetProperties.Add(new AssetProperty("!LogPath", AssetPropertyType.String, LogPath));
+            assetProperties.Add(new AssetProperty("!Verbose", AssetPropertyType.Boolean, Verbose));
+            assetProperties.Add(new AssetProperty("!ShowLogs", AssetPropertyType.Boolean, ShowLogs));
+            assetProperties.Add(new AssetProperty("!HideOnCon", AssetPropertyType.Boolean, HideOnCon));
+            assetProperties.Add(new AssetProperty("!GssApiAuth", AssetPropertyType.Boolean, GssApiAuth));
+            assetProperties.Add(new AssetProperty("!TCPKeepaliveInt", AssetPropertyType.Integer, TCPKeepaliveInt));
+            assetProperties.Add(new AssetProperty("!EnableTCPKeepal", AssetPropertyType.Boolean, EnableTCPKeepal));
+            assetProperties.Add(new AssetProperty("!AlwaysAcceptFin", AssetPropertyType.Integer, AlwaysAcceptFin));
+            assetProperties.Add(new AssetProperty("!TryAgent", AssetPropertyType.Boolean, TryAgent));
+            assetProperties.Add(new AssetProperty("!AllowAgentForwa", AssetPropertyType.Boolean, AllowAgentForwa));
+            assetProperties.Add(new AssetProperty("!NoShell", AssetPropertyType.Boolean, NoShell));
 
             assetEntry.Properties = assetProperties.ToArray();
 
