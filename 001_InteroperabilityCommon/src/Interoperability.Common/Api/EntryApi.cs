@@ -25,7 +25,7 @@ namespace Daldevel.Hub.Interoperability.Api
         public InfoDataEntity<AssetEntry> Get(Guid entryID, GetEntryQueryArguments args = null)
         {
             var queryArgs = QueryArguments.ToQueryString(args);
-            var routePrefixId = string.Format(CultureInfo.InvariantCulture, "/hub/v1/entries/{0}{1}/rdm", entryID, queryArgs);
+            var routePrefixId = string.Format(CultureInfo.InvariantCulture, "/hub/v1/entries/{0}/rdm{1}", entryID, queryArgs);
             return RestClient.GetInfoDataRequest<AssetEntry>(routePrefixId);
         }
 
