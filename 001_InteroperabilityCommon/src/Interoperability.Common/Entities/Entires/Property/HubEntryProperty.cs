@@ -56,7 +56,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries.Property
                 txt += "Domain: " + Domain + ", ";
 
             if (Password != null && Password != string.Empty)
-                txt += "Password: " + Password + " , ";
+                txt += "Password: ******** , ";
 
             if (SourceCredentialID != Guid.Empty)
                 txt += "SourceCredentialId: " + SourceCredentialID.ToString() + " , ";
