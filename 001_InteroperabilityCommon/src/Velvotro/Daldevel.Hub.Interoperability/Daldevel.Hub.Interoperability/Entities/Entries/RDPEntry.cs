@@ -78,7 +78,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
                         KeybrdHook = p.IntegerValues.First();
                         break;
                     case "!NwLvlAuth":
-                        NwLvlAuth = p.BooleanValues.First();
+                        EnableNetworkLevelAuthentication = NwLvlAuth = p.BooleanValues.First();
                         break;
                     case "!PersBitmapCache":
                         PersBitmapCache =p.BooleanValues.First();
