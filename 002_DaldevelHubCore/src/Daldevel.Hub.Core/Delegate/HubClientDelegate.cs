@@ -92,6 +92,11 @@ namespace Daldevel.Hub.Core.Delegate
 
             (var refreshToken, var accessToken) = await RefreshTokenWithoutAuthenticationContext(lucidAuthInformation.LucidContext.Tokens.RefreshToken);
 
+            if (string.IsNullOrEmpty(accessToken))
+            {
+                return response;
+            }
+
             lucidAuthInformation.LucidContext.Tokens.AccessToken = accessToken;
             lucidAuthInformation.LucidContext.Tokens.RefreshToken = refreshToken;
 
