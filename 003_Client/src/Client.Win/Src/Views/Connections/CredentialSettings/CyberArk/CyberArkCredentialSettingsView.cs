@@ -202,6 +202,8 @@ namespace Client.Views.Connections.CredentialSettings
 
                     credentialsConnection.Credentials.CyberArkKeywords = account.Name;
                     credentialsConnection.Credentials.CyberArkAccountID = account.ID;
+                    this.txtAccount.Text = account.Name;
+                    this.accountID = account.ID;
                 }
             }
             finally
