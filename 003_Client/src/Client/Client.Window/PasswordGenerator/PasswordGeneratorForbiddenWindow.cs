@@ -82,7 +82,15 @@ namespace Client.Windows.PasswordGenerator
                 {
                     path += ".pwd";
                 }
-                File.WriteAllLines(path, txtForbidden.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+                try
+                {
+                    File.WriteAllLines(path, txtForbidden.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+                }
+                catch (Exception e)
+                {
+                    LogManager.LogSilentError(e);
+                    Daldevel.RemoteDesktopManager.Managers.UIManager.ShowErrorMessage(e.Message, null, null);
+                }
             }
             dialog.Destroy();
         }
