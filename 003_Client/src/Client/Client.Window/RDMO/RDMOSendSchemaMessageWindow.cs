@@ -25,6 +25,7 @@ namespace Client.Windows.RDMO
         private readonly TextView txtViewDetails;
 
         private EmailInfo emailInfo;
+        private bool isEmailInfoAdapted;
 
         public RDMOSendSchemaMessageWindow(EmailInfo emailInfo, string body, IWindow window) : this(emailInfo, body, window, BuilderHelper.CreateBuilder("Windows.RDMO.RDMOSendSchemaMessageWindow"))
         {
@@ -45,6 +46,10 @@ namespace Client.Windows.RDMO
                 this.emailInfo.Name = arrCompany[1];
             }
 
+            txtEmail.Text = this.emailInfo.Email.NullToEmpty();
+            txtName.Text = this.emailInfo.Name.NullToEmpty();
+            txtCompany.Text = this.emailInfo.CompanyName.NullToEmpty();
+
             if (!string.IsNullOrEmpty(body))
             {
                 this.emailInfo.Message = body;
@@ -58,6 +63,12 @@ namespace Client.Windows.RDMO
         {
             get
             {
+                if (isEmailInfoAdapted)
+                {
+                    return emailInfo;
+                }
+                isEmailInfoAdapted = true;
+
                 emailInfo.Email = (emailInfo.Email).NullToEmpty().Trim();
 
                 if (!string.IsNullOrEmpty(emailInfo.CompanyName) && !string.IsNullOrEmpty(emailInfo.Name))
@@ -109,6 +120,7 @@ namespace Client.Windows.RDMO
                 emailInfo.Name = txtName.Text;
                 emailInfo.CompanyName = txtCompany.Text;
                 emailInfo.Message = txtViewDetails.Buffer.Text;
+                isEmailInfoAdapted = false;
                 Respond(ResponseType.Accept);
                 Hide();
             }
