@@ -42,7 +42,11 @@ namespace Client.Windows.TwoFactorAuthentication
             set => txtAccount.Text = value;
         }
 
-        public bool TrustThisDevice { get; set; }
+        public bool TrustThisDevice
+        {
+            get => chkTrustDevice.Active;
+            set => chkTrustDevice.Active = value;
+        }
 
         private void OnKeyChange(object sender, EventArgs args)
         {
