@@ -49,6 +49,7 @@ namespace Client.Windows.TwoFactorAuthentication
         private void OnPreConfiguredCheck(object sender, EventArgs args)
         {
             CanConfigureLater = chkPreConfigured.Active;
+            butSave.Sensitive = CanConfigureLater || !string.IsNullOrEmpty(txtYubikey.Text);
         }
 
         private void OnSave(object sender, EventArgs args)
