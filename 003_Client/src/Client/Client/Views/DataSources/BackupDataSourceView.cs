@@ -216,7 +216,7 @@ namespace Client.Views.DataSources
 
             if (dlg.Run() == (int)ResponseType.Accept)
             {
-                txtFolder.Text = dlg.CurrentFolder;
+                txtFolder.Text = dlg.Filename;
             }
 
             dlg.Destroy();
