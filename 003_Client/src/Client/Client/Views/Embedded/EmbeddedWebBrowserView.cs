@@ -48,6 +48,14 @@ namespace Client.Views.Embedded
                 delayedRefreshTimer.Start();
             }
 
+            Destroyed += (sender, args) =>
+            {
+                autoRefreshTimer?.Stop();
+                autoRefreshTimer?.Dispose();
+                delayedRefreshTimer?.Stop();
+                delayedRefreshTimer?.Dispose();
+            };
+
             Add(webView);
         }
 
@@ -81,13 +89,13 @@ namespace Client.Views.Embedded
 
         private void AutoRefreshTimer_Tick(object sender, EventArgs args)
         {
-            webView.ReloadPage(false);
+            Gtk.Application.Invoke(delegate { webView.ReloadPage(false); });
         }
 
         private void DelayedRefreshTimer_Tick(object sender, EventArgs e)
         {
             delayedRefreshTimer.Stop();
-            webView.ReloadPage(false);
+            Gtk.Application.Invoke(delegate { webView.ReloadPage(false); });
         }
 
         private bool LoadChangedHandler(Client.Controls.WebView.LoadChangedStruct evnt)
