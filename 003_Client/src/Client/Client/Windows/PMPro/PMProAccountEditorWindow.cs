@@ -114,7 +114,9 @@ namespace Client.Windows.PMPro
 
         private void OnBrowse(object sender, EventArgs args)
         {
-            UIManager.SelectHost();
+            var host = UIManager.SelectHost();
+            if (!string.IsNullOrEmpty(host))
+                txtWorkstation.Text = host;
         }
 
         private void OnOk(object sender, EventArgs args)
