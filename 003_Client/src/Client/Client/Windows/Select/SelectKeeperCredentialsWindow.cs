@@ -43,7 +43,7 @@ namespace Client.Windows.Select
 
             public void AddChildren(KeeperNode child)
             {
-                if (children.All(c => c.Name != child.Name))
+                if (!children.Contains(child))
                 {
                     children.Add(child);
                 }
@@ -177,7 +177,10 @@ namespace Client.Windows.Select
         {
             Gtk.ITreeModel model;
             Gtk.TreeIter selectedIter;
-            tvCredTree.Selection.GetSelected(out model, out selectedIter);
+            if (!tvCredTree.Selection.GetSelected(out model, out selectedIter))
+            {
+                return false;
+            }
 
             var node = (KeeperNode)model.GetValue(selectedIter, 1);
             var record = credentialsList.FirstOrDefault(k => k.Uid == node.Uid);
@@ -208,6 +211,7 @@ namespace Client.Windows.Select
             else
             {
                 Daldevel.RemoteDesktopManager.Kernel.UIService.ShowErrorMessage(MsgResources.ConnectionFailed);
+                credentialsList = new KeeperRecord[0];
             }
         }
 
