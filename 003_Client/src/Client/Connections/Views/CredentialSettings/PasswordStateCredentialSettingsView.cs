@@ -274,7 +274,7 @@ namespace Client.Views.Connections.CredentialSettings
                     return lastKeyCheckValue;
                 }
 
-                lastKeyCheckCredential = connection.Credentials.Clone();
+                lastKeyCheckCredential = Credentials;
                 var reader = new PasswordstateReader(lastKeyCheckCredential);
                 var type = reader.GetRDMAPIKeyType();
                 lastKeyCheckValue = type.IsPasswordListKey;
