@@ -106,14 +106,14 @@ namespace Client.Views.Connections.DataEntrySettings
 
                 foreach (string group in groups.Select(conn => conn.Group).Distinct().ToArray())
                 {
-                    if (group.EndsWith(connection.Name))
+                    if (connection.Name != string.Empty && group.EndsWith(connection.Name))
                     {
                         continue;
                     }
 
                     var iter = folderStore.AppendValues(group);
                     
-                    if (group == selectedGroup)
+                    if (group == (selectedGroup ?? connection.Group))
                     {
                         cbFolderList.SetActiveIter(iter);
                     }
