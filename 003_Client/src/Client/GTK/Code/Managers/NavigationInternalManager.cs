@@ -151,7 +151,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				return;
 
 			var connection = FindConnection(session);
-			UIService.FrmMain.SelectDataSource(new Guid(dataSource));
+			if (!string.IsNullOrEmpty(dataSource))
+				UIService.FrmMain.SelectDataSource(new Guid(dataSource));
 			((IConnectionSource)UIService.FrmMain).SelectConnection(connection);
 		}
 
