@@ -301,7 +301,12 @@ namespace Client
                 return;
 
             if (addExtension && filter != null && filter.Length > 0 && string.IsNullOrEmpty(Path.GetExtension(file)))
+            {
                 file += "." + filter[0];
+                if (showOverwritePrompt && File.Exists(file)
+                    && RunMessage(MessageType.Warning, ButtonsType.YesNo, null, string.Format("The file \"{0}\" already exists. Do you want to replace it?", Path.GetFileName(file)), ResponseType.No) != ResponseType.Yes)
+                    return;
+            }
 
             onClosed?.Invoke(file);
         }
