@@ -229,8 +229,10 @@ namespace Client
                 var dontShowAgain = new CheckButton(UIResources.chkDontShowThisMessageAgain) { Name = "chkDontShowThisMessageAgain" };
                 dialog.ContentArea.PackEnd(dontShowAgain, false, false, 6);
                 dontShowAgain.Show();
+                bool dontShow = false;
+                dontShowAgain.Toggled += (sender, args) => dontShow = dontShowAgain.Active;
                 RunDialog(dialog);
-                return (ISystemMessageResult)new SystemMessageResult { DontShowMessageAgain = dontShowAgain.Active };
+                return (ISystemMessageResult)new SystemMessageResult { DontShowMessageAgain = dontShow };
             });
         }
 
