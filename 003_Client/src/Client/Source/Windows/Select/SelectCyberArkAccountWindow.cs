@@ -229,9 +229,10 @@ namespace Client.Windows.Select
 
 			ThreadManager.Invoke(() =>
 				{
+					tsCredentials.Clear();
 					foreach (var safe in filteredSafes)
 					{
-						tsCredentials.AppendValues(safe.Safe.SafeName, safe);
+						this.AddChildNodes(safe.Children, tsCredentials.AppendValues(safe.Safe.SafeName, safe));
 					}
 				}, false, false
 			);
