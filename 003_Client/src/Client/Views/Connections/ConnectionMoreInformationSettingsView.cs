@@ -200,7 +200,7 @@ namespace Client.Views.Connections
                 {
                     if (tag.Contains(" "))
                     {
-                        newTags += string.Format("{0}" + tag + "{0}", '"') + " ";
+                        newTags += string.Format("{0}{1}{0}", '"', tag) + " ";
                     }
                     else
                     {
