@@ -423,7 +423,7 @@ namespace Client.Views.Connections.ConnectionSettings
 			}
 			foreach (string strGroup in allowAddEntriesGroups.Select((conn) => conn.Group).Distinct().ToArray())
 			{
-				if (strGroup.EndsWith(connection.Name)) // Exclude itself as group
+				if (!string.IsNullOrEmpty(connection.Name) && (strGroup == connection.Name || strGroup.EndsWith("\\" + connection.Name))) // Exclude itself as group
 					continue;
 				
 				var groupIter = groupStore?.AppendValues(strGroup) ?? TreeIter.Zero;
