@@ -438,6 +438,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
             string name = mode == WebBrowserHtmlProfile.Mobile ? "mobile" : "default";
 
+            stkDomain.VisibleChildName = name;
             stkForm.VisibleChildName = name;
             stkLoginButton.VisibleChildName = name;
             stkOTP.VisibleChildName = name;
