@@ -181,8 +181,9 @@ namespace Client.Views.Connections.CredentialSettings
                 return false;
             }
 
-            if (!cbUsername.GetActiveIter(out TreeIter selected))
+            if (!cbUsername.GetActiveIter(out TreeIter selected) && !chkAlwaysPromptMyAccountSettingsList.Active)
             {
+                UIService.ShowErrorMessage(MsgResources.TheUserNameIsRequired);
                 return false;
             }
 
