@@ -160,7 +160,8 @@ namespace Client.Views.Controls
                     if (connection == null)
                     {
                         Connection[] grpCons = this.GetGroupConnections(this.Model, iter, true);
-                        myCons.Add(grpCons[0]);
+                        if (grpCons.Length != 0)
+                            myCons.Add(grpCons[0]);
                     }
                     else if (!myCons.Exists(c => c == connection) && connection.ConnectionType != ConnectionType.Group)
                         myCons.Add(connection);
@@ -525,7 +526,7 @@ namespace Client.Views.Controls
 
         public void BeginRename()
         {
-            connectionToRename = this.CurrentSelection[0];
+            connectionToRename = this.CurrentSelection.FirstOrDefault();
 
             if (connectionToRename == null)
                 return;
@@ -1426,7 +1427,7 @@ namespace Client.Views.Controls
                 if (!string.IsNullOrEmpty(this.CustomFilterString))
                 {
                     var lower = FilterManager.ToCaseInsensitiveFilter(this.CustomFilterString);
-                    if (FilterManager.ToCaseInsensitiveFilter(connection.Name).Contains(lower))
+                    if (connection != null && FilterManager.ToCaseInsensitiveFilter(connection.Name).Contains(lower))
                         return true;
 
                     return false;
@@ -1534,11 +1535,10 @@ namespace Client.Views.Controls
             if (!this.ShiftPressed && this.isClickWaiting && arg.Event.Button == 1 && this.Selection.GetSelectedRows().Length > 1)
             {
                 this.GetPathAtPos((int)arg.Event.X, (int)arg.Event.Y, out var tPath);
-                if (this.Selection.PathIsSelected(tPath))
+                this.Selection.SelectFunction = (selection, model, treePath, selected) => true;
+                this.isClickWaiting = false;
+                if (tPath != null && this.Selection.PathIsSelected(tPath))
                 {
-                    this.Selection.SelectFunction = (selection, model, treePath, selected) => true;
-                    this.isClickWaiting = false;
-
                     if (UIService.ControlPressed)
                         this.Selection.UnselectPath(tPath);
                     else
