@@ -14,12 +14,15 @@ namespace Client.Views.Controls.Editor
         private readonly Stack<Edit> undoStack = new Stack<Edit>();
         private bool replaying;
         private bool replacing;
+        private int userActions;
 
         public UndoRedoTextView(IntPtr raw)
             : base(raw)
         {
             this.Buffer.InsertText += this.OnInsertText;
             this.Buffer.DeleteRange += this.OnDeleteRange;
+            this.Buffer.UserActionBegun += (sender, args) => this.userActions++;
+            this.Buffer.UserActionEnded += (sender, args) => this.userActions--;
         }
 
         public void Redo()
@@ -67,6 +70,7 @@ namespace Client.Views.Controls.Editor
             }
         }
 
+        [GLib.ConnectBefore]
         private void OnDeleteRange(object sender, DeleteRangeArgs args)
         {
             if (this.replaying)
@@ -74,7 +78,7 @@ namespace Client.Views.Controls.Editor
                 return;
             }
 
-            if (args.Start.Offset == 0 && args.End.Offset == this.Buffer.CharCount)
+            if (this.userActions == 0 && args.Start.Offset == 0 && args.End.Offset == this.Buffer.CharCount)
             {
                 // The whole text goes: the buffer is being replaced (Buffer.Text), the history starts again and the
                 // text put in its place in the same go is not an edit.
@@ -88,6 +92,7 @@ namespace Client.Views.Controls.Editor
             this.Record(new Edit(false, args.Start.Offset, this.Buffer.GetText(args.Start, args.End, true)));
         }
 
+        [GLib.ConnectBefore]
         private void OnInsertText(object sender, InsertTextArgs args)
         {
             if (this.replaying || this.replacing)
