@@ -528,7 +528,7 @@ namespace Client.Views.Controls.WaykNow
             nowInput.ToggleViewOnlyMode();
         }
 
-        public bool ViewOnlyMode => !nowInput.GetViewOnlyMode();
+        public bool ViewOnlyMode => nowInput.GetViewOnlyMode();
 
         public void SendActionEvent(NowInputActionFlags flags, NowInputAction code)
         {
