@@ -589,7 +589,7 @@ namespace Client.Views.DataSources
                 loginMode = (SqlServerLoginMode)this.cbLogin.Model.GetValue(iter, 1);
                 this.dataSource.LoginMode = loginMode;
                 this.butCustomLogin.Visible = loginMode == SqlServerLoginMode.CustomizeLogin;
-                this.dataSource.UseDBLogin = loginMode == SqlServerLoginMode.CustomizeLogin;
+                this.useDBLogin = this.dataSource.UseDBLogin = loginMode == SqlServerLoginMode.CustomizeLogin;
             }
         }
 
