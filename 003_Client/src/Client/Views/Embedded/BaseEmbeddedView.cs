@@ -210,7 +210,7 @@ namespace Client.Views.Embedded
 		{
 			backgroundWorkerConnect = new BackgroundWorker
 			{
-				WorkerSupportsCancellation = false
+				WorkerSupportsCancellation = true
 			};
 			backgroundWorkerConnect.DoWork += Background_Connect;
 			backgroundWorkerConnect.RunWorkerCompleted += Background_ConnectCompleted;
