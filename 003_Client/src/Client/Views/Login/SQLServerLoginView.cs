@@ -64,7 +64,7 @@ namespace Client.Views.Login
             txtUsername.Text = UserName;
             txtDatabase.Text = database;
             txtPassword.Text = Password;
-            txtUsername.Sensitive = string.IsNullOrEmpty(UserName);
+            txtUsername.Sensitive = UserNameEditable || string.IsNullOrEmpty(UserName);
             txtDatabase.Sensitive = string.IsNullOrEmpty(database);
             txtPassword.Sensitive = string.IsNullOrEmpty(Password);
 
@@ -76,6 +76,7 @@ namespace Client.Views.Login
         }
         void OnCancel(object sender, EventArgs args)
         {
+            Cancel = true;
             Respond(ResponseType.Cancel);
             Hide();
         }
