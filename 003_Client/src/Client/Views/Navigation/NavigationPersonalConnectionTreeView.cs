@@ -28,8 +28,8 @@ namespace Client.Views.Navigation
             ConnectionTree.OnRightClick += OnRightClick;
             ConnectionTree.OnSelectionChange += OnSelectionChange;
 
-            if (!OptionManager.Options.DisableDragAndDrop || SecurityManager.CustomSecurity.AllowDragAndDrop
-                || !ConnectionManager.DataSourceSettings.DisableDragAndDrop || !PolicyManager.Policy.DisableDragAndDrop)
+            if (!OptionManager.Options.DisableDragAndDrop && SecurityManager.CustomSecurity.AllowDragAndDrop
+                && !ConnectionManager.DataSourceSettings.DisableDragAndDrop && !PolicyManager.Policy.DisableDragAndDrop)
                 ConnectionTree.EnableDragDrop();
         }
 
