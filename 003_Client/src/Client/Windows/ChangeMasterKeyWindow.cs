@@ -104,6 +104,7 @@ namespace Client.Windows
         private void OnMasterKeyChanged(object sender, EventArgs args)
         {
             SetPasswordStrength(txtMasterKey.Text);
+            OnReEnteredPasswordChanged(sender, args);
         }
 
         private void OnReEnteredPasswordChanged(object sender, EventArgs args)
