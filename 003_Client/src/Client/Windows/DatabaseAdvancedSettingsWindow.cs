@@ -94,7 +94,7 @@ namespace Client.Windows
 
             foreach (string setting in value.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                string[] item = setting.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] item = setting.Split(new char[] { '=' }, 2, StringSplitOptions.None);
                 settings.Add(item[0], item[1]);
             }
 
