@@ -90,7 +90,7 @@ namespace Client.Windows.Select
 				if (record.PasswordName.ToUpper().Contains(txtSearch.Text.ToUpper()))
 				{
 					storeTeamPass.AppendValues(GetGroupNode(record.VaultName, rootNode),
-						record.PrivatePassword,
+						record.PasswordName,
 						ImageResources.RibbonCredentialsSmall,
 						record);
 				}
