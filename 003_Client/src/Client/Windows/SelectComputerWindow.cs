@@ -43,7 +43,7 @@ namespace Client.Windows
                 switch (OptionService.SelectHostByOption)
                 {
                     case HostValue.IP:
-                        row.TryGetValue("Address", out object address);
+                        row.TryGetValue("IP", out object address);
                         return (string)address;
 
                     case HostValue.Computer:
@@ -209,9 +209,17 @@ namespace Client.Windows
                 if (args.Reply.Status == IPStatus.Success)
                 {
                     Console.WriteLine("Ping Successful for " + args.Reply.Address);
-                    IPHostEntry hostEntry = Dns.GetHostEntry(args.Reply.Address);
+                    string hostName;
+                    try
+                    {
+                        hostName = Dns.GetHostEntry(args.Reply.Address).HostName;
+                    }
+                    catch (System.Net.Sockets.SocketException)
+                    {
+                        hostName = string.Empty;
+                    }
                     // The replies come on pool threads; the list is GTK's, changed on the user interface thread only.
-                    ThreadManager.Invoke(() => AddHost(new object[] { hostEntry.HostName ?? string.Empty, string.Empty, args.Reply.Address.ToString() , string.Empty}));
+                    ThreadManager.Invoke(() => AddHost(new object[] { hostName ?? string.Empty, string.Empty, args.Reply.Address.ToString() , string.Empty}));
                    
                     return;
                 }
