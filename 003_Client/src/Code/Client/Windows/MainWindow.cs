@@ -707,7 +707,7 @@ namespace Client.Windows
                 return;
 
             var container = this.tabContainer.CurrentPageWidget as Interfaces.IFormConnectionContainer;
-            if (container == null)
+            if (container?.EmbeddedView == null)
                 return;
 
             if (this.connectionTreeView.ConnectionTree.CurrentConnection?.ID == container.EmbeddedView?.Connection?.ID)
