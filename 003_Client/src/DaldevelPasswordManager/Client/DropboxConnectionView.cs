@@ -207,9 +207,33 @@ namespace Client.Views.DataSources
 
             LoadLocalPaths();
             cbLocalPath.Active = 0;
+            SelectLocalPath(dataSource.LocalPath);
         }
 
-        private void OnBtnValidateDropBoxClicked(object sender, EventArgs args)
+        private void SelectLocalPath(string localPath)
+        {
+            if (String.IsNullOrEmpty(localPath))
+            {
+                return;
+            }
+
+            TreeIter iter;
+            if (cbLocalPath.Model.GetIterFirst(out iter))
+            {
+                do
+                {
+                    if (localPath == cbLocalPath.Model.GetValue(iter, 0) as string)
+                    {
+                        cbLocalPath.SetActiveIter(iter);
+                        return;
+                    }
+                } while (cbLocalPath.Model.IterNext(ref iter));
+            }
+
+            cbLocalPath.SetActiveIter(((Gtk.ListStore)cbLocalPath.Model).AppendValues(localPath));
+        }
+
+        private async void OnBtnValidateDropBoxClicked(object sender, EventArgs args)
         {
             while (!DropBoxConnectionDataSource.ValidateAccessToken(this.dataSource.UserToken))
             {
@@ -220,12 +244,21 @@ namespace Client.Views.DataSources
                 }
             }
 
-            Dropbox.Api.Users.FullAccount account = DropBoxManager.GetDropBoxClient(this.dataSource.UserToken).Users.GetCurrentAccountAsync()
-                .Result;
-            this.dataSource.Email = account.Email;
-            this.txtEmail.Text = dataSource.Email;
+            try
+            {
+                Dropbox.Api.Users.FullAccount account = await DropBoxManager.GetDropBoxClient(this.dataSource.UserToken).Users.GetCurrentAccountAsync();
+                Gtk.Application.Invoke(delegate
+                {
+                    this.dataSource.Email = account.Email;
+                    this.txtEmail.Text = dataSource.Email;
 
-            SetAccountStatus();
+                    SetAccountStatus();
+                });
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogSilentError(ex);
+            }
         }
 
         private void SetAccountStatus()
