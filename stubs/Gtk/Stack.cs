@@ -28,6 +28,7 @@ namespace Gtk
         [DllImport(Native.Gtk)] private static extern void gtk_stack_set_visible_child(IntPtr stack, IntPtr child);
         [DllImport(Native.Gtk)] private static extern IntPtr gtk_stack_get_visible_child_name(IntPtr stack);
         [DllImport(Native.Gtk)] private static extern void gtk_stack_set_visible_child_name(IntPtr stack, IntPtr name);
+        [DllImport(Native.Gtk)] private static extern IntPtr gtk_stack_get_child_by_name(IntPtr stack, IntPtr name);
 
         public Stack(IntPtr raw) : base(raw)
         {
@@ -60,6 +61,13 @@ namespace Gtk
         public void SetVisibleChildFull(string name, StackTransitionType transition)
         {
             Native.WithString(name, n => gtk_stack_set_visible_child_full(Handle, n, (int)transition));
+        }
+
+        public Widget GetChildByName(string name)
+        {
+            IntPtr child = IntPtr.Zero;
+            Native.WithString(name, n => child = gtk_stack_get_child_by_name(Handle, n));
+            return GLib.Object.GetObject(child) as Widget;
         }
 
         public Widget VisibleChild

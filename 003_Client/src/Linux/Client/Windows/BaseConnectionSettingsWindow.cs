@@ -341,6 +341,12 @@ namespace Client.Windows
 
                     ClearStore();
 
+                    if (settingsStack.GetChildByName(UIResources.lblGeneral) != null)
+                    {
+                        (tvSettings.Model as ListStore)?.AppendValues(
+                            ImageResources.GetSvgSmallImage(SvgNames.General).ToPixbuf(), UIResources.lblGeneral);
+                    }
+
                     AddCustomView();
                 }
             }
