@@ -148,9 +148,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
                 StartInfo = processStartInfo
             };
 
+            bool started;
             try
             {
-                process.Start();
+                started = process.Start();
             }
             catch (Exception ex)
             {
@@ -159,7 +160,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
                 return null;
             }
 
-            if (process.Id < 0)
+            if (started && process.Id < 0)
             {
                 UIManager.ShowMessage("No application knows how to open " + fileName);
             }
