@@ -81,8 +81,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
         /// <summary>Writes a secret to a file only the user can read; deleted when the program ends.</summary>
         protected string WriteTemporaryFile(string content, string extension)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "RemoteDesktopManager");
+            string folder = Path.Combine(Path.GetTempPath(), "RemoteDesktopManager-" + Environment.UserName);
             Directory.CreateDirectory(folder);
+            RestrictToOwner(folder);
             string fileName = Path.Combine(folder, Guid.NewGuid().ToString("N") + extension);
             using (File.Create(fileName))
             {
@@ -102,9 +103,13 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
         protected static void RestrictToOwner(string fileName)
         {
-            using (var chmod = Process.Start(new ProcessStartInfo("chmod", "600 " + Quote(fileName)) { UseShellExecute = false }))
+            string mode = Directory.Exists(fileName) ? "700 " : "600 ";
+            using (var chmod = Process.Start(new ProcessStartInfo("chmod", mode + Quote(fileName)) { UseShellExecute = false }))
             {
-                chmod?.WaitForExit(2000);
+                if (chmod == null || !chmod.WaitForExit(2000) || chmod.ExitCode != 0)
+                {
+                    throw new IOException("Unable to restrict access to " + fileName);
+                }
             }
         }
 
