@@ -77,6 +77,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
                     var credentialsPomptWindow = new ExternalCredentialsPomptWindow(connection.RDP.UserName);
                     if (credentialsPomptWindow.Run() == (int)ResponseType.Cancel)
                     {
+                        credentialsPomptWindow.Destroy();
+                        if (!process.HasExited)
+                        {
+                            process.Kill();
+                        }
                         return null;
                     }
                     tmpPwd = credentialsPomptWindow.Password;
