@@ -113,8 +113,7 @@ namespace Client.Views.Connections.ConnectionSettings
 			}
 			else if(connection.Wayk.WaykDenSource == WaykDenSource.SpecificWaykDen)
 			{
-				this.connection.Wayk.UseWaykDen = false;
-				this.connection.Wayk.DenAddress = "wss://den.wayk.net";
+				this.connection.Wayk.UseWaykDen = true;
 			}
 
 			return true;
