@@ -63,6 +63,7 @@ namespace Client.Views.Connections.DocumentSettings
             BuilderHelper.Translate(this);
 
             this.documentConnection = documentConnection;
+            this.IsNew = string.IsNullOrEmpty(this.documentConnection.Document.Filename);
 
             if ((ConnectionManager.DataSource.Attachment.IsPrivateAttachmentSupported && this.IsNew) || (this.documentConnection.Document.DocumentDataMode == DocumentDataMode.LocalFile))
             {
