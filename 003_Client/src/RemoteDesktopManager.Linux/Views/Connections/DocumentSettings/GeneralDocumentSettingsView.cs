@@ -111,10 +111,10 @@ namespace Client.Views.Connections.DocumentSettings
 
                 foreach (string group in conn.Select(c => c.Group).Distinct().ToArray())
                 {
-                    if (!group.EndsWith(connection.Name))
+                    if (connection.Name == string.Empty || !group.EndsWith(connection.Name))
                     {
                         TreeIter item = this.folderStore.AppendValues(group);
-                        if (group == selectedGroup)
+                        if (group == (selectedGroup ?? connection.Group))
                         {
                             this.cbFolderList.SetActiveIter(item);
                         }
