@@ -66,7 +66,7 @@ namespace Client.Views.Connections.GroupSettings
             this.conn.GroupDetails.Host = this.txtHost.Text;
             this.conn.GroupDetails.IP = this.txtIp.Text;
             this.conn.HostDomain = this.txtDomain.Text;
-            this.conn.GroupDetails.UserName = this.txtUsername.Text;
+            this.conn.HostUserName = this.txtUsername.Text;
             this.conn.HostPassword = this.txtPassword.Text;
             return true;
         }
