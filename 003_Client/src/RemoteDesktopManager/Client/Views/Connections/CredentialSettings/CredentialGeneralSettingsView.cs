@@ -77,7 +77,7 @@ public class CredentialGeneralSettingsView : Grid, ISettingPage
 
             foreach (var currentGroup in connectionCollectionForCombobox.Select(conn => conn.Group).Distinct().ToArray())
             {
-                if (currentGroup.EndsWith(connection.Name))
+                if (!string.IsNullOrEmpty(connection.Name) && currentGroup.EndsWith(connection.Name))
                 {
                     continue;
                 }
