@@ -120,6 +120,7 @@ namespace Client.Views.PasswordGenerator
 			chkUnderline.Active = passwordConfiguration.IncludeUnderline;
 			chkSpace.Active = passwordConfiguration.IncludeSpace;
 			chkBrackets.Active = passwordConfiguration.IncludeBrackets;
+			chkXml.Active = passwordConfiguration.XmlCompliant;
 
 			txtIncludeChars.Text = passwordConfiguration.CustomCharacters;
 			txtExcludeChars.Text = passwordConfiguration.CustomExcludeCharacters;
