@@ -140,7 +140,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
             if (displayMonitor == DisplayMonitor.Secondary && screens.Length > 1)
             {
-                var main = GetAllScreens(false)[1];
+                var main = GetAllScreens(false).FirstOrDefault(s => !s.IsPrimary) ?? GetAllScreens(false)[1];
                 var screen = new ConvertedScreen(new ConvertedRectangle
                     {
                         Bottom = main.Geometry.Bottom,
@@ -217,14 +217,14 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void MoveToDisplayMonitor(IWindow window, DisplayMonitor displayMonitor)
         {
-            if (window is Window)
+            if (window is Client.Window clientWindow)
             {
                 var screen = Kernel.ScreenHelperService.GetDestinationScreen(displayMonitor);
                 if (screen == null)
                 {
                     return;
                 }
-                UIManager.FrmMain.GetMainWindow().Move((int)screen.Bounds.X, (int)screen.Bounds.Y);
+                clientWindow.NativeWindow.Move((int)screen.Bounds.X, (int)screen.Bounds.Y);
             }
         }
     }
