@@ -438,6 +438,11 @@ namespace Client.Windows.PasswordGenerator
                 templateStore.AppendValues(passwordConfigurationTemplate.Name, passwordConfigurationTemplate);
             }
 
+            foreach (var passwordConfigurationTemplate in ConnectionManager.DataSourceSettings.PasswordConfigurationTemplates)
+            {
+                templateStore.AppendValues(passwordConfigurationTemplate.Name, passwordConfigurationTemplate);
+            }
+
             cbTemplate.Active = 0;
         }
 
