@@ -222,6 +222,9 @@ namespace Client.Windows.Select
 
         private void OnNextHundred(object sender, EventArgs args)
         {
+            if (currentLastPage is null || chkSearchEntireVault.Active)
+                return;
+
             GetNextSecrets(currentLastPage, 100);
             RefreshTree(this.currentSecretList);
 
