@@ -51,6 +51,15 @@ namespace Client.Views.Connections
             if (entryAssembly != null)
             {
                 var location = new FileInfo(entryAssembly.Location).Directory;
+                var bundle = location;
+                while (bundle != null && !bundle.Name.EndsWith(".app", StringComparison.OrdinalIgnoreCase))
+                {
+                    bundle = bundle.Parent;
+                }
+                if (bundle != null)
+                {
+                    location = bundle;
+                }
                 if (location != null)
                 {
                     var value = location.ToString();
