@@ -242,6 +242,7 @@ namespace Client.Windows
 				if (response != ResponseType.Ok)
 				{
 					model.SetValue(iter, TREE_COLUMN_DATASOURCE, originalDataSource);
+					CurrentDataSource = originalDataSource;
 					window.Destroy();
 					return;
 				}
@@ -264,6 +265,8 @@ namespace Client.Windows
 		private void OnExport(object sender, EventArgs args)
 		{
 			var dataSource = GetSelectedDataSource();
+			if (dataSource == null)
+				return;
 			if (dataSource.DataSourceType != DataSourceType.Repository && dataSource.TwoFactorInfo != null && dataSource.TwoFactorInfo.AuthenticationType != TwoFactorAuthenticationType.None &&
 				!TwoFactorService.ValidateDataSourceMode(dataSource.TwoFactorInfo, dataSource))
 				return;
