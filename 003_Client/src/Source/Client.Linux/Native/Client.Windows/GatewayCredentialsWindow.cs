@@ -117,7 +117,7 @@ namespace Client.Windows
 				availableCredentials.Add(credential);
 			}
 
-			Populate(cbRepository, availableCredentials.ToArray(), value => value.Name == Connection.RDP.GatewayCredentialConnectionID, value => value == prompt);
+			Populate(cbRepository, availableCredentials.ToArray(), value => string.Equals(value.ID.ToString(), Connection.RDP.GatewayCredentialConnectionID, StringComparison.OrdinalIgnoreCase), value => value == prompt);
 
 			if (!string.IsNullOrEmpty(Connection.RDP.GatewayCredentialConnectionID))
 			{
@@ -147,7 +147,7 @@ namespace Client.Windows
 				StorePasswordDatabase = true;
 			}
 
-			txtDatabase.Sensitive = rbDatabase.Active = true;
+			txtDatabase.Sensitive = rbDatabase.Active;
 			txtUserName.Text = Connection.RDP.GatewayUserName;
 			txtDomain.Text = Connection.RDP.GatewayDomain;
 			txtDatabase.Text = Connection.RDP.GatewayPassword;
@@ -192,16 +192,16 @@ namespace Client.Windows
 			Connection.RDP.GatewayUserName = txtUserName.Text;
 			Connection.RDP.GatewayPassword = rbDatabase.Active ? txtDatabase.Text : string.Empty;
 
+			if (rbRepository.Active && cbRepository.GetActiveIter(out TreeIter iter) && cbRepository.Model.GetValue(iter, 1) is Connection credential)
+				Connection.RDP.GatewayCredentialConnectionID = credential.ID == Guid.Empty ? string.Empty : credential.ID.ToString();
+
 			Respond(ResponseType.Apply);
 			Hide();
 		}
 
 		private void RadioGroupChanged(object sender, EventArgs args)
 		{
-			if (rbLocalComputer.Active || rbRepository.Active)
-			{
-				rbDatabase.Active = true;
-			}
+			txtDatabase.Sensitive = rbDatabase.Active;
 
 			btnClear.Sensitive = rbLocalComputer.Active;
 			btnSave.Sensitive = rbLocalComputer.Active;
