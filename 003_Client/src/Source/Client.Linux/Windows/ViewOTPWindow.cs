@@ -53,6 +53,9 @@ namespace Client.Windows
             timer = new Timer();
             timer.Interval = 1000;
             timer.Elapsed += this.TimerTick;
+            this.Shown += (s, a) => this.timer.Start();
+            this.Hidden += (s, a) => this.timer.Stop();
+            this.Destroyed += (s, a) => { this.timer.Stop(); this.timer.Dispose(); };
             timer.Start();
         }
 
