@@ -38,7 +38,7 @@ namespace Client.Views.Connections
 
         private readonly Connection connection;
 
-        private int port;
+        private int port = DEFAULT_PORT;
 
         #endregion
 
