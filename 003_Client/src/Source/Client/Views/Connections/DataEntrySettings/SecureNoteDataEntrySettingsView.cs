@@ -140,9 +140,11 @@ namespace Client.Views.Connections.DataEntrySettings
 			{
 				case SecureNoteType.Text:
 					stack.SetVisibleChildFull("text", StackTransitionType.None);
+					txtNote.Buffer.Text = markdownEditor.Text;
 					break;
 				case SecureNoteType.MarkDown:
 					stack.SetVisibleChildFull("markdown", StackTransitionType.None);
+					markdownEditor.Text = txtNote.Buffer.Text;
 					markdownEditor.ShowAllCheckSwitcher();
 					break;
 			}
