@@ -216,7 +216,7 @@ namespace Client.Views.Connections.CredentialSettings
             credentials.SecretServerDomain = VariableManager.ExpandVariables(txtDomain.Text);
             credentials.UseMyAccountSettings = chkUseAccountSettings.Active;
             credentials.SecretServerUsername = VariableManager.ExpandVariables(txtUsername.Text);
-
+            credentials.SecretServerUseRadiusPassword = this.chkUseRadius.Active;
 
             using (SecretServerReader reader = new SecretServerReader(credentials))
             {
@@ -268,7 +268,8 @@ namespace Client.Views.Connections.CredentialSettings
                 SecretServerOrganization = txtOrganization.Text,
                 SecretServerDomain = VariableManager.ExpandVariables(txtDomain.Text),
                 UseMyAccountSettings = chkUseAccountSettings.Active,
-                SecretServerUsername = VariableManager.ExpandVariables(txtUsername.Text)
+                SecretServerUsername = VariableManager.ExpandVariables(txtUsername.Text),
+                SecretServerUseRadiusPassword = this.chkUseRadius.Active
             };
 
             SecretServerEntry entry = UIService.ShowSelectSecretServerEntry(credentials, null);
