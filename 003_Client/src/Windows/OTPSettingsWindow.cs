@@ -120,7 +120,7 @@ namespace Client.Windows
 					return string.Empty;
 				}
 
-				if (this.SourceIndex == 0)
+				if (this.SourceIndex == 0 && this.currentCredentialSourceMode == OTPCredentialSourceMode.Default)
 				{
 					return string.Empty;
 				}
@@ -318,6 +318,7 @@ namespace Client.Windows
 			}
 
 			this.currentCredentialSourceMode = (OTPCredentialSourceMode)this.cbSourceMode.Model.GetValue(iter, 1);
+			this.selectedCredential = null;
 			
 			this.DefaultView.Visible = this.currentCredentialSourceMode == OTPCredentialSourceMode.Default;
 
