@@ -87,9 +87,18 @@ namespace Client.Windows.Select
 
             foreach (TeamPassFolder folder in entries)
             {
-                TeamPassItem[] items = Task.Run(() => TeamPassHelper.GetItemsInFolder(folder.ID)).Result
+                TeamPassItem[] items;
+                try
+                {
+                    items = Task.Run(() => TeamPassHelper.GetItemsInFolder(folder.ID)).Result
                                            .Where(item => item.Label.ToUpper()
                                                               .Contains(txtSearch?.Text.ToUpper() ?? string.Empty)).ToArray();
+                }
+                catch (AggregateException ex)
+                {
+                    UIManager.ShowErrorMessage(ex.InnerException?.Message ?? ex.Message);
+                    break;
+                }
 
                 if (items.Length == 0)
                 {
