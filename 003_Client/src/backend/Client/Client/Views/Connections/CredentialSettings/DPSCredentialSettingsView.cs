@@ -209,11 +209,11 @@ namespace Client.Views.Connections.CredentialSettings
 
         private void CheckForAzureSupport()
         {
-            if (this.credentialsConnection.Credentials.DPSUseAzureADAuthentication)
+            if (this.chkUseOffice365Auth.Active)
             {
                 var source = new RDMSConnectionDataSource()
                 {
-                    Server = this.credentialsConnection.Credentials.DPSServer
+                    Server = this.txtServer.Text
                 };
 
                 if (!source.AuthenticationWithAzureAD)
