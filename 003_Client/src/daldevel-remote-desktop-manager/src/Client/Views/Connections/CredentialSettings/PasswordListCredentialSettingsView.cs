@@ -84,13 +84,17 @@ namespace Client.Views.Connections.CredentialSettings
 		{
 			System.Collections.Generic.List<PasswordListItem> list = new System.Collections.Generic.List<PasswordListItem>();
 			
-			tvPasswordList.Model.Foreach((model, path, iter) =>
+			DataModel.Foreach((model, path, iter) =>
 			{
-				list.Add(((TreeModelSort)model).GetValue(iter, MODEL_ITEM_COLUMN_ID) as PasswordListItem);
+				list.Add(model.GetValue(iter, MODEL_ITEM_COLUMN_ID) as PasswordListItem);
 				return false;
 			});
 
 			credentialsConnection.Credentials.PasswordList = list.ToArray();
+			if (cbSortPriority.GetActiveIter(out TreeIter sortIter))
+			{
+				credentialsConnection.Credentials.PasswordListSortPriority = (PasswordListSortPriority) cbSortPriority.Model.GetValue(sortIter, 1);
+			}
 			return true;
 		}
 
@@ -263,7 +267,7 @@ namespace Client.Views.Connections.CredentialSettings
 						break;
 					
 					case PasswordListSortPriority.Host:
-						sortedModel.SetSortColumnId(MODEL_DESCRIPTION_COLUMN_ID, SortType.Ascending);
+						sortedModel.SetSortColumnId(MODEL_HOST_COLUMN_ID, SortType.Ascending);
 						break;
 				}	
 			}
