@@ -228,8 +228,12 @@ namespace Client.Windows
                 {
                     Respond(Gtk.ResponseType.No);
                     Hide();
+                    return;
                 }
             }
+
+            Respond(Gtk.ResponseType.Ok);
+            Hide();
         }
     }
     
