@@ -62,10 +62,10 @@ namespace Client.Windows
             chooser.SetCurrentFolder(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
 
             ResponseType response = (ResponseType)chooser.Run();
-            if (response == ResponseType.Ok && !string.IsNullOrWhiteSpace(chooser.CurrentFolder))
+            if (response == ResponseType.Ok && !string.IsNullOrWhiteSpace(chooser.Filename))
             {
                 (this.tvPathsList.Model as ListStore)
-                    ?.AppendValues(chooser.CurrentFolder);
+                    ?.AppendValues(chooser.Filename);
             }
 
             chooser.Destroy();
