@@ -49,6 +49,10 @@ namespace Client.Windows
                 this._emailInfo.Name = temp[1];
             }
 
+            this.txtEmail.Text = this._emailInfo.Email.NullToEmpty();
+            this.txtName.Text = this._emailInfo.Name.NullToEmpty();
+            this.txtCompany.Text = this._emailInfo.CompanyName.NullToEmpty();
+
             if (!string.IsNullOrEmpty(body))
             {
                 this._emailInfo.Message = body;
