@@ -169,6 +169,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     continue;
                 }
 
+                if (!SecurityManager.EnableEdit(connection))
+                {
+                    continue;
+                }
+
                 if (connectionStatusDescriptor.ID == "{B299F468-BC24-43cb-9417-4FEDFC813E7C}") // clear status
                 {
                     connection.Status = string.Empty;
