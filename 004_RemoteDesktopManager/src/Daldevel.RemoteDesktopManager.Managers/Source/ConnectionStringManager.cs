@@ -2,6 +2,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.Utils;
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
@@ -205,7 +206,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             try
             {
-                var connectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
+                var connectionStringBuilder = new DbConnectionStringBuilder { ConnectionString = connectionString };
                 foreach (var paramName in paramNames)
                 {
                     if (connectionStringBuilder.TryGetValue(paramName, out var paramValue))
@@ -329,7 +330,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             try
             {
-                var connectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
+                var connectionStringBuilder = new DbConnectionStringBuilder { ConnectionString = connectionString };
                 foreach (var paramName in paramNames)
                 {
                     if (connectionStringBuilder.ContainsKey(paramName))
@@ -348,11 +349,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static string SetParamValueInConnectionString(string connectionString, string paramName, string newValue)
         {
             if (string.IsNullOrEmpty(connectionString))
-                return string.Empty;
+                connectionString = string.Empty;
 
             try
             {
-                var connectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
+                var connectionStringBuilder = new DbConnectionStringBuilder { ConnectionString = connectionString };
                 if (connectionStringBuilder.ContainsKey(paramName))
                 {
                     connectionStringBuilder.Remove(paramName);
