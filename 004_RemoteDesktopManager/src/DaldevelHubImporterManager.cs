@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var lucidContext = new Hub.Interoperability.Entities.Authentication.LucidContext(loginParameters.ClientID, tokens, loginParameters.Authority);
             lucidContext.OnUpdateLucidTokens += (sender, lucidTokens) =>
             {
-                HubClientImporter.UpdateTokens(tokens);
+                HubClientImporter.UpdateTokens(lucidTokens);
             };
             try
             {
