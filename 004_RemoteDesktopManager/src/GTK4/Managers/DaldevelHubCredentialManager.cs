@@ -141,7 +141,7 @@ namespace Devolution.RemoteDesktopManager.Managers
 			var loginAuthenticationParameter = CloudManager.GetLoginParameters();
 			var context = new LucidContext(loginAuthenticationParameter.ClientID, tokens, loginAuthenticationParameter.Authority);
 
-			context.OnUpdateLucidTokens += (sender, lucidTokens) => cloudClient.UpdateTokens(tokens);
+			context.OnUpdateLucidTokens += (sender, lucidTokens) => cloudClient.UpdateTokens(lucidTokens);
 
 			try
 			{
