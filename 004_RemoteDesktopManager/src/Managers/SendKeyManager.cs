@@ -73,7 +73,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     token = keys.Substring(i, end - i + 1);
                     i = end + 1;
                 }
-                else if (c == '(' && modifiers.Length > 0)
+                else if (c == '(')
                 {
                     int end = keys.IndexOf(')', i);
                     end = end < 0 ? keys.Length - 1 : end;
