@@ -22,8 +22,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             lock (certificateCache)
             {
-                if (certificateCache.ContainsKey(thumbprint))
-                    return certificateCache[thumbprint] as X509Certificate2;
+                string cacheKey = storeLocation + "\\" + storeName + "\\" + thumbprint;
+                if (certificateCache.ContainsKey(cacheKey))
+                    return certificateCache[cacheKey] as X509Certificate2;
 
                 X509Store store = new X509Store(storeName, storeLocation);
                 store.Open(OpenFlags.ReadOnly);
@@ -32,7 +33,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 if (certificates.Count > 0)
                 {
-                    certificateCache[thumbprint] = certificates[0];
+                    certificateCache[cacheKey] = certificates[0];
                     return certificates[0];
                 }
 
