@@ -234,7 +234,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     if (result.Process != null || result is CustomConnectionResult || result is EmbeddedConnectionResult)
                     {
-                        if (connection.VPN.CloseMode == VPNCloseMode.WithConnection || connection.VPN.Application == VPNApplication.PanWatchdog)
+                        if (connection.VPN.CloseMode != VPNCloseMode.WithConnection || connection.VPN.Application == VPNApplication.PanWatchdog)
                         {
                             vpnResult = null;
                         }
