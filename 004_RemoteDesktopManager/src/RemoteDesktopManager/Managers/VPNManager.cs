@@ -20,6 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         private static readonly Dictionary<string, OpenedVPN> opened = new Dictionary<string, OpenedVPN>(StringComparer.OrdinalIgnoreCase);
         private static readonly object SyncRoot = new object();
+        private static readonly object OpenLock = new object();
         private static VPNTypeDescriptor[] descriptors;
 
         public static VPNTypeDescriptor[] Descriptors
@@ -185,52 +186,55 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             ApplyInheritedVPN(connection);
             string key = GetKey(connection);
-            lock (SyncRoot)
-            {
-                RemoveEnded();
-                if (opened.TryGetValue(key, out var existing))
-                {
-                    existing.UseCount++;
-                    return new VpnResult(connection, existing.Vpn, existing.Result.VPNName, true, existing.Result.Process, connection.VPN.Application, connection.VPN.ApplicationSubType, true);
-                }
-            }
-
-            var descriptor = Find(connection.VPN.Application, connection.VPN.ApplicationSubType);
-            var opener = descriptor?.CreateOpener();
-            if (opener == null)
-            {
-                // This kind of VPN has no client on this system (Windows or macOS clients).
-                LogManager.LogInfo(string.Format("The VPN \"{0}\" of kind {1} cannot be opened on this system.", connection.VPNName, descriptor?.Name ?? connection.VPN.Application.ToString()));
-                return new VpnResult(connection, connection, connection.VPNName, false, null, connection.VPN.Application, connection.VPN.ApplicationSubType);
-            }
-
-            VpnResult result;
-            try
-            {
-                result = opener.Open(connection, parameter);
-            }
-            catch (Exception e)
-            {
-                LogManager.LogError(e);
-                result = null;
-            }
-
-            if (result == null || !result.Opened)
-            {
-                return result ?? new VpnResult(connection, connection, connection.VPNName, false, null, connection.VPN.Application, connection.VPN.ApplicationSubType);
-            }
-
-            if (!result.AlreadyOpened)
+            lock (OpenLock)
             {
                 lock (SyncRoot)
                 {
-                    opened[key] = new OpenedVPN(key, connection, opener, result);
+                    RemoveEnded();
+                    if (opened.TryGetValue(key, out var existing))
+                    {
+                        existing.UseCount++;
+                        return new VpnResult(connection, existing.Vpn, existing.Result.VPNName, true, existing.Result.Process, connection.VPN.Application, connection.VPN.ApplicationSubType, true);
+                    }
                 }
 
-                LogManager.LogVPNOpened(connection);
-            }
+                var descriptor = Find(connection.VPN.Application, connection.VPN.ApplicationSubType);
+                var opener = descriptor?.CreateOpener();
+                if (opener == null)
+                {
+                    // This kind of VPN has no client on this system (Windows or macOS clients).
+                    LogManager.LogInfo(string.Format("The VPN \"{0}\" of kind {1} cannot be opened on this system.", connection.VPNName, descriptor?.Name ?? connection.VPN.Application.ToString()));
+                    return new VpnResult(connection, connection, connection.VPNName, false, null, connection.VPN.Application, connection.VPN.ApplicationSubType);
+                }
 
-            return result;
+                VpnResult result;
+                try
+                {
+                    result = opener.Open(connection, parameter);
+                }
+                catch (Exception e)
+                {
+                    LogManager.LogError(e);
+                    result = null;
+                }
+
+                if (result == null || !result.Opened)
+                {
+                    return result ?? new VpnResult(connection, connection, connection.VPNName, false, null, connection.VPN.Application, connection.VPN.ApplicationSubType);
+                }
+
+                if (!result.AlreadyOpened)
+                {
+                    lock (SyncRoot)
+                    {
+                        opened[key] = new OpenedVPN(key, connection, opener, result);
+                    }
+
+                    LogManager.LogVPNOpened(connection);
+                }
+
+                return result;
+            }
         }
 
         /// <summary>Waits while a VPN client connects, with the opening message shown.</summary>
