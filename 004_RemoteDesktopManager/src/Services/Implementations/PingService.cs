@@ -29,7 +29,11 @@ namespace Daldevel.RemoteDesktopManager.Services
 
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create(uri);
+                var request = WebRequest.Create(uri) as HttpWebRequest;
+                if (request == null)
+                {
+                    return false;
+                }
                 request.Method = "HEAD";
                 request.Timeout = UrlTimeoutMilliseconds;
                 using (request.GetResponse())
