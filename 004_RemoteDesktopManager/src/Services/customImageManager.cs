@@ -52,7 +52,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             foreach (var definition in definitions)
             {
-                if (imageName.StartsWith(definition.Name))
+                if (imageName.EndsWith(definition.Name))
                 {
                     return definition.Color;
                 }
