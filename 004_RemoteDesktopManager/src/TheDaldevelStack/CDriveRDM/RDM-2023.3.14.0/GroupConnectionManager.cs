@@ -170,7 +170,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var groupsToMove = new List<Connection>();
             foreach (var group in groups)
             {
-                if (group == newGroup || groupsToMove.Any(x => group.StartsWith(x.Group))) continue;
+                if (group == newGroup || groupsToMove.Any(x => group == x.Group || group.StartsWith(StringUtils.EnsureTraillingSlash(x.Group)))) continue;
                 if (DetectUnmovable(newGroup, group))
                 {
                     unmovableFolders.Add(group);
