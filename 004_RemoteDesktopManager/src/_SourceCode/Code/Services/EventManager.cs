@@ -172,7 +172,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     if (SecurityRoleManager.CanExecute(scriptConnection, false) != CanExecuteResult.Yes)
                     {
-                        String.Format(MsgResources.UnableToResolveCredentialXYouDoNotHaveTheRequiredRights, scriptConnection.NameFormatted, ImageResources.RibbonCredentialsLarge);
+                        UserNotificationService.ShowStatusToolTip(ApplicationService.ApplicationName, String.Format(MsgResources.UnableToResolveCredentialXYouDoNotHaveTheRequiredRights, scriptConnection.NameFormatted), ImageResources.RibbonCredentialsLarge);
                         return false;
                     }
 
