@@ -108,7 +108,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public Connection CreateConnectionInstance(Daldevel.RemoteDesktopManager.ConnectionType connectionType = Daldevel.RemoteDesktopManager.ConnectionType.RDPConfigured, bool useDefaultSettings = false)
         {
-            return ConnectionManager.CreateConnectionInstance(connectionType, false);
+            return ConnectionManager.CreateConnectionInstance(connectionType, useDefaultSettings);
         }
 
         public Connection CreateDataEntryConnection(Daldevel.RemoteDesktopManager.IConnectionSource source)
