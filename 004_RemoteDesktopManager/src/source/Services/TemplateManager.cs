@@ -501,7 +501,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (PolicyManager.Policy.DisableMyPersonalCredentials)
             {
-                return null;
+                return allowNull ? null : CreateDefaultMyPersonalPrivateKey();
             }
 
 
@@ -537,12 +537,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (template == null)
             {
-                return null;
+                return allowNull ? null : CreateDefaultMyPersonalPrivateKey();
             }
 
             if (template.Length == 0)
             {
-                return null;
+                return allowNull ? null : CreateDefaultMyPersonalPrivateKey();
             }
 
             template[0].Name =
@@ -572,7 +572,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (result.Edited)
             {
-                SaveDefaultTypeTemplate(defaultTemplateTypeId, template);
+                SaveDefaultTypeTemplate(defaultTemplateTypeId, subTemplateId, template);
                 return true;
             }
             else
@@ -1257,8 +1257,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static void SaveDefaultTypeTemplate(string defaultTemplateTypeId, Connection connection)
         {
+            SaveDefaultTypeTemplate(defaultTemplateTypeId, null, connection);
+        }
+
+        private static void SaveDefaultTypeTemplate(string defaultTemplateTypeId, string subTemplateId, Connection connection)
+        {
             Connection[] connections = new Connection[] { connection };
-            ImportExportManager.ExportToRDMFile(GetDefaultTypeTemplateFileName(defaultTemplateTypeId, null), connections, true, true);
+            ImportExportManager.ExportToRDMFile(GetDefaultTypeTemplateFileName(defaultTemplateTypeId, subTemplateId), connections, true, true);
+        }
+
+        private static Connection CreateDefaultMyPersonalPrivateKey()
+        {
+            Connection connection = ConnectionManager.CreateConnectionInstance(ConnectionType.Credential, false);
+            connection.Name =
+                BusinessResources.CreateMyDefaultPrivateKey_MyDefaultPrivateKey;
+            connection.Security.RoleOverride = SecurityRoleOverride.OverrideAsAdministrator;
+            return connection;
         }
 
         private static void SaveMyPersonalCredentialTypeTemplate(Connection connection)
