@@ -644,7 +644,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         foreach (var existingGroup in connection.Groups)
                         {
-                            if (!string.IsNullOrEmpty(groupToTrim) && existingGroup.StartsWith(groupToTrim))
+                            if (!string.IsNullOrEmpty(groupToTrim) && (existingGroup == groupToTrim || existingGroup.StartsWith(groupToTrim + "\\")))
                             {
                                 newGroup.Add(existingGroup);
                             }
@@ -765,7 +765,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         groups.Remove(loop);
                     }
-                    else if (loop.GroupMain.StartsWith(connection.GroupMain) || connection.GroupMain.StartsWith(loop.GroupMain))
+                    else if (loop.GroupMain.StartsWith(connection.GroupMain + "\\") || connection.GroupMain.StartsWith(loop.GroupMain + "\\"))
                     {
                         if (connection.GroupMain.Length > loop.GroupMain.Length)
                         {
