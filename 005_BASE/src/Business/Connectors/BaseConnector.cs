@@ -61,8 +61,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
             }
 
             string fileName = Path.Combine(folder, baseName + "_" + Guid.NewGuid().ToString("N").Substring(0, 8) + extension);
-            File.WriteAllText(fileName, content ?? string.Empty, encoding ?? Encoding.UTF8);
+            using (File.Create(fileName))
+            {
+            }
+
             RestrictToOwner(fileName);
+            File.WriteAllText(fileName, content ?? string.Empty, encoding ?? Encoding.UTF8);
             return fileName;
         }
 
@@ -80,16 +84,23 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
         private static void RestrictToOwner(string fileName)
         {
             // Mono maps UnixFileMode through Mono.Unix; a chmod keeps the file (it may hold a password) private.
+            bool restricted = true;
             try
             {
                 using (var chmod = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "600 \"" + fileName + "\"") { UseShellExecute = false, CreateNoWindow = true }))
                 {
-                    chmod?.WaitForExit(2000);
+                    restricted = chmod == null || (chmod.WaitForExit(2000) && chmod.ExitCode == 0);
                 }
             }
             catch (Exception)
             {
                 // Not a Unix system, or no chmod: the file keeps the default rights of the temporary folder.
+            }
+
+            if (!restricted)
+            {
+                File.Delete(fileName);
+                throw new IOException("The connection file could not be made private: " + fileName);
             }
         }
     }
