@@ -106,10 +106,13 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             data = data ?? new byte[0];
             attachmentItem.Size = data.Length;
             attachmentItem.CreatedBy = string.IsNullOrEmpty(attachmentItem.CreatedBy) ? CurrentUserName : attachmentItem.CreatedBy;
-            DatabaseSource.ExecuteNonQuery("DELETE FROM Attachment WHERE ID = @ID", P("@ID", attachmentItem.ID.ToString()));
-            DatabaseSource.ExecuteNonQuery(
-                "INSERT INTO Attachment (ID, ConnectionID, Title, Filename, Size, Data, IsPrivate, PrivateSubType, CreatedBy, ModifiedUsername, ModifiedLoggedUsername, CreationDate, ModifiedDate) " +
-                "VALUES (@ID, @ConnectionID, @Title, @Filename, @Size, @Data, @IsPrivate, @PrivateSubType, @CreatedBy, @ModifiedUsername, @ModifiedLoggedUsername, @CreationDate, @ModifiedDate)",
+            object existing = DatabaseSource.ExecuteScalar<object>("SELECT ID FROM Attachment WHERE ID = @ID", P("@ID", attachmentItem.ID.ToString()));
+            DatabaseSource.ExecuteNonQuery(existing != null && !(existing is DBNull)
+                ? "UPDATE Attachment SET ConnectionID = @ConnectionID, Title = @Title, Filename = @Filename, Size = @Size, Data = @Data, IsPrivate = @IsPrivate, " +
+                  "PrivateSubType = @PrivateSubType, CreatedBy = @CreatedBy, ModifiedUsername = @ModifiedUsername, ModifiedLoggedUsername = @ModifiedLoggedUsername, " +
+                  "CreationDate = @CreationDate, ModifiedDate = @ModifiedDate WHERE ID = @ID"
+                : "INSERT INTO Attachment (ID, ConnectionID, Title, Filename, Size, Data, IsPrivate, PrivateSubType, CreatedBy, ModifiedUsername, ModifiedLoggedUsername, CreationDate, ModifiedDate) " +
+                  "VALUES (@ID, @ConnectionID, @Title, @Filename, @Size, @Data, @IsPrivate, @PrivateSubType, @CreatedBy, @ModifiedUsername, @ModifiedLoggedUsername, @CreationDate, @ModifiedDate)",
                 P("@ID", attachmentItem.ID.ToString()),
                 P("@ConnectionID", attachmentItem.ConnectionID.ToString()),
                 P("@Title", attachmentItem.Title),
