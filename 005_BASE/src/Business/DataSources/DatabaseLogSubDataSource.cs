@@ -35,7 +35,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public override bool BackupLogs(DeleteConnectionLogFilter filter, string backupPath)
         {
-            var conditions = new List<string> { "LogKind = " + LogKindEntry };
+            var conditions = new List<string> { filter != null && filter.IncludeAdministrationLogs ? "LogKind IN (0, 1)" : "LogKind = " + LogKindEntry };
             var parameters = new List<IDbDataParameter>();
             AddDeleteConditions(filter, conditions, parameters);
             ConnectionLogEntity[] logs = ReadLogs(conditions, parameters);
