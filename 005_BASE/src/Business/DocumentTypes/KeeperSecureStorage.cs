@@ -171,7 +171,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 get
                 {
                     var servers = new List<KeeperJsonServerConfiguration>();
-                    foreach (var serverConfig in this.Servers)
+                    foreach (var serverConfig in this.Servers ?? Enumerable.Empty<IServerConfiguration>())
                     {
                         servers.Add(serverConfig as KeeperJsonServerConfiguration);
                     }
@@ -199,7 +199,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 get
                 {
                     var users = new List<KeeperJsonUserConfiguration>();
-                    foreach (var user in this.Users)
+                    foreach (var user in this.Users ?? Enumerable.Empty<IUserConfiguration>())
                     {
                         users.Add(user as KeeperJsonUserConfiguration);
                     }
