@@ -91,7 +91,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 case null:
                     return defaultValue is Array defaultArray ? defaultArray.Length == 0 : false;
                 case Array array:
-                    return array.Length == 0 && (defaultValue == null || defaultValue is Array);
+                    return array.Length == 0 && (defaultValue == null || (defaultValue is Array defaultItems && defaultItems.Length == 0));
                 case BaseEntrySettings settings:
                     return settings.IsDefault();
                 default:
