@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Resources;
 using Daldevel.RemoteDesktopManager.Properties;
 
@@ -12,11 +13,11 @@ namespace Daldevel.Resources
             UIResources.ResourceManager, MsgResources.ResourceManager, BusinessResources.ResourceManager
         };
 
-        public static string GetString(string key)
+        public static string GetString(string key, CultureInfo culture = null)
         {
             foreach (ResourceManager manager in managers)
             {
-                string text = manager.GetString(key);
+                string text = manager.GetString(key, culture);
                 if (text != null)
                     return text;
             }

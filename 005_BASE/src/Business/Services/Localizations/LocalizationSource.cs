@@ -24,7 +24,7 @@ namespace Daldevel.RemoteDesktopManager.Localizations
         /// <summary>The text of the key; null when no resource has it.</summary>
         public string GetTranslationWithNull(string key, CultureInfo culture)
         {
-            return string.IsNullOrEmpty(key) ? null : ResourceLookup.GetString(key);
+            return string.IsNullOrEmpty(key) ? null : ResourceLookup.GetString(key, culture);
         }
     }
 }
