@@ -42,7 +42,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // A session type whose own connector descriptor opens it another way (add-on, outside program, ...).
             return descriptor is ConnectionTypeDescriptor session
-                && ConnectionTypeManager.FindConnector(session.ConnectionType, session.SubType)?.GetType() != typeof(ConnectionConnectorDescriptor);
+                && ConnectionTypeManager.FindConnector(session.ConnectionType, session.SubType) is object connector
+                && connector.GetType() != typeof(ConnectionConnectorDescriptor);
         }
     }
 }
