@@ -58,7 +58,7 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
             var mobileConnectParams = string.Empty;
             if (!string.IsNullOrEmpty(vpnConnection.SonicProfile))
             {
-                mobileConnectParams = mobileConnectParams + "name=" + vpnConnection.SonicProfile;
+                mobileConnectParams = mobileConnectParams + "name=" + Uri.EscapeDataString(vpnConnection.SonicProfile);
             }
 
             if (!string.IsNullOrEmpty(vpnConnection.SonicServer))
@@ -67,7 +67,7 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
                 {
                     mobileConnectParams += "&";
                 }
-                mobileConnectParams = mobileConnectParams + "server=" + vpnConnection.SonicServer;
+                mobileConnectParams = mobileConnectParams + "server=" + Uri.EscapeDataString(vpnConnection.SonicServer);
             }
 
             if (!string.IsNullOrEmpty(vpnConnection.SonicUserName))
@@ -76,7 +76,7 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
                 {
                     mobileConnectParams += "&";
                 }
-                mobileConnectParams = mobileConnectParams + "username=" + vpnConnection.SonicUserName;
+                mobileConnectParams = mobileConnectParams + "username=" + Uri.EscapeDataString(vpnConnection.SonicUserName);
             }
 
             if (!string.IsNullOrEmpty(vpnConnection.SonicPassword))
@@ -85,7 +85,7 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
                 {
                     mobileConnectParams += "&";
                 }
-                mobileConnectParams = mobileConnectParams + "password=" + vpnConnection.SonicPassword;
+                mobileConnectParams = mobileConnectParams + "password=" + Uri.EscapeDataString(vpnConnection.SonicPassword);
             }
 
             if (!string.IsNullOrEmpty(vpnConnection.SonicRealm))
@@ -94,7 +94,7 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
                 {
                     mobileConnectParams += "&";
                 }
-                mobileConnectParams = mobileConnectParams + "realm=" + vpnConnection.SonicRealm;
+                mobileConnectParams = mobileConnectParams + "realm=" + Uri.EscapeDataString(vpnConnection.SonicRealm);
             }
 
             if (!string.IsNullOrEmpty(vpnConnection.SonicDomain))
@@ -103,7 +103,7 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
                 {
                     mobileConnectParams += "&";
                 }
-                mobileConnectParams = mobileConnectParams + "domain=" + vpnConnection.SonicDomain;
+                mobileConnectParams = mobileConnectParams + "domain=" + Uri.EscapeDataString(vpnConnection.SonicDomain);
             }
 
 
@@ -124,7 +124,7 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
 
                     if (!string.IsNullOrEmpty(vpnConnection.SonicPassword))
                     {
-                        LogManager.LogInfo(info.Replace(Uri.EscapeUriString(vpnConnection.SonicPassword), "******"));
+                        LogManager.LogInfo(info.Replace(Uri.EscapeDataString(vpnConnection.SonicPassword), "******"));
                     }
                 }
 
