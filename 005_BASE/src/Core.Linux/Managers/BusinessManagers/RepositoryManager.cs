@@ -833,7 +833,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         string[] groups = c.Group.Split('\\');
                         groups[groups.Length - 1] = c.Name;
 
-                        c.Group = Path.Combine(groups);
+                        c.Group = String.Join("\\", groups);
                         movedGroups.Add(new ValueTuple<string, string>(oldGroup, c.Group));
                     }
                 }
@@ -901,7 +901,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             repoSecurity.ForcePrompt = false;
 
-            if (!(repoSecurity.LastConfirmedPasswordHash.SequenceEqual(repositoryEntity.RepositorySettings.MasterPasswordHash)))
+            if (!(repoSecurity.LastConfirmedPasswordHash.SequenceEqual(repositoryEntity.RepositorySettings.MasterPasswordHash ?? new Byte[0])))
             {
                 repoSecurity.Locked = true;
             }
