@@ -356,6 +356,8 @@ namespace Google.Apis.Drive.v3
             }
 
             public string Q { get; set; }
+
+            public string PageToken { get; set; }
         }
 
         public class UpdateRequest : DriveRequest<File>

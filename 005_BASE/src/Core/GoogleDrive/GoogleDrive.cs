@@ -173,7 +173,7 @@ namespace RemoteDesktopManager.GoogleDrive
                     downloader = new GoogleDriveFileHelper.GoogleDriveExporter(GoogleDriveService.Files.Get(file.Id));
                 }
                 
-                string filePath = Path.Combine(downloadFolder, string.IsNullOrEmpty(overrideFilename)? file.Name: overrideFilename);
+                string filePath = Path.Combine(downloadFolder, string.IsNullOrEmpty(overrideFilename)? Path.GetFileName(file.Name): overrideFilename);
 
                 MemoryStream stream = new MemoryStream();
                 Guid actionId = Guid.NewGuid();
@@ -192,7 +192,7 @@ namespace RemoteDesktopManager.GoogleDrive
                                 var action2 = CurrentActions.FirstOrDefault(a => a.ActionID == actionId.ToString());
                                 if (action2 is GoogleDriveTransferAction transfer)
                                 {
-                                    transfer.UpdateProgress((ulong)progress.BytesDownloaded, (ulong)file.Size);
+                                    transfer.UpdateProgress((ulong)progress.BytesDownloaded, (ulong)(file.Size ?? 0));
                                     ProgressChanged?.Invoke(transfer);
                                 }
                                 return;
@@ -261,7 +261,7 @@ namespace RemoteDesktopManager.GoogleDrive
                         {
                             case Google.Apis.Download.DownloadStatus.Downloading:
                                 {
-                                    double percent = (double)progress.BytesDownloaded / (double)file.Size;
+                                    double percent = file.Size > 0 ? (double)progress.BytesDownloaded / (double)file.Size : 0;
                                     progressAction?.Invoke((int)(percent * 100));
 
                                     return;
@@ -320,7 +320,11 @@ namespace RemoteDesktopManager.GoogleDrive
                             progressAction?.Invoke(100);
                         };
 
-                        upload.UploadAsync().Wait();
+                        var uploadProgress = upload.UploadAsync().Result;
+                        if (uploadProgress.Status == UploadStatus.Failed)
+                        {
+                            throw uploadProgress.Exception ?? new IOException("Upload failed.");
+                        }
                     }
                     
                 }
@@ -340,17 +344,25 @@ namespace RemoteDesktopManager.GoogleDrive
                 var parentID = (string.IsNullOrEmpty(directoryID) ? "root" : directoryID).Replace("\\", "\\\\").Replace("'", "\\'");
                 listRequest.Q = $"'{parentID}' in parents";
                 listRequest.Fields = "*";
-                var fileList = listRequest.Execute();
+                var allFiles = new List<File>();
+                FileList fileList;
+                do
+                {
+                    fileList = listRequest.Execute();
+                    if (fileList.Files != null) allFiles.AddRange(fileList.Files);
+                    listRequest.PageToken = fileList.NextPageToken;
+                }
+                while (!string.IsNullOrEmpty(listRequest.PageToken));
 
-                if (fileList.Files == null)
+                if (allFiles.Count == 0)
                 {
                     return new List<File>();
                 }
 
                 List<File> result = new List<File>();
 
-                List<File> folders = fileList.Files.Where(x => GoogleDriveFileHelper.IsFolder(x)).OrderBy(x => x.Name).ToList();
-                List<File> files = fileList.Files.Where(x => !GoogleDriveFileHelper.IsFolder(x)).OrderBy(x => x.Name).ToList();
+                List<File> folders = allFiles.Where(x => GoogleDriveFileHelper.IsFolder(x)).OrderBy(x => x.Name).ToList();
+                List<File> files = allFiles.Where(x => !GoogleDriveFileHelper.IsFolder(x)).OrderBy(x => x.Name).ToList();
                 result.AddRange(folders);
                 result.AddRange(files);
 
@@ -494,7 +506,21 @@ namespace RemoteDesktopManager.GoogleDrive
                         Completed?.Invoke(action);
                     };
 
-                    upload.UploadAsync(cancellationTokenSource.Token);
+                    upload.UploadAsync(cancellationTokenSource.Token).ContinueWith(t =>
+                    {
+                        if (!t.IsFaulted && !t.IsCanceled && t.Result.Status != UploadStatus.Failed) return;
+
+                        stream.Dispose();
+
+                        var action = CurrentActions.FirstOrDefault(a => a.ActionID == actionID.ToString());
+                        if (action == null) return;
+
+                        string error = t.IsFaulted ? t.Exception?.ToString() : (t.IsCanceled ? null : t.Result.Exception?.ToString());
+                        action.SetResult(new GoogleDriveResult(GoogleDriveResultType.Error, error));
+                        CurrentActions.Remove(action);
+                        CompletedActions.Add(action);
+                        Completed?.Invoke(action);
+                    });
                 }
 
                 return result;
