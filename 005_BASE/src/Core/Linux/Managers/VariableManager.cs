@@ -302,7 +302,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             AddVariable("MACRO_PASSWORD", "General", UIResources.lblVariableMacroPassword, new[] { VariableMode.OnlyCurrent, VariableMode.OnlyParent }, (connection, parent, uri, isAddhoc) => connection.Events.AfterConnectionTypingMacroPassword, true, false, false);
             AddVariable("TOOL_PASSWORD", "Tool", UIResources.lblVariableToolPassword, new[] { VariableMode.OnlyCurrent, VariableMode.OnlyParent }, (connection, parent, uri, isAddhoc) =>
             {
-                if (!connection.AllowPasswordVariable)
+                if (!connection.AllowPasswordVariable || ConnectionService.DataSourceSettings.DisablePasswordVariable)
                 {
                     return "$TOOL_PASSWORD$";
                 }
@@ -814,7 +814,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Connection parent = ConnectionService.FindParent(connection, true);
                 value = ProcessParentVariables(value, connection, parent, isAddhoc, 0);
 
-                if (parent != null && parent.AllowPasswordVariable && !ConnectionService.DataSourceSettings.DisablePasswordVariable)
+                if (parent != null && parent.AllowPasswordVariable && !ConnectionService.DataSourceSettings.DisablePasswordVariable && !isAddhoc)
                 {
                     value = Replace(value, PasswordParentVariable, () =>
                     {
@@ -975,7 +975,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     value = Replace(value, "$ROOT_GROUP$", () =>
                     {
-                        return StringUtils.NullToEmpty(connection.Group.Split('\\')[0]).Replace(@"\", "/");
+                        return StringUtils.NullToEmpty(connection.Group).Split('\\')[0].Replace(@"\", "/");
                     });
                 }
                 else
@@ -987,7 +987,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     value = Replace(value, "$ROOT_GROUP$", () =>
                     {
-                        return StringUtils.NullToEmpty(connection.Group.Split('\\')[0]);
+                        return StringUtils.NullToEmpty(connection.Group).Split('\\')[0];
                     });
                 }
 
