@@ -163,6 +163,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             RemoveClient(dataSourceID);
             RemoveCompanyKey(dataSourceID);
+            usersCache.Remove(dataSourceID);
         }
 
         public static RepositoryEntity[] GetActiveSharedVaults(Guid dataSourceID)
@@ -515,7 +516,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             var repositoryId = Guid.Parse(connection.RepositoryID);
 
-            var client = GetClient(connection.DataSourceID);
+            var client = GetClient(dataSourceID);
             var passwordKey = Convert.FromBase64String(client.GetEntrySensitiveKey(repositoryId, connection.ID).SensitiveKey);
             connection.DecryptSensitives(passwordKey);
         }
