@@ -87,6 +87,10 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
 
             var builder = new UriBuilder(uri);
+            if (!builder.Path.EndsWith("/", StringComparison.Ordinal))
+            {
+                builder.Path += "/";
+            }
             if (port > 0 && uri.IsDefaultPort)
             {
                 builder.Port = port;
