@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -8,6 +9,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         public static bool ConsoleMode { get; set; } =
             Environment.GetCommandLineArgs().Skip(1).Any(a => string.Equals(a.TrimStart('-', '/'), "console", StringComparison.OrdinalIgnoreCase))
-            || (Environment.OSVersion.Platform == PlatformID.Unix && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")) && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WAYLAND_DISPLAY")));
+            || (Environment.OSVersion.Platform == PlatformID.Unix && !RuntimeInformation.IsOSPlatform(OSPlatform.OSX) && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")) && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WAYLAND_DISPLAY")));
     }
 }
