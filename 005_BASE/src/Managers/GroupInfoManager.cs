@@ -144,6 +144,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             getGroupInfosByUserCache = SecurityDataSource.GetGroupInfos(userInfoID);
+            if (getGroupInfosByUserCache == null)
+            {
+                return null;
+            }
+
             getGroupInfosByUserCacheID = Kernel.ConnectionService.DataSource.ConnectionCacheID;
 
             return getGroupInfosByUserCache.Select(t => { return t.Clone() as GroupInfoEntity; }).ToArray();
