@@ -109,8 +109,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         if (end_quote != -1 && end_quote >= imagePosition)
                         {
-                            imageText = text.Substring(imagePosition + 6, end_quote - (imagePosition + 6));
-                            image = images.FirstOrDefault(x => x.Filename == imageText);
+                            imageText = text.Substring(imagePosition, end_quote - imagePosition);
+                            image = images.FirstOrDefault(x => x.Filename == imageText.Substring(6));
                         }
                     }
 
