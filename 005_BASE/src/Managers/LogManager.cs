@@ -971,7 +971,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     WriteToFile(Kernel.FileService.LogFileName, errorEnd);
                 }
 
-                if (Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.File || Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.Database)
+                if (Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.FileAndDatabase || Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.Database)
                 {
                     LocalLogManager.InsertLog(LocalLogType.Error, error);
                 }
@@ -1003,7 +1003,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 WriteToFile(Kernel.FileService.LogFileName, infoEnd);
             }
 
-            if (Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.File || Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.Database)
+            if (Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.FileAndDatabase || Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.Database)
             {
                 LocalLogManager.InsertLog(LocalLogType.Info, message);
             }
@@ -1262,7 +1262,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 WriteToFile(Kernel.FileService.LogFileName, errorEnd);
             }
 
-            if (Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.File || Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.Database)
+            if (Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.FileAndDatabase || Kernel.OptionService.Options.LocalLogRecord == LocalLogRecordType.Database)
             {
                 LocalLogManager.InsertLog(LocalLogType.SilentError, message);
             }

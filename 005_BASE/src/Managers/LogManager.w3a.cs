@@ -44,10 +44,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             LogSilentError(message, false);
 
-            // LogSilentError(string, bool) puts the message in the local log database for the File and Database
-            // options only; the other options get it there too when it must show in the application.
+            // LogSilentError(string, bool) puts the message in the local log database for the Database and
+            // FileAndDatabase options only; the other options get it there too when it must show in the application.
             LocalLogRecordType record = Kernel.OptionService.Options.LocalLogRecord;
-            if (logInApp == true && !string.IsNullOrEmpty(message) && record != LocalLogRecordType.File && record != LocalLogRecordType.Database)
+            if (logInApp == true && !string.IsNullOrEmpty(message) && record != LocalLogRecordType.FileAndDatabase && record != LocalLogRecordType.Database)
             {
                 LocalLogManager.InsertLog(LocalLogType.SilentError, message);
             }
