@@ -307,7 +307,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             catch (Exception ex)
             {
                 LogManager.LogDebug(ex);
-                document = new OfflineCacheDocument();
+                throw;
             }
 
             return document;
