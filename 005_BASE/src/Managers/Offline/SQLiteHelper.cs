@@ -131,7 +131,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             SqliteCommand command = CreateCommand(connection, sql, parameters);
-            return command.ExecuteReader();
+            return command.ExecuteReader(CommandBehavior.CloseConnection);
         }
 
         /// <summary>As <see cref="ExecuteReader"/> under the read lock; the caller calls <see cref="ReleaseReadLock"/>.</summary>
