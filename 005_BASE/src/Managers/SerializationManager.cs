@@ -17,6 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     public static partial class SerializationManager
     {
         private static readonly Dictionary<Type, XmlSerializer> serializers = new Dictionary<Type, XmlSerializer>();
+        private static readonly Dictionary<string, XmlSerializer> extraTypeSerializers = new Dictionary<string, XmlSerializer>();
         private static readonly object sync = new object();
 
         /// <summary>Entries are loaded through the connection loader (kept for the option of that name).</summary>
@@ -84,7 +85,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
-            XmlSerializer serializer = extraTypes == null || extraTypes.Length == 0 ? GetSerializer(type) : new XmlSerializer(type, extraTypes);
+            XmlSerializer serializer = extraTypes == null || extraTypes.Length == 0 ? GetSerializer(type) : GetSerializer(type, extraTypes);
             try
             {
                 using (var reader = new StringReader(text))
@@ -175,6 +176,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
 
                     serializers[type] = serializer;
+                }
+
+                return serializer;
+            }
+        }
+
+        private static XmlSerializer GetSerializer(Type type, Type[] extraTypes)
+        {
+            string key = type.AssemblyQualifiedName + "|" + string.Join("|", extraTypes.Select(t => t?.AssemblyQualifiedName));
+            lock (sync)
+            {
+                if (!extraTypeSerializers.TryGetValue(key, out XmlSerializer serializer))
+                {
+                    serializer = new XmlSerializer(type, extraTypes);
+                    extraTypeSerializers[key] = serializer;
                 }
 
                 return serializer;
