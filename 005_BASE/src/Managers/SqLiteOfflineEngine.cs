@@ -429,15 +429,17 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 					SQLiteHelper.ExecuteNonQuery(connectionString, sql, parameters, true);
 				}
 			} catch (Mono.Data.Sqlite.SqliteException ex) {
-				HandleMalformedFirst(ex, sql, parameters);
+				if (ex.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt) {
+					HandleMalformedFirst(ex, sql, parameters);
+				}
 				try {
 					if (OptionService.Options.EnableOfflineReadWriteLocks) {
 						SQLiteHelper.ExecuteNonQueryWriteLock(connectionString, sql, parameters, true);
 					} else {
 						SQLiteHelper.ExecuteNonQuery(connectionString, sql, parameters, true);
 					}
-				} catch (Mono.Data.Sqlite.SqliteException) {
-					if (HandleMalformedSecond()) { } else {
+				} catch (Mono.Data.Sqlite.SqliteException ex2) {
+					if (ex2.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt && HandleMalformedSecond()) { } else {
 						if (rethrow) {
 							throw;
 						}
