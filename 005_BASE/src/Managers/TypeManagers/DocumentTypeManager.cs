@@ -136,7 +136,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// The file (or web address) to open for the document: its own file, or a copy of the content kept in the
-        /// program written to the user's temporary folder (readable by the user only) under the entry's name.
+        /// program written to the user's local application data folder (readable by the user only) under the entry's name.
         /// </summary>
         public static string PrepareDocument(Connection connection)
         {
@@ -167,8 +167,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 extension = descriptor != null && descriptor.Extensions.Length > 0 ? "." + descriptor.Extensions[0] : string.Empty;
             }
 
-            string folder = Path.Combine(Path.GetTempPath(), "RemoteDesktopManager", "Documents");
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "RemoteDesktopManager", "Documents");
             Directory.CreateDirectory(folder);
+            try
+            {
+                using (var chmodFolder = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "700 \"" + folder + "\"") { UseShellExecute = false }))
+                {
+                    chmodFolder?.WaitForExit(2000);
+                }
+            }
+            catch (Exception)
+            {
+                // No chmod: the folder keeps the rights of the user's data folder.
+            }
             string name = string.IsNullOrEmpty(document.Filename) ? connection.Name : Path.GetFileNameWithoutExtension(document.Filename);
             foreach (char invalid in Path.GetInvalidFileNameChars())
             {
@@ -186,7 +197,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             catch (Exception)
             {
-                // No chmod: the file keeps the rights of the temporary folder.
+                // No chmod: the file keeps the rights of the user's data folder.
             }
 
             return fileName;
