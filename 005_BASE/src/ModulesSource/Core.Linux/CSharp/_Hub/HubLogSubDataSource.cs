@@ -82,6 +82,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             Guid connectionID = connectionUuid.Value;
             Connection connection = GetConnectionFromID(connectionID);
+            if (connection is null)
+            {
+                return null;
+            }
 
             Guid dataSourceID = Parent.ID;
             Guid vaultID = Guid.Parse(connection.RepositoryID);
