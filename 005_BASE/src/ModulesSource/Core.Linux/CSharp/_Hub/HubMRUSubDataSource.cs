@@ -14,7 +14,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public override void AddMRU(Connection connection)
         {
             Guid dataSourceID = Parent.ID;
-            Guid userEntityID = Parent.Security.GetUser().UserAccount.ID;
+            var user = Parent.Security.GetUser();
+            if (user == null) return;
+            Guid userEntityID = user.UserAccount.ID;
 
             Guid vaultID = Guid.Parse(connection.RepositoryID);
 
@@ -25,7 +27,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public override void ClearMRUs()
         {
             Guid dataSourceID = Parent.ID;
-            Guid userEntityID = Parent.Security.GetUser().UserAccount.ID;
+            var user = Parent.Security.GetUser();
+            if (user == null) return;
+            Guid userEntityID = user.UserAccount.ID;
 
             try { DaldevelHubDataSourceManager.ClearRecentlyUsed(dataSourceID, userEntityID); }
             catch (ApiException e) { HandleApiException(e); }
@@ -34,7 +38,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public override List<MRUConnection> GetMRUs()
         {
             Guid dataSourceID = Parent.ID;
-            Guid userEntityID = Parent.Security.GetUser().UserAccount.ID;
+            var user = Parent.Security.GetUser();
+            if (user == null) return new List<MRUConnection>();
+            Guid userEntityID = user.UserAccount.ID;
 
             try { return DaldevelHubDataSourceManager.GetRecentlyUsed(dataSourceID, userEntityID); }
             catch (ApiException e) { HandleApiException(e); }
