@@ -168,7 +168,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
 
             byte[] fileBytes = FileUtils.ReadAllBytes(attachmentPath);
-            this.SaveAttachment(attachmentItem, attachmentPath, fileBytes);
+            this.SaveAttachment(attachmentItem, filename, fileBytes);
         }
         #endregion
 
