@@ -214,10 +214,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             SystemSettings systemSettings = new SystemSettings();
             IEnumerable<PasswordConfiguration> passwordConfigurations = new List<PasswordConfiguration>();
-            AuthenticatedUser authenticatedUser = DaldevelHubDataSourceManager.GetAuthenticatedUser(ID);
+            AuthenticatedUser authenticatedUser = null;
 
             try
             {
+                authenticatedUser = DaldevelHubDataSourceManager.GetAuthenticatedUser(ID);
                 systemSettings = DaldevelHubDataSourceManager.GetSystemSettings(ID);
                 passwordConfigurations = DaldevelHubDataSourceManager.GetPasswordTemplates(ID);
             }
@@ -234,7 +235,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             dataSourceSettings.AllowOfflineMode           = false;
             dataSourceSettings.Permissions                = new DataSourcePermission[]
             {
-                new DataSourcePermission() { Right = SecurityRoleDataSourceRight.ManageEntryTemplates, Override = (authenticatedUser.SystemPermission.ManageEntryTemplates ? SecurityRoleOverride.Allow : SecurityRoleOverride.Deny) }
+                new DataSourcePermission() { Right = SecurityRoleDataSourceRight.ManageEntryTemplates, Override = (authenticatedUser != null && authenticatedUser.SystemPermission.ManageEntryTemplates ? SecurityRoleOverride.Allow : SecurityRoleOverride.Deny) }
             };
             return dataSourceSettings;
         }
