@@ -62,7 +62,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 case GenericCsvImportMode.DataEntry:
 
                     var csvImportMappingDataEntry = settings.ImportMappings.FirstOrDefault(x => x.ImportProperty == ImportProperty.ConnectionType);
-                    var isParsed = Enum.TryParse(ResolveVariables(data, headers, csvImportMappingDataEntry), true, out DataEntryConnectionType type);
+                    var isParsed = Enum.TryParse(csvImportMappingDataEntry != null ? ResolveVariables(data, headers, csvImportMappingDataEntry) : string.Empty, true, out DataEntryConnectionType type);
                     connection = Kernel.ConnectionService.CreateConnectionInstance(ConnectionType.DataEntry);
                     connection.DataEntry.ConnectionTypes.Add(new DataEntryConnectionTypeInfo(isParsed ? type : DataEntryConnectionType.Web));
                     connection.OpenEmbedded = true;
@@ -125,15 +125,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     case ImportProperty.Port:
                         int.TryParse(variable, out var port);
                         connection.HostPort = port;
-
-                        if (connection.DataEntry.HasType(DataEntryConnectionType.Web))
-                        {
-                            connection.DataEntry.WebUserName = variable;
-                        }
-                        else
-                        {
-                            connection.DataEntry.UserName = variable;
-                        }
                         break;
                     case ImportProperty.Username:
                         connection.HostUserName = variable;
