@@ -48,7 +48,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 OptionManager.OptionExtension.RemoveHiddenWarning(warn);
             }
 
-            OptionManager.OptionExtension.HiddenWarnings = new string[0];
+            OptionManager.OptionExtension.HiddenWarnings = OptionManager.OptionExtension.HiddenWarnings.Where(x => !x.StartsWith(idPrefix)).ToArray();
         }
 
 
