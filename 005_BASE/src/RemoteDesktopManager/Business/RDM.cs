@@ -208,7 +208,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				protocolHandlerAction = (uri.Host.ToUpperInvariant() == "OPEN" ? ProtocolHandlerAction.Open : (uri.Host.ToUpperInvariant() == "VIEW" ? ProtocolHandlerAction.View : ProtocolHandlerAction.Edit));
 			}
-			if (protocolHandlerAction == ProtocolHandlerAction.None)
+			if (protocolHandlerAction == ProtocolHandlerAction.None && upperInvariant != "ACTION")
 			{
 				return null;
 			}
