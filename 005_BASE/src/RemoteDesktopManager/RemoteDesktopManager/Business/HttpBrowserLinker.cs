@@ -300,11 +300,24 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private void GetAllLoginsHandler(HttpBrowserLinkerRequest r, HttpBrowserLinkerResponse resp, Aes aes)
         {
+            if (!SecurityManager.UserHasAccess(SecurityManager.GetCurrentLoggedInUser(), UserHasAccessMode.WebLogin))
+            {
+                LogManager.LogDebug("GetAllLoginsHandler: User doesn't have access to WebLogin", DebugLevel.All);
+                return;
+            }
+
             if (Kernel.OptionService.Options.IsDebugLevel(DebugLevel.Http))
                 LogManager.LogDebug("GetAllLoginsHandler", DebugLevel.Http);
 
             if (!VerifyRequest(r, aes))
                 return;
+
+            if (Decrypt(r.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
+            {
+                LogManager.LogDebug("GetAllLoginsHandler: Application code is different", DebugLevel.Http);
+
+                return;
+            }
             
             Connection[] entries = SearchEntries().ToList().ToArray();
             foreach (Connection entry in entries)
