@@ -62,7 +62,7 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
             if (cookieContainer.Count == 0 ||
                 AuthenticationContext.ForcePrompt)
             {
-                return WebBrowserAuth(endpoints, defaultUser, true, extraAuthenticationParameters);
+                return WebBrowserAuth(endpoints, defaultUser, persistToken, extraAuthenticationParameters);
             }
 
             var codeVerifier = GetCodeVerifier();
@@ -73,7 +73,7 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
             if (!response.IsSuccessStatusCode ||
                 !responseUrl.Contains(AuthenticationContext.RedirectUri))
             {
-                return WebBrowserAuth(endpoints, defaultUser, true, extraAuthenticationParameters);
+                return WebBrowserAuth(endpoints, defaultUser, persistToken, extraAuthenticationParameters);
             }
 
             return GetLoginParameters(responseUrl, endpoints, codeVerifier, persistToken);
@@ -132,7 +132,12 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
                 };
 
                 var claims = client.GetUserInfoAsync(userInfoRequest).Result.Claims;
-                var userID = claims.FirstOrDefault(x => x.Type == JwtClaimTypes.Subject).Value;
+                var userID = claims?.FirstOrDefault(x => x.Type == JwtClaimTypes.Subject)?.Value;
+                if (userID == null)
+                {
+                    return null;
+                }
+
                 userIds.Add(username, userID);
 
                 OptionManager.Options.AddLucidRefreshToken(username, newRefreshToken);
