@@ -113,7 +113,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
             this.Ports = permission.FromPort == -1 ? allText : string.Format("{0} - {1}", permission.FromPort, permission.ToPort);
 
             this.IpRanges = permission.Ipv4Ranges == null ? string.Empty : string.Join(" ", permission.Ipv4Ranges.Select(range => range.CidrIp).ToArray());
-            this.UserIdGroupPairs = string.Join(" ", permission.UserIdGroupPairs);
+            this.UserIdGroupPairs = string.Join(" ", permission.UserIdGroupPairs.Select(pair => pair.GroupId ?? pair.UserId).ToArray());
         }
 
         public string IpProtocol { get; set; }
