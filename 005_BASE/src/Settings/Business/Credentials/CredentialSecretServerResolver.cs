@@ -101,7 +101,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                     switch (owner.ConnectionType)
                     {
-                        case ConnectionType.VMRC:
+                        case ConnectionType.SSHShell:
                         case ConnectionType.Mosh:
                         case ConnectionType.SFTP:
                             owner.Terminal.SetPrivateKey(dataPrivateKey);
