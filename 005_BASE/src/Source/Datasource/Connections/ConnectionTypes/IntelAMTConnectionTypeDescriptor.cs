@@ -91,6 +91,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
 
             this.SetHost(connection, BusinessHelper.BuildHost(BusinessHelper.TrimPort(connection.Intel.Host), port));
+            connection.Intel.Port = port;
         }
 
         public override void SetHostUserName(Connection connection, string userName)
