@@ -14,13 +14,15 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNOpeners
         {
             VPNConnection configuration = vpn.VPN;
 
-            if (!File.Exists(configuration.ExecutableFileName))
+            string executable = VariableManager.ExpandVariables(configuration.ExecutableFileName);
+
+            if (!File.Exists(executable))
             {
                 UIService.ShowWarningMessage(MsgResources.UnableToFindExecutable, false);
                 return false;
             }
 
-            Process.Start(configuration.ExecutableFileName, configuration.CloseArguments);
+            Process.Start(executable, configuration.CloseArguments);
             return true;
         }
 
