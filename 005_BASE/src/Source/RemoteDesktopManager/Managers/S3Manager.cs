@@ -246,7 +246,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
                 request.CannedACL = S3CannedACL.Private;
 
-                var res = client.PutBucketAsync(request).Result;
+                var res = client.PutBucketAsync(request).GetAwaiter().GetResult();
                 LogManager.LogDebug(res.HttpStatusCode.ToString(), DebugLevel.Debug);
             }
             catch (AmazonS3Exception amazonS3Exception)
