@@ -49,7 +49,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
         public override void SetHostPort(Daldevel.RemoteDesktopManager.Business.Connection connection, int port)
         {
-            SetHost(connection, BusinessHelper.BuildHost(BusinessHelper.TrimPort(connection.Url), port));
+            SetHostWithPort(connection, BusinessHelper.BuildHost(BusinessHelper.TrimPort(connection.Url), port));
         }
         public override void SetHostWithPort(Daldevel.RemoteDesktopManager.Business.Connection connection, string host)
         {
