@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             if (connection == null)
                 return null;
-            if (connection.ConnectionType != Daldevel.RemoteDesktopManager.ConnectionType.FtpNative)
+            if (connection.ConnectionType != Daldevel.RemoteDesktopManager.ConnectionType.TFtp)
                 return null;
             return connection.Ftp.ToPrivateKey();
 
@@ -137,7 +137,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             if (connection == null)
                 return;
-            if (connection.ConnectionType != Daldevel.RemoteDesktopManager.ConnectionType.FtpNative)
+            if (connection.ConnectionType != Daldevel.RemoteDesktopManager.ConnectionType.TFtp)
                 return;
             connection.Ftp.SetPrivateKey(dataPrivateKey);
         }
