@@ -73,7 +73,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
         public override void SetHostWithPort(Daldevel.RemoteDesktopManager.Business.Connection connection, string host)
         {
-            SetHost(connection, host);
+            SetHost(connection, BusinessHelper.TrimPort(host));
             SetHostPort(connection, BusinessHelper.ExtractPort(host));
         }
     }
