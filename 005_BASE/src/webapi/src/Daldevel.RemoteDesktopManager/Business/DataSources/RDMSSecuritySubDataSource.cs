@@ -129,7 +129,12 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return info;
         }
 
-        public override bool SaveTwoFactorInfo(string userSecurityEntityID, TwoFactorInfo twoFactorInfo) => IsSuccess(Client.SaveTwoFactorInfo(userSecurityEntityID, twoFactorInfo));
+        public override bool SaveTwoFactorInfo(string userSecurityEntityID, TwoFactorInfo twoFactorInfo)
+        {
+            bool saved = IsSuccess(Client.SaveTwoFactorInfo(userSecurityEntityID, twoFactorInfo));
+            ResetCachedUserTwoFactorInfo();
+            return saved;
+        }
 
         public override void SetResetTwoFactor(string userID, bool resetTwoFactor)
         {
