@@ -252,7 +252,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public ConnectionLastUsageEntity[] GetConnectionLastUsageLog()
         {
-            return this.WebClient.GetConnectionLastUsageLog().Data;
+            return this.WebClient?.GetConnectionLastUsageLog().Data;
         }
 
         public string LoginAzure(string username)
@@ -377,7 +377,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 return false;
             }
-            return this.WebClient.PamCheckin(SecurityManager.UserInfoID.Value, pamCredentialID) == SaveResult.Success;
+            return this.WebClient?.PamCheckin(SecurityManager.UserInfoID.Value, pamCredentialID) == SaveResult.Success;
         }
 
         public BaseResultEntity CheckOut(Guid connectionID, string comment, DateTime? expirationDate)
@@ -418,7 +418,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return this.WebClient.CreatePasswordConfiguration(passwordConfiguration);
             }, ExecuteActionLogMode.Error);
 
-            if (result.Result != SaveResult.Success)
+            if (result == null || result.Result != SaveResult.Success)
             {
                 return null;
             }
@@ -830,7 +830,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return this.ExecuteAction(() =>
             {
                 return this.webClient.GetCustomUserPasswordPolicy();
-            }, ExecuteActionLogMode.Error).Data;
+            }, ExecuteActionLogMode.Error)?.Data;
         }
 
         public DataSourceSettingsEntity GetData(string proxyConnectionCacheID, byte[] version, string repositoryID)
@@ -1563,7 +1563,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public void ResetServerCache(ServerCacheElement cacheElement)
         {
-            WebClient.InvalidateCacheElement(cacheElement);
+            WebClient?.InvalidateCacheElement(cacheElement);
         }
 
         public bool SafeNetValidation(string accountName, string passCode)
