@@ -33,7 +33,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
                         SIN = p.StringValues.First();
                         break;
                     default:
-                        return false;
+                        break;
                 }
 
                 return true;
