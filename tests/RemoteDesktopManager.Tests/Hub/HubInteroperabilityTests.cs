@@ -92,6 +92,15 @@ namespace RemoteDesktopManager.Tests.Hub
         }
 
         [Fact]
+        public void VNCEntryKeepsItsSettingsWhenSaved()
+        {
+            var vnc = new VNCEntry(new VNCEntry { Host = "host1", Port = 5901, Fullscreen = true, ColorDepth = 16 }.ToAsset());
+
+            Assert.True(vnc.Fullscreen);
+            Assert.Equal(16, vnc.ColorDepth);
+        }
+
+        [Fact]
         public void EntrySecurityDefaultsToEveryEntryRightAndFollowsTheUsersRole()
         {
             var security = new EntrySecurityOverride(new AssetPermission[0], new string[0], SecurityRoleOverride.Default);
