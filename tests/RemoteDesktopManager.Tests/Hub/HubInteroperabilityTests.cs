@@ -101,6 +101,15 @@ namespace RemoteDesktopManager.Tests.Hub
         }
 
         [Fact]
+        public void ComputerEntryReadsItsHostNameAfterOtherProperties()
+        {
+            var asset = new ComputerEntry { Computer = "pc1" }.ToAsset();
+            asset.Properties = new[] { new AssetProperty("!Other", AssetPropertyType.String, "x") }.Concat(asset.Properties).ToArray();
+
+            Assert.Equal("pc1", new ComputerEntry(asset).Computer);
+        }
+
+        [Fact]
         public void EntrySecurityDefaultsToEveryEntryRightAndFollowsTheUsersRole()
         {
             var security = new EntrySecurityOverride(new AssetPermission[0], new string[0], SecurityRoleOverride.Default);
