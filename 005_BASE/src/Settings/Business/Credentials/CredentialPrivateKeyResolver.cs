@@ -22,7 +22,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				switch (owner.ConnectionType)
 				{
 					case ConnectionType.Mosh:
-					case ConnectionType.VMRC:
+					case ConnectionType.SSHShell:
 					case ConnectionType.SFTP:
 						owner.Terminal.SetPrivateKey(credential.ToPrivateKey());
 						break;
