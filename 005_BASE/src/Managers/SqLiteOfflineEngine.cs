@@ -461,7 +461,9 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 				}
 			}
 			catch (Mono.Data.Sqlite.SqliteException ex) {
-				HandleMalformedFirst(ex, sql, parameters);
+				if (ex.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt) {
+					HandleMalformedFirst(ex, sql, parameters);
+				}
 				try {
 					if (OptionService.Options.EnableOfflineReadWriteLocks) {
 						return SQLiteHelper.ExecuteReaderReadLock(connection, sql, parameters);
@@ -470,8 +472,8 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 					}
 
 				}
-				catch (Mono.Data.Sqlite.SqliteException) {
-					if (HandleMalformedSecond()) { } else {
+				catch (Mono.Data.Sqlite.SqliteException ex2) {
+					if (ex2.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt && HandleMalformedSecond()) { } else {
 						throw;
 					}
 				}
@@ -492,7 +494,9 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 				}
 			}
 			catch (Mono.Data.Sqlite.SqliteException ex) {
-				HandleMalformedFirst(ex, sql, parameters);
+				if (ex.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt) {
+					HandleMalformedFirst(ex, sql, parameters);
+				}
 				try {
 					if (OptionService.Options.EnableOfflineReadWriteLocks) {
 						return SQLiteHelper.ExecuteScalarReadLock<T>(connectionString, sql, parameters, true);
@@ -500,8 +504,8 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 						return SQLiteHelper.ExecuteScalar<T>(connectionString, sql, parameters, true, true);
 					}
 				}
-				catch (Mono.Data.Sqlite.SqliteException) {
-					if (HandleMalformedSecond()) { } else {
+				catch (Mono.Data.Sqlite.SqliteException ex2) {
+					if (ex2.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt && HandleMalformedSecond()) { } else {
 						if (rethrow) {
 							throw;
 						}
