@@ -63,6 +63,20 @@ namespace RemoteDesktopManager.Tests.Entry
         }
 
         [Fact]
+        public void FolderKeepsTheUserDomainAndPasswordSetForIt()
+        {
+            var folder = new Connection { ConnectionType = ConnectionType.Group, Name = "Dept", Group = "Dept" };
+            ConnectionTypeDescriptor descriptor = ConnectionTypeManager.Find(folder);
+            descriptor.SetHostUserName(folder, "dana");
+            descriptor.SetHostDomain(folder, "corp");
+            descriptor.SetHostPassword(folder, "pw6");
+
+            Assert.Equal("dana", descriptor.GetHostUserName(folder));
+            Assert.Equal("corp", descriptor.GetHostDomain(folder));
+            Assert.Equal("pw6", descriptor.GetHostPassword(folder));
+        }
+
+        [Fact]
         public void EmbeddedCredentialsResolveTheEntrysVariables()
         {
             Connection rdp = Rdp(string.Empty, "0C0C8D0A-CE6D-40E7-84D0-343D488E2DBA");
