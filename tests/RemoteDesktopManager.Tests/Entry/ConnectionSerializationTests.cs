@@ -56,6 +56,29 @@ namespace RemoteDesktopManager.Tests.Entry
             Assert.Single(entries);
         }
 
+        [Fact]
+        public void CsvLinesBecomeWebDataEntriesWithTheirUserNameAndPort()
+        {
+            var settings = new CsvImportManager.CsvImportSettings
+            {
+                ConnectionType = GenericCsvImportMode.DataEntry,
+                Delimiter = ",",
+                HasHeader = true,
+                CsvPasteValue = "name,user,port\nweb1,ann,8443",
+                ImportMappings = new[]
+                {
+                    new CsvImportManager.CsvImportMapping { ImportProperty = ImportProperty.Name, MappingField = "$name$" },
+                    new CsvImportManager.CsvImportMapping { ImportProperty = ImportProperty.Username, MappingField = "$user$" },
+                    new CsvImportManager.CsvImportMapping { ImportProperty = ImportProperty.Port, MappingField = "$port$" }
+                }
+            };
+
+            Connection entry = Assert.Single(CsvImportManager.Import(settings).Connections);
+            Assert.Equal("web1", entry.Name);
+            Assert.Equal("ann", entry.DataEntry.WebUserName);
+            Assert.Equal(8443, entry.HostPort);
+        }
+
         // File > Export (selection, all entries, XML) asks whether to include the credentials and a master key (Cancel
         // writes nothing), and writes a file that File > Import entries brings back into the selected folder, asking
         // for the key of a protected file.
