@@ -85,6 +85,30 @@ namespace RemoteDesktopManager.Tests.Client
             Assert.Equal("%PDF", DocumentTypeManager.ExportDocumentToString(document));
         }
 
+        // A text secure note turned into a markdown note keeps its text when saved.
+        [Fact]
+        public void SecureNoteTurnedToMarkdownKeepsItsText()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var note = DataEntry(DataEntryConnectionType.SecureNote);
+            note.DataEntry.SecureNoteType = SecureNoteType.Text;
+            note.DataEntry.SecureNoteRtf = "hello";
+            var view = new SecureNoteDataEntrySettingsView(note);
+            var type = (Gtk.ComboBox)typeof(SecureNoteDataEntrySettingsView).GetField("cbType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
+            type.Model.Foreach((model, path, iter) =>
+            {
+                if ((SecureNoteType)model.GetValue(iter, 1) != SecureNoteType.MarkDown)
+                    return false;
+                type.SetActiveIter(iter);
+                return true;
+            });
+
+            Assert.True(view.Save());
+            Assert.Equal(SecureNoteType.MarkDown, note.DataEntry.SecureNoteType);
+            Assert.Equal("hello", note.DataEntry.SecureNoteRtf);
+        }
+
         private static Connection DataEntry(DataEntryConnectionType type)
         {
             var connection = new Connection { ConnectionType = ConnectionType.DataEntry, Name = type.ToString() };
