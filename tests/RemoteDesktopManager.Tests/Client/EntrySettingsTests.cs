@@ -109,6 +109,21 @@ namespace RemoteDesktopManager.Tests.Client
             Assert.Equal("hello", note.DataEntry.SecureNoteRtf);
         }
 
+        // The password list page keeps the passwords that its search hides when saved.
+        [Fact]
+        public void PasswordListKeepsHiddenPasswords()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var list = new Connection { ConnectionType = ConnectionType.Credential, Name = "list" };
+            list.Credentials.PasswordList = new[] { new PasswordListItem { Host = "h1" }, new PasswordListItem { Host = "h2" } };
+            var view = new global::Client.Views.Connections.CredentialSettings.PasswordListCredentialSettingsView(list);
+            ((Gtk.Entry)view.GetType().GetField("txtSearch", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view)).Text = "h1";
+
+            Assert.True(view.Save());
+            Assert.Equal(2, list.Credentials.PasswordList.Length);
+        }
+
         private static Connection DataEntry(DataEntryConnectionType type)
         {
             var connection = new Connection { ConnectionType = ConnectionType.DataEntry, Name = type.ToString() };
