@@ -56,6 +56,21 @@ namespace RemoteDesktopManager.Tests.DataSources
         }
 
         [Fact]
+        public void LogBackupKeepsTheAdministrationLogsThatAreDeleted()
+        {
+            var dataSource = new SQLiteConnectionDataSource { Database = Path.Combine(program.Folder, "logs", "Test.db") };
+            Assert.True(dataSource.Initialize());
+            string name = "admin-" + Guid.NewGuid();
+            dataSource.Log.LogAdministrationAudit(new LogAdministrationAuditInfo(dataSource.ID.ToString(), ConnectionLogMessage.Create, name, "added"));
+            var filter = new DeleteConnectionLogFilter { IncludeAdministrationLogs = true };
+            string backup = Path.Combine(program.Folder, "logs", "backup.xml");
+
+            Assert.True(dataSource.Log.BackupLogs(filter, backup));
+            Assert.True(dataSource.Log.DeleteLogs(filter));
+            Assert.Contains(name, File.ReadAllText(backup));
+        }
+
+        [Fact]
         public void EntriesAddedEditedAndDeletedInTheProgramReachTheLocalDatabase()
         {
             BaseConnectionDataSource dataSource = ConnectionManager.DataSource;
