@@ -86,6 +86,7 @@ namespace Client.Windows.TwoFactorAuthentication
         private void OnPreConfiguredCheck(object sender, EventArgs args)
         {
             CanConfigureLater = chkPreConfigured.Active;
+            butValidate.Sensitive = CanConfigureLater || !string.IsNullOrEmpty(ValidationCode);
         }
 
         private void OnCancel(object sender, EventArgs args)
