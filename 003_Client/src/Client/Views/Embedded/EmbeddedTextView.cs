@@ -66,7 +66,7 @@ namespace Client.Views.Embedded
             string fileName = System.IO.Path.GetFileName(this.Connection.Document.Filename);
             string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rdm-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            string path = System.IO.Path.Combine(folder, string.IsNullOrEmpty(fileName) ? this.Connection.Name + ".txt" : fileName);
+            string path = System.IO.Path.Combine(folder, string.IsNullOrEmpty(fileName) ? System.IO.Path.GetFileName(this.Connection.Name) + ".txt" : fileName);
             try
             {
                 File.WriteAllText(path, this.textView.Buffer.Text);
