@@ -54,6 +54,23 @@ namespace RemoteDesktopManager.Tests.Client
             Assert.Equal("hello", DocumentTypeManager.ExportDocumentToString(document));
         }
 
+        // In the text editor, deleting all the text by hand is an edit that can be undone.
+        [Fact]
+        public void DeletingAllTheTextInTheEditorCanBeUndone()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var view = new global::Client.Views.Controls.Editor.UndoRedoTextView(new Gtk.TextView().Handle);
+            view.Buffer.Text = "hello";
+            Gtk.TextIter start = view.Buffer.StartIter, end = view.Buffer.EndIter;
+            view.Buffer.BeginUserAction();
+            view.Buffer.Delete(ref start, ref end);
+            view.Buffer.EndUserAction();
+            view.Undo();
+
+            Assert.Equal("hello", view.Buffer.Text);
+        }
+
         // The entry settings window has an SSH shell page for SSH shell entries, and it writes the host into the entry.
         [Fact]
         public void SshShellEntryHasItsSettingsPage()
