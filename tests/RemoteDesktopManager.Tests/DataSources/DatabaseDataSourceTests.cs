@@ -113,6 +113,18 @@ namespace RemoteDesktopManager.Tests.DataSources
             }
         }
 
+        // The advanced settings window gives back a value that holds an equals sign as it was.
+        [Fact]
+        public void AdvancedSettingWithAnEqualsSignInItsValueIsKept()
+        {
+            global::RemoteDesktopManager.Tests.Client.LayoutTests.Display.Ensure();
+            global::RemoteDesktopManager.Tests.Client.LayoutTests.GtkInit.Ensure();
+            var window = new global::Client.Windows.DatabaseAdvancedSettingsWindow(new[] { "Option" }) { AdvancedSettings = "Option=a=b\n" };
+
+            Assert.Equal("Option=a=b" + Environment.NewLine, window.AdvancedSettings);
+            window.Destroy();
+        }
+
         /// <summary>"host:port" of the MariaDB server that .ci/run starts, else of the one .ci/mariadb starts (or reuses) now.</summary>
         private static string MariaDBServer([CallerFilePath] string sourceFile = "")
         {
