@@ -1,6 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Properties
 {
-    // Log texts of the services (group g2).
+    // Log texts of the services.
     public static partial class BusinessResources
     {
         public static string ConnectionLogMessage_UserNameCopied => "User name copied";

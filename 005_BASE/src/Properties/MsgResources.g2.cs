@@ -1,6 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Properties
 {
-    // Messages of the services (group g2).
+    // Messages of the services.
     public static partial class MsgResources
     {
         public static string TheMasterKeyIsInvalid => "The master key is invalid.";

@@ -1,6 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Properties
 {
-    // Messages of the client windows and managers (group g8).
+    // Messages of the client windows and managers.
     public static partial class MsgResources
     {
         public static string AGroupWithThisNameAlreadyExists => "A security group with this name already exists.";

@@ -1,6 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Properties
 {
-    // Texts of the services (group g2).
+    // Texts of the services.
     public static partial class UIResources
     {
         public static string lblYes => "Yes";
