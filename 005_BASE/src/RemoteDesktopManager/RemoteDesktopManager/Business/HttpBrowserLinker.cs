@@ -180,14 +180,14 @@ namespace Daldevel.RemoteDesktopManager.Business
                 }
 
                 JsonSerializer serializer = NewJsonSerializer();
-                HttpBrowserLinkerRequest r0 = null;
+                HttpBrowserLinkerRequest linkerRequest = null;
 
                 response.StatusCode = (int)HttpStatusCode.OK;
                 using (JsonReader reader = new JsonTextReader(new StreamReader(request.InputStream)))
                 {
                     try
                     {
-                        r0 = serializer.Deserialize<HttpBrowserLinkerRequest>(reader);
+                        linkerRequest = serializer.Deserialize<HttpBrowserLinkerRequest>(reader);
                     }
                     catch (JsonSerializationException ex)
                     {
@@ -200,8 +200,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                 HttpBrowserLinkerResponse resp = null;
 
-                if (r0 != null)
-                    resp = ProcessRequest(r0, response);
+                if (linkerRequest != null)
+                    resp = ProcessRequest(linkerRequest, response);
 
                 response.ContentType = "application/json";
 
