@@ -16,7 +16,7 @@ namespace Client.Views.Connections.ConnectionSettings
             this.connection = connection;
             foreach (var item in connection.Web.CustomAutoFillHtmlItems ?? new WebCustomAutoFillHtmlItem[0])
             {
-                this.ss(item);
+                this.AddCustomItem(item);
             }
         }
     }

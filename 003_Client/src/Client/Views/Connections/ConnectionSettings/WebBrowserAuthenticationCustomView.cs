@@ -48,7 +48,7 @@ namespace Client.Views.Connections.ConnectionSettings
             fbCustom.Add(new WebCustomHtmlItem());
         }
 
-        private void ss(WebCustomAutoFillHtmlItem item)
+        private void AddCustomItem(WebCustomAutoFillHtmlItem item)
         {
             fbCustom.Add(new WebCustomHtmlItem(item));
         }
