@@ -64,8 +64,7 @@ namespace Client.Views.Management
 
         private bool IsGroupInfoSelected()
         {
-            TreeIter temp;
-            return tvSecurityGroupList.Selection.GetSelected(out temp);
+            return tvSecurityGroupList.Selection.GetSelected(out _);
         }
 
         private void AddToList(GroupInfoEntity item)

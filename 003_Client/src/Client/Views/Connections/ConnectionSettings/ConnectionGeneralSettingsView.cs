@@ -408,8 +408,7 @@ namespace Client.Views.Connections.ConnectionSettings
 			var groupStore = cbFolderList.Model as ListStore;
 			if (selectedGroup != null && connection.Name == string.Empty)
 			{
-				var tmp = groupStore?.AppendValues(selectedGroup) ?? TreeIter.Zero;
-				cbFolderList.SetActiveIter(tmp);
+				cbFolderList.SetActiveIter(groupStore?.AppendValues(selectedGroup) ?? TreeIter.Zero);
 				cbFolderList.Sensitive = false;
 				return;
 			}
