@@ -66,15 +66,15 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             var webAuthentication = new WebAuthentication.WebAuthentication(authenticationContext);
             var refreshToken = RefreshToken;
             
-            var (accessToken, newRefreshToken) =
+            var (newRefreshToken, accessToken) =
                 webAuthentication.RefreshTokenWithoutAuthenticationContext(refreshToken);
 
-            if (string.IsNullOrEmpty(newRefreshToken) || string.IsNullOrEmpty(accessToken)) 
+            if (string.IsNullOrEmpty(accessToken) || string.IsNullOrEmpty(newRefreshToken)) 
                 return;
             
-            BearerToken = newRefreshToken;
+            BearerToken = accessToken;
             LucidManager.RemoveRefreshToken(dataSource.UserName);
-            LucidManager.AddRefreshToken(dataSource.UserName, accessToken);
+            LucidManager.AddRefreshToken(dataSource.UserName, newRefreshToken);
         }
     }
 }
