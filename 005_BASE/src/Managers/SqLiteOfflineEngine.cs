@@ -429,9 +429,7 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 					SQLiteHelper.ExecuteNonQuery(connectionString, sql, parameters, true);
 				}
 			} catch (Mono.Data.Sqlite.SqliteException ex) {
-				if (ex.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt) {
-					HandleMalformedFirst(ex, sql, parameters);
-				}
+				HandleMalformedFirst(ex, sql, parameters);
 				try {
 					if (OptionService.Options.EnableOfflineReadWriteLocks) {
 						SQLiteHelper.ExecuteNonQueryWriteLock(connectionString, sql, parameters, true);
@@ -439,7 +437,7 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 						SQLiteHelper.ExecuteNonQuery(connectionString, sql, parameters, true);
 					}
 				} catch (Mono.Data.Sqlite.SqliteException ex2) {
-					if (ex2.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt && HandleMalformedSecond()) { } else {
+					if (HandleMalformedSecond(ex2)) { } else {
 						if (rethrow) {
 							throw;
 						}
@@ -461,9 +459,7 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 				}
 			}
 			catch (Mono.Data.Sqlite.SqliteException ex) {
-				if (ex.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt) {
-					HandleMalformedFirst(ex, sql, parameters);
-				}
+				HandleMalformedFirst(ex, sql, parameters);
 				try {
 					if (OptionService.Options.EnableOfflineReadWriteLocks) {
 						return SQLiteHelper.ExecuteReaderReadLock(connection, sql, parameters);
@@ -473,7 +469,7 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 
 				}
 				catch (Mono.Data.Sqlite.SqliteException ex2) {
-					if (ex2.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt && HandleMalformedSecond()) { } else {
+					if (HandleMalformedSecond(ex2)) { } else {
 						throw;
 					}
 				}
@@ -494,9 +490,7 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 				}
 			}
 			catch (Mono.Data.Sqlite.SqliteException ex) {
-				if (ex.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt) {
-					HandleMalformedFirst(ex, sql, parameters);
-				}
+				HandleMalformedFirst(ex, sql, parameters);
 				try {
 					if (OptionService.Options.EnableOfflineReadWriteLocks) {
 						return SQLiteHelper.ExecuteScalarReadLock<T>(connectionString, sql, parameters, true);
@@ -505,7 +499,7 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 					}
 				}
 				catch (Mono.Data.Sqlite.SqliteException ex2) {
-					if (ex2.ErrorCode == Mono.Data.Sqlite.SQLiteErrorCode.Corrupt && HandleMalformedSecond()) { } else {
+					if (HandleMalformedSecond(ex2)) { } else {
 						if (rethrow) {
 							throw;
 						}
@@ -591,11 +585,17 @@ namespace Daldevel.RemoteDesktopManager.Managers {
 		}
 
 		private void HandleMalformedFirst(Mono.Data.Sqlite.SqliteException ex, string sql, Mono.Data.Sqlite.SqliteParameter[] parameters) {
+			if (ex.ErrorCode != Mono.Data.Sqlite.SQLiteErrorCode.Corrupt)
+				return;
+
 			LogMalformed(ex, sql, parameters);
 			FixMalformed();
 		}
 
-		private bool HandleMalformedSecond() {
+		private bool HandleMalformedSecond(Mono.Data.Sqlite.SqliteException ex) {
+			if (ex.ErrorCode != Mono.Data.Sqlite.SQLiteErrorCode.Corrupt)
+				return false;
+
 			//Impossible to fix : ClearCache
 			var fileName = OfflineFileName;
 			LogManager.LogInfo($"Offline file - Database disk image is malformed, trying to delete the file: {fileName}");
