@@ -169,17 +169,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "RemoteDesktopManager", "Documents");
             Directory.CreateDirectory(folder);
-            try
-            {
-                using (var chmodFolder = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "700 \"" + folder + "\"") { UseShellExecute = false }))
-                {
-                    chmodFolder?.WaitForExit(2000);
-                }
-            }
-            catch (Exception)
-            {
-                // No chmod: the folder keeps the rights of the user's data folder.
-            }
+            RestrictToOwner(folder, "700");
             string name = string.IsNullOrEmpty(document.Filename) ? connection.Name : Path.GetFileNameWithoutExtension(document.Filename);
             foreach (char invalid in Path.GetInvalidFileNameChars())
             {
@@ -188,19 +178,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             string fileName = Path.Combine(folder, (string.IsNullOrEmpty(name) ? connection.ID.ToString("N") : name) + "_" + connection.ID.ToString("N").Substring(0, 8) + extension);
             File.WriteAllBytes(fileName, data);
+            RestrictToOwner(fileName, "600");
+            return fileName;
+        }
+
+        private static void RestrictToOwner(string path, string mode)
+        {
             try
             {
-                using (var chmod = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "600 \"" + fileName + "\"") { UseShellExecute = false }))
+                using (var chmod = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", mode + " \"" + path + "\"") { UseShellExecute = false }))
                 {
                     chmod?.WaitForExit(2000);
                 }
             }
             catch (Exception)
             {
-                // No chmod: the file keeps the rights of the user's data folder.
+                // No chmod: the path keeps the rights of the user's data folder.
             }
-
-            return fileName;
         }
     }
 }
