@@ -509,16 +509,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (!File.Exists(fileName))
             {
-                if (allowNull)
-                {
-                    return null;
-                }
-
-                Connection connection = ConnectionManager.CreateConnectionInstance(ConnectionType.Credential, false);
-                connection.Name =
-                    BusinessResources.CreateMyDefaultPrivateKey_MyDefaultPrivateKey;
-                connection.Security.RoleOverride = SecurityRoleOverride.OverrideAsAdministrator;
-                return connection;
+                return allowNull ? null : CreateDefaultMyPersonalPrivateKey();
             }
 
             string connections = File.ReadAllText(fileName);
