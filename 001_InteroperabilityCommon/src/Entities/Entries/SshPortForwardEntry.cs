@@ -176,19 +176,19 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
 
             var assetProperties = new List<AssetProperty>();
 
-            assetProperties.Add(new AssetProperty("!Host", AssetPropertyType.String, Host));
+            assetProperties.Add(new AssetProperty("!Host", AssetPropertyType.String, Host ?? ""));
             assetProperties.Add(new AssetProperty("!HostPort", AssetPropertyType.PositiveInteger, HostPort));
             assetProperties.Add(new AssetProperty("!AlwaysAskForPas", AssetPropertyType.Boolean, AlwaysAskForPassword));
             assetProperties.Add(new AssetProperty("!PortForwards", portForwards.ToArray()));
-            assetProperties.Add(new AssetProperty("!PKData", AssetPropertyType.String, PrivateKeyData));
-            assetProperties.Add(new AssetProperty("!PKPP", AssetPropertyType.ProtectedString, PrivateKeyPassPhrase));
+            assetProperties.Add(new AssetProperty("!PKData", AssetPropertyType.ProtectedString, PrivateKeyData ?? ""));
+            assetProperties.Add(new AssetProperty("!PKPP", AssetPropertyType.ProtectedString, PrivateKeyPassPhrase ?? ""));
             assetProperties.Add(new AssetProperty("!PKPromptForPP", AssetPropertyType.Boolean, PrivateKeyPromptForPassPhrase));
             assetProperties.Add(new AssetProperty("!PKType", AssetPropertyType.Integer, PrivateKeyType));
             assetProperties.Add(new AssetProperty("!InternetProtoco", AssetPropertyType.Integer, InternetProtoco));
             assetProperties.Add(new AssetProperty("!DcAction", AssetPropertyType.Integer, TerminalDisconnectAction));
             assetProperties.Add(new AssetProperty("!ReconnectDelay", AssetPropertyType.Integer, ReconnectDelay));
             assetProperties.Add(new AssetProperty("!EnableLogging", AssetPropertyType.Boolean, EnableLogging));
-            assetProperties.Add(new AssetProperty("!LogPath", AssetPropertyType.String, LogPath));
+            assetProperties.Add(new AssetProperty("!LogPath", AssetPropertyType.String, LogPath ?? ""));
             assetProperties.Add(new AssetProperty("!Verbose", AssetPropertyType.Boolean, Verbose));
             assetProperties.Add(new AssetProperty("!ShowLogs", AssetPropertyType.Boolean, ShowLogs));
             assetProperties.Add(new AssetProperty("!HideOnCon", AssetPropertyType.Boolean, HideOnCon));

@@ -204,12 +204,12 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
             };
        
             List<AssetProperty> properties = new List<AssetProperty>();
-            properties.Add(new AssetProperty("!Host", AssetPropertyType.String, Host));
+            properties.Add(new AssetProperty("!Host", AssetPropertyType.String, Host ?? ""));
             properties.Add(new AssetProperty("!HostPort", AssetPropertyType.Port, HostPort));
             properties.Add(new AssetProperty("!AlwaysAskForPas", AssetPropertyType.Boolean, AlwaysAskForPassword));
             properties.Add(new AssetProperty("!PortForward", propPortForward));
-            properties.Add(new AssetProperty("!PKData", AssetPropertyType.String, PrivateKeyData));
-            properties.Add(new AssetProperty("!PKPP", AssetPropertyType.EncryptedString, PrivateKeyPassPhrase));
+            properties.Add(new AssetProperty("!PKData", AssetPropertyType.EncryptedString, PrivateKeyData ?? ""));
+            properties.Add(new AssetProperty("!PKPP", AssetPropertyType.EncryptedString, PrivateKeyPassPhrase ?? ""));
             properties.Add(new AssetProperty("!PKPromptForPP", AssetPropertyType.Boolean, PrivateKeyPromptForPassPhrase));
             properties.Add(new AssetProperty("!PKType", AssetPropertyType.Int64, PrivateKeyType));
             properties.Add(new AssetProperty("!AllowAgentForwa", AssetPropertyType.Boolean, AllowAgentForwa));
@@ -221,7 +221,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
             properties.Add(new AssetProperty("!HideOnCon", AssetPropertyType.Boolean, HideOnCon));
             properties.Add(new AssetProperty("!InternetProtoco", AssetPropertyType.Int64, InternetProtoco));
             properties.Add(new AssetProperty("!TCPKeepaliveInt", AssetPropertyType.Int64, TCPKeepaliveInt));
-            properties.Add(new AssetProperty("!LogPath", AssetPropertyType.String, LogPath));
+            properties.Add(new AssetProperty("!LogPath", AssetPropertyType.String, LogPath ?? ""));
             properties.Add(new AssetProperty("!NoShell", AssetPropertyType.Boolean, NoShell));
             properties.Add(new AssetProperty("!ReconnectDelay", AssetPropertyType.Int64, ReconnectDelay));
             properties.Add(new AssetProperty("!ShowLogs", AssetPropertyType.Boolean, ShowLogs));
