@@ -79,6 +79,7 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries
                 new AssetProperty("!MatchDtcType", AssetPropertyType.NoDataEntry | AssetPropertyType.Integer | AssetPropertyType.Array, System.Array.ConvertAll(MatchDetectionTypes, mdt => (long)mdt)),
                 new AssetProperty("!Url", AssetPropertyType.NoDataEntry | AssetPropertyType.String | AssetPropertyType.Array, Urls),
                 new AssetProperty("!ExtEnabled", AssetPropertyType.NoDataEntry | AssetPropertyType.Boolean, ExtEnabled),
+                new AssetProperty("!CustomFields", CustomFields.Select(customField => new AssetEmbeddedOrReferencedEntry { EmbeddedEntry = customField.ToEmbeddedEntry() }).ToArray()),
             };
 
             assetEntry.Properties = properties.ToArray();

@@ -122,6 +122,23 @@ namespace Daldevel.Hub.Interoperability.Entities.Entries.Property
         public  long ValueType { get;  set; }
         
         public  bool BooleanValue { get;  set; }
+
+        public AssetEmbeddedEntry ToEmbeddedEntry()
+        {
+            AssetEmbeddedEntry assetEmbeddedEntry = new AssetEmbeddedEntry() { EntryDefinitionKey = EntryDefinitionKey };
+
+            var list = new List<AssetProperty>();
+
+            list.Add(new AssetProperty("!Name", AssetPropertyType.String, new string[] { Name }));
+            list.Add(new AssetProperty("!Value", AssetPropertyType.String, new string[] { Value }));
+            list.Add(new AssetProperty("!SensitiveValue", AssetPropertyType.ProtectedString, new string[] { SensitiveValue }));
+            list.Add(new AssetProperty("!ValueType", AssetPropertyType.Integer, new long[] { ValueType }));
+            list.Add(new AssetProperty("!BooleanValue", AssetPropertyType.Boolean, new bool[] { BooleanValue }));
+
+            assetEmbeddedEntry.Properties = list.ToArray();
+
+            return assetEmbeddedEntry;
+        }
     }
 
     public class PropPortForward
