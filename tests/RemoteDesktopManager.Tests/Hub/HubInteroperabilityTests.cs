@@ -4,6 +4,7 @@ using Daldevel.Hub.Interoperability.Common;
 using Daldevel.Hub.Interoperability.Cryptography;
 using Daldevel.Hub.Interoperability.Entities.Authentication;
 using Daldevel.Hub.Interoperability.Entities.Entries;
+using Daldevel.Hub.Interoperability.Entities.Entries.Property;
 using Daldevel.Hub.Interoperability.Entities.Instances;
 using Daldevel.Hub.Interoperability.Entities.Security;
 using Daldevel.Hub.Interoperability.Entities.Security.Definitions;
@@ -60,6 +61,11 @@ namespace RemoteDesktopManager.Tests.Hub
                 var vnc = Assert.IsType<VNCEntry>(added.Data);
                 Assert.Equal("host1", vnc.Host);
                 Assert.Equal(5901, vnc.Port);
+
+                var tunnel = new SSHTunnelEntry { VaultID = VaultID, Name = "tunnel", Host = "host2", PrivateKeyData = "KEY" };
+                Assert.True(Importer.AddEntry(instance, tunnel).Success);
+                var sentKey = JObject.Parse(server.Bodies.Last())["Properties"].Single(p => (string)p["PropertyDefinitionKey"] == "!PKData");
+                Assert.Equal("KEY", instance.DecryptPassword((string)sentKey["StringValues"][0]));
             }
         }
 
@@ -98,6 +104,20 @@ namespace RemoteDesktopManager.Tests.Hub
 
             Assert.True(vnc.Fullscreen);
             Assert.Equal(16, vnc.ColorDepth);
+        }
+
+        [Fact]
+        public void RDPAndWebsiteEntriesKeepTheirSettingsWhenSaved()
+        {
+            var rdp = new RDPEntry(new RDPEntry { HostName = "host1", GwHostname = "gateway1", UsesPrinters = true, ScrSize = 3 }.ToAsset());
+            Assert.Equal("gateway1", rdp.GwHostname);
+            Assert.True(rdp.UsesPrinters);
+            Assert.Equal(3, rdp.ScrSize);
+
+            var website = new WebsiteEntry { Urls = new[] { "https://site1" } };
+            website.CustomFields.Add(new PropCustomField { Name = "pin", Value = "1234" });
+            var loaded = new WebsiteEntry(website.ToAsset());
+            Assert.Equal("1234", loaded.CustomFields.Single(field => field.Name == "pin").Value);
         }
 
         [Fact]
