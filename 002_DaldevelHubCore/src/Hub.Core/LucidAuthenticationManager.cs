@@ -59,7 +59,6 @@ namespace Daldevel.Hub.Core.Authentication
 
             LoginResult result = null;
             Exception exception = null;
-            var ui = TaskScheduler.FromCurrentSynchronizationContext();
 
             var loginTask = Task.Factory.StartNew(async () =>
             {
@@ -72,7 +71,7 @@ namespace Daldevel.Hub.Core.Authentication
                 {
                     exception = e;
                 }
-            }, CancellationToken.None, TaskCreationOptions.None, ui);
+            }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
 
             while (result == null)
             {
