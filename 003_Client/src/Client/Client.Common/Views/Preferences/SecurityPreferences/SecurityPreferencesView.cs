@@ -69,7 +69,7 @@ namespace Client.Views.Preferences.SecurityPreferences
 				}
 			}
 			
-			if (OptionManager.Options.OfflineSecurity == OfflineSecurity.Enhanced)
+			if (OptionManager.Options.OfflineSecurity == OfflineSecurity.Password)
 			{
 				rbEnhancedSecurity.Active = true;
 				chkPromptForOfflineAccess.Active = OptionManager.Options.PromptForOfflineAccess;
@@ -82,7 +82,7 @@ namespace Client.Views.Preferences.SecurityPreferences
 		private bool ApplicationPasswordChanged { get; set; }
 		
 		private OfflineSecurity CurrentSecurityMode
-		{ get { return rbEnhancedSecurity.Active ? OfflineSecurity.Enhanced : OfflineSecurity.Default; } }
+		{ get { return rbEnhancedSecurity.Active ? OfflineSecurity.Password : OfflineSecurity.Default; } }
 		
 		private bool Initialized { get; }
 		
@@ -127,6 +127,11 @@ namespace Client.Views.Preferences.SecurityPreferences
 			OptionManager.Options.AutoLockOnMinimize = chkLockWhenMinimized.Active;
 			OptionManager.Options.AutoLockOnIdle = chkLockWhenIdle.Active;
 			OptionManager.Options.AutoLockTimeOut = sbIdleDelay.ValueAsInt;
+			OptionManager.Options.PromptForOfflineAccess = chkPromptForOfflineAccess.Active;
+			if (OfflineSecurityChanged)
+			{
+				OfflineManager.ChangeOfflineSecurity(CurrentSecurityMode, txtOfflineNewPassword.Text, chkPromptForOfflineAccess.Active);
+			}
 			
 			return true;
 		}
