@@ -37,6 +37,34 @@ namespace RemoteDesktopManager.Tests.Managers
             Save(10);
         }
 
+        // Enhanced offline security, its password and its prompt, chosen on the Security page of the preferences, are saved.
+        [Fact]
+        public void OfflineSecurityChosenInThePreferencesIsSavedAndLoadedBack()
+        {
+            Client.LayoutTests.Display.Ensure();
+            Client.LayoutTests.GtkInit.Ensure();
+            var view = new global::Client.Views.Preferences.SecurityPreferences.SecurityPreferencesView();
+            Widget<Gtk.RadioButton>(view, "rbEnhancedSecurity").Active = true;
+            Widget<Gtk.Entry>(view, "txtOfflineNewPassword").Text = "offline1";
+            Widget<Gtk.CheckButton>(view, "chkPromptForOfflineAccess").Active = true;
+            try
+            {
+                Assert.True(view.Save());
+                OptionManager.SaveOptions(true);
+                OptionManager.LoadOptions();
+
+                Assert.Equal(Daldevel.RemoteDesktopManager.OfflineSecurity.Password, OptionManager.Options.OfflineSecurity);
+                Assert.True(OptionManager.Options.PromptForOfflineAccess);
+                Assert.NotEqual(string.Empty, Daldevel.Utils.StringUtils.FromSecureString(OfflineManager.Password));
+            }
+            finally
+            {
+                OfflineManager.ChangeOfflineSecurity(Daldevel.RemoteDesktopManager.OfflineSecurity.Default, string.Empty, false);
+            }
+        }
+
+        private static T Widget<T>(object view, string name) => (T)view.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
+
         [Fact]
         public void DamagedOptionsFileIsReplacedByItsBackup()
         {
