@@ -295,6 +295,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool PassPortalPromptWithPasswordList { get; set; }
 
+        public string PassPortalUrl { get; set; } = string.Empty;
+
         public string PassPortalUsername { get; set; } = string.Empty;
 
         public string Password { get; set; } = string.Empty;

@@ -177,6 +177,7 @@ namespace Client.Views.Connections.CredentialSettings
 
 			connection.Credentials.PassPortalHostMode = hostMode;
 			connection.Credentials.PassPortalEndPoint = cbEndpoint.Entry.Text;
+			connection.Credentials.PassPortalUrl = txtUrl.Text;
 			connection.Credentials.PassPortalUsername = txtEmail.Text;
 			connection.Credentials.PassPortalPassword = txtMasterPassword.Text;
 			connection.Credentials.PassPortalOrganizationPassphrase = txtPassphrase.Text;
@@ -196,6 +197,7 @@ namespace Client.Views.Connections.CredentialSettings
 		{
 			EnumHelper.PopulateLocalized<PassPortalHostMode>( cbHost, value => value == connection.Credentials.PassPortalHostMode );
 			cbEndpoint.Entry.Text = connection.Credentials.PassPortalEndPoint;
+			txtUrl.Text = connection.Credentials.PassPortalUrl;
 			txtEmail.Text = connection.Credentials.PassPortalUsername;
 			txtMasterPassword.Text = connection.Credentials.PassPortalPassword;
 			txtPassphrase.Text = connection.Credentials.PassPortalOrganizationPassphrase;
