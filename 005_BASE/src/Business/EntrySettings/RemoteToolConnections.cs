@@ -45,5 +45,14 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class RemoteCommandConnection : BaseEntrySettings
     {
         public RemoteCommandMode Mode { get; set; } = RemoteCommandMode.DataSource;
+
+        /// <summary>Server of the custom server mode.</summary>
+        public string Host { get; set; }
+
+        /// <summary>Port of the custom server; 0 means the default port.</summary>
+        public int Port { get; set; }
+
+        /// <summary>ID of the proxy entry of the default server mode.</summary>
+        public string ProxyConnectionID { get; set; }
     }
 }

@@ -104,6 +104,10 @@ namespace Client.Views.Connections
                 this.connection.RemoteCommand.Mode = (RemoteCommandMode)this.storeAccessMode.GetValue(iter, 1);
             }
 
+            this.connection.RemoteCommand.Host = this.txtServerName.Text;
+            this.connection.RemoteCommand.Port = this.port == DEFAULT_PORT ? 0 : this.port;
+            this.connection.RemoteCommand.ProxyConnectionID = this.SelectedProxyConnection?.ID.ToString();
+
             return true;
         }
 
@@ -116,6 +120,15 @@ namespace Client.Views.Connections
             EnumHelper.PopulateLocalized<RemoteCommandMode>(this.cbAccessMode, value => value == this.connection.RemoteCommand.Mode);
 
             this.AvailableProxyConnections.ForEach(conn => this.storeProxy.AppendValues(conn.ToString(), conn));
+
+            this.txtServerName.Text = this.connection.RemoteCommand.Host ?? string.Empty;
+            this.port = this.connection.RemoteCommand.Port == 0 ? DEFAULT_PORT : this.connection.RemoteCommand.Port;
+            this.butPort.Label = this.port == DEFAULT_PORT ? UIResources.lblDefault : this.port.ToString();
+            var proxy = this.AvailableProxyConnections.FirstOrDefault(conn => conn.ID.ToString() == this.connection.RemoteCommand.ProxyConnectionID);
+            if (proxy != null)
+            {
+                this.SelectedProxyConnection = proxy;
+            }
         }
 
         private void SetTestConnectionButtonState()
