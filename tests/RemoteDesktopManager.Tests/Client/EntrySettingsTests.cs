@@ -141,6 +141,38 @@ namespace RemoteDesktopManager.Tests.Client
             Assert.Equal(2, list.Credentials.PasswordList.Length);
         }
 
+        // The PassPortal credential page keeps its custom URL, and the remote tools page its server and port, when saved.
+        [Fact]
+        public void CredentialAndRemoteToolsPagesKeepTheServerTheyShow()
+        {
+            LayoutTests.Display.Ensure();
+            LayoutTests.GtkInit.Ensure();
+            var passPortal = new Connection { ConnectionType = ConnectionType.Credential, Name = "passportal" };
+            passPortal.Credentials.PassPortalHostMode = PassPortalHostMode.Custom;
+            passPortal.Credentials.PassPortalUrl = "https://passportal.example.test";
+            passPortal.Credentials.PassPortalUsername = "ann";
+            passPortal.Credentials.PassPortalPassword = "pw";
+            passPortal.Credentials.PassPortalOrganizationPassphrase = "phrase";
+            passPortal.Credentials.PassPortalPasswordID = "1";
+            var page = new global::Client.Views.Connections.CredentialSettings.PassPortalCredentialSettingsView(passPortal);
+            Assert.Equal("https://passportal.example.test", ((Gtk.Entry)page.GetType().GetField("txtUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page)).Text);
+            passPortal.Credentials.PassPortalUrl = string.Empty;
+            Assert.True(page.Save());
+
+            var rdp = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "rdp" };
+            rdp.RemoteCommand.Mode = RemoteCommandMode.CustomServer;
+            rdp.RemoteCommand.Host = "proxy1";
+            rdp.RemoteCommand.Port = 9000;
+            var tools = new global::Client.Views.Connections.ConnectionRemoteToolsSettingsView(rdp);
+            rdp.RemoteCommand.Host = null;
+            rdp.RemoteCommand.Port = 0;
+            Assert.True(tools.Save());
+
+            Assert.Equal("https://passportal.example.test", passPortal.Credentials.PassPortalUrl);
+            Assert.Equal("proxy1", rdp.RemoteCommand.Host);
+            Assert.Equal(9000, rdp.RemoteCommand.Port);
+        }
+
         private static Connection DataEntry(DataEntryConnectionType type)
         {
             var connection = new Connection { ConnectionType = ConnectionType.DataEntry, Name = type.ToString() };
