@@ -108,7 +108,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
         {
             StringBuilder sb = new StringBuilder();
 
-            var dialog = new SelectExternaleclientWindow<RDPType>(RDPType.FreeRDP, connection, ImageResources.RibbonRDPLarge, RDPType.Rdesktop, RDPType.RemminaRDP);
+            var dialog = new SelectExternaleclientWindow<RDPType>(RDPType.FreeRDP, connection, ImageResources.RibbonRDPLarge, RDPType.Rdesktop, RDPType.RemminaRDP, RDPType.MicrosoftRDP, RDPType.Azure, RDPType.HyperV);
 
             rdpFileName = string.IsNullOrEmpty(connection.RDPFileName) ? CreateTempConnection(connection, connection.Name, openConnectionMode): FileUtils.GetFullPath(connection.RDPFileName);
             appName = "xfreerdp";
