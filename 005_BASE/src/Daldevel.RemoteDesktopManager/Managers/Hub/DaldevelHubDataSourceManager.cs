@@ -613,7 +613,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 CreateAPermission(SecurityRoleRight.ApiInject, true, user.Id),
                 CreateAPermission(SecurityRoleRight.CreateConnection, permissions.AddEntries, user.Id),
-                CreateAPermission(SecurityRoleRight.DeleteConnection, permissions.ViewEntryHistory, user.Id),
+                CreateAPermission(SecurityRoleRight.DeleteConnection, permissions.DeleteEntries, user.Id),
                 CreateAPermission(SecurityRoleRight.DeleteConnections, permissions.DeleteEntries, user.Id),
                 CreateAPermission(SecurityRoleRight.EditConnectionInformation, permissions.EditEntries, user.Id),
                 CreateAPermission(SecurityRoleRight.EditHistory, permissions.ManageAttachments, user.Id),
