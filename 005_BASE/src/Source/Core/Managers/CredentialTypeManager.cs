@@ -882,6 +882,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Guid cid = credentials.Cid;
             credentials = SerializationManager.LoadObjectFromString<CredentialsConnection>(VariableManager.ResolveLinkedOwnerVariables(SerializationManager.SaveObjectToString(credentials), owner), false);
             credentials.Cid = cid;
+            connectionCredential = connectionCredential.Clone();
+            connectionCredential.Credentials = credentials;
             if (!resolver.Execute(connectionCredential, owner, destination))
             {
                 return null;
