@@ -180,7 +180,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return;
             }
 
-            if (connection.Ftp.PrivateKeyType == PrivateKeyType.InlineKey)
+            if (connection.Ftp.PrivateKeyType == PrivateKeyType.Personal)
             {
                 var privateKey = TemplateService.CreateMyPersonalPrivateKey(false);
 
