@@ -29,10 +29,25 @@ namespace RemoteDesktopManager.Tests.Entry
         public void LinkedCredentialEntryGivesItsUserAndPassword()
         {
             Connection credential = ProgramState.Credential("ann", "pw1");
+            Connection linked = ProgramState.Credential("admin@$LINKED_OWNER_HOST$", "pw7");
             Connection rdp = Rdp(string.Empty, credential.ID.ToString());
-            ProgramState.Add(credential, rdp);
+            Connection rdpLinked = Rdp(string.Empty, linked.ID.ToString());
+            ProgramState.Add(credential, linked, rdp, rdpLinked);
 
             AssertResolves(rdp, "ann", "pw1");
+            AssertResolves(rdpLinked, "admin@h1", "pw7");
+        }
+
+        // An FTP entry's own private key stays; only the personal key choice takes the user's personal private key.
+        [Fact]
+        public void FtpEntryKeepsItsOwnPrivateKey()
+        {
+            var ftp = new Connection { ConnectionType = ConnectionType.FTP, Name = "ftp" };
+            ftp.Ftp.PrivateKeyType = PrivateKeyType.InlineKey;
+            ftp.Ftp.PrivateKeyData = "KEY";
+            new FtpConnectionTypeDescriptor().PreparePrivateKey(ftp);
+
+            Assert.Equal("KEY", ftp.Ftp.PrivateKeyData);
         }
 
         [Fact]
