@@ -20,6 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private const string GOOGLE_SPREADSHEET_MIMETYPE = "application/vnd.google-apps.spreadsheet";
         private const string WORD_EXPORT_MIMETYPE = "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
         public static string GoogleDriveLoginCode;
+        private static HttpListener authenticationListener;
 
         public static string base64urlencodeNoPadding(byte[] buffer)
         {
@@ -43,13 +44,24 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var http = new HttpListener();
             http.Prefixes.Add(redirectURI);
             http.Start();
+            authenticationListener = http;
 
             // Creates the OAuth 2.0 authorization request.
             string authorizationRequest = $"{AuthorizationEndpoint}?response_type=code&scope=https://www.googleapis.com/auth/drive&redirect_uri={Uri.EscapeDataString(redirectURI)}&client_id={KeyManager.GoogleDriveClientId}&state={state}&code_challenge={base64urlencodeNoPadding(GenerateSha256(code))}&code_challenge_method={"S256"}";
 
             Kernel.WebBrowserService.OpenBrowser(authorizationRequest);
 
-            var ctx = http.GetContext();
+            HttpListenerContext ctx;
+            try
+            {
+                ctx = http.GetContext();
+            }
+            catch (HttpListenerException)
+            {
+                // Cancelled: the listener was stopped by CancelGoogleDriveAuthentication.
+                return (string.Empty, false);
+            }
+
             var response = ctx.Response;
             const string responseString = "<html><head><meta http-equiv='refresh' content='10;url=https://google.com'></head><body>Please return to the app.</body></html>";
             var buffer = Encoding.UTF8.GetBytes(responseString);
@@ -81,6 +93,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return !string.IsNullOrEmpty(refresh) ? (refresh, true) : (string.Empty, false);
         }
 
+
+        /// <summary>Stops the wait of <see cref="DoGoogleDriveAuthentication"/> for the browser's redirection.</summary>
+        public static void CancelGoogleDriveAuthentication()
+        {
+            authenticationListener?.Stop();
+        }
 
         public static string GenerateBase64url(uint length)
         {
@@ -208,12 +226,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             req.Accept = "Accept=text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
             var postBytes = Encoding.ASCII.GetBytes(postData);
             req.ContentLength = postBytes.Length;
-            var stream = req.GetRequestStream();
-            stream.Write(postBytes, 0, postBytes.Length);
-            stream.Close();
 
             try
             {
+                var stream = req.GetRequestStream();
+                stream.Write(postBytes, 0, postBytes.Length);
+                stream.Close();
+
                 using var httpResponse = req.GetResponse();
                 using var streamReader = new StreamReader(httpResponse?.GetResponseStream() ?? Stream.Null);
                 var test = JsonConvert.DeserializeObject<Dictionary<string, string>>(streamReader.ReadToEnd());

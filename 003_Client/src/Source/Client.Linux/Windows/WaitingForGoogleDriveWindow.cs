@@ -56,6 +56,7 @@ namespace Client.Windows
         private void OnCancel(object sender, EventArgs args)
         {
             timer.Stop();
+            GoogleDriveManager.CancelGoogleDriveAuthentication();
             Respond(ResponseType.Cancel);
             Hide();
         }
