@@ -112,7 +112,7 @@ namespace RemoteDesktopManager.Tests.Client
             note.DataEntry.SecureNoteType = SecureNoteType.Text;
             note.DataEntry.SecureNoteRtf = "hello";
             var view = new SecureNoteDataEntrySettingsView(note);
-            var type = (Gtk.ComboBox)typeof(SecureNoteDataEntrySettingsView).GetField("cbType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
+            var type = ProgramState.Field<Gtk.ComboBox>(view, "cbType");
             type.Model.Foreach((model, path, iter) =>
             {
                 if ((SecureNoteType)model.GetValue(iter, 1) != SecureNoteType.MarkDown)
@@ -135,7 +135,7 @@ namespace RemoteDesktopManager.Tests.Client
             var list = new Connection { ConnectionType = ConnectionType.Credential, Name = "list" };
             list.Credentials.PasswordList = new[] { new PasswordListItem { Host = "h1" }, new PasswordListItem { Host = "h2" } };
             var view = new global::Client.Views.Connections.CredentialSettings.PasswordListCredentialSettingsView(list);
-            ((Gtk.Entry)view.GetType().GetField("txtSearch", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view)).Text = "h1";
+            ProgramState.Field<Gtk.Entry>(view, "txtSearch").Text = "h1";
 
             Assert.True(view.Save());
             Assert.Equal(2, list.Credentials.PasswordList.Length);
@@ -155,7 +155,7 @@ namespace RemoteDesktopManager.Tests.Client
             passPortal.Credentials.PassPortalOrganizationPassphrase = "phrase";
             passPortal.Credentials.PassPortalPasswordID = "1";
             var page = new global::Client.Views.Connections.CredentialSettings.PassPortalCredentialSettingsView(passPortal);
-            Assert.Equal("https://passportal.example.test", ((Gtk.Entry)page.GetType().GetField("txtUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page)).Text);
+            Assert.Equal("https://passportal.example.test", ProgramState.Field<Gtk.Entry>(page, "txtUrl").Text);
             passPortal.Credentials.PassPortalUrl = string.Empty;
             Assert.True(page.Save());
 

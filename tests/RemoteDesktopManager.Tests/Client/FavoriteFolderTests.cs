@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Client.Views.Navigation;
 using Client.Windows.Select;
 using Daldevel.RemoteDesktopManager;
@@ -59,7 +58,7 @@ namespace RemoteDesktopManager.Tests.Client
             if (window == null)
                 return;
 
-            var tree = (Gtk.TreeView)typeof(SelectFavoriteFolderWindow).GetField("treeFolders", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+            var tree = ProgramState.Field<Gtk.TreeView>(window, "treeFolders");
             tree.ExpandAll();
             tree.Model.Foreach((model, path, iter) =>
             {
@@ -67,7 +66,7 @@ namespace RemoteDesktopManager.Tests.Client
                     tree.Selection.SelectIter(iter);
                 return false;
             });
-            var ok = (Gtk.Button)typeof(SelectFavoriteFolderWindow).GetField("butOk", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+            var ok = ProgramState.Field<Gtk.Button>(window, "butOk");
             if (ok.Sensitive)
                 ok.Click();
             else

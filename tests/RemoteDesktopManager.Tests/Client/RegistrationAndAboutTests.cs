@@ -34,12 +34,12 @@ namespace RemoteDesktopManager.Tests.Client
                 }
                 else if (window is RegistrationOptionWindow registration)
                 {
-                    Field<Gtk.RadioButton>(registration, "rbEnterpriseTrial").Active = true;
+                    ProgramState.Field<Gtk.RadioButton>(registration, "rbEnterpriseTrial").Active = true;
                     Press(registration);
-                    Field<Gtk.RadioButton>(registration, "rbEnterprise").Active = true;
-                    Field<Gtk.Entry>(registration, "txtName").Text = "Ann";
-                    Field<Gtk.Entry>(registration, "txtEmail").Text = "ann@example.com";
-                    Field<Gtk.Entry>(registration, "txtSerial").Text = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY";
+                    ProgramState.Field<Gtk.RadioButton>(registration, "rbEnterprise").Active = true;
+                    ProgramState.Field<Gtk.Entry>(registration, "txtName").Text = "Ann";
+                    ProgramState.Field<Gtk.Entry>(registration, "txtEmail").Text = "ann@example.com";
+                    ProgramState.Field<Gtk.Entry>(registration, "txtSerial").Text = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY";
                     Press(registration);
                     registration.Respond(Gtk.ResponseType.Cancel);
                 }
@@ -63,7 +63,7 @@ namespace RemoteDesktopManager.Tests.Client
             {
                 if (window is AboutWindow about)
                 {
-                    versions.Add(Field<Gtk.Label>(about, "txtVersion").Text);
+                    versions.Add(ProgramState.Field<Gtk.Label>(about, "txtVersion").Text);
                     about.Respond(Gtk.ResponseType.Close);
                 }
             }, () => ActionStateManager.AboutState.Command(null));
@@ -87,6 +87,5 @@ namespace RemoteDesktopManager.Tests.Client
             }
         }
 
-        private static T Field<T>(object window, string name) => (T)window.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
     }
 }

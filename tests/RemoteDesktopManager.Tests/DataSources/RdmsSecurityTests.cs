@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using Client.Views.Controls.Dashboard;
 using Client.Views.Dashboard;
 using Client.Windows.Select;
@@ -137,7 +136,7 @@ namespace RemoteDesktopManager.Tests.DataSources
                 BaseConnectionDataSource local = ConnectionManager.DataSource;
                 ConnectionManager.DataSource = Rdms(port);
                 var dashboard = new DashboardRootView();
-                var admin = (Gtk.Bin)typeof(DashboardRootView).GetField("adminContainer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dashboard);
+                var admin = ProgramState.Field<Gtk.Bin>(dashboard, "adminContainer");
                 Func<bool> settingsShown = () => (admin.Child as Gtk.Container)?.Children.OfType<DashboardActionItem>().Any(item => ((Gtk.Widget)item.ActionButton).Visible) == true;
                 dashboard.SetControlState();
                 Assert.True(settingsShown());

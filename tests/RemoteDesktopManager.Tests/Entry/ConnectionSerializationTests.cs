@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -113,9 +112,9 @@ namespace RemoteDesktopManager.Tests.Entry
                     {
                         if (window is SelectExportModeWindow dialog)
                         {
-                            Field<Gtk.CheckButton>(dialog, "chkIncludeCredentials").Active = export.Credentials;
-                            Field<Gtk.CheckButton>(dialog, "chkUseMasterKey").Active = export.Key.Length > 0;
-                            Field<Gtk.Entry>(dialog, "txtMasterKey").Text = export.Key;
+                            ProgramState.Field<Gtk.CheckButton>(dialog, "chkIncludeCredentials").Active = export.Credentials;
+                            ProgramState.Field<Gtk.CheckButton>(dialog, "chkUseMasterKey").Active = export.Key.Length > 0;
+                            ProgramState.Field<Gtk.Entry>(dialog, "txtMasterKey").Text = export.Key;
                             dialog.Respond(Gtk.ResponseType.Ok);
                         }
                     }, export.Export);
@@ -143,7 +142,6 @@ namespace RemoteDesktopManager.Tests.Entry
             }
         }
 
-        private static T Field<T>(object window, string name) => (T)window.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
 
         private sealed class KeyAnswer : IXmlMasterKeyLoginResult
         {

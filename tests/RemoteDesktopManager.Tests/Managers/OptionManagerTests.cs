@@ -44,9 +44,9 @@ namespace RemoteDesktopManager.Tests.Managers
             Client.LayoutTests.Display.Ensure();
             Client.LayoutTests.GtkInit.Ensure();
             var view = new global::Client.Views.Preferences.SecurityPreferences.SecurityPreferencesView();
-            Widget<Gtk.RadioButton>(view, "rbEnhancedSecurity").Active = true;
-            Widget<Gtk.Entry>(view, "txtOfflineNewPassword").Text = "offline1";
-            Widget<Gtk.CheckButton>(view, "chkPromptForOfflineAccess").Active = true;
+            ProgramState.Field<Gtk.RadioButton>(view, "rbEnhancedSecurity").Active = true;
+            ProgramState.Field<Gtk.Entry>(view, "txtOfflineNewPassword").Text = "offline1";
+            ProgramState.Field<Gtk.CheckButton>(view, "chkPromptForOfflineAccess").Active = true;
             try
             {
                 Assert.True(view.Save());
@@ -62,8 +62,6 @@ namespace RemoteDesktopManager.Tests.Managers
                 OfflineManager.ChangeOfflineSecurity(Daldevel.RemoteDesktopManager.OfflineSecurity.Default, string.Empty, false);
             }
         }
-
-        private static T Widget<T>(object view, string name) => (T)view.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
 
         [Fact]
         public void DamagedOptionsFileIsReplacedByItsBackup()

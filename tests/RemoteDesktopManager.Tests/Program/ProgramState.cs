@@ -73,6 +73,9 @@ namespace RemoteDesktopManager.Tests.Program
             return credential;
         }
 
+        /// <summary>A private field of a window or view (one of its widgets), as a test sets or reads it.</summary>
+        public static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+
         /// <summary>
         /// Runs work that shows modal GTK windows (each runs its own loop) and hands each window to answer once it is
         /// shown, in a loop of its own, so that answer may set fields and respond.
